@@ -1,0 +1,15 @@
+using System;
+using FenbeRex.AgentObjectsManager.Helpers;
+
+namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
+{
+    public class DeviceManagerReportSessionInternal
+    {
+        /// <summary>
+        /// Defaults to -999 rather than zero before a session number is set.
+        /// </summary>
+        public int m_SessionID = -999;
+        public string m_DomainName = String.Empty;
+        public string m_UserName = String.Empty;
+    }
+}

@@ -1,0 +1,22 @@
+namespace FenbeRex.AgentWorker.InternalVisitorRequest
+{
+    using SAInfrastructure.AgentConfiguration;
+    using SAAgentCommon;
+    using SAInfrastructure;
+
+    /// <summary>
+    /// Each internal request element calls back the matching Visit overload.
+    /// </summary>
+    public interface InternalRequestElementAccept
+    {
+        bool accept(InternalRequestVisitorInfc visitor);
+    }
+
+    /// <summary>
+    /// A new internal request type needs a new overload here.
+    /// </summary>
+    public interface InternalRequestVisitorInfc
+    {
+        bool Visit(InternalGetRemoteControl InternalGetRC);
+    }
+}

@@ -1,0 +1,44 @@
+using FenbeRex.AgentWorker.Network;
+using FenbeRex.ZendaNex.UnmanagedInterface;
+using System;
+
+namespace FenbeRex.AgentWorker.VisitorsRequests
+{
+    /// <summary>
+    /// Element for patch-management relay commands; the payload is passed through unparsed.
+    /// </summary>
+    public class PatchManagementRelayServer : Visitors.AgentElementFunctinality, Visitors.AgentElement
+	{
+		public PatchManagementRelayServer()
+        {
+            DeviceName = "ProxyPatchManagement";
+        }
+
+		public bool accept(Visitors.AgentVisitor visitor)
+		{
+			bool bRes = true;
+			try
+			{
+                Log4cplus.DEBUG_LogMessage("Enter");
+
+                // Any exception from the visitor is logged and reported as false.
+                bRes = visitor.Visit(this);
+				if (!bRes)
+				{
+					Log4cplus.ERROR_LogMessage("Error: Failed to activate Visit");
+				}
+                Log4cplus.DEBUG_LogMessage("Leave");
+            }
+			catch (Exception ex)
+			{
+				Log4cplus.ERROR_LogMessage(String.Format("Exception: Occurred error Code {0}, System Description {1}",
+					System.Runtime.InteropServices.Marshal.GetLastWin32Error(), ex.Message));
+				bRes = false;
+			}
+
+			return bRes;
+		}
+   
+     
+    }
+}
