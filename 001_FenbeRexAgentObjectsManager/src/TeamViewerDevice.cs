@@ -1,9 +1,9 @@
 using System;
-using FenbeRex.IxbeDorCommon;
+using FenbeRex.BelveRex;
 using FenbeRex.ZendaNex.AgentConfiguration;
 using FenbeRex.ZendaNex.Error;
 using FenbeRex.ZendaNex.UnmanagedInterface;
-using AgentDeviceDefinitions = FenbeRex.IxbeDorCommon.AgentDeviceDefinitions;
+using AgentDeviceDefinitions = FenbeRex.BelveRex.AgentDeviceDefinitions;
 
 namespace FenbeRex.AgentObjectsManager.
     Devices.TeamViewer

@@ -419,7 +419,7 @@ namespace FenbeRex.AgentObjectsManager
                     bool bIsNeedToUpgrade = false;
                     bool bIsRebootNeeded = true;
                     bool bQuiet = true;
-                    SAAgentCommon.ePeriodicSendStatusNames ePeriodicSendStatus = SAAgentCommon.ePeriodicSendStatusNames.ePeriodicStartSendStatus;
+                    FenbeRex.BelveRex.ePeriodicSendStatusNames ePeriodicSendStatus = FenbeRex.BelveRex.ePeriodicSendStatusNames.ePeriodicStartSendStatus;
                     Object pObject  = null;
 
                     try
@@ -503,7 +503,7 @@ namespace FenbeRex.AgentObjectsManager
                                                     // The send-status start value is boxed into an
                                                     // object because Notify takes it by ref as object.
                                                     pObject = ePeriodicSendStatus;
-                                                    m_pPatchManagementHandler.Notify(SAAgentCommon.eSAHWEventID.eSAEvent_PerifPollTimer, ref pObject);
+                                                    m_pPatchManagementHandler.Notify(FenbeRex.BelveRex.eSAHWEventID.eSAEvent_PerifPollTimer, ref pObject);
                                                     FenbeRex.ZendaNex.UnmanagedInterface.Log4cplus.INFO_LogMessage("Successfully restarting patch management send status");
 
                                                     // The backup is deleted only on full success; on any
@@ -703,7 +703,7 @@ namespace FenbeRex.AgentObjectsManager
                                 else
                                 {
                                     //Get ignore build from the agent config file
-                                    oError = SAInfrastructure.AgentConfiguration.ConfigurationHelper.GetPropertiesValue(SAAgentCommon.CSingleton<FenbeRex.ZendaNex.AgentConfiguration.AgentConfig>.CreateInstance(), "PatchManagementHandler", "IgnoreBuildValueInUpgrade", ref szIgnoreBuildValueInUpgrade);
+                                    oError = FenbeRex.ZendaNex.AgentConfiguration.ConfigurationHelper.GetPropertiesValue(FenbeRex.BelveRex.CSingleton<FenbeRex.ZendaNex.AgentConfiguration.AgentConfig>.CreateInstance(), "PatchManagementHandler", "IgnoreBuildValueInUpgrade", ref szIgnoreBuildValueInUpgrade);
                                     if (false == oError.Success)
                                     {
                                         FenbeRex.ZendaNex.UnmanagedInterface.Log4cplus.WARN_LogMessage(String.Format("Failed to read properties value {0}", "IgnoreBuildValueInUpgrade"));
@@ -855,22 +855,22 @@ namespace FenbeRex.AgentObjectsManager
                     try
                     {
 
-                        pAgentConfig = SAAgentCommon.CSingleton<FenbeRex.ZendaNex.AgentConfiguration.AgentConfig>.CreateInstance();
-                        oError = SAInfrastructure.AgentConfiguration.ConfigurationHelper.GetPropertiesValue(pAgentConfig, "PatchManagementHandler", "LANDETROVersion", ref szLandetroVersion);
+                        pAgentConfig = FenbeRex.BelveRex.CSingleton<FenbeRex.ZendaNex.AgentConfiguration.AgentConfig>.CreateInstance();
+                        oError = FenbeRex.ZendaNex.AgentConfiguration.ConfigurationHelper.GetPropertiesValue(pAgentConfig, "PatchManagementHandler", "LANDETROVersion", ref szLandetroVersion);
                         if (false == oError.Success)
                         {
                             FenbeRex.ZendaNex.UnmanagedInterface.Log4cplus.ERROR_LogMessage(String.Format("Failed to get properties value {0}","LANDETROVersion"));
                         }
                         else
                         {
-                            oError = SAInfrastructure.AgentConfiguration.ConfigurationHelper.GetPropertiesValue(pAgentConfig, "PatchManagementHandler", "LANDETROBuild", ref szLandetroBuild);
+                            oError = FenbeRex.ZendaNex.AgentConfiguration.ConfigurationHelper.GetPropertiesValue(pAgentConfig, "PatchManagementHandler", "LANDETROBuild", ref szLandetroBuild);
                             if (false == oError.Success)
                             {
                                 FenbeRex.ZendaNex.UnmanagedInterface.Log4cplus.ERROR_LogMessage(String.Format("Failed to get properties value {0}", "LANDETROBuild"));
                             }
                             else
                             {
-                                oError = SAInfrastructure.AgentConfiguration.ConfigurationHelper.GetPropertiesValue(pAgentConfig, "PatchManagementHandler", "EncryptedLicense", ref szLandetroLicense);
+                                oError = FenbeRex.ZendaNex.AgentConfiguration.ConfigurationHelper.GetPropertiesValue(pAgentConfig, "PatchManagementHandler", "EncryptedLicense", ref szLandetroLicense);
                                 if (false == oError.Success)
                                 {
                                     FenbeRex.ZendaNex.UnmanagedInterface.Log4cplus.ERROR_LogMessage(String.Format("Failed to get properties value {0}", "EncryptedLicense"));
@@ -901,9 +901,9 @@ namespace FenbeRex.AgentObjectsManager
                     FenbeRex.ZendaNex.Error.Error oError = new FenbeRex.ZendaNex.Error.Error();
                     string szAgentLicenseInformationFileFullPath = null;
                     string szAgentLicenseInformationFileName = null;
-                    SAInfrastructure.AgentConfiguration.AgentConfig pAgentConfig = null;
+                    FenbeRex.ZendaNex.AgentConfiguration.AgentConfig pAgentConfig = null;
                     string szAgentLicenseInformationFileStringContent = null;
-                    SAInfrastructure.TransactionFileHelper.TransactionFileCommand transactionFileCommand;
+                    FenbeRex.ZendaNex.TransactionFileHelper.TransactionFileCommand transactionFileCommand;
                     bool bUseFlippingMechanism = true;
                     string szErrorMessage = null;
                     try
@@ -919,12 +919,12 @@ namespace FenbeRex.AgentObjectsManager
                         }
 
                         
-                        SAInfrastructure.TransactionFileHelper.ITransactionFileInterface pTransactionFileInterface =
-                            SAAgentCommon.CSingleton<SAInfrastructure.TransactionFileHelper.TransactionFileFactory>.CreateInstance().CreateInstance();
+                        FenbeRex.ZendaNex.TransactionFileHelper.ITransactionFileInterface pTransactionFileInterface =
+                            FenbeRex.BelveRex.CSingleton<FenbeRex.ZendaNex.TransactionFileHelper.TransactionFileFactory>.CreateInstance().CreateInstance();
 
-                        pAgentConfig = SAAgentCommon.CSingleton<FenbeRex.ZendaNex.AgentConfiguration.AgentConfig>.CreateInstance();
+                        pAgentConfig = FenbeRex.BelveRex.CSingleton<FenbeRex.ZendaNex.AgentConfiguration.AgentConfig>.CreateInstance();
                          //Download The file from FenbeRex
-                        transactionFileCommand = new SAInfrastructure.TransactionFileHelper.TransactionFileCommand();
+                        transactionFileCommand = new FenbeRex.ZendaNex.TransactionFileHelper.TransactionFileCommand();
                         transactionFileCommand.FenbeRexServerNetworkParameters = pAgentConfig.m_AgentCommunication.m_oAgentHttpConfig.FenbeRexServerNetworkParameters;
                         transactionFileCommand.FenbeRexRdsNetworkParameters = pAgentConfig.m_AgentCommunication.m_oAgentHttpConfig.FenbeRexRdsNetworkParameters;
                         transactionFileCommand.FileName = szAgentLicenseInformationFileName;
@@ -932,7 +932,7 @@ namespace FenbeRex.AgentObjectsManager
                         transactionFileCommand.UseFlippingMechanism = bUseFlippingMechanism;
                         transactionFileCommand.DownloadFileRetries = pAgentConfig.m_AgentCommunication.m_oAgentHttpConfig.DownloadFileRetries;
                         transactionFileCommand.DownloadFileTimeOut = pAgentConfig.m_AgentCommunication.m_oAgentHttpConfig.DownloadFileTimeOut;
-                        transactionFileCommand.ActionType = SAInfrastructure.TransactionFileHelper.TransactionFileCommand.eActionType.DOWNLOAD;
+                        transactionFileCommand.ActionType = FenbeRex.ZendaNex.TransactionFileHelper.TransactionFileCommand.eActionType.DOWNLOAD;
                         // m_StopEvent is passed so the download can be cut short by Stop; since
                         // the event is auto-reset, the Run loop will not see that signal again.
                         oError = pTransactionFileInterface.TransactionFileManager(m_StopEvent,transactionFileCommand);
@@ -940,7 +940,7 @@ namespace FenbeRex.AgentObjectsManager
                         {
                             FenbeRex.ZendaNex.UnmanagedInterface.Log4cplus.ERROR_LogMessage(String.Format("Failed to download file from FenbeRex Server or RDS {0}", szAgentLicenseInformationFileName));
 
-                            if (oError.FenbeRexError == SAAgentCommon.eSAEnumerationsError.SAEnumerationsError_BadFileDigest)
+                            if (oError.FenbeRexError == FenbeRex.BelveRex.eSAEnumerationsError.SAEnumerationsError_BadFileDigest)
                             {
                                 szErrorMessage = String.Format("{0} failed - {1} failed SHA256 checksum test - file deleted.", "Enable Patch Management", transactionFileCommand.FileName);
                             }
@@ -1124,7 +1124,7 @@ namespace FenbeRex.AgentObjectsManager
                     FenbeRex.ZendaNex.UnmanagedInterface.Log4cplus.DEBUG_LogMessage("Enter");
                     FenbeRex.ZendaNex.Error.Error oError = new FenbeRex.ZendaNex.Error.Error();
                     string szPatchManagementAgentFileName = null;
-                    SAAgentCommon.ePeriodicSendStatusNames ePeriodicSendStatus = SAAgentCommon.ePeriodicSendStatusNames.ePeriodicStartSendStatus;
+                    FenbeRex.BelveRex.ePeriodicSendStatusNames ePeriodicSendStatus = FenbeRex.BelveRex.ePeriodicSendStatusNames.ePeriodicStartSendStatus;
                     Object pObject = null;
                     try
                     {
@@ -1154,7 +1154,7 @@ namespace FenbeRex.AgentObjectsManager
                             else
                             {
                                 pObject = ePeriodicSendStatus;
-                                m_pPatchManagementHandler.Notify(SAAgentCommon.eSAHWEventID.eSAEvent_PerifPollTimer, ref pObject);
+                                m_pPatchManagementHandler.Notify(FenbeRex.BelveRex.eSAHWEventID.eSAEvent_PerifPollTimer, ref pObject);
                                 FenbeRex.ZendaNex.UnmanagedInterface.Log4cplus.INFO_LogMessage("Successfully restarting patch management send status");
                             }
 
@@ -1179,11 +1179,11 @@ namespace FenbeRex.AgentObjectsManager
                 {
                     FenbeRex.ZendaNex.UnmanagedInterface.Log4cplus.DEBUG_LogMessage("Enter");
                     FenbeRex.ZendaNex.Error.Error oError = new FenbeRex.ZendaNex.Error.Error();
-                    SAInfrastructure.AgentConfiguration.AgentConfig pAgentConfig = null;
+                    FenbeRex.ZendaNex.AgentConfiguration.AgentConfig pAgentConfig = null;
                     try
                     {
                         FenbeRex.ZendaNex.UnmanagedInterface.Log4cplus.INFO_LogMessage("Start to set landetro agent license information in config file");
-                        pAgentConfig = SAAgentCommon.CSingleton<FenbeRex.ZendaNex.AgentConfiguration.AgentConfig>.CreateInstance();
+                        pAgentConfig = FenbeRex.BelveRex.CSingleton<FenbeRex.ZendaNex.AgentConfiguration.AgentConfig>.CreateInstance();
                         oError = FenbeRex.ZendaNex.AgentConfiguration.ConfigurationHelper.SetPropertiesValues(pAgentConfig, "PatchManagementHandler", "LANDETROVersion", a_pPatchManagementUpgradeCommands.patchManagementAgentVersion);
                         if (false == oError.Success)
                         {
@@ -1226,11 +1226,11 @@ namespace FenbeRex.AgentObjectsManager
                     FenbeRex.ZendaNex.UnmanagedInterface.Log4cplus.DEBUG_LogMessage("Enter");
                     FenbeRex.ZendaNex.Error.Error oError = new FenbeRex.ZendaNex.Error.Error();
                     string szIgnoreBuildValueInUpgrade = null;
-                    SAInfrastructure.AgentConfiguration.AgentConfig pAgentConfig = null;
+                    FenbeRex.ZendaNex.AgentConfiguration.AgentConfig pAgentConfig = null;
 
                     try
                     {
-                        pAgentConfig = SAAgentCommon.CSingleton<FenbeRex.ZendaNex.AgentConfiguration.AgentConfig>.CreateInstance();
+                        pAgentConfig = FenbeRex.BelveRex.CSingleton<FenbeRex.ZendaNex.AgentConfiguration.AgentConfig>.CreateInstance();
 
                         // Unlike VerifyCurrentAgentWithNewVersion, this compares build strings for
                         // exact equality rather than as dates.
@@ -1245,7 +1245,7 @@ namespace FenbeRex.AgentObjectsManager
                         else
                         {
                             //Get ignore build from the agent config file
-                            oError = SAInfrastructure.AgentConfiguration.ConfigurationHelper.GetPropertiesValue(pAgentConfig, "PatchManagementHandler", "IgnoreBuildValueInUpgrade", ref szIgnoreBuildValueInUpgrade);
+                            oError = FenbeRex.ZendaNex.AgentConfiguration.ConfigurationHelper.GetPropertiesValue(pAgentConfig, "PatchManagementHandler", "IgnoreBuildValueInUpgrade", ref szIgnoreBuildValueInUpgrade);
                             if (false == oError.Success)
                             {
                                 FenbeRex.ZendaNex.UnmanagedInterface.Log4cplus.WARN_LogMessage(String.Format("Failed to read properties value {0}", "IgnoreBuildValueInUpgrade"));
@@ -1301,7 +1301,7 @@ namespace FenbeRex.AgentObjectsManager
                 {
                     FenbeRex.ZendaNex.UnmanagedInterface.Log4cplus.DEBUG_LogMessage("Enter");
                     FenbeRex.ZendaNex.Error.Error oError = new FenbeRex.ZendaNex.Error.Error();
-                    SAInfrastructure.AgentConfiguration.AgentConfig pAgentConfig = null;
+                    FenbeRex.ZendaNex.AgentConfiguration.AgentConfig pAgentConfig = null;
                     string szPerformLandetroUpgradePropertyVale = String.Empty;
 
                     try

@@ -1,5 +1,5 @@
-using FenbeRex.IxbeDorCommon;
-using FenbeRex.IxbeDorCommon.UnmanagedInterface;
+using FenbeRex.BelveRex;
+using FenbeRex.BelveRex.UnmanagedInterface;
 using FenbeRex.ZendaNex.AgentConfiguration;
 using FenbeRex.ZendaNex.Configuration.PatchManagementVersionSchema;
 using FenbeRex.ZendaNex.Error;

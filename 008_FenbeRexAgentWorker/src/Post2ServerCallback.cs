@@ -150,7 +150,7 @@ namespace FenbeRex.AgentWorker
                             HttpReqHandlerObj.Enqueue(ref keyNameValue);
 
                             //Once the patch management status has been collected and enqueued - change timer to disabled
-                            bWasRequestSuccess = SAAgentCommon.CSingleton<SendPeriodingStatus>.CreateInstance().ChangePeriodWrapper(ePeriodicSendStatusNames.PATCH_MANAGEMENT_STATUS, -1, -1);
+                            bWasRequestSuccess = FenbeRex.BelveRex.CSingleton<SendPeriodingStatus>.CreateInstance().ChangePeriodWrapper(ePeriodicSendStatusNames.PATCH_MANAGEMENT_STATUS, -1, -1);
 
                             if (!bWasRequestSuccess)
                             {
@@ -197,7 +197,7 @@ namespace FenbeRex.AgentWorker
                 else
                 {
                     //stop the SEND_REPORT_SETTING_ID timer
-                    bWasRequestSuccess = SAAgentCommon.CSingleton<SendPeriodingStatus>.CreateInstance().ChangePeriodWrapper(ePeriodicSendStatusNames.SEND_REPORT_SETTING_ID, -1, -1);
+                    bWasRequestSuccess = FenbeRex.BelveRex.CSingleton<SendPeriodingStatus>.CreateInstance().ChangePeriodWrapper(ePeriodicSendStatusNames.SEND_REPORT_SETTING_ID, -1, -1);
                     if (false == bWasRequestSuccess)
                     {
                         Log4cplus.ERROR_LogMessage(String.Format("Error: Failed to disable timer of send setting id"));

@@ -52,7 +52,7 @@ namespace FenbeRex.AgentWorker
                 {
                     Log4cplus.INFO_LogMessage("Info: report session status message was sent successfully");
 
-                    HttpGetReqHandler HttpGetReqObj = SAAgentCommon.CSingleton<HttpGetReqHandler>.CreateInstance();
+                    HttpGetReqHandler HttpGetReqObj = FenbeRex.BelveRex.CSingleton<HttpGetReqHandler>.CreateInstance();
 
                     // Applied only after a successful post, as the new period in milliseconds
                     // (3000 is 3 seconds) of the scheduled get timer, with -1 passed as the due

@@ -1071,10 +1071,10 @@ public override bool Init(bool bForceReload = false)
      /// Chooses the uninstall route by whether the installer upgrade-code key is registered: the
      /// MSI route when it is, the utility executable otherwise.
      /// </summary>
-     protected SAInfrastructure.Error.Error CallUninstallAgent(object a_pDate) {
+     protected FenbeRex.ZendaNex.Error.Error CallUninstallAgent(object a_pDate) {
       Log4cplus.DEBUG_LogMessage("Enter");
 
-      SAInfrastructure.Error.Error l_Error = new SAInfrastructure.Error.Error();
+      FenbeRex.ZendaNex.Error.Error l_Error = new FenbeRex.ZendaNex.Error.Error();
 
       try {
       if (RegisterAgentInUninstallRegistryHelper.
@@ -1095,11 +1095,11 @@ public override bool Init(bool bForceReload = false)
     /// Starts UnInstallAgentUtilities.exe from this assembly's folder without waiting for it. Each
     /// argument is quoted and followed by a space.
     /// </summary>
-    protected SAInfrastructure.Error.Error CallUninstallAgentUtilities(object a_pDate) {
+    protected FenbeRex.ZendaNex.Error.Error CallUninstallAgentUtilities(object a_pDate) {
 
       Log4cplus.DEBUG_LogMessage("Enter");
 
-      SAInfrastructure.Error.Error l_Error = new SAInfrastructure.Error.Error();
+      FenbeRex.ZendaNex.Error.Error l_Error = new FenbeRex.ZendaNex.Error.Error();
 
       Process l_p = null;
       StringBuilder l_szCmdParameters = null;
@@ -1166,9 +1166,9 @@ public override bool Init(bool bForceReload = false)
       return l_Error;
     }
 
-    protected SAInfrastructure.Error.Error CallWixMsiUninstall(object a_pDate) {
+    protected FenbeRex.ZendaNex.Error.Error CallWixMsiUninstall(object a_pDate) {
       Log4cplus.DEBUG_LogMessage("Enter");
-      SAInfrastructure.Error.Error l_Error = new SAInfrastructure.Error.Error();
+      FenbeRex.ZendaNex.Error.Error l_Error = new FenbeRex.ZendaNex.Error.Error();
 
       string l_szMsiGuid = null;
       string l_szFilePath = null;
@@ -1237,10 +1237,10 @@ public override bool Init(bool bForceReload = false)
       return l_Error;
     }// CallWixMsiUninstall
 
-    protected SAInfrastructure.Error.Error SaveReportProgressParametersToTempFolder(
+    protected FenbeRex.ZendaNex.Error.Error SaveReportProgressParametersToTempFolder(
         ReportProgressParameters a_pReportProgressParameters, ref string a_szReportProgressParametersTempFilePath ) {
          Log4cplus.DEBUG_LogMessage("Enter");
-         SAInfrastructure.Error.Error l_Error = new SAInfrastructure.Error.Error();
+         FenbeRex.ZendaNex.Error.Error l_Error = new FenbeRex.ZendaNex.Error.Error();
 
          string l_szXmlString = null;
          Random rnd = null;
@@ -1603,7 +1603,7 @@ public override bool Init(bool bForceReload = false)
       /// </summary>
       protected bool SendRemoteControlStatus(IPostToServerMsgQ a_pPostToServerMsgQ, string a_RemortControlStatus) {
           Log4cplus.DEBUG_LogMessage("Enter");
-          SAInfrastructure.Error.Error errValue = new SAInfrastructure.Error.Error();
+          FenbeRex.ZendaNex.Error.Error errValue = new FenbeRex.ZendaNex.Error.Error();
           RetrieveAssetIdFromServer retrieveAssetIdFromServer = null;
           HwImplPostStructure hwImplPostStructure = null;
           try {

@@ -844,7 +844,7 @@ namespace FenbeRex.AgentObjectsManager.Helpers
         {
             Log4cplus.DEBUG_LogMessage("Enter");
             Error l_pError = null;
-            SAAgentCommon.eLogLevel eLogLevel = SAAgentCommon.eLogLevel.Info;
+            FenbeRex.BelveRex.eLogLevel eLogLevel = FenbeRex.BelveRex.eLogLevel.Info;
             String l_sXmlString = null;
             String l_sDumpFileName = null;
             String l_sCurrentFolder = null;
@@ -854,7 +854,7 @@ namespace FenbeRex.AgentObjectsManager.Helpers
                 l_pError = new Error();
                 // The log level is read from the agent configuration on every call, so a change in
                 // the configuration applies to the next check without a restart of this object.
-                eLogLevel = (SAAgentCommon.eLogLevel)(SAAgentCommon.CSingleton<SAInfrastructure.AgentConfiguration.AgentConfig>.CreateInstance().m_AgentCommunication.m_oAgentSettingsConfig.LogLevel);
+                eLogLevel = (FenbeRex.BelveRex.eLogLevel)(FenbeRex.BelveRex.CSingleton<FenbeRex.ZendaNex.AgentConfiguration.AgentConfig>.CreateInstance().m_AgentCommunication.m_oAgentSettingsConfig.LogLevel);
                 l_pError = SchemaHelper.ConvertSchemaToXmlString<T>(a_pSourceObjectForSerialize, ref l_sXmlString);
                 // An empty result counts as a failure even when the conversion reports success, so
                 // empty output is never treated as valid.

@@ -15,7 +15,7 @@ namespace FenbeRex.AgentObjectsManager.Helpers
         {
             Log4cplus.DEBUG_LogMessage(LoggerMessages.Enter);
             const string METHOD_NAME = "InvokeUpgrad";
-            SAInfrastructure.Error.Error error = new SAInfrastructure.Error.Error();
+            FenbeRex.ZendaNex.Error.Error error = new FenbeRex.ZendaNex.Error.Error();
 
             try
             {

@@ -15,7 +15,7 @@ namespace FenbeRex.AgentObjectsManager.Helpers
         {
             const string METHOD_NAME = "InvokePostUpgrad";
             Log4cplus.DEBUG_LogMessage(LoggerMessages.Enter);
-            SAInfrastructure.Error.Error error = new SAInfrastructure.Error.Error();
+            FenbeRex.ZendaNex.Error.Error error = new FenbeRex.ZendaNex.Error.Error();
 
             string szCurrentPath  = null;
             string szMsiUpgradePath = null;
@@ -73,11 +73,11 @@ namespace FenbeRex.AgentObjectsManager.Helpers
         /// Loads the upgrade engine into a separate domain so its assemblies can be unloaded
         /// afterwards and do not stay locked in this process.
         /// </summary>
-        protected static SAInfrastructure.Error.Error RunAppDomainForUpgrad(string a_CurrentPath, string a_MsiUpgradePath)
+        protected static FenbeRex.ZendaNex.Error.Error RunAppDomainForUpgrad(string a_CurrentPath, string a_MsiUpgradePath)
         {
             const string METHOD_NAME = "RunAppDomainForUpgrad";
             Log4cplus.DEBUG_LogMessage(LoggerMessages.Enter);
-            SAInfrastructure.Error.Error error = new SAInfrastructure.Error.Error();
+            FenbeRex.ZendaNex.Error.Error error = new FenbeRex.ZendaNex.Error.Error();
             AppDomain oTempAppDomain = null;
 
             try

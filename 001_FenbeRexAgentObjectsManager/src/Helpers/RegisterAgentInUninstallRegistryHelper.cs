@@ -14,23 +14,23 @@ namespace FenbeRex.AgentObjectsManager.Helpers
         /// Writes the Add or Remove Programs entry under HKLM; the caller supplies the path under
         /// HKLM and the arguments that follow the quoted uninstaller path.
         /// </summary>
-        public static SAInfrastructure.Error.Error RegisterUninstallAgent(string a_szDisplayName, string a_szRegistryPath, string a_szUninstallCommand)
+        public static FenbeRex.ZendaNex.Error.Error RegisterUninstallAgent(string a_szDisplayName, string a_szRegistryPath, string a_szUninstallCommand)
         {
             const string METHOD_NAME = "RegisterUninstallAgent";
             Log4cplus.DEBUG_LogMessage(LoggerMessages.Enter);
-            SAInfrastructure.Error.Error error = new SAInfrastructure.Error.Error();
+            FenbeRex.ZendaNex.Error.Error error = new FenbeRex.ZendaNex.Error.Error();
             Microsoft.Win32.RegistryKey oFenbeRexRegistryKey = null;
             //temp varibale
             string szAgentVersion = null;
             string szInstallLocation = null;
             string szDisplayIcon = null;
             string szUninstallString = null;
-            SAInfrastructure.AgentConfiguration.AgentConfig oAgentConfig = null;
+            FenbeRex.ZendaNex.AgentConfiguration.AgentConfig oAgentConfig = null;
 
 
             try
             {
-                oAgentConfig = CSingleton<SAInfrastructure.AgentConfiguration.AgentConfig>.CreateInstance();
+                oAgentConfig = CSingleton<FenbeRex.ZendaNex.AgentConfiguration.AgentConfig>.CreateInstance();
                 szInstallLocation = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
                 szAgentVersion = oAgentConfig.m_AgentCommunication.m_oAgentSettingsConfig.AgentVersion;
                 szUninstallString = System.IO.Path.Combine(szInstallLocation,"UnInstallAgentUtilities.exe");
@@ -76,14 +76,14 @@ namespace FenbeRex.AgentObjectsManager.Helpers
             const string METHOD_NAME = "GetDisplayIconValue";
             Log4cplus.DEBUG_LogMessage(LoggerMessages.Enter);
             bool bRetCode = true;
-            SAInfrastructure.AgentConfiguration.AgentConfig oAgentConfig = null;
-            SAInfrastructure.AgentConfiguration.HandlerConfig oHandlerConfig = null;
-            Dictionary<string, SAInfrastructure.AgentConfiguration.HandlerProperty> oHandlerProperties = null;
+            FenbeRex.ZendaNex.AgentConfiguration.AgentConfig oAgentConfig = null;
+            FenbeRex.ZendaNex.AgentConfiguration.HandlerConfig oHandlerConfig = null;
+            Dictionary<string, FenbeRex.ZendaNex.AgentConfiguration.HandlerProperty> oHandlerProperties = null;
             string szInstallLocation = null;
 
             szInstallLocation = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
-            oAgentConfig = CSingleton<SAInfrastructure.AgentConfiguration.AgentConfig>.CreateInstance();
-            oHandlerConfig = SAInfrastructure.AgentConfiguration.ConfigurationHelper.FindHandler("ShortcutHandler", oAgentConfig);
+            oAgentConfig = CSingleton<FenbeRex.ZendaNex.AgentConfiguration.AgentConfig>.CreateInstance();
+            oHandlerConfig = FenbeRex.ZendaNex.AgentConfiguration.ConfigurationHelper.FindHandler("ShortcutHandler", oAgentConfig);
 
             if (oHandlerConfig == null)
             {
@@ -94,7 +94,7 @@ namespace FenbeRex.AgentObjectsManager.Helpers
             {
                 // ReadHandlerProperties is expected to fill oHandlerProperties; if it leaves it
                 // null, ContainsKey throws and the exception goes to the caller.
-                SAInfrastructure.AgentConfiguration.ConfigurationHelper.ReadHandlerProperties(ref oHandlerConfig, ref oHandlerProperties);
+                FenbeRex.ZendaNex.AgentConfiguration.ConfigurationHelper.ReadHandlerProperties(ref oHandlerConfig, ref oHandlerProperties);
 
                 if (oHandlerProperties.ContainsKey("iconfilename") && !String.IsNullOrEmpty(oHandlerProperties["iconfilename"].value))
                 {
@@ -118,7 +118,7 @@ namespace FenbeRex.AgentObjectsManager.Helpers
         {
             const string METHOD_NAME = "IsWixMisExistsInRegistry";
             Log4cplus.DEBUG_LogMessage(LoggerMessages.Enter);
-            SAInfrastructure.Error.Error error = new SAInfrastructure.Error.Error();
+            FenbeRex.ZendaNex.Error.Error error = new FenbeRex.ZendaNex.Error.Error();
             bool bRetCode = false;
             Microsoft.Win32.RegistryKey pRegistry = null;
             try

@@ -14,7 +14,7 @@ namespace FenbeRex.AgentObjectsManager.Helpers
     /// </summary>
     class SchedulerTasks<T>
     {
-        public delegate SAInfrastructure.Error.Error SchedulerProcessingCallback(T a_TaskData, AutoResetEvent a_StopEvent);
+        public delegate FenbeRex.ZendaNex.Error.Error SchedulerProcessingCallback(T a_TaskData, AutoResetEvent a_StopEvent);
 
         //fields
         protected Thread m_SchedulerThread;
@@ -27,11 +27,11 @@ namespace FenbeRex.AgentObjectsManager.Helpers
         /// <summary>
         /// Must be called before Start, Enqueue or Stop; every field they use is created here.
         /// </summary>
-        public SAInfrastructure.Error.Error Init(SchedulerProcessingCallback a_SchedulerProcessingCallback)
+        public FenbeRex.ZendaNex.Error.Error Init(SchedulerProcessingCallback a_SchedulerProcessingCallback)
         {
             const string METHOD_NAME = "Init";
             Log4cplus.DEBUG_LogMessage(LoggerMessages.Enter);
-            SAInfrastructure.Error.Error error = new SAInfrastructure.Error.Error();
+            FenbeRex.ZendaNex.Error.Error error = new FenbeRex.ZendaNex.Error.Error();
 
             try
             {
@@ -54,11 +54,11 @@ namespace FenbeRex.AgentObjectsManager.Helpers
             return error;
         }
 
-        public SAInfrastructure.Error.Error Start()
+        public FenbeRex.ZendaNex.Error.Error Start()
         {
             const string METHOD_NAME = "Start";
             Log4cplus.DEBUG_LogMessage(LoggerMessages.Enter);
-            SAInfrastructure.Error.Error error = new SAInfrastructure.Error.Error();
+            FenbeRex.ZendaNex.Error.Error error = new FenbeRex.ZendaNex.Error.Error();
 
             try
             {
@@ -78,11 +78,11 @@ namespace FenbeRex.AgentObjectsManager.Helpers
             return error;
         }
 
-        public SAInfrastructure.Error.Error Stop()
+        public FenbeRex.ZendaNex.Error.Error Stop()
         {
             const string METHOD_NAME = "Stop";
             Log4cplus.DEBUG_LogMessage(LoggerMessages.Enter);
-            SAInfrastructure.Error.Error error = new SAInfrastructure.Error.Error();
+            FenbeRex.ZendaNex.Error.Error error = new FenbeRex.ZendaNex.Error.Error();
 
             try
             {
@@ -124,7 +124,7 @@ namespace FenbeRex.AgentObjectsManager.Helpers
         {
             const string METHOD_NAME = "Run";
             Log4cplus.DEBUG_LogMessage(LoggerMessages.Enter);
-            SAInfrastructure.Error.Error error = new SAInfrastructure.Error.Error();
+            FenbeRex.ZendaNex.Error.Error error = new FenbeRex.ZendaNex.Error.Error();
             WaitHandle[] aEvents = new WaitHandle[] { m_StopEvent, m_NewTaskEvent };
             int iEventDescriptor = 0;
 
@@ -162,7 +162,7 @@ namespace FenbeRex.AgentObjectsManager.Helpers
         {
             const string METHOD_NAME = "HandleNewTaskEvent";
             Log4cplus.DEBUG_LogMessage(LoggerMessages.Enter);
-            SAInfrastructure.Error.Error error = new SAInfrastructure.Error.Error();
+            FenbeRex.ZendaNex.Error.Error error = new FenbeRex.ZendaNex.Error.Error();
             int iQueueCount = 0;
 
             try

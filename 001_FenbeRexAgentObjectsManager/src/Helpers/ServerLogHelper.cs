@@ -97,14 +97,14 @@ namespace FenbeRex.AgentObjectsManager.Helpers
                     oHandlerPostInformationData.GetServerResp = true;
                     // The response arrives through ServerLogIDResponse, which sets
                     // m_ServerLogIDEvent; WaitForLogID blocks on that event.
-                    oHandlerPostInformationData.PostFinalizeOperationDelegate += new SAInfrastructure.PostFinalizeOperationDelegate(this.ServerLogIDResponse);
+                    oHandlerPostInformationData.PostFinalizeOperationDelegate += new FenbeRex.ZendaNex.PostFinalizeOperationDelegate(this.ServerLogIDResponse);
                     oHandlerPostInformationData.UrlTail = szUrlTail;
                     // The request is not sent while the agent is in the disabled state.
                     oHandlerPostInformationData.ForceSendRequestInDisableAgentState = false;
 
                     oData = oHandlerPostInformationData;
                     // post data to server through the targer handler
-                    this.m_pTagetHandle.Notify(SAAgentCommon.eSAHWEventID.eSA_PACK_AND_SEND_RESEV, ref oData);
+                    this.m_pTagetHandle.Notify(FenbeRex.BelveRex.eSAHWEventID.eSA_PACK_AND_SEND_RESEV, ref oData);
 
                     // Blocks the calling thread for up to 30 seconds, or until the stop event
                     // fires.

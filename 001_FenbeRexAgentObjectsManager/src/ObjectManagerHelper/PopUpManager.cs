@@ -46,10 +46,10 @@ namespace FenbeRex.AgentObjectsManager.ObjectManagerHelper
 		/// Init only prepares the event and thread; Start must be called afterwards. A second call
 		/// only logs a warning.
 		/// </summary>
-		public override SAAgentCommon.eSAEnumerationsError Init()
+		public override FenbeRex.BelveRex.eSAEnumerationsError Init()
 		{
 			Log4cplus.DEBUG_LogMessage("Enter");
-			SAAgentCommon.eSAEnumerationsError retVal = SAAgentCommon.eSAEnumerationsError.ERR_SUCCESS;
+			FenbeRex.BelveRex.eSAEnumerationsError retVal = FenbeRex.BelveRex.eSAEnumerationsError.ERR_SUCCESS;
 			System.Security.AccessControl.EventWaitHandleSecurity oEventWaitHandleSecurity = null;
 			System.Security.AccessControl.EventWaitHandleAccessRule oEventWaitHandleAccessRule = null;
 			String szUserName = null;
@@ -63,7 +63,7 @@ namespace FenbeRex.AgentObjectsManager.ObjectManagerHelper
 				else if (false == ConvertSIDStringIntoNtUserString(POPUP_MANAGER_EVERYONE_SID, ref szUserName))
 				{
 					Log4cplus.ERROR_LogMessage(String.Format("Error: Failed to convert sid string into nt user"));
-					retVal = SAAgentCommon.eSAEnumerationsError.ERR_E_FAIL;
+					retVal = FenbeRex.BelveRex.eSAEnumerationsError.ERR_E_FAIL;
 				}
 				else
 				{
@@ -89,7 +89,7 @@ namespace FenbeRex.AgentObjectsManager.ObjectManagerHelper
 			catch (System.Exception exc)
 			{
 				Log4cplus.ERROR_LogMessage(String.Format("Exception: Occurred errCode {0}, System Description {1}", Marshal.GetLastWin32Error(), exc.Message));
-				retVal = SAAgentCommon.eSAEnumerationsError.ERR_SA_FAIL;
+				retVal = FenbeRex.BelveRex.eSAEnumerationsError.ERR_SA_FAIL;
 			}
 
 			Log4cplus.DEBUG_LogMessage("Leave");
@@ -102,14 +102,14 @@ namespace FenbeRex.AgentObjectsManager.ObjectManagerHelper
 			throw new System.Exception("The method or operation is not implemented.");
 		}
 
-		public override SAAgentCommon.eSAEnumerationsError IsInstalled()
+		public override FenbeRex.BelveRex.eSAEnumerationsError IsInstalled()
 		{
 			Log4cplus.DEBUG_LogMessage("Enter");
-			SAAgentCommon.eSAEnumerationsError retVal = SAAgentCommon.eSAEnumerationsError.ERR_SUCCESS;
+			FenbeRex.BelveRex.eSAEnumerationsError retVal = FenbeRex.BelveRex.eSAEnumerationsError.ERR_SUCCESS;
 
 			if (false == m_bIsInstall)
 			{
-				retVal = SAAgentCommon.eSAEnumerationsError.ERR_E_NOINTERFACE;
+				retVal = FenbeRex.BelveRex.eSAEnumerationsError.ERR_E_NOINTERFACE;
 			}
 
 			Log4cplus.DEBUG_LogMessage("Leave");
@@ -124,7 +124,7 @@ namespace FenbeRex.AgentObjectsManager.ObjectManagerHelper
 
 			try
 			{
-				if (SAAgentCommon.eSAEnumerationsError.ERR_SUCCESS != IsInstalled())
+				if (FenbeRex.BelveRex.eSAEnumerationsError.ERR_SUCCESS != IsInstalled())
 				{
 					Log4cplus.ERROR_LogMessage("The Object Is not Init");
 					retVal = false;
@@ -179,7 +179,7 @@ namespace FenbeRex.AgentObjectsManager.ObjectManagerHelper
 			Log4cplus.DEBUG_LogMessage("Leave");
 		}
 
-		public override SAAgentCommon.eSAEnumerationsError InvokeAction(SAAgentCommon.eSAHWEventID iOpcode, object pData, ref object pResultData)
+		public override FenbeRex.BelveRex.eSAEnumerationsError InvokeAction(FenbeRex.BelveRex.eSAHWEventID iOpcode, object pData, ref object pResultData)
 		{
 			throw new System.Exception("The method or operation is not implemented.");
 		}
@@ -246,7 +246,7 @@ namespace FenbeRex.AgentObjectsManager.ObjectManagerHelper
 
 			try
 			{
-				Notify(SAAgentCommon.eSAHWEventID.eSASendPopUpExitsNotify, ref oData);
+				Notify(FenbeRex.BelveRex.eSAHWEventID.eSASendPopUpExitsNotify, ref oData);
 			}
 			catch (System.Exception exc)
 			{

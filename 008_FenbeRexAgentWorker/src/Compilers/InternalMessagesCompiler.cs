@@ -5,9 +5,9 @@ namespace FenbeRex.AgentWorker.Compilers
     using System.Collections.Generic;
     using Common;
     using InternalVisitorRequest;
-    using SAAgentCommon;
-    using SAInfrastructure;
-    using SAInfrastructure.UnmanagedInterface;
+    using FenbeRex.BelveRex;
+    using FenbeRex.ZendaNex;
+    using FenbeRex.ZendaNex.UnmanagedInterface;
     using VisitorInternalRequest;
 
     /// <summary>

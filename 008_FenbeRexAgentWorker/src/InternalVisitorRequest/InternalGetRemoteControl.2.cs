@@ -1,8 +1,8 @@
 namespace FenbeRex.AgentWorker.InternalVisitorRequest
 {
-    using SAInfrastructure.AgentConfiguration;
-    using SAAgentCommon;
-    using SAInfrastructure;
+    using FenbeRex.ZendaNex.AgentConfiguration;
+    using FenbeRex.BelveRex;
+    using FenbeRex.ZendaNex;
 
     /// <summary>
     /// Each internal request element calls back the matching Visit overload.

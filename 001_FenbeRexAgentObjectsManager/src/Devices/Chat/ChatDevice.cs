@@ -18,7 +18,7 @@ namespace FenbeRex.AgentObjectsManager.Devices.Chat
         // IDevice implementation :
         //
         #region -=IDevice implementation methods=-
-        public override SAAgentCommon.eSAEnumerationsError Init(DeviceConfig a_DeviceConfig)
+        public override FenbeRex.BelveRex.eSAEnumerationsError Init(DeviceConfig a_DeviceConfig)
         {
             Log4cplus.DEBUG_LogMessage("Enter");
 

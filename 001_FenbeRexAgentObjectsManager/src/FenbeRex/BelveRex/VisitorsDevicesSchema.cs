@@ -177,7 +177,7 @@ namespace FenbeRex.BelveRex
                 // Any failure, including a serialization or load error, is only logged here, so
                 // callers must expect a null document rather than an exception. The last Win32
                 // error code is logged alongside the managed message.
-                SAInfrastructure.UnmanagedInterface.Log4cplus.ERROR_LogMessage(string.Format("Exception: Occurred errCode {0}, System Description {1}", Marshal.GetLastWin32Error(), ex.Message));
+                FenbeRex.ZendaNex.UnmanagedInterface.Log4cplus.ERROR_LogMessage(string.Format("Exception: Occurred errCode {0}, System Description {1}", Marshal.GetLastWin32Error(), ex.Message));
             }
             // Returns null whenever an exception was caught, because doc is assigned only after
             // Load succeeds.

@@ -8,12 +8,12 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.HotKey
     using System.Threading;
     using System.Xml;
     using System.Xml.Serialization;
-    using SAAgentCommon;
-    using SAInfrastructure;
-    using SAInfrastructure.AgentConfiguration;
-    using Error = SAInfrastructure.Error;
-    using SAInfrastructure.NotificationData;
-    using SAInfrastructure.UnmanagedInterface;
+    using FenbeRex.BelveRex;
+    using FenbeRex.ZendaNex;
+    using FenbeRex.ZendaNex.AgentConfiguration;
+    using Error = FenbeRex.ZendaNex.Error;
+    using FenbeRex.ZendaNex.NotificationData;
+    using FenbeRex.ZendaNex.UnmanagedInterface;
     using AgentObjectsManager.UserInterfaceManager;
     using AgentObjectsManager.Handlers.F11;
     using AgentObjectsManager.Handlers.F11.VideoRecording;
@@ -1023,10 +1023,10 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.HotKey
             }
             else
             {
-                l_oHandlerConfig = SAInfrastructure.AgentConfiguration.ConfigurationHelper.FindHandler("HotKeyHandler", l_oAgentConfig);
+                l_oHandlerConfig = FenbeRex.ZendaNex.AgentConfiguration.ConfigurationHelper.FindHandler("HotKeyHandler", l_oAgentConfig);
                 if (null == l_oHandlerConfig)
                 {
-                    SAInfrastructure.UnmanagedInterface.Log4cplus.ERROR_LogMessage(string.Format("Error: missing handler from config file :{0}", "HotKeyHandler"));
+                    FenbeRex.ZendaNex.UnmanagedInterface.Log4cplus.ERROR_LogMessage(string.Format("Error: missing handler from config file :{0}", "HotKeyHandler"));
                     eError = eSAEnumerationsError.SA_ERROR_WINSERVICE_HANDLER_NOT_FOUND;
                 }
                 else
@@ -1093,7 +1093,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.HotKey
             }
             else
             {
-                l_oHandlerConfig = SAInfrastructure.AgentConfiguration.ConfigurationHelper.FindHandler("HotKeyHandler", l_oAgentConfig);
+                l_oHandlerConfig = FenbeRex.ZendaNex.AgentConfiguration.ConfigurationHelper.FindHandler("HotKeyHandler", l_oAgentConfig);
                 if (null == l_oHandlerConfig)
                 {
                     Log4cplus.ERROR_LogMessage(string.Format("Error: Can not find handler in config file {0}", "HotKeyHandler"));

@@ -181,7 +181,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.RemoteControl
         /// Verifies if handler is installed
         /// </summary>
         /// <returns>Status</returns>
-        public override SAAgentCommon.eSAEnumerationsError IsInstalled()
+        public override FenbeRex.BelveRex.eSAEnumerationsError IsInstalled()
         {
             if (this.m_bIsInstall == false)
             {

@@ -7,7 +7,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.AI
     /// </summary>
     public class AiDto
     {
-        public SAInfrastructure.PostFinalizeOperationDelegate m_callback;
+        public FenbeRex.ZendaNex.PostFinalizeOperationDelegate m_callback;
         int relativeTimeSpan;
         int srID;
         string accountID;

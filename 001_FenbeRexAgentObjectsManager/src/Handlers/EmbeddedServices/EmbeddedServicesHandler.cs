@@ -135,7 +135,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.EmbeddedServices
             }
             catch (Exception oEx)
             {
-                SAInfrastructure.Error.Error oError = new SAInfrastructure.Error.Error();
+                FenbeRex.ZendaNex.Error.Error oError = new FenbeRex.ZendaNex.Error.Error();
                 oError.SetError(oEx);
 
                 Log4cplus.ERROR_LogMessage(oError.BuildErrorReport());
@@ -146,7 +146,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.EmbeddedServices
         public override eSAEnumerationsError InvokeAction(eSAHWEventID iOpcode, object pData, ref object pResultData)
         {
             Log4cplus.DEBUG_LogMessage("Enter");
-            SAInfrastructure.Error.Error oError = new SAInfrastructure.Error.Error();
+            FenbeRex.ZendaNex.Error.Error oError = new FenbeRex.ZendaNex.Error.Error();
             EmbeddedServicesList embeddedServicesList = null;
 
             if (m_bIsInstall == false)
@@ -187,7 +187,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.EmbeddedServices
             // fires 30 s after Start, and resetting Interval here makes every later tick use the
             // configured interval (default 300000 ms, i.e. 5 minutes).
             Log4cplus.DEBUG_LogMessage("Enter");
-            SAInfrastructure.Error.Error oError = new SAInfrastructure.Error.Error();
+            FenbeRex.ZendaNex.Error.Error oError = new FenbeRex.ZendaNex.Error.Error();
             try
             {
                 DateTime now = DateTime.Now;
@@ -244,7 +244,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.EmbeddedServices
         protected void PreparationForRemoveAgentUsingMSI()
         {
             Log4cplus.DEBUG_LogMessage("Enter");
-            SAInfrastructure.Error.Error oError = new SAInfrastructure.Error.Error();
+            FenbeRex.ZendaNex.Error.Error oError = new FenbeRex.ZendaNex.Error.Error();
             string strUninstallProductCode = null, strFileToCopyToCommonDocuments = null, strPathToCommonDocuments = null, strPathToCommonDocumentsFolder = null;
             RegistryKey regShellFolders = null;
             try

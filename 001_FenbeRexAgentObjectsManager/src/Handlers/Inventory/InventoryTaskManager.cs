@@ -243,8 +243,8 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
                         // The inventory is wrapped in a message with login information. The fixed
                         // XPaths used below start at /message/body/inventory because of this
                         // wrapper.
-                        FenbeRex.ZendaNex.SchemaV2.messageType lData = new SAInfrastructure.SchemaV2.messageType();
-                        lData.body = new SAInfrastructure.SchemaV2.bodyType();
+                        FenbeRex.ZendaNex.SchemaV2.messageType lData = new FenbeRex.ZendaNex.SchemaV2.messageType();
+                        lData.body = new FenbeRex.ZendaNex.SchemaV2.bodyType();
                         lData.body.Item = lInventory;
                         lData.loginInformation = FenbeRex.AgentObjectsManager.Configuration.GenerateLoginInformation.BuildLoginInformation();
                         lError = SchemaHelper.ConvertSchemaToXmlString<FenbeRex.ZendaNex.SchemaV2.messageType>(lData, ref lszXmlUTF16);
@@ -293,7 +293,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
         }
         //------------------------------------------------------------------------------------------//
         //
-        protected FenbeRex.ZendaNex.Error.Error IsInventoryChange(SAInfrastructure.SchemaV2.inventoryType a_oInventoryInformation, ref Boolean a_IsInventoryChange, ref string a_NewHashValue)
+        protected FenbeRex.ZendaNex.Error.Error IsInventoryChange(FenbeRex.ZendaNex.SchemaV2.inventoryType a_oInventoryInformation, ref Boolean a_IsInventoryChange, ref string a_NewHashValue)
         {
             //
             Log4cplus.DEBUG_LogMessage("Enter");
@@ -439,7 +439,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
         }
         //------------------------------------------------------------------------------------------//
         //
-        protected FenbeRex.ZendaNex.Error.Error PrepareInventoryForHash(SAInfrastructure.SchemaV2.inventoryType a_oSourceInventory, ref string a_InventoryForHash)
+        protected FenbeRex.ZendaNex.Error.Error PrepareInventoryForHash(FenbeRex.ZendaNex.SchemaV2.inventoryType a_oSourceInventory, ref string a_InventoryForHash)
         {
             //
             Log4cplus.DEBUG_LogMessage("Enter");
@@ -458,7 +458,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
 	        {
                 lError = new Error.Error();
                 a_InventoryForHash = null; 
-                lError = SchemaHelper.ConvertSchemaToXmlString<SAInfrastructure.SchemaV2.inventoryType>(a_oSourceInventory, ref lszHandlerXmlBuffer);
+                lError = SchemaHelper.ConvertSchemaToXmlString<FenbeRex.ZendaNex.SchemaV2.inventoryType>(a_oSourceInventory, ref lszHandlerXmlBuffer);
                 if(lError.Success == false)
                 {
                     Log4cplus.ERROR_LogMessage(String.Format("Failed to convert inventory object into xml string format"));
@@ -559,7 +559,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
         }
         //------------------------------------------------------------------------------------------//
         //
-        protected FenbeRex.ZendaNex.Error.Error RunInventoryProcess(Dictionary<int, string> a_RegistryKeys, ref SAInfrastructure.SchemaV2.inventoryType a_Inventory)
+        protected FenbeRex.ZendaNex.Error.Error RunInventoryProcess(Dictionary<int, string> a_RegistryKeys, ref FenbeRex.ZendaNex.SchemaV2.inventoryType a_Inventory)
         {
             //
             Log4cplus.DEBUG_LogMessage("Enter");
@@ -571,7 +571,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
                 lError = new Error.Error();
                 AgentConfig                     lAgentConfiguration = FenbeRex.BelveRex.CSingleton<FenbeRex.ZendaNex.AgentConfiguration.AgentConfig>.CreateInstance();
                 lUnmanagedInventoryUtilityWrapper= FenbeRex.BelveRex.CSingleton<UnmanagedInventoryUtilityWrapper>.CreateInstance();
-                a_Inventory = new SAInfrastructure.SchemaV2.inventoryType();
+                a_Inventory = new FenbeRex.ZendaNex.SchemaV2.inventoryType();
                 //
                 lError  = BuildInventoryRegistry(a_RegistryKeys, lUnmanagedInventoryUtilityWrapper, a_Inventory);
                 if(lError.Success == false)
@@ -827,13 +827,13 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
         }
         //------------------------------------------------------------------------------------------//
         
-        protected FenbeRex.ZendaNex.Error.Error BuildCpuInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, SAInfrastructure.SchemaV2.inventoryType a_Inventory)
+        protected FenbeRex.ZendaNex.Error.Error BuildCpuInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, FenbeRex.ZendaNex.SchemaV2.inventoryType a_Inventory)
         {
             //
             Log4cplus.DEBUG_LogMessage("Enter");
             Error.Error     lError = null;
             CpuInventory    lCpuInventory = null;
-            SAInfrastructure.SchemaV2.cpuType lCupInformation = null;
+            FenbeRex.ZendaNex.SchemaV2.cpuType lCupInformation = null;
             //
             try
             {
@@ -851,12 +851,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
                     lError = lCtrlDetect.ValidateAndFixCpuInventoryData(ref lCupInformation, ref lCpuInventory);
                     if (lError.Success == false)
                     {
-                        Log4cplus.ERROR_LogMessage(String.Format( "Failed to Verify Inventory Serialize {0}"  ,typeof(SAInfrastructure.SchemaV2.cpuType)));
+                        Log4cplus.ERROR_LogMessage(String.Format( "Failed to Verify Inventory Serialize {0}"  ,typeof(FenbeRex.ZendaNex.SchemaV2.cpuType)));
                         lCupInformation = null;
                     }
                     else
                     {
-                        Log4cplus.DEBUG_LogMessage(String.Format("Info: The inventory type {0} is serializable", typeof(SAInfrastructure.SchemaV2.cpuType)) );
+                        Log4cplus.DEBUG_LogMessage(String.Format("Info: The inventory type {0} is serializable", typeof(FenbeRex.ZendaNex.SchemaV2.cpuType)) );
                     }
                 }
             }
@@ -878,12 +878,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
         }
         //------------------------------------------------------------------------------------------//
         
-        protected FenbeRex.ZendaNex.Error.Error BuildDisplayInventorey(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, SAInfrastructure.SchemaV2.inventoryType a_Inventory)
+        protected FenbeRex.ZendaNex.Error.Error BuildDisplayInventorey(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, FenbeRex.ZendaNex.SchemaV2.inventoryType a_Inventory)
         {
             //
             Log4cplus.DEBUG_LogMessage("Enter");
             Error.Error                 lError = null;
-            SAInfrastructure.SchemaV2.displayType           lDisplayInformation = null;
+            FenbeRex.ZendaNex.SchemaV2.displayType           lDisplayInformation = null;
             DisplayInventorey           lDisplayInventorey = null;
             //
             try
@@ -902,12 +902,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
                     lError = lCtrlDetect.ValidateAndFixDisplayInventoryData(ref lDisplayInformation, ref lDisplayInventorey);
                     if (lError.Success == false)
                     {
-                        Log4cplus.ERROR_LogMessage(String.Format("Failed to verify Inventory Serialize {0}", typeof(SAInfrastructure.SchemaV2.displayType)));
+                        Log4cplus.ERROR_LogMessage(String.Format("Failed to verify Inventory Serialize {0}", typeof(FenbeRex.ZendaNex.SchemaV2.displayType)));
                         lDisplayInformation = null;
                     }
                     else
                     {
-                        Log4cplus.DEBUG_LogMessage(String.Format("The inventory type {0} is serializable", typeof(SAInfrastructure.SchemaV2.displayType)));
+                        Log4cplus.DEBUG_LogMessage(String.Format("The inventory type {0} is serializable", typeof(FenbeRex.ZendaNex.SchemaV2.displayType)));
                     }
                 }
             }
@@ -927,12 +927,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
         }
         //------------------------------------------------------------------------------------------//
         
-        protected FenbeRex.ZendaNex.Error.Error BuildSoftwareInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, SAInfrastructure.SchemaV2.inventoryType a_Inventory)
+        protected FenbeRex.ZendaNex.Error.Error BuildSoftwareInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, FenbeRex.ZendaNex.SchemaV2.inventoryType a_Inventory)
         {
             //
             Log4cplus.DEBUG_LogMessage("Enter");
             Error.Error                 lError = null;
-            SAInfrastructure.SchemaV2.softwareType              lSoftwareInformation = null;
+            FenbeRex.ZendaNex.SchemaV2.softwareType              lSoftwareInformation = null;
             SoftwareInventory           lmSoftwareInventory = null;
             //
             try
@@ -952,12 +952,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
                     lError = lCtrlDetect.ValidateAndFixSoftwareInventoryData(ref lSoftwareInformation, ref lmSoftwareInventory);
                     if (lError.Success == false)
                     {
-                        Log4cplus.ERROR_LogMessage(String.Format("Error: Failed to verify Inventory Serialize {0}", typeof(SAInfrastructure.SchemaV2.softwareType)));
+                        Log4cplus.ERROR_LogMessage(String.Format("Error: Failed to verify Inventory Serialize {0}", typeof(FenbeRex.ZendaNex.SchemaV2.softwareType)));
                         lSoftwareInformation = null;
                     }
                     else
                     {
-                        Log4cplus.INFO_LogMessage(String.Format("Info: The inventory type {0} is serializable", typeof(SAInfrastructure.SchemaV2.softwareType)));
+                        Log4cplus.INFO_LogMessage(String.Format("Info: The inventory type {0} is serializable", typeof(FenbeRex.ZendaNex.SchemaV2.softwareType)));
                     }
                 }
             }
@@ -977,12 +977,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
         }
         //------------------------------------------------------------------------------------------//
         
-        protected FenbeRex.ZendaNex.Error.Error BuildDiskInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, SAInfrastructure.SchemaV2.inventoryType a_Inventory)
+        protected FenbeRex.ZendaNex.Error.Error BuildDiskInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, FenbeRex.ZendaNex.SchemaV2.inventoryType a_Inventory)
         {
             //
             Log4cplus.DEBUG_LogMessage("Enter");
             Error.Error                     lError = null;
-            SAInfrastructure.SchemaV2.diskDriveType[]          lDiskDriveArray = null;
+            FenbeRex.ZendaNex.SchemaV2.diskDriveType[]          lDiskDriveArray = null;
             DiskInventory                   lDiskInventory = null;
             //
             try
@@ -1001,12 +1001,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
                     lError = lCtrlDetect.ValidateAndFixDiskInventoryData(ref lDiskDriveArray, ref lDiskInventory);
                     if (lError.Success == false)
                     {
-                        Log4cplus.ERROR_LogMessage(String.Format("Failed to Verify Inventory Serialize {0}", typeof(SAInfrastructure.SchemaV2.diskDriveType[])));
+                        Log4cplus.ERROR_LogMessage(String.Format("Failed to Verify Inventory Serialize {0}", typeof(FenbeRex.ZendaNex.SchemaV2.diskDriveType[])));
                         lDiskDriveArray = null;
                     }
                     else
                     {
-                        Log4cplus.DEBUG_LogMessage(String.Format("The inventory type {0} is serializable", typeof(SAInfrastructure.SchemaV2.diskDriveType[])));
+                        Log4cplus.DEBUG_LogMessage(String.Format("The inventory type {0} is serializable", typeof(FenbeRex.ZendaNex.SchemaV2.diskDriveType[])));
                     }
                 }
             }
@@ -1026,12 +1026,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
         }
         //------------------------------------------------------------------------------------------//
         
-        protected FenbeRex.ZendaNex.Error.Error BuildOSInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, SAInfrastructure.SchemaV2.inventoryType a_Inventory)
+        protected FenbeRex.ZendaNex.Error.Error BuildOSInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, FenbeRex.ZendaNex.SchemaV2.inventoryType a_Inventory)
         {
             //
             Log4cplus.DEBUG_LogMessage("Enter");
             Error.Error                         lError = null;
-            SAInfrastructure.SchemaV2.operatingSystemType               lOperatingSystemInfo = null;
+            FenbeRex.ZendaNex.SchemaV2.operatingSystemType               lOperatingSystemInfo = null;
             OSInventory                         lOSInventory = null;
             //
             try
@@ -1050,12 +1050,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
                     lError = lCtrlDetect.ValidateAndFixOperatingSystemInventoryData(ref lOperatingSystemInfo, ref lOSInventory);
                     if (lError.Success == false)
                     {
-                        Log4cplus.ERROR_LogMessage(String.Format("Failed to Verify Inventory Serialize {0}", typeof(SAInfrastructure.SchemaV2.operatingSystemType)));
+                        Log4cplus.ERROR_LogMessage(String.Format("Failed to Verify Inventory Serialize {0}", typeof(FenbeRex.ZendaNex.SchemaV2.operatingSystemType)));
                         lOperatingSystemInfo = null;
                     }
                     else
                     {
-                        Log4cplus.DEBUG_LogMessage(String.Format("The inventory type {0} is serializable", typeof(SAInfrastructure.SchemaV2.operatingSystemType)) );
+                        Log4cplus.DEBUG_LogMessage(String.Format("The inventory type {0} is serializable", typeof(FenbeRex.ZendaNex.SchemaV2.operatingSystemType)) );
                     }
                 }
             }
@@ -1075,12 +1075,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
         }
         //------------------------------------------------------------------------------------------//
         
-        protected FenbeRex.ZendaNex.Error.Error BuildPrintersInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, SAInfrastructure.SchemaV2.inventoryType a_Inventory)
+        protected FenbeRex.ZendaNex.Error.Error BuildPrintersInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, FenbeRex.ZendaNex.SchemaV2.inventoryType a_Inventory)
         {
             //
             Log4cplus.DEBUG_LogMessage("Enter");
             Error.Error                     lError = null;
-            SAInfrastructure.SchemaV2.printersType                 lPrintersInfo = null;
+            FenbeRex.ZendaNex.SchemaV2.printersType                 lPrintersInfo = null;
             PrintersInventory               lPrintersInventory = null;
             //
             try
@@ -1099,12 +1099,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
                     lError = lCtrlDetect.ValidateAndFixPrintersInventoryData(ref lPrintersInfo, ref lPrintersInventory);
                     if (lError.Success == false)
                     {
-                        Log4cplus.ERROR_LogMessage(String.Format("Failed to Verify Inventory Serialize {0}", typeof(SAInfrastructure.SchemaV2.printersType)));
+                        Log4cplus.ERROR_LogMessage(String.Format("Failed to Verify Inventory Serialize {0}", typeof(FenbeRex.ZendaNex.SchemaV2.printersType)));
                         lPrintersInfo = null;
                     }
                     else
                     {
-                        Log4cplus.DEBUG_LogMessage(String.Format("The inventory type {0} is serializable", typeof(SAInfrastructure.SchemaV2.printersType)));
+                        Log4cplus.DEBUG_LogMessage(String.Format("The inventory type {0} is serializable", typeof(FenbeRex.ZendaNex.SchemaV2.printersType)));
                     }
                 }
             }
@@ -1124,12 +1124,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
         }
         //------------------------------------------------------------------------------------------//
         
-        protected FenbeRex.ZendaNex.Error.Error BuildStorageInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, SAInfrastructure.SchemaV2.inventoryType a_Inventory)
+        protected FenbeRex.ZendaNex.Error.Error BuildStorageInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, FenbeRex.ZendaNex.SchemaV2.inventoryType a_Inventory)
         {
             //
             Log4cplus.DEBUG_LogMessage("Enter");
             Error.Error                     lError = null;
-            SAInfrastructure.SchemaV2.storageDeviceType[]          lInventoryTypeStorageDevice = null;
+            FenbeRex.ZendaNex.SchemaV2.storageDeviceType[]          lInventoryTypeStorageDevice = null;
             StorageInverntory               lStorageInverntory = null;
             //
             try
@@ -1148,12 +1148,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
                     lError = lCtrlDetect.ValidateAndFixStorageInventoryData(ref lInventoryTypeStorageDevice, ref lStorageInverntory);
                     if (lError.Success == false)
                     {
-                        Log4cplus.ERROR_LogMessage(String.Format("Failed to Verify Inventory Serialize {0}", typeof(SAInfrastructure.SchemaV2.storageDeviceType[])));
+                        Log4cplus.ERROR_LogMessage(String.Format("Failed to Verify Inventory Serialize {0}", typeof(FenbeRex.ZendaNex.SchemaV2.storageDeviceType[])));
                         lInventoryTypeStorageDevice = null;
                     }
                     else
                     {
-                        Log4cplus.INFO_LogMessage(String.Format("The inventory type {0} is serializable", typeof(SAInfrastructure.SchemaV2.storageDeviceType[])));
+                        Log4cplus.INFO_LogMessage(String.Format("The inventory type {0} is serializable", typeof(FenbeRex.ZendaNex.SchemaV2.storageDeviceType[])));
                     }
                 }
             }
@@ -1173,12 +1173,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
         }
         //------------------------------------------------------------------------------------------//
         
-        protected FenbeRex.ZendaNex.Error.Error BuildMachineInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, SAInfrastructure.SchemaV2.inventoryType a_Inventory)
+        protected FenbeRex.ZendaNex.Error.Error BuildMachineInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, FenbeRex.ZendaNex.SchemaV2.inventoryType a_Inventory)
         {
             //
             Log4cplus.DEBUG_LogMessage("Enter");
             Error.Error                     lError = null;
-            SAInfrastructure.SchemaV2.machineType                  lMachineInese = null;
+            FenbeRex.ZendaNex.SchemaV2.machineType                  lMachineInese = null;
             MachineInventory                lMachineIventory = null;
             //
             try
@@ -1202,7 +1202,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
                     Log4cplus.ERROR_LogMessage(String.Format("Failed to run ValidateAndFixMachineInventoryData function"));
                     lError.Reset();
                 }
-                Log4cplus.DEBUG_LogMessage(String.Format("The inventory type {0} is serializable", typeof(SAInfrastructure.SchemaV2.machineType)));
+                Log4cplus.DEBUG_LogMessage(String.Format("The inventory type {0} is serializable", typeof(FenbeRex.ZendaNex.SchemaV2.machineType)));
             }
             catch (Exception ex)
             {
@@ -1220,12 +1220,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
         }
         //------------------------------------------------------------------------------------------//
         
-        protected FenbeRex.ZendaNex.Error.Error BuildMemoryInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, SAInfrastructure.SchemaV2.inventoryType a_Inventory)
+        protected FenbeRex.ZendaNex.Error.Error BuildMemoryInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, FenbeRex.ZendaNex.SchemaV2.inventoryType a_Inventory)
         {
             //
             Log4cplus.DEBUG_LogMessage("Enter");
             Error.Error                 lError = null;
-            SAInfrastructure.SchemaV2.memoryType                lMemoryInfo = null;
+            FenbeRex.ZendaNex.SchemaV2.memoryType                lMemoryInfo = null;
             //
             try
             {
@@ -1243,15 +1243,15 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
                     // Memory and power sections are only checked for serialization, without the
                     // control-character fix used for other sections. A section that fails the
                     // check is dropped.
-                    lError = lCtrlDetect.XmlCorrectnessDumpToFileIncaseFail<SAInfrastructure.SchemaV2.memoryType>(lMemoryInfo);
+                    lError = lCtrlDetect.XmlCorrectnessDumpToFileIncaseFail<FenbeRex.ZendaNex.SchemaV2.memoryType>(lMemoryInfo);
                     if (lError.Success == true)
                     {
-                        Log4cplus.INFO_LogMessage(String.Format("The inventory type {0} is serializable", typeof(SAInfrastructure.SchemaV2.memoryType)));
+                        Log4cplus.INFO_LogMessage(String.Format("The inventory type {0} is serializable", typeof(FenbeRex.ZendaNex.SchemaV2.memoryType)));
                     }
                     else
                     {
                         lMemoryInfo = null;
-                        Log4cplus.ERROR_LogMessage(String.Format("The inventory type {0} is not serializable", typeof(SAInfrastructure.SchemaV2.memoryType)));
+                        Log4cplus.ERROR_LogMessage(String.Format("The inventory type {0} is not serializable", typeof(FenbeRex.ZendaNex.SchemaV2.memoryType)));
                     }
                 }
             }
@@ -1271,12 +1271,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
         }
         //------------------------------------------------------------------------------------------//
         
-        protected FenbeRex.ZendaNex.Error.Error BuildPowerManagementInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, SAInfrastructure.SchemaV2.inventoryType a_Inventory)
+        protected FenbeRex.ZendaNex.Error.Error BuildPowerManagementInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, FenbeRex.ZendaNex.SchemaV2.inventoryType a_Inventory)
         {
             //
             Log4cplus.DEBUG_LogMessage("Enter");
             Error.Error                         lError = null;
-            SAInfrastructure.SchemaV2.powerManagementType       lPowerManagementInfo = null;
+            FenbeRex.ZendaNex.SchemaV2.powerManagementType       lPowerManagementInfo = null;
             //
             try
             {
@@ -1291,15 +1291,15 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
                 else
                 {
                     ControlCharacterDetectAndFix lCtrlDetect = new ControlCharacterDetectAndFix();
-                    lError = lCtrlDetect.XmlCorrectnessDumpToFileIncaseFail<SAInfrastructure.SchemaV2.powerManagementType>(lPowerManagementInfo);
+                    lError = lCtrlDetect.XmlCorrectnessDumpToFileIncaseFail<FenbeRex.ZendaNex.SchemaV2.powerManagementType>(lPowerManagementInfo);
                     if (lError.Success == true)
                     {
-                        Log4cplus.DEBUG_LogMessage(String.Format("The inventory type {0} is serializable", typeof(SAInfrastructure.SchemaV2.powerManagementType)));
+                        Log4cplus.DEBUG_LogMessage(String.Format("The inventory type {0} is serializable", typeof(FenbeRex.ZendaNex.SchemaV2.powerManagementType)));
                     }
                     else
                     {
                         lPowerManagementInfo = null;
-                        Log4cplus.ERROR_LogMessage(String.Format("The inventory type {0} is not serializable", typeof(SAInfrastructure.SchemaV2.powerManagementType)));
+                        Log4cplus.ERROR_LogMessage(String.Format("The inventory type {0} is not serializable", typeof(FenbeRex.ZendaNex.SchemaV2.powerManagementType)));
                     }
                 }
             }
@@ -1319,12 +1319,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
         }
         //------------------------------------------------------------------------------------------//
         
-        protected FenbeRex.ZendaNex.Error.Error BuildRdsInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, SAInfrastructure.SchemaV2.inventoryType a_Inventory)
+        protected FenbeRex.ZendaNex.Error.Error BuildRdsInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, FenbeRex.ZendaNex.SchemaV2.inventoryType a_Inventory)
         {
             //
             Log4cplus.DEBUG_LogMessage("Enter");
             Error.Error                         lError = null;
-            SAInfrastructure.SchemaV2.inventoryTypeRdsInformation rdsInformation = null;
+            FenbeRex.ZendaNex.SchemaV2.inventoryTypeRdsInformation rdsInformation = null;
             RdsInventory                        lRdsInventory = null;
             //
             try
@@ -1343,12 +1343,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
                     lError = lCtrlDetect.ValidateAndFixRdsInventoryData(ref rdsInformation, ref lRdsInventory);
                     if (lError.Success == false)
                     {
-                        Log4cplus.ERROR_LogMessage(String.Format("Failed to Verify Inventory Serialize {0}", typeof(SAInfrastructure.SchemaV2.inventoryTypeRdsInformation)));
+                        Log4cplus.ERROR_LogMessage(String.Format("Failed to Verify Inventory Serialize {0}", typeof(FenbeRex.ZendaNex.SchemaV2.inventoryTypeRdsInformation)));
                         rdsInformation = null;
                     }
                     else
                     {
-                        Log4cplus.DEBUG_LogMessage(String.Format("The inventory type {0} is serializable", typeof(SAInfrastructure.SchemaV2.inventoryTypeRdsInformation)) );
+                        Log4cplus.DEBUG_LogMessage(String.Format("The inventory type {0} is serializable", typeof(FenbeRex.ZendaNex.SchemaV2.inventoryTypeRdsInformation)) );
                     }
                 }
             }
@@ -1368,12 +1368,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
         }
         //------------------------------------------------------------------------------------------//
         
-        protected FenbeRex.ZendaNex.Error.Error BuildAgentSettingInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, SAInfrastructure.SchemaV2.inventoryType a_Inventory)
+        protected FenbeRex.ZendaNex.Error.Error BuildAgentSettingInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, FenbeRex.ZendaNex.SchemaV2.inventoryType a_Inventory)
         {
             //
             Log4cplus.DEBUG_LogMessage("Enter");
             Error.Error                     lError = null;
-            SAInfrastructure.SchemaV2.registryType[]               lRegistryArray = null;
+            FenbeRex.ZendaNex.SchemaV2.registryType[]               lRegistryArray = null;
             AgentSettingInventory           lAgentSettingInventory = null;
             //
             try
@@ -1393,12 +1393,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
                     lError = lCtrlDetect.ValidateAndFixAgentSettingInventoryData(ref lRegistryArray, ref lAgentSettingInventory);
                     if (lError.Success == false)
                     {
-                        Log4cplus.ERROR_LogMessage(String.Format("Failed to Verify Inventory Serialize {0}", typeof(SAInfrastructure.SchemaV2.registryType[])));
+                        Log4cplus.ERROR_LogMessage(String.Format("Failed to Verify Inventory Serialize {0}", typeof(FenbeRex.ZendaNex.SchemaV2.registryType[])));
                         lRegistryArray = null;
                     }
                     else
                     {
-                        Log4cplus.DEBUG_LogMessage(String.Format("The inventory type {0} is serializable", typeof(SAInfrastructure.SchemaV2.registryType[])));
+                        Log4cplus.DEBUG_LogMessage(String.Format("The inventory type {0} is serializable", typeof(FenbeRex.ZendaNex.SchemaV2.registryType[])));
                     }
                 }
             }
@@ -1421,7 +1421,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
         }
         //------------------------------------------------------------------------------------------//
         
-        protected FenbeRex.ZendaNex.Error.Error BuildProcessesInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, SAInfrastructure.SchemaV2.inventoryType a_Inventory)
+        protected FenbeRex.ZendaNex.Error.Error BuildProcessesInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, FenbeRex.ZendaNex.SchemaV2.inventoryType a_Inventory)
         {
             //
             Log4cplus.DEBUG_LogMessage("Enter");
@@ -1473,12 +1473,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
         }
         //------------------------------------------------------------------------------------------//
         
-        protected FenbeRex.ZendaNex.Error.Error BuildServicesInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, SAInfrastructure.SchemaV2.inventoryType a_Inventory)
+        protected FenbeRex.ZendaNex.Error.Error BuildServicesInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, FenbeRex.ZendaNex.SchemaV2.inventoryType a_Inventory)
         {
             //
             Log4cplus.DEBUG_LogMessage("Enter");
             Error.Error                     lError = null;
-            SAInfrastructure.SchemaV2.servicesType              lInventoryTypeServices = null;
+            FenbeRex.ZendaNex.SchemaV2.servicesType              lInventoryTypeServices = null;
             ProccessesInventory             lServicesInventory = null;
             //
             try
@@ -1498,12 +1498,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
                     lError = lCtrlDetect.ValidateAndFixServicesInventoryData(ref lInventoryTypeServices, ref lServicesInventory);
                     if (lError.Success == false)
                     {
-                        Log4cplus.ERROR_LogMessage(String.Format("Failed to Verify Inventory Serialize {0}", typeof(SAInfrastructure.SchemaV2.servicesType)));
+                        Log4cplus.ERROR_LogMessage(String.Format("Failed to Verify Inventory Serialize {0}", typeof(FenbeRex.ZendaNex.SchemaV2.servicesType)));
                         lInventoryTypeServices = null;
                     }
                     else
                     {
-                        Log4cplus.DEBUG_LogMessage(String.Format("The inventory type {0} is serializable", typeof(SAInfrastructure.SchemaV2.servicesType)));
+                        Log4cplus.DEBUG_LogMessage(String.Format("The inventory type {0} is serializable", typeof(FenbeRex.ZendaNex.SchemaV2.servicesType)));
                     }
                 }
             }
@@ -1524,12 +1524,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
         }
         //------------------------------------------------------------------------------------------//
         
-        protected FenbeRex.ZendaNex.Error.Error BuildDevicesInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, SAInfrastructure.SchemaV2.inventoryType a_Inventory)
+        protected FenbeRex.ZendaNex.Error.Error BuildDevicesInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, FenbeRex.ZendaNex.SchemaV2.inventoryType a_Inventory)
         {
             //
             Log4cplus.DEBUG_LogMessage("Enter");
             Error.Error                     lError = null;
-            SAInfrastructure.SchemaV2.deviceType[]                 lDeviceInformation = null;
+            FenbeRex.ZendaNex.SchemaV2.deviceType[]                 lDeviceInformation = null;
             DevicesInventory                lDevicesInventory = null;
             //
             try
@@ -1551,12 +1551,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
                     lError = lCtrlDetect.ValidateAndFixDevicesInventoryData(ref lDeviceInformation, ref lDevicesInventory);
                     if (lError.Success == false)
                     {
-                        Log4cplus.ERROR_LogMessage(String.Format("Failed to verify inventory serialize {0}", typeof(SAInfrastructure.SchemaV2.deviceType[])));
+                        Log4cplus.ERROR_LogMessage(String.Format("Failed to verify inventory serialize {0}", typeof(FenbeRex.ZendaNex.SchemaV2.deviceType[])));
                         lDeviceInformation = null;
                     }
                     else
                     {
-                        Log4cplus.DEBUG_LogMessage(String.Format("The inventory type {0} is serializable", typeof(SAInfrastructure.SchemaV2.deviceType[])));
+                        Log4cplus.DEBUG_LogMessage(String.Format("The inventory type {0} is serializable", typeof(FenbeRex.ZendaNex.SchemaV2.deviceType[])));
                     }
                 }
             }
@@ -1576,12 +1576,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
         }
         //------------------------------------------------------------------------------------------//
         
-        protected FenbeRex.ZendaNex.Error.Error BuildNetworkInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, SAInfrastructure.SchemaV2.inventoryType a_Inventory)
+        protected FenbeRex.ZendaNex.Error.Error BuildNetworkInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, FenbeRex.ZendaNex.SchemaV2.inventoryType a_Inventory)
         {
             //
             Log4cplus.DEBUG_LogMessage("Enter");
             Error.Error                         lError = null;
-            SAInfrastructure.SchemaV2.networkType               lNetworkInfo = null;
+            FenbeRex.ZendaNex.SchemaV2.networkType               lNetworkInfo = null;
             NetworkInventory                    lNetworkInventory = null;
             //
             try
@@ -1602,12 +1602,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
                     lError = lCtrlDetect.ValidateAndFixNetworkInventoryData(ref lNetworkInfo, ref lNetworkInventory);
                     if (lError.Success == false)
                     {
-                        Log4cplus.ERROR_LogMessage(String.Format("Failed to Verify Inventory Serialize {0}", typeof(SAInfrastructure.SchemaV2.networkType)));
+                        Log4cplus.ERROR_LogMessage(String.Format("Failed to Verify Inventory Serialize {0}", typeof(FenbeRex.ZendaNex.SchemaV2.networkType)));
                         lNetworkInfo = null;
                     }
                     else
                     {
-                        Log4cplus.INFO_LogMessage(String.Format("The inventory type {0} is serializable", typeof(SAInfrastructure.SchemaV2.networkType)));
+                        Log4cplus.INFO_LogMessage(String.Format("The inventory type {0} is serializable", typeof(FenbeRex.ZendaNex.SchemaV2.networkType)));
                     }
                 }
             }
@@ -1627,7 +1627,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
         }
         //------------------------------------------------------------------------------------------//
         
-        protected FenbeRex.ZendaNex.Error.Error BuildAgentVersionInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, SAInfrastructure.SchemaV2.inventoryType a_Inventory)
+        protected FenbeRex.ZendaNex.Error.Error BuildAgentVersionInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, FenbeRex.ZendaNex.SchemaV2.inventoryType a_Inventory)
         {
             //
             Log4cplus.DEBUG_LogMessage("Enter");
@@ -1667,12 +1667,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
         }
         //------------------------------------------------------------------------------------------//
 
-        protected FenbeRex.ZendaNex.Error.Error BuildInventoryRegistry(Dictionary<int, string> a_RegistryList, UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, SAInfrastructure.SchemaV2.inventoryType a_Inventory)
+        protected FenbeRex.ZendaNex.Error.Error BuildInventoryRegistry(Dictionary<int, string> a_RegistryList, UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, FenbeRex.ZendaNex.SchemaV2.inventoryType a_Inventory)
         {
             //
             Log4cplus.DEBUG_LogMessage("Enter");
             Error.Error                     lError = null;
-            SAInfrastructure.SchemaV2.registryType[]               lRegistryArray = null;
+            FenbeRex.ZendaNex.SchemaV2.registryType[]               lRegistryArray = null;
             RegistryValuesInverntory        lRegistryInverntory = null;
             //
             try
@@ -1693,12 +1693,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
                     lError = lCtrlDetect.ValidateAndFixRegistryInventoryData(ref lRegistryArray, ref lRegistryInverntory);
                     if (lError.Success == false)
                     {
-                        Log4cplus.ERROR_LogMessage(String.Format("Failed to Verify Inventory Serialize {0}", typeof(SAInfrastructure.SchemaV2.registryType[])));
+                        Log4cplus.ERROR_LogMessage(String.Format("Failed to Verify Inventory Serialize {0}", typeof(FenbeRex.ZendaNex.SchemaV2.registryType[])));
                         lRegistryArray = null;
                     }
                     else
                     {
-                        Log4cplus.DEBUG_LogMessage(String.Format("The inventory type {0} is serializable", typeof(SAInfrastructure.SchemaV2.registryType[])));
+                        Log4cplus.DEBUG_LogMessage(String.Format("The inventory type {0} is serializable", typeof(FenbeRex.ZendaNex.SchemaV2.registryType[])));
                     }
                 }
             }
@@ -1720,7 +1720,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
   
 
         //
-        protected delegate FenbeRex.ZendaNex.Error.Error BuildIventoryDataDelegate(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, SAInfrastructure.SchemaV2.inventoryType a_Inventory);
+        protected delegate FenbeRex.ZendaNex.Error.Error BuildIventoryDataDelegate(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, FenbeRex.ZendaNex.SchemaV2.inventoryType a_Inventory);
   
     };
 }

@@ -12,7 +12,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.DynamicConfiguration.AgentSettin
     /// </summary>
     internal abstract class BaseSettingTask : IAgentSettingTask
     {
-        protected SAAgentCommon.eSAEnumerationsError m_LastError;
+        protected FenbeRex.BelveRex.eSAEnumerationsError m_LastError;
         protected string m_szErrorDescription;
 
         public abstract bool InitSettings(object[] Args);
@@ -138,7 +138,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.DynamicConfiguration.AgentSettin
         /// Hands back the code and text stored by the last failing step. Both stay at their
         /// defaults if no step has failed.
         /// </summary>
-        public bool GetErrorDetails(ref SAAgentCommon.eSAEnumerationsError a_ELastError, ref string a_szErrorDnformation)
+        public bool GetErrorDetails(ref FenbeRex.BelveRex.eSAEnumerationsError a_ELastError, ref string a_szErrorDnformation)
         {
             UnmanagedInterface.Log4cplus.DEBUG_LogMessage("Enter");
             bool bRetValue = true;

@@ -137,7 +137,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.DynamicConfiguration.AgentSettin
                     {
                         // An unchanged level only draws a warning and still passes, so
                         // ApplySettings reapplies the same value.
-                        if ( SAAgentCommon.CSingleton<AgentConfig>.CreateInstance().m_AgentCommunication.m_oAgentSettingsConfig.LogLevel == iLogLevel )
+                        if ( FenbeRex.BelveRex.CSingleton<AgentConfig>.CreateInstance().m_AgentCommunication.m_oAgentSettingsConfig.LogLevel == iLogLevel )
                         {
                             Log4cplus.WARN_LogMessage(string.Format("Warning, Dynamic change log message has been accepted, but its equal to current log level in agent = {0}" , iLogLevel ) );
                         }

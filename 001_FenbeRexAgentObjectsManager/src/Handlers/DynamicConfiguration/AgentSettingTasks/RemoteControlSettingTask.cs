@@ -226,7 +226,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.DynamicConfiguration.AgentSettin
                 // returns.
                 if (oError.Success == false)
                 {
-                    m_LastError = SAAgentCommon.eSAEnumerationsError.REMOTE_CONTROL_VERIFY_SETTING_ERROR;
+                    m_LastError = FenbeRex.BelveRex.eSAEnumerationsError.REMOTE_CONTROL_VERIFY_SETTING_ERROR;
                     m_szErrorDescription = oError.FenbeRexErrorDescription;
                 }
             }
@@ -420,7 +420,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.DynamicConfiguration.AgentSettin
                 // rolled back.
                 if (bRetValue == false)
                 {
-                    m_LastError = SAAgentCommon.eSAEnumerationsError.REMOTE_CONTROL_APPLY_SETTING_ERROR;
+                    m_LastError = FenbeRex.BelveRex.eSAEnumerationsError.REMOTE_CONTROL_APPLY_SETTING_ERROR;
                     m_szErrorDescription = szMessage;
                 }
             }

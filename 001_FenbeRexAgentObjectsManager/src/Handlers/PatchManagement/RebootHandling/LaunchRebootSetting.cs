@@ -71,7 +71,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.RebootHandling
             Log4cplus.DEBUG_LogMessage("Leave");
         }
 
-        public SAInfrastructure.Error.Error Init()
+        public FenbeRex.ZendaNex.Error.Error Init()
         {
             Log4cplus.DEBUG_LogMessage("Enter");
             Error e = new Error();
@@ -525,26 +525,26 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.RebootHandling
         public Error LaunchNotification(int a_SessionID, RebootFormLayout a_pRebootFormLayout )
         {
             Log4cplus.DEBUG_LogMessage("Enter");
-            SAInfrastructure.Error.Error result = new SAInfrastructure.Error.Error();
+            FenbeRex.ZendaNex.Error.Error result = new FenbeRex.ZendaNex.Error.Error();
 
-            SAInfrastructure.NotificationData.NotificationImp pRebootSettingNotification = null;
-            SAInfrastructure.NotificationData.RebootSettingNotificationData settingNotificationData = new SAInfrastructure.NotificationData.RebootSettingNotificationData();
+            FenbeRex.ZendaNex.NotificationData.NotificationImp pRebootSettingNotification = null;
+            FenbeRex.ZendaNex.NotificationData.RebootSettingNotificationData settingNotificationData = new FenbeRex.ZendaNex.NotificationData.RebootSettingNotificationData();
             AgentConfig l_AgentConfiguration = null;
             try
             {
 
                 l_AgentConfiguration = CSingleton<AgentConfig>.CreateInstance();
                 SessionsManager pSessionsManager = CSingleton<SessionsManager>.CreateInstance();
-                pRebootSettingNotification = new SAInfrastructure.NotificationData.NotificationImp();
-                settingNotificationData = new SAInfrastructure.NotificationData.RebootSettingNotificationData();
+                pRebootSettingNotification = new FenbeRex.ZendaNex.NotificationData.NotificationImp();
+                settingNotificationData = new FenbeRex.ZendaNex.NotificationData.RebootSettingNotificationData();
                 settingNotificationData.RebootFormVaues = a_pRebootFormLayout;
                 pRebootSettingNotification.RebootSettingNotification = settingNotificationData;
                 
 
                 
                 pRebootSettingNotification.NotificationType = eNotificationTypes.NOTIFICATION_REBOOT;
-                pRebootSettingNotification.SuccessCallback += new SAInfrastructure.NotificationData.OnFinish(this.SuccessCallback);
-                pRebootSettingNotification.FailureCallBack += new SAInfrastructure.NotificationData.OnFinish(this.FailureCallBack);
+                pRebootSettingNotification.SuccessCallback += new FenbeRex.ZendaNex.NotificationData.OnFinish(this.SuccessCallback);
+                pRebootSettingNotification.FailureCallBack += new FenbeRex.ZendaNex.NotificationData.OnFinish(this.FailureCallBack);
                 // Whether toast notifications are used comes from the agent configuration on every
                 // launch.
                 pRebootSettingNotification.EnableToastNotifications = ConfigurationHelper.IsEnableActionCenterNotification(l_AgentConfiguration);
@@ -599,14 +599,14 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.RebootHandling
         {
             Log4cplus.DEBUG_LogMessage("Enter");
 
-            SAInfrastructure.NotificationData.NotificationImp pRebootSettingNotification = null;
+            FenbeRex.ZendaNex.NotificationData.NotificationImp pRebootSettingNotification = null;
             RebootFormLayout.eEndUserSelection l_ClickedButton = RebootFormLayout.eEndUserSelection.NO_VALUE;
             float NotificationReturnValue = -1;
 
           
             try
             {
-                pRebootSettingNotification = (SAInfrastructure.NotificationData.NotificationImp)a_INotification;
+                pRebootSettingNotification = (FenbeRex.ZendaNex.NotificationData.NotificationImp)a_INotification;
                 // Any parse failure leaves the machine state untouched, and OweReboot is not
                 // changed.
                 if (!ParserClientResponse(pRebootSettingNotification.RebootSettingNotification.ClientResponse, ref l_ClickedButton , ref NotificationReturnValue))

@@ -39,7 +39,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.RebootHandling
 			
 			try
 			{
-				m_pPatchMgmtTimerMangerInfc = SAAgentCommon.CSingleton<PatchMgmtTimerManger>.CreateInstance() ;
+				m_pPatchMgmtTimerMangerInfc = FenbeRex.BelveRex.CSingleton<PatchMgmtTimerManger>.CreateInstance() ;
 				
 				// Sets the spacing between reboot calls from MIN_TIME_BETWEEN_TWO_REBOOT_CALLS.
 				// This class does not call the helper itself.

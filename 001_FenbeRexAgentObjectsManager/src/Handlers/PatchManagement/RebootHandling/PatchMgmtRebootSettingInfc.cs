@@ -9,15 +9,15 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.RebootHandling
 	public interface PatchMgmtRebootSettingInfc : IDisposable
 	{
 		// Used to activate a "force reboot" policy after installing patches.
-        SAInfrastructure.Error.Error ActivateRebootPolicy(setPatchRebootSetting pSetPatchRebootSetting);
+        FenbeRex.ZendaNex.Error.Error ActivateRebootPolicy(setPatchRebootSetting pSetPatchRebootSetting);
 		// Used to reboot the system, when a Timer has activated the reboot procedure.
-		SAInfrastructure.Error.Error RebootProcedureCameFromTimer(PatchManagementScheduler.PatcMgmtTimerSpecificInfo pPatcMgmtTimerSpecificInfo);
+		FenbeRex.ZendaNex.Error.Error RebootProcedureCameFromTimer(PatchManagementScheduler.PatcMgmtTimerSpecificInfo pPatcMgmtTimerSpecificInfo);
 		// Used to cancel the current reboot setting.
-        SAInfrastructure.Error.Error CancelCurrentRebootSetting();
+        FenbeRex.ZendaNex.Error.Error CancelCurrentRebootSetting();
 		// Perform cleanup.
-        SAInfrastructure.Error.Error Stop();
+        FenbeRex.ZendaNex.Error.Error Stop();
         // Init method to supply necessary variables for execution
-        SAInfrastructure.Error.Error Init(ref object a_oRemediateSyncOperationsObject);
+        FenbeRex.ZendaNex.Error.Error Init(ref object a_oRemediateSyncOperationsObject);
         /// <summary>
         /// True while a reboot timer is pending, so callers can check it before activating or
         /// cancelling a reboot policy.

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 
-using Log4cplus = FenbeRex.BelveRex.ManagedLog4CplusLogger.ManagedLog4Cplus;
+using Log4cplus = FenbeRex.ZendaNex.UnmanagedInterface.Log4cplus;
 using FenbeRex.ZendaNex.Error;
 using FenbeRex.BelveRex;
 

@@ -1,6 +1,6 @@
 using System.Xml.Serialization;
  
-using Log4cplus = FenbeRex.BelveRex.ManagedLog4CplusLogger.ManagedLog4Cplus;
+using Log4cplus = FenbeRex.ZendaNex.UnmanagedInterface.Log4cplus;
 using FenbeRex.ZendaNex.Error;
 
 namespace FenbeRex.ZendaNex.UnmanagedInterface.NamePipeDataObject

@@ -1,6 +1,6 @@
 using System.Xml.Serialization;
 
-using Log4cplus = FenbeRex.BelveRex.ManagedLog4CplusLogger.ManagedLog4Cplus;
+using Log4cplus = FenbeRex.ZendaNex.UnmanagedInterface.Log4cplus;
 
 namespace FenbeRex.ZendaNex.UnmanagedInterface.NamePipeDataObject
 { 

@@ -2,7 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using System.IO;
 
-using Log4cplus = FenbeRex.BelveRex.ManagedLog4CplusLogger.ManagedLog4Cplus;
+using Log4cplus = FenbeRex.ZendaNex.UnmanagedInterface.Log4cplus;
 using FenbeRex.BelveRex;
 using FenbeRex.ZendaNex.NotificationData;
 using FenbeRex.ZendaNex.Error;
