@@ -481,7 +481,7 @@ public class AgentSettingV0 : BaseAgentSettings
 
         try
         {
-            if (false == SchemaHelper.ConvertStringToObjectSchema<agentSettings>((string)a_pOldAgentSettings, out m_pOldAgentSettings).Success)
+            if (false == SchemaHelper.ConvertStringToObjectSchema<agentSettings>((string)a_pOldAgentSettings, ref m_pOldAgentSettings).Success)
             {
                 FenbeRex.ZendaNex.UnmanagedInterface.Log4cplus.ERROR_LogMessage(string.Format("Error: Failed to Convert String To Object Schema {0}", typeof(agentSettings)));
                 boolAns = false;

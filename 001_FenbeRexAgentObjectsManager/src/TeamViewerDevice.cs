@@ -30,7 +30,7 @@ namespace FenbeRex.AgentObjectsManager.
 
 
             lError = base.Init(a_DeviceConfig);
-            if (lError != eSAEnumerationsError.SA_ERROR_SUCCESS)
+            if (lError != eSAEnumerationsError.SAHW_NO_ERR)
             {
                 return lError;
             }
@@ -42,21 +42,21 @@ namespace FenbeRex.AgentObjectsManager.
                 Log4cplus.ERROR_LogMessage(string.Format(format: "Failed to find handler: {0}",
                                                          arg0: "TeamViewerHandler"
                                                         ));
-                lError = eSAEnumerationsError.SA_ERROR_INVALID_ARGUMENT;
+                lError = eSAEnumerationsError.SAHW_ERR_CANT_FIND_HANDLER;
                 return lError;
             }
             // This device registers as an observer for the handler's result events, one
             // registration for set-parameters results and one for get-info results.
             m_HandlerListInstalled["TeamViewerHandler"]
                .Register(this,
-                         eSAHWEventID.SAHW_EVENT_ID_SET_TEAMVIEWER_PARAMS_RESULT
+                         eSAHWEventID.SAHW_TEAM_VIEWER_START_SESSION_RESULT
                         );
 
             m_HandlerListInstalled[
                         "TeamViewerHandler"
                     ]
                .Register(this,
-                         eSAHWEventID.SAHW_EVENT_ID_GET_TEAMVIEWER_INFO_RESULT
+                         eSAHWEventID.SAHW_TEAM_VIEWER_ATTENDED_SESSION_RESULT
                         );
 
             Log4cplus.DEBUG_LogMessage("Leave");
@@ -82,13 +82,13 @@ namespace FenbeRex.AgentObjectsManager.
 
             // Only the set-parameters and get-info requests are forwarded; every other opcode
             // falls to the else branch.
-            if ((iOpcode == eSAHWEventID.SAHW_EVENT_ID_SET_TEAMVIEWER_PARAMS) ||
-                (iOpcode == eSAHWEventID.SAHW_EVENT_ID_GET_TEAMVIEWER_INFO))
+            if ((iOpcode == eSAHWEventID.SAHW_TEAM_VIEWER_START_SESSION) ||
+                (iOpcode == eSAHWEventID.SAHW_TEAM_VIEWER_START_ATTENDED_SESSION))
             {
                 // A missing handler is logged only, and pData is left as the caller passed it.
                 if (!m_HandlerListInstalled.ContainsKey("TeamViewerHandler"))
                 {
-                    e.SetError(eSAEnumerationsError.SA_ERROR_FAIL,
+                    e.SetError(eSAEnumerationsError.SAHW_ERR_CANT_FIND_HANDLER,
                                string.Format("Can not find handler {0}",
                                              "TeamViewerHandler"
                                             )
@@ -100,10 +100,10 @@ namespace FenbeRex.AgentObjectsManager.
                     lHandler = m_HandlerListInstalled["TeamViewerHandler"];
                     // The handler is started only when IsInstalled reports anything other than
                     // success; an already installed handler goes straight to InvokeAction.
-                    if (lHandler.IsInstalled() != eSAEnumerationsError.SA_ERROR_SUCCESS)
+                    if (lHandler.IsInstalled() != eSAEnumerationsError.SAHW_NO_ERR)
                     {
                         lError = lHandler.Init();
-                        if (lError != eSAEnumerationsError.SA_ERROR_SUCCESS)
+                        if (lError != eSAEnumerationsError.SAHW_NO_ERR)
                         {
                             e.SetError(lError,
                                        string.Format("Failed to init Handler {0}",
@@ -116,7 +116,7 @@ namespace FenbeRex.AgentObjectsManager.
 
                     // lError is still SA_ERROR_SUCCESS here when no Init was needed, so a failed
                     // Init is the only thing that skips the action call.
-                    if (lError == eSAEnumerationsError.SA_ERROR_SUCCESS)
+                    if (lError == eSAEnumerationsError.SAHW_NO_ERR)
                     {
                         // lErrObj is passed by reference to InvokeAction, but this method neither
                         // reads it afterwards nor returns it to the caller.
@@ -124,7 +124,7 @@ namespace FenbeRex.AgentObjectsManager.
                                                        pData,
                                                        ref lErrObj
                                                       );
-                        if (lError != eSAEnumerationsError.SA_ERROR_SUCCESS)
+                        if (lError != eSAEnumerationsError.SAHW_NO_ERR)
                         {
                             e.SetError(lError,
                                        string.Format("Failed to Invoke Action {0}",
@@ -140,7 +140,7 @@ namespace FenbeRex.AgentObjectsManager.
             {
                 // An unrecognised opcode is logged at error level but recorded with
                 // SA_ERROR_SUCCESS, and pData is cleared so the caller gets no data back.
-                e.SetError(eSAEnumerationsError.SA_ERROR_SUCCESS,
+                e.SetError(eSAEnumerationsError.SAHW_NO_ERR,
                            string.Format("Unknown opcode for this device {0}",
                                          typeof(eSAHWEventID).GetEnumName(iOpcode)
                                         )

@@ -419,7 +419,7 @@ namespace FenbeRex.AgentObjectsManager
                     bool bIsNeedToUpgrade = false;
                     bool bIsRebootNeeded = true;
                     bool bQuiet = true;
-                    FenbeRex.BelveRex.ePeriodicSendStatusNames ePeriodicSendStatus = FenbeRex.BelveRex.ePeriodicSendStatusNames.ePeriodicStartSendStatus;
+                    FenbeRex.BelveRex.ePeriodicSendStatusNames ePeriodicSendStatus = FenbeRex.BelveRex.ePeriodicSendStatusNames.SEND_STATUS_REQUEST_PATCH_MANAGEMENT_SCHEDULING;
                     Object pObject  = null;
 
                     try
@@ -503,7 +503,7 @@ namespace FenbeRex.AgentObjectsManager
                                                     // The send-status start value is boxed into an
                                                     // object because Notify takes it by ref as object.
                                                     pObject = ePeriodicSendStatus;
-                                                    m_pPatchManagementHandler.Notify(FenbeRex.BelveRex.eSAHWEventID.eSAEvent_PerifPollTimer, ref pObject);
+                                                    m_pPatchManagementHandler.Notify(FenbeRex.BelveRex.eSAHWEventID.SAHW_ENABLE_STATUS_CODE, ref pObject);
                                                     FenbeRex.ZendaNex.UnmanagedInterface.Log4cplus.INFO_LogMessage("Successfully restarting patch management send status");
 
                                                     // The backup is deleted only on full success; on any
@@ -932,7 +932,7 @@ namespace FenbeRex.AgentObjectsManager
                         transactionFileCommand.UseFlippingMechanism = bUseFlippingMechanism;
                         transactionFileCommand.DownloadFileRetries = pAgentConfig.m_AgentCommunication.m_oAgentHttpConfig.DownloadFileRetries;
                         transactionFileCommand.DownloadFileTimeOut = pAgentConfig.m_AgentCommunication.m_oAgentHttpConfig.DownloadFileTimeOut;
-                        transactionFileCommand.ActionType = FenbeRex.ZendaNex.TransactionFileHelper.TransactionFileCommand.eActionType.DOWNLOAD;
+                        transactionFileCommand.ActionType = FenbeRex.ZendaNex.TransactionFileHelper.TransactionFileCommand.eActionType.DownloadFile;
                         // m_StopEvent is passed so the download can be cut short by Stop; since
                         // the event is auto-reset, the Run loop will not see that signal again.
                         oError = pTransactionFileInterface.TransactionFileManager(m_StopEvent,transactionFileCommand);
@@ -940,7 +940,7 @@ namespace FenbeRex.AgentObjectsManager
                         {
                             FenbeRex.ZendaNex.UnmanagedInterface.Log4cplus.ERROR_LogMessage(String.Format("Failed to download file from FenbeRex Server or RDS {0}", szAgentLicenseInformationFileName));
 
-                            if (oError.FenbeRexError == FenbeRex.BelveRex.eSAEnumerationsError.SAEnumerationsError_BadFileDigest)
+                            if (oError.FenbeRexError == FenbeRex.BelveRex.eSAEnumerationsError.SAHW_ERR_SHA256)
                             {
                                 szErrorMessage = String.Format("{0} failed - {1} failed SHA256 checksum test - file deleted.", "Enable Patch Management", transactionFileCommand.FileName);
                             }
@@ -1124,7 +1124,7 @@ namespace FenbeRex.AgentObjectsManager
                     FenbeRex.ZendaNex.UnmanagedInterface.Log4cplus.DEBUG_LogMessage("Enter");
                     FenbeRex.ZendaNex.Error.Error oError = new FenbeRex.ZendaNex.Error.Error();
                     string szPatchManagementAgentFileName = null;
-                    FenbeRex.BelveRex.ePeriodicSendStatusNames ePeriodicSendStatus = FenbeRex.BelveRex.ePeriodicSendStatusNames.ePeriodicStartSendStatus;
+                    FenbeRex.BelveRex.ePeriodicSendStatusNames ePeriodicSendStatus = FenbeRex.BelveRex.ePeriodicSendStatusNames.SEND_STATUS_REQUEST_PATCH_MANAGEMENT_SCHEDULING;
                     Object pObject = null;
                     try
                     {
@@ -1154,7 +1154,7 @@ namespace FenbeRex.AgentObjectsManager
                             else
                             {
                                 pObject = ePeriodicSendStatus;
-                                m_pPatchManagementHandler.Notify(FenbeRex.BelveRex.eSAHWEventID.eSAEvent_PerifPollTimer, ref pObject);
+                                m_pPatchManagementHandler.Notify(FenbeRex.BelveRex.eSAHWEventID.SAHW_ENABLE_STATUS_CODE, ref pObject);
                                 FenbeRex.ZendaNex.UnmanagedInterface.Log4cplus.INFO_LogMessage("Successfully restarting patch management send status");
                             }
 

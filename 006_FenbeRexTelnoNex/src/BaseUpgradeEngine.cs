@@ -278,7 +278,7 @@ namespace FenbeRex.TelnoNex
                 pTransactionFileCommand.DownloadFileTimeOut = m_iDownloadFileTimeOut;
                 // The flipping mechanism is always enabled for the upgrade download.
                 pTransactionFileCommand.UseFlippingMechanism = bEnableFlippingMechanism;
-                pTransactionFileCommand.ActionType = TransactionFileCommand.eActionType.Download;
+                pTransactionFileCommand.ActionType = TransactionFileCommand.eActionType.DownloadFile;
 
                 //get DownloadFileRetries from agent config
                 szCurrentAgentConfigurationFileFullPath = Path.Combine(m_szCurrentAgentPath, "Configuration\\AgentConfigurationFile.xml");
@@ -319,7 +319,7 @@ namespace FenbeRex.TelnoNex
                     
                     // A checksum failure gets its own message naming the package and SHA256; other
                     // failures pass on the library's description.
-                    if (pError.FenbeRexError == eSAEnumerationsError.eSADownloadFileChecksumTestFailed)
+                    if (pError.FenbeRexError == eSAEnumerationsError.SAHW_ERR_SHA256)
                     {
                         szTestUrl = String.Format("{0} failed - {1} failed SHA256 checksum test - file deleted.", szActionDescription, m_szUpgradePackageFileName);
                     }

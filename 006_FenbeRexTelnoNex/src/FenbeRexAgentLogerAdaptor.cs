@@ -154,7 +154,7 @@ namespace FenbeRex.TelnoNex
             // Marks the restored agent's config so its next startup is known to follow an
             // unfinished rollback.
             string szConfFilePath = Path.Combine(m_oBaseUpgradeEngine.CurrentAgentPath, "Configuration\\AgentConfigurationFile.xml");
-            MergeAgentConfigEngine.SetAgentStartupPropertyFailure(szConfFilePath, eAgentStartupProperty.ROLLBACK_NOT_FINISH_STARTUP.ToString());
+            MergeAgentConfigEngine.SetAgentStartupPropertyFailure(szConfFilePath, eAgentStartupProperty.UPDATE_FAILURE.ToString());
             
             //must reset last scan time in order to restart patch scan
             bRetVal = m_oBaseUpgradeEngine.ResetPatchManagementLastScan();
@@ -496,7 +496,7 @@ namespace FenbeRex.TelnoNex
                 //by msi (with debug settings ) we use it also for the current config
                 //fix issue with upgraded from newer version to older one SA-18533
                 oMergeAgentConfigEngine.SetAgentStartupProperty(currentconfigfilepath, config_file,
-                    eAgentStartupProperty.NORMAL.ToString());
+                    eAgentStartupProperty.NONE.ToString());
 
                 m_oAgentConfiguration = new AgentConfiguration.AgentConfig();
                 RetVal = m_oAgentConfiguration.LoadConf(currentconfigfilepath);

@@ -858,7 +858,7 @@ namespace FenbeRex.TelnoNex
 
                 // A checksum failure gets a composed two-line message with the current and server
                 // versions. Other errors use their own description as is.
-                if (a_Error.FenbeRexError == eSAEnumerationsError.ERROR_SA_AGENT_SHA256_CHECKSUM_FAILED)
+                if (a_Error.FenbeRexError == eSAEnumerationsError.SAHW_ERR_SHA256)
                 {
                     l_szMessageBook = String.Format("{0} failed - {1} failed SHA256 checksum test - file deleted.", l_szMessageBookTile, "FenbeRexPmComponent.ver");
                     l_szMessageBook += String.Format("{3}Failed to upgrade patch management from {0} to {1} - {2}", a_UpgradePatchManagement.CurrentVersion,

@@ -290,7 +290,7 @@ namespace FenbeRex.TelnoNex
                 InputTFCommand.UseFlippingMechanism = true;
                 InputTFCommand.DownloadFileTimeOut = m_iDownloadFileTimeOut;
                 InputTFCommand.DownloadFileRetries = 5;
-                InputTFCommand.ActionType = TransactionFileCommand.eActionType.ACTION_TYPE_DOWNLOAD_FILE;
+                InputTFCommand.ActionType = TransactionFileCommand.eActionType.DownloadFile;
                 InputTFCommand.FileName = FENBEREX_PM_COMPONEN_VERSION;
                 InputTFCommand.TargetPath = szPatchManagementVersionFileTempPath;
                 pOutError = pTransactionFileManeger.TransactionFileManager(pDownloadFileCallBackEvent, InputTFCommand);
@@ -485,7 +485,7 @@ namespace FenbeRex.TelnoNex
                 InputTFCommand.UseFlippingMechanism = true;
                 InputTFCommand.DownloadFileTimeOut = m_iDownloadFileTimeOut;
                 InputTFCommand.DownloadFileRetries = 5;
-                InputTFCommand.ActionType = TransactionFileCommand.eActionType.ACTION_TYPE_DOWNLOAD_FILE;
+                InputTFCommand.ActionType = TransactionFileCommand.eActionType.DownloadFile;
                 InputTFCommand.FileName = "FenbeRexPmComponent_12_10.zip";
                 InputTFCommand.TargetPath = szPatchManagementComponentTempPath;
                 pOutError = pTransactionFileManeger.TransactionFileManager(pDownloadFileCallBackEvent, InputTFCommand);

@@ -1,10 +1,9 @@
 using EvvoZo.HardwareInterface;
-using FenbeRex.AgentObjectsManager.ServerCommunication.ProtocolFiltersInfc;
 using FenbeRex.BelveRex;
 using FenbeRex.ZendaNex;
+using UnmanagedInterface = FenbeRex.ZendaNex.UnmanagedInterface;
 using FenbeRex.AgentWorker.Helpers;
 using FenbeRex.AgentWorker.Visitors;
-using FenbeRex.AgentObjectsManager.ServerCommunication.CommunicationDataContainers;
 using FenbeRex.AgentObjectsManager.Configuration;
 
 using System;
@@ -124,7 +123,7 @@ namespace FenbeRex.AgentWorker
             catch (Exception ex)
             {
                 UnmanagedInterface.Log4cplus.ERROR_LogMessage(string.Format("exception in {0}, Error Code {1}, System Description {2}",
-                                                                            eSAHWEventID.OperationSendRemoteSessionChangeNotification,
+                                                                            eSAHWEventID.SAHW_REPORT_SESSIONS,
                                                                             Marshal.GetLastWin32Error(), ex.Message));
             }
 

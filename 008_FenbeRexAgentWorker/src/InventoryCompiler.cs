@@ -3,9 +3,6 @@ using FenbeRex.BelveRex;
 using FenbeRex.AgentWorker;
 using FenbeRex.ZendaNex.UnmanagedInterface;
 using FenbeRex.ZendaNex;
-using FenbeRex.Agent.Icomm.Utiltities;
-using FenbeRex.ZendaNex.Instrumentation.WmiLib;
-using FenbeRex.ZendaNex.CommandLineInterface;
 
 namespace FenbeRex.AgentWorker
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using FenbeRex.AgentWorker;
 using FenbeRex.AgentWorker.Common;
 using FenbeRex.ZendaNex;
-using FenbeRex.ZendaNex.XmlDataParser;
 using FenbeRex.ZendaNex.UnmanagedInterface;
 using FenbeRex.BelveRex;
 
@@ -150,7 +149,7 @@ namespace FenbeRex.AgentWorker
                             HttpReqHandlerObj.Enqueue(ref keyNameValue);
 
                             //Once the patch management status has been collected and enqueued - change timer to disabled
-                            bWasRequestSuccess = FenbeRex.BelveRex.CSingleton<SendPeriodingStatus>.CreateInstance().ChangePeriodWrapper(ePeriodicSendStatusNames.PATCH_MANAGEMENT_STATUS, -1, -1);
+                            bWasRequestSuccess = FenbeRex.BelveRex.CSingleton<SendPeriodingStatus>.CreateInstance().ChangePeriodWrapper(ePeriodicSendStatusNames.SEND_STATUS_QUERY_PATCH_MANAGEMENT_RELAY_SETTING, -1, -1);
 
                             if (!bWasRequestSuccess)
                             {
@@ -197,7 +196,7 @@ namespace FenbeRex.AgentWorker
                 else
                 {
                     //stop the SEND_REPORT_SETTING_ID timer
-                    bWasRequestSuccess = FenbeRex.BelveRex.CSingleton<SendPeriodingStatus>.CreateInstance().ChangePeriodWrapper(ePeriodicSendStatusNames.SEND_REPORT_SETTING_ID, -1, -1);
+                    bWasRequestSuccess = FenbeRex.BelveRex.CSingleton<SendPeriodingStatus>.CreateInstance().ChangePeriodWrapper(ePeriodicSendStatusNames.SEND_STATUS_REPORT_SETTINGS_ID, -1, -1);
                     if (false == bWasRequestSuccess)
                     {
                         Log4cplus.ERROR_LogMessage(String.Format("Error: Failed to disable timer of send setting id"));

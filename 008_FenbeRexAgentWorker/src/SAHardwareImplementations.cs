@@ -24,11 +24,11 @@ namespace FenbeRex.AgentWorker {
   using FenbeRex.AgentWorker.Helpers;
   using FenbeRex.AgentObjectsManager.Handlers.F11.VideoRecording;
   using FenbeRex.AgentObjectsManager.Handlers.RemoteControl;
-  using FenbeRex.AgentObjectsManager.Handlers.Inventory;
   using System.Security.Permissions;
   using FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices;
   using System.Linq;
   using FenbeRex.AgentObjectsManager.Handlers.AI;
+  using ObjectManagerHelper = FenbeRex.AgentObjectsManager.ObjectManagerHelper;
 
   public partial class SAHardwareImplementations : SAHardwareBase {
 
@@ -173,11 +173,11 @@ public override bool Init(bool bForceReload = false)
           
               DeviceInfoClass DeviceInfo = new DeviceInfoClass();
               // get device info
-              eSAEnumerationsError errResult = eSAEnumerationsError.A_OK;
-              errResult = CSingleton<DeviceManager>.CreateInstance().FindDeviceInfo(DeviceName, ref DeviceInfo);
+              eSAEnumerationsError errResult = eSAEnumerationsError.SAHW_NO_ERR;
+              errResult = CSingleton<DeviceManager>.CreateInstance().FindDeviceInfo(DeviceName, out DeviceInfo);
               // A device that is absent on this machine is not an error. The request is simply
               // left unmapped, and lookups for it find nothing.
-              if (errResult != eSAEnumerationsError.A_OK) {
+              if (errResult != eSAEnumerationsError.SAHW_NO_ERR) {
                 Log4cplus.WARN_LogMessage(string.Format(
                   "Warn: Failed to find FindDeviceInfo {0}, continue iterating other devices", DeviceName));
                 bIsSuccessful = true;
@@ -202,19 +202,19 @@ public override bool Init(bool bForceReload = false)
       Log4cplus.DEBUG_LogMessage("Enter");
       DeviceInfoClass deviceInfo = null;
       // get device info
-      CSingleton<DeviceManager>.CreateInstance().FindDeviceInfo("Inventory", ref deviceInfo);
+      CSingleton<DeviceManager>.CreateInstance().FindDeviceInfo("Inventory", out deviceInfo);
 
       IPostToServerMsgQ pPostToServerMsgQ = CSingleton<PostToServerMsgQ>.CreateInstance();
       
   switch (iEvent)
   {
-    case eSAHWEventID.eHWInventoryReq:
-        if (SendStatusCodeToServer(pData, true, eServerStatusCode.InventoryRequestReceived) == false) {
+    case eSAHWEventID.SAHW_RT_MONITORING_CHANGED_REQ_INVENTORY:
+        if (SendStatusCodeToServer(pData, true, eServerStatusCode.STATUS_REQUEST_INVETORY) == false) {
           Log4cplus.ERROR_LogMessage("Error: failed to send inventory request status");
         }
       break;
 
-    case eSAHWEventID.eHWChangePeriod:
+    case eSAHWEventID.SAHW_STOP_SEND_STATUS_CODE:
       // pData must be a boxed ePeriodicSendStatusNames here. Any other type throws
       // InvalidCastException.
       ePeriodicSendStatusNames periodicName = (ePeriodicSendStatusNames)pData;
@@ -226,7 +226,7 @@ public override bool Init(bool bForceReload = false)
       }
       break;
 
-    case eSAHWEventID.eHWEnableSendStatus:
+    case eSAHWEventID.SAHW_ENABLE_STATUS_CODE:
         ePeriodicSendStatusNames e_periodicName = (ePeriodicSendStatusNames)pData;
         if (EnableSendStatus(e_periodicName ) == false) {
           Log4cplus.ERROR_LogMessage(string.Format(
@@ -234,14 +234,14 @@ public override bool Init(bool bForceReload = false)
         }
       break;
 
-    case eSAHWEventID.eHWInventoryData:
+    case eSAHWEventID.SAHW_INVENTORY_GENERATION:
             if (SendInventoryData(pPostToServerMsgQ, pData) == false) {
               Log4cplus.ERROR_LogMessage("Error: Failed to post Inventory buffer to the server");
             }
 
       break;
 
-    case eSAHWEventID.eHWReportSessionData:
+    case eSAHWEventID.SAHW_REPORT_SESSIONS:
       HWImpReportSessions  l_ReportClass = new HWImpReportSessions();
       if (l_ReportClass.ReportSessionsToServer(pPostToServerMsgQ, pData) == false) {
         Log4cplus.ERROR_LogMessage(string.Format(
@@ -249,13 +249,13 @@ public override bool Init(bool bForceReload = false)
       }
       break;
 
-    case eSAHWEventID.eHWMonitoringData :
+    case eSAHWEventID.SAHW_MONITORING_PERFORMANCE :
           if (SendMonitoringData(pPostToServerMsgQ, pData) == false) {
               Log4cplus.ERROR_LogMessage("Error in sending Monitoring Data");
           }
       break;
 
-        case eSAHWEventID.eHWRemoteControl :
+        case eSAHWEventID.SAHW_REMOTE_CONTROL :
             string remoteControlStatus = (string)pData;
             // "wakeupflag" is a sentinel rather than a status. It only wakes the polling thread
             // early, and every other string is forwarded to the server as a remote-control status.
@@ -283,7 +283,7 @@ public override bool Init(bool bForceReload = false)
               string l_deviceMgrClass = deviceInfo.m_sClass;
               break;
           }
-      case eSAHWEventID.eHWDisableAgentPolling:
+      case eSAHWEventID.SAHW_DISABLE_AGENT:
           HttpGetReqHandler httpObj = CSingleton<HttpGetReqHandler>.CreateInstance();
       string szDisableAgentTime = (string)pData;
       // Default poll interval in seconds. SchedPollingDisableAssetTime receives it by reference
@@ -296,13 +296,13 @@ public override bool Init(bool bForceReload = false)
       }
       break;
 
-    case eSAHWEventID.eHWSessionId:
-        if(SendStatusCodeToServer(pData, true, eServerStatusCode.SessionIDRequest) == false) {
+    case eSAHWEventID.SAHW_REQUEST_HOTKEY_SESSION_ID:
+        if(SendStatusCodeToServer(pData, true, eServerStatusCode.STATUS_CAPTURE_SESSION_ID) == false) {
            Log4cplus.ERROR_LogMessage("Error: failed to post session id request");
           }
       break;
 
-    case eSAHWEventID.eHWScreenCapture:
+    case eSAHWEventID.SAHW_HOT_KEY_EVENT:
           if (SendScreenCapture(pPostToServerMsgQ, pData) == false) {
                    Log4cplus.ERROR_LogMessage("Error: Failed to send screen image to the server");
             }
@@ -319,119 +319,119 @@ public override bool Init(bool bForceReload = false)
             }
       break;
 
-     case eSAHWEventID.eHWResetAgentWorker:
+     case eSAHWEventID.SAHW_RESET_AGENT_WORKER_EVENT:
       if (ResetAgentWorker() == false) {
                 Log4cplus.ERROR_LogMessage(string.Format(
               "Error: Failed to reset agent worker"));
             }
       break;
       
-      case eSAHWEventID.eHWUnInstallAgentUtilities:
+      case eSAHWEventID.SAHW_UNINSTALL_AGENT_EVENT:
       if (CallUninstallAgent(pData).Success == false) {
                 Log4cplus.ERROR_LogMessage(string.Format(
               "Error: Failed to call uninstall agent utilities"));
             }
       break;
 
-      case eSAHWEventID.eHWAddAgentLocMessageToServer:
+      case eSAHWEventID.SAHW_GET_SERVER_LOG_ID:
       if (GetServerLogID(pPostToServerMsgQ, pData) == false) {
                 Log4cplus.ERROR_LogMessage(string.Format(
               "Error: Failed to send message to server log"));
             }
       break;
 
-      case eSAHWEventID.eHWSendPatchInstallReport:
+      case eSAHWEventID.SAHW_PATCH_MANAGEMENT_REPORT:
        if (SendPachInstallReport(pPostToServerMsgQ, pData) == false) {
                 Log4cplus.ERROR_LogMessage(string.Format(
               "Error: Failed to send patch install report"));
             }
       break;
 
-      case eSAHWEventID.eHWSendPatchesScanReport:
+      case eSAHWEventID.SAHW_PATCH_MANAGEMENT_SCAN_REPORT:
        if (SendPatchesScanReport(pPostToServerMsgQ, pData) == false) {
                 Log4cplus.ERROR_LogMessage(string.Format(
               "Error: Failed to patches scan report"));
             }
       break;
 
-      case eSAHWEventID.eHWSendVersionToServer:
-        if(SendStatusCodeToServer(pData, true, eServerStatusCode.StatusPatchAgent) == false) {
+      case eSAHWEventID.SAHW_PATCH_MANAGEMENT_SEND_STATUS_REMEDIATE_REFRESH_LIST:
+        if(SendStatusCodeToServer(pData, true, eServerStatusCode.STATUS_CODE_PATCH_MANAGEMENT_GENERAL) == false) {
           Log4cplus.ERROR_LogMessage(string.Format(
-                    "Error: Failed to Send Status Code To Server {0}", eServerStatusCode.StatusPatchAgent));
+                    "Error: Failed to Send Status Code To Server {0}", eServerStatusCode.STATUS_CODE_PATCH_MANAGEMENT_GENERAL));
           }
             break;
 
-      case eSAHWEventID.eHWSetBlockExecuteFlag:
+      case eSAHWEventID.SAHW_SET_MESSAGES_BLOCKING_EXECUTE_FLAG_STATE:
        if (SetMessagesBlockingExecuteFlagState(pData) == false) {
                 Log4cplus.ERROR_LogMessage(string.Format(
               "Error: Failed set messages blocking execute flag state"));
             }
       break;
 
-      case eSAHWEventID.eHWSendAgentLogsZipFileToServer:
+      case eSAHWEventID.SAHW_SEND_AGENT_LOG_FILES:
        if (SendAgentLogZipFileData(pPostToServerMsgQ, pData) == false) {
                 Log4cplus.ERROR_LogMessage(string.Format(
               "Error: Failed set messages via SendAgentLogZipFileData"));
             }
       break;
 
-      case eSAHWEventID.eHWSendSettingsConfigurationError:
+      case eSAHWEventID.SAHW_DYNAMIC_CONFIGURATION_REPORT_ERROR:
        if (SendDynamicConfigurationErrorReport(pData) == false) {
                 Log4cplus.ERROR_LogMessage(string.Format(
                     "Error: Failed to send dynamic configuration error report"));
             }
       break;
 
-      case eSAHWEventID.eHWSendNotificationEventActivityLog:
+      case eSAHWEventID.SAHW_SEND_TO_ACTIVITY_LOG:
            if (SendActivityLog(pPostToServerMsgQ, pData) == false) {
                    Log4cplus.ERROR_LogMessage(string.Format(
                  "Error: failed to send activity log"));
                }
       break;
 
-      case eSAHWEventID.eHWRequestIsVideoTicketEnabled:
+      case eSAHWEventID.SAHW_SEND_VIDEO_RECORDING_ENABLED:
            if (SendRequestIsVideoTicketEnabled(pPostToServerMsgQ, pData) == false) {
                Log4cplus.ERROR_LogMessage("Failed to send request is video ticket enabled");
            }
           break;
 
-      case eSAHWEventID.eHWSendDvrStrings:
+      case eSAHWEventID.SAHW_SEND_VIDEO_RECORDING_TRANSLATIONS:
           if (SendVideoRecordingTranslations(pPostToServerMsgQ, pData) == false) {
                Log4cplus.ERROR_LogMessage("Failed to send request for translations strings");
            }
           break;
 
-      case eSAHWEventID.eHWRequestEmbeddedServicesList:
+      case eSAHWEventID.SAHW_EMBEDDED_SERVICES_STATUS_CODE:
           if (GetEmbeddedServicesList(pPostToServerMsgQ,pData) == false) {
               Log4cplus.ERROR_LogMessage("Failed to send request embedded services list");
           }
           break;
 
-      case eSAHWEventID.eHWSendEmbeddedServiceTaskResult:
+      case eSAHWEventID.SAHW_EMBEDDED_SERVICES_TASK_RESULT:
           if (SendEmbeddedServicesTaskResult(pPostToServerMsgQ,pData) == false) {
               Log4cplus.ERROR_LogMessage("Failed to send embedded services task result");
           }
           break;
 
-      case eSAHWEventID.eHWSendTeamViewerTaskResult:
+      case eSAHWEventID.SAHW_TEAM_VIEWER_START_SESSION_RESULT:
           if (SendTeamViewerTaskResult(pPostToServerMsgQ, pData) == false) {
               Log4cplus.ERROR_LogMessage("Failed to send team viewer task result");
           }
           break;
 
-      case eSAHWEventID.eHWSendAttendedTeamViewerTaskResult:
+      case eSAHWEventID.SAHW_TEAM_VIEWER_ATTENDED_SESSION_RESULT:
           if (SendAttendedTeamViewerTaskResult(pPostToServerMsgQ,pData) == false) {
               Log4cplus.ERROR_LogMessage("Failed to send attended teamviewer task result");
           }
           break;
 
-      case eSAHWEventID.eHWGetEmbeddedServicesComponentVersion:
+      case eSAHWEventID.SAHW_GET_REMOTE_CONTROL_VERSION:
           if (SendGetComponentVersion(pPostToServerMsgQ,pData) == false) {
               Log4cplus.ERROR_LogMessage("Failed to send component version request");
           }
           break;
 
-      case eSAHWEventID.eHWSendAiLogs:
+      case eSAHWEventID.SAHW_SEND_TO_AI:
           if (SendAiLogs(pPostToServerMsgQ, pData) == false) {
               Log4cplus.ERROR_LogMessage("Failed to send windows event logs to server");
           }
@@ -545,7 +545,7 @@ public override bool Init(bool bForceReload = false)
       GenerateSendStatusToServer l_GenerateSendStatusToServer = new GenerateSendStatusToServer();
       
 
-      if (a_eServerStatusCode == eServerStatusCode.SessionIDRequest) {
+      if (a_eServerStatusCode == eServerStatusCode.STATUS_CAPTURE_SESSION_ID) {
           bIsGetServerResp = true;
       }
 
@@ -1281,24 +1281,24 @@ public override bool Init(bool bForceReload = false)
       int iIntervalTime = 0;
       try {
         switch(a_ePeriodicSendStatusNames)  {
-          case ePeriodicSendStatusNames.ePG_SendStatusToServer_Interval_Name:
+          case ePeriodicSendStatusNames.SEND_STATUS_REQUEST_INVENTORY:
             // 3600000 ms is one hour, 300000 ms is five minutes, 30000 ms is thirty seconds and
             // 120000 ms is two minutes.
             iIntervalTime = 3600000;
                 break;
-          case ePeriodicSendStatusNames.ePG_HeartbeatSendStatusToServer_Interval_Name:
+          case ePeriodicSendStatusNames.SEND_STATUS_REQUEST_MONITORING:
             iIntervalTime = 300000;
                 break;
-            case ePeriodicSendStatusNames.ePG_ConnectionCheckerInterval_Name:
+            case ePeriodicSendStatusNames.SEND_STATUS_REQUEST_REPORT_SESSIONS:
             iIntervalTime = 30000;
                 break;
-            case ePeriodicSendStatusNames.ePG_PatchManagementProductRefreshTimer_Name:
+            case ePeriodicSendStatusNames.SEND_STATUS_REQUEST_PATCH_MANAGEMENT_SCHEDULING:
             iIntervalTime = 3600000;
                 break;
-            case ePeriodicSendStatusNames.ePG_ApprovedPatchListMechanismTimer_Name :
+            case ePeriodicSendStatusNames.SEND_STATUS_QUERY_PATCH_MANAGEMENT_RELAY_SETTING :
                 iIntervalTime = 120000;
                 break;
-            case ePeriodicSendStatusNames.ePG_WizPatchDevStatusFrameworkTimer_Name  :
+            case ePeriodicSendStatusNames.SEND_STATUS_REPORT_SETTINGS_ID  :
                 iIntervalTime = 120000;
                 break;
           default :

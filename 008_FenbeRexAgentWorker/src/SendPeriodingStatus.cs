@@ -8,8 +8,6 @@ using FenbeRex.ZendaNex.Error;
 using FenbeRex.BelveRex;
 using FenbeRex.AgentWorker.Helpers;
 using FenbeRex.ZendaNex;
-using FenbeRex.ZendaNex.FileSystem;
-using FenbeRex.ZendaNex.AsyncHttpReqResp;
 using FenbeRex.AgentWorker.Visitors;
 
 namespace FenbeRex.AgentWorker
@@ -200,11 +198,11 @@ namespace FenbeRex.AgentWorker
 					//Create periodic session status timer and notify the Expected Pool Event
 					// Due Time set to 0 - Start immediately
 					// Set the timer period to specific sec.
-					m_ReportSessionTimer = new System.Threading.Timer(new System.Threading.TimerCallback(this.SetReportSessionStatusTimerEvent), (int)ePeriodicSendStatusNames.Session, 0, m_SentReportSessionPeriodicTime);
+					m_ReportSessionTimer = new System.Threading.Timer(new System.Threading.TimerCallback(this.SetReportSessionStatusTimerEvent), (int)ePeriodicSendStatusNames.SEND_STATUS_REQUEST_REPORT_SESSIONS, 0, m_SentReportSessionPeriodicTime);
 					// The visitor is given the session timer instance itself, not a copy of its
 					// settings.
 					this.m_SessionChangedVisitor.Init(this.m_ReportSessionTimer);
-					m_TimerArr[(int)ePeriodicSendStatusNames.Session] = m_ReportSessionTimer;
+					m_TimerArr[(int)ePeriodicSendStatusNames.SEND_STATUS_REQUEST_REPORT_SESSIONS] = m_ReportSessionTimer;
 
 					// creating randome sendsatus time for monitoring in range [5-10] Min
 					Random randTimeSpan = new Random();
@@ -212,7 +210,7 @@ namespace FenbeRex.AgentWorker
 					// between 5 and just under 10 minutes. For example, 120 gives 120000 + 300000
 					// = 420000 ms, which is 7 min.
 					m_SentMonitoringPeriodicTime = (randTimeSpan.Next(0, 300) * 1000) + 300000;
-					m_oPost2ServerMonitoringCallback.Init(this, ePeriodicSendStatusNames.Monitoring, MAX_MONITORING_SEND_STATUS_RETRIES, m_SentMonitoringPeriodicTime);
+					m_oPost2ServerMonitoringCallback.Init(this, ePeriodicSendStatusNames.SEND_STATUS_REQUEST_MONITORING, MAX_MONITORING_SEND_STATUS_RETRIES, m_SentMonitoringPeriodicTime);
 
 
 					DateTime time = now + TimeSpan.FromMilliseconds(m_SentMonitoringPeriodicTime);
@@ -223,42 +221,42 @@ namespace FenbeRex.AgentWorker
 					//Create periodic monitor timer and notify the Expected Pool Event
 					// Due Time set to 0 - Start immediately
 					// Set the timer period to specific sec.
-					m_MonitoringTimer = new System.Threading.Timer(new System.Threading.TimerCallback(this.SetMonitoringStatusTimerEvent), (int)ePeriodicSendStatusNames.Monitoring, 0, m_SentMonitoringPeriodicTime);
-					m_TimerArr[(int)ePeriodicSendStatusNames.Monitoring] = m_MonitoringTimer;
+					m_MonitoringTimer = new System.Threading.Timer(new System.Threading.TimerCallback(this.SetMonitoringStatusTimerEvent), (int)ePeriodicSendStatusNames.SEND_STATUS_REQUEST_MONITORING, 0, m_SentMonitoringPeriodicTime);
+					m_TimerArr[(int)ePeriodicSendStatusNames.SEND_STATUS_REQUEST_MONITORING] = m_MonitoringTimer;
 
 					//Create periodic inventory timer and notify the Expected Pool Event
 					// Due Time set to 0 - Start immediately on first call
 					// Set the timer period to specific sec.
-					m_oPost2ServerInventoryCallback.Init(this, ePeriodicSendStatusNames.Inventory, MAX_INVENTORY_SEND_STATUS_RETRIES, m_SentinventoryPeriodicTime);
+					m_oPost2ServerInventoryCallback.Init(this, ePeriodicSendStatusNames.SEND_STATUS_REQUEST_INVENTORY, MAX_INVENTORY_SEND_STATUS_RETRIES, m_SentinventoryPeriodicTime);
 
 					// On a first run inventory is sent at once. Otherwise the due time is
 					// Infinite, and the timer does not fire at all, even after its period, until
 					// Change gives it a finite due time (for example through ChangePeriodWrapper).
 					if (m_bFirstTime)
 					{                        
-						m_InventoryTimer = new System.Threading.Timer(new System.Threading.TimerCallback(this.SetInventoryStatusTimerEvent), (int)ePeriodicSendStatusNames.Inventory, 0, m_SentinventoryPeriodicTime);
+						m_InventoryTimer = new System.Threading.Timer(new System.Threading.TimerCallback(this.SetInventoryStatusTimerEvent), (int)ePeriodicSendStatusNames.SEND_STATUS_REQUEST_INVENTORY, 0, m_SentinventoryPeriodicTime);
 					}
 					else
 					{
 						//in order to do not disturb the machine during boot time, inventory will be sent only in m_SentinventoryPeriodicTime
                         
-						m_InventoryTimer = new System.Threading.Timer(new System.Threading.TimerCallback(this.SetInventoryStatusTimerEvent), (int)ePeriodicSendStatusNames.Inventory, System.Threading.Timeout.Infinite, m_SentinventoryPeriodicTime);
+						m_InventoryTimer = new System.Threading.Timer(new System.Threading.TimerCallback(this.SetInventoryStatusTimerEvent), (int)ePeriodicSendStatusNames.SEND_STATUS_REQUEST_INVENTORY, System.Threading.Timeout.Infinite, m_SentinventoryPeriodicTime);
 					}
-					m_TimerArr[(int)ePeriodicSendStatusNames.Inventory] = m_InventoryTimer;
+					m_TimerArr[(int)ePeriodicSendStatusNames.SEND_STATUS_REQUEST_INVENTORY] = m_InventoryTimer;
 
 					//Create periodic Patch management status timer and notify the Expected Pool Event
 					// Due Time set to 0 - Start immediately on first call
 					// Set the timer period to specific sec.
-					m_oPost2ServerPatchManagementCallback.Init(this, ePeriodicSendStatusNames.PatchManagement, MAX_PATACH_MANAGEMENT_SEND_STATUS_RETRIES, m_SentPatchManagementPeriodicTime);
+					m_oPost2ServerPatchManagementCallback.Init(this, ePeriodicSendStatusNames.SEND_STATUS_REQUEST_PATCH_MANAGEMENT_SCHEDULING, MAX_PATACH_MANAGEMENT_SEND_STATUS_RETRIES, m_SentPatchManagementPeriodicTime);
 					// Due time 0 sends patch status at once, then once per hour.
-					m_PatchManagementTimer = new System.Threading.Timer(new System.Threading.TimerCallback(this.SetPatchManagementStatusTimerEvent), (int)ePeriodicSendStatusNames.PatchManagement, 0, m_SentPatchManagementPeriodicTime);
-					m_TimerArr[(int)ePeriodicSendStatusNames.PatchManagement] = m_PatchManagementTimer;
+					m_PatchManagementTimer = new System.Threading.Timer(new System.Threading.TimerCallback(this.SetPatchManagementStatusTimerEvent), (int)ePeriodicSendStatusNames.SEND_STATUS_REQUEST_PATCH_MANAGEMENT_SCHEDULING, 0, m_SentPatchManagementPeriodicTime);
+					m_TimerArr[(int)ePeriodicSendStatusNames.SEND_STATUS_REQUEST_PATCH_MANAGEMENT_SCHEDULING] = m_PatchManagementTimer;
 
-					m_ReportSettingsIDCallback.Init(this, ePeriodicSendStatusNames.ReportSettingsID, MAX_REPORT_SETTINGS_ID_SETTING_SEND_STATUS_RETRIES, m_iReportSettingsIDDelayTime);
+					m_ReportSettingsIDCallback.Init(this, ePeriodicSendStatusNames.SEND_STATUS_REPORT_SETTINGS_ID, MAX_REPORT_SETTINGS_ID_SETTING_SEND_STATUS_RETRIES, m_iReportSettingsIDDelayTime);
 					// Sends the settings ID at once, then every 2 minutes.
-					m_ReportSettingsIDTimer = new System.Threading.Timer(new System.Threading.TimerCallback(this.SetReportSettingsIDTimerEvent), (int)ePeriodicSendStatusNames.ReportSettingsID, START_TIMER_IMMEDIATELY, m_iReportSettingsIDDelayTime);
+					m_ReportSettingsIDTimer = new System.Threading.Timer(new System.Threading.TimerCallback(this.SetReportSettingsIDTimerEvent), (int)ePeriodicSendStatusNames.SEND_STATUS_REPORT_SETTINGS_ID, START_TIMER_IMMEDIATELY, m_iReportSettingsIDDelayTime);
                     
-					m_TimerArr[(int)ePeriodicSendStatusNames.ReportSettingsID] = m_ReportSettingsIDTimer;      
+					m_TimerArr[(int)ePeriodicSendStatusNames.SEND_STATUS_REPORT_SETTINGS_ID] = m_ReportSettingsIDTimer;      
 				}
 			}
 			catch (Exception e)
@@ -309,13 +307,13 @@ namespace FenbeRex.AgentWorker
 					//Create periodic Relay Patch management setting status timer, and notify the Expected Pool Event on Warm Up issues
 					// Due Time set to 2 min
 					// Set the timer period to specific sec.
-					m_oPost2ServerPatchManagementCallback.Init(this, ePeriodicSendStatusNames.PatchManagementRelaySetting,
+					m_oPost2ServerPatchManagementCallback.Init(this, ePeriodicSendStatusNames.SEND_STATUS_QUERY_PATCH_MANAGEMENT_RELAY_SETTING,
 															   MAX_PATACH_MANAGEMENT_RELAY_SETTING_SEND_STATUS_RETRIES, 120 * 1000);
 					// The first relay call comes 120000 ms (2 min) after Init, then once per
 					// m_SentPatchManagementPeriodicTime (1 hour).
 					m_PatchManagementTimer = new System.Threading.Timer(
-						new System.Threading.TimerCallback(this.SetPatchManagementRelaySettingEvent), (int)ePeriodicSendStatusNames.PatchManagementRelaySetting, m_SentRelayPatchManagementDelayTime, m_SentPatchManagementPeriodicTime);
-					m_TimerArr[(int)ePeriodicSendStatusNames.PatchManagementRelaySetting] = m_PatchManagementTimer;
+						new System.Threading.TimerCallback(this.SetPatchManagementRelaySettingEvent), (int)ePeriodicSendStatusNames.SEND_STATUS_QUERY_PATCH_MANAGEMENT_RELAY_SETTING, m_SentRelayPatchManagementDelayTime, m_SentPatchManagementPeriodicTime);
+					m_TimerArr[(int)ePeriodicSendStatusNames.SEND_STATUS_QUERY_PATCH_MANAGEMENT_RELAY_SETTING] = m_PatchManagementTimer;
 					Log4cplus.INFO_LogMessage(string.Format(
 												  "Info: Relay patch management is scheduled to bring \"Warm up\" information in {0} seconds ",
 												  m_SentRelayPatchManagementDelayTime/1000));
@@ -489,7 +487,7 @@ namespace FenbeRex.AgentWorker
 				bRes = ExtractClassName.GetClassName(ref sClassName);
 			
 				string sPurpose = string.Format("{0} purpose: {1}", sClassName, "Monitoring Send Status");
-				bRes = oSendPeriodicStatus.GenerateAgentStatusToServer(eServerStatusCode.SendMonitoringStatus, "Status",
+				bRes = oSendPeriodicStatus.GenerateAgentStatusToServer(eServerStatusCode.STATUS_CODE_MONITORING, "Status",
 																	   sAction, sWaitforres, sPurpose,null,false, m_oPost2ServerMonitoringCallback.FirstTimeSendStatusCallBack);
 
 				if (false == bRes)
@@ -533,7 +531,7 @@ namespace FenbeRex.AgentWorker
 				bRes = ExtractClassName.GetClassName(ref sClassName);
 			
 				string sPurpose = string.Format("{0} purpose: {1}", sClassName, "Inventory Send Status");
-				bRes = oSendInventoryStatus.GenerateAgentStatusToServer(eServerStatusCode.EIStatus_ComputerInventory,
+				bRes = oSendInventoryStatus.GenerateAgentStatusToServer(eServerStatusCode.STATUS_REQUEST_INVETORY,
 																		"Status", sAction, sWaitforres, sPurpose,null,false, m_oPost2ServerInventoryCallback.FirstTimeSendStatusCallBack);
 
 				if (false == bRes)
@@ -575,7 +573,7 @@ namespace FenbeRex.AgentWorker
 				bRes = ExtractClassName.GetClassName(ref sClassName);
 
 				string sPurpose = string.Format("{0} purpose: {1}", sClassName, "Patch Management Send Status");
-				bRes = oSendPatchManagementStatus.GenerateAgentStatusToServer(eServerStatusCode.SendPatchManagementStatus, "Status", sAction, sWaitforres, sPurpose,null,false, m_oPost2ServerPatchManagementCallback.FirstTimeSendStatusCallBack);
+				bRes = oSendPatchManagementStatus.GenerateAgentStatusToServer(eServerStatusCode.STATUS_CODE_PATCH_MANAGEMENT_GENERAL, "Status", sAction, sWaitforres, sPurpose,null,false, m_oPost2ServerPatchManagementCallback.FirstTimeSendStatusCallBack);
 
 				if (false == bRes)
 				{
@@ -664,7 +662,7 @@ namespace FenbeRex.AgentWorker
 				string sClassName = String.Empty;
 				FenbeRex.AgentWorker.Helpers.ExtractClassName.GetClassName(ref sClassName);
 
-				bRes = oSendPeriodicStatus.GenerateAgentStatusToServer(eServerStatusCode.SendReportSettingsID, iAgentSettingsIDHashValue.ToString(), sAction, bWaitForResponse, sClassName, System.Environment.UserName,false, m_oPost2ServerInventoryCallback.ReportSettingsIDCallBack);
+				bRes = oSendPeriodicStatus.GenerateAgentStatusToServer(eServerStatusCode.STATUS_CODE_REPORT_SETTINGS_ID, iAgentSettingsIDHashValue.ToString(), sAction, bWaitForResponse, sClassName, System.Environment.UserName,false, m_oPost2ServerInventoryCallback.ReportSettingsIDCallBack);
 				if (!bRes)
 				{
 					Log4cplus.ERROR_LogMessage(

@@ -1130,7 +1130,7 @@ namespace UnInstallAgentUtilities
                      {
                          l_pEmbeddedServicesEngine.OnEmbeddedServicesRegster += new IsEmbeddedServicesRegsterDelegate(SendEmbeddedServiceUnInstalledMessageJsonFormat);
                          EmbeddedServiceData l_EmbeddedServiceData = new EmbeddedServiceData();
-                         l_EmbeddedServiceData.Action = eEmbeddedServiceAction.EMBEDDED_SERVICE_ACTION_UNINSTALL;
+                         l_EmbeddedServiceData.Action = eEmbeddedServiceAction.Undeploy;
                          l_EmbeddedServiceData.Name = l_EmbeddedServiceEngine;
                          EmbeddedServicesResult l_EmbeddedServicesResult = null;
                          l_pError = l_pProcessEmbeddedServicesManager.ProcessEmbeddedServicesTask(l_pEmbeddedServicesEngine, l_EmbeddedServiceData, 
@@ -1139,7 +1139,7 @@ namespace UnInstallAgentUtilities
                          // Besides the event subscription above, the result is posted directly
                          // when the task ends in any state other than COMPLETE. A failed post is
                          // logged and cleared.
-                         if (l_EmbeddedServicesResult.State != EmbeddedServicesState.EMBEDDED_SERVICE_STATE_COMPLETE )
+                         if (l_EmbeddedServicesResult.State != EmbeddedServicesState.UninstallSuccess )
                          {                                                
                              l_pError = SendEmbeddedServiceUnInstalledMessageJsonFormat(l_EmbeddedServicesResult, ref l_pEmbeddedServicesReturnRegistration);
                              if (l_pError.Success == false)
@@ -1536,11 +1536,11 @@ namespace UnInstallAgentUtilities
 
                    if ( a_szFeatureDevicePackType.ToLower() == "ClassicUninstall".ToLower() )
                    {
-                        m_pAgentUpdateParameters.RequiredAgentOperation[0].SelectFeatureOperation = AgentTypesSelectFeatureOperation.CLASSIC_CONFIGURE_FEATURE_TYPE;
+                        m_pAgentUpdateParameters.RequiredAgentOperation[0].SelectFeatureOperation = AgentTypesSelectFeatureOperation.RemoveClassic;
                    }
                    else if ( a_szFeatureDevicePackType.ToLower() == "ProxyPatchManagementUninstall".ToLower() )
                    {
-                        m_pAgentUpdateParameters.RequiredAgentOperation[0].SelectFeatureOperation = AgentTypesSelectFeatureOperation.PROXY_PATCH_MANAGEMENT_FEATURE_TYPE;
+                        m_pAgentUpdateParameters.RequiredAgentOperation[0].SelectFeatureOperation = AgentTypesSelectFeatureOperation.RemovePGFI;
                    }
                    else
                    {

@@ -1,4 +1,3 @@
-namespace AgentObjectsManager {
     using System.Xml.Serialization;
     
     
@@ -1582,4 +1581,3 @@ namespace AgentObjectsManager {
             }
         }
     }
-}

@@ -4,18 +4,13 @@ using System.Management;
 using System.Xml.Serialization;
 using System.Xml;
 using System.Security.Cryptography;
-using ZipCs;
 using System.Windows.Forms;
 using FenbeRex.ZendaNex;
-using FenbeRex.ZendaNex.ProxyDescriptor;
 using System.ServiceProcess;
 using System.Xml.Schema;
 using System.Net.Mail;
 using System.ComponentModel;
 using System.CodeDom.Compiler;
-using Newtonsoft.Json;
-namespace AgentObjectsManager
-{
     /// <remarks/>
     [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.6.1055.0")]
     [System.SerializableAttribute()]
@@ -2263,4 +2258,3 @@ namespace AgentObjectsManager
             }
         }
     }
-}

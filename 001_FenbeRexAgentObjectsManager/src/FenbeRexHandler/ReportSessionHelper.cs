@@ -8,21 +8,10 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.IO;
+using FenbeRex.AgentObjectsManager.FenbeRexHandlers;
  
 namespace FenbeRex.AgentObjectsManager.FenbeRexHandler
 {
-	/// <summary>
-	/// -999 in m_SessionID marks a session id that was not set.
-	/// </summary>
-	public class DeviceManagerReportSessionInternal
-	{
-		public int m_SessionID = -999;
-
-		public string m_DomainName = string.Empty;
-
-		public string m_UserName = string.Empty;
-	}
-
 	/// <summary>
 	/// Looks up session data through the "ReportSessions" device in DeviceManager.
 	/// </summary>
@@ -45,7 +34,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandler
 
 			try
 			{
-				szTargetLogInUserName = oInDic[Enum.GetName(typeof(eBroadCastServerKeys), eBroadCastServerKeys.eBroadcastTargetUserName)];
+				szTargetLogInUserName = oInDic[Enum.GetName(typeof(eBroadCastServerKeys), eBroadCastServerKeys.DomainName)];
 				oInputReportSessionInternal = new DeviceManagerReportSessionInternal();
 
 				Log4cplus.INFO_LogMessage(String.Format("Info: Need to find the session id of the user name {0}", szTargetLogInUserName));
@@ -62,7 +51,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandler
 
 					// The device overwrites oData with its reply, which is read next as an array
 					// of sessions.
-					a_pReportSessionDevice.m_pDevice.StatusChanged(AgentDeviceDefinitions.eAgentDevice, eSAHWEventID.eSAReportSession, ref oData);
+					a_pReportSessionDevice.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STATUS_ACTIVE, eSAHWEventID.SAHW_QUERY_SESSION_ID, ref oData);
 
 					szSessionID = ((bodyTypeSessionsSession[])oData)[0].sessionid;
 					Log4cplus.INFO_LogMessage(String.Format("Info: The session id of the user: {0}\\{1} is: {2}", oInputReportSessionInternal.m_DomainName, oInputReportSessionInternal.m_UserName, szSessionID));
@@ -97,13 +86,13 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandler
 
 			bool fRetVal = true;
 			DeviceInfoClass oDeviceInfo = null;
-			eSAEnumerationsError eError = eSAEnumerationsError.ERR_SUCCESS;
+			eSAEnumerationsError eError = eSAEnumerationsError.SAHW_NO_ERR;
 
 			try
 			{
-				eError = CSingleton<DeviceManager>.CreateInstance().FindDeviceInfo("ReportSessions", ref oDeviceInfo);
+				eError = CSingleton<DeviceManager>.CreateInstance().FindDeviceInfo("ReportSessions", out oDeviceInfo);
 
-				if (eError != eSAEnumerationsError.ERR_SUCCESS)
+				if (eError != eSAEnumerationsError.SAHW_NO_ERR)
 				{
 					Log4cplus.ERROR_LogMessage(String.Format("Error: Failed to find device {0} Error {1},", "ReportSessions", Enum.GetName(typeof(eSAEnumerationsError), eError)));
 					fRetVal = false;
@@ -132,13 +121,13 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandler
 			bool fRetVal = true;
 
 			DeviceInfoClass oDeviceInfo = null;
-			eSAEnumerationsError eError = eSAEnumerationsError.ERR_SUCCESS;
+			eSAEnumerationsError eError = eSAEnumerationsError.SAHW_NO_ERR;
 			bodyTypeSessions oReport = null;
 			object pData = null;
 
-			eError = CSingleton<DeviceManager>.CreateInstance().FindDeviceInfo("ReportSessions", ref oDeviceInfo);
+			eError = CSingleton<DeviceManager>.CreateInstance().FindDeviceInfo("ReportSessions", out oDeviceInfo);
 
-			if (eError != eSAEnumerationsError.ERR_SUCCESS)
+			if (eError != eSAEnumerationsError.SAHW_NO_ERR)
 			{
 				Log4cplus.ERROR_LogMessage(String.Format("Error: Can not find device {0} Error {1},", "ReportSessions", Enum.GetName(typeof(eSAEnumerationsError), eError)));
 				fRetVal = false;
@@ -148,7 +137,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandler
 				// The uint id is cast to int, so values above Int32.MaxValue become negative.
 				pData = new DeviceManagerReportSessionInternal() { m_SessionID = (int)a_SessionID, m_UserName = null, m_DomainName = null};
 				
-				oDeviceInfo.m_pDevice.StatusChanged(AgentDeviceDefinitions.eAgentDevice, eSAHWEventID.eSAReportSessionByID, ref pData);
+				oDeviceInfo.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STATUS_ACTIVE, eSAHWEventID.SAHW_QUERY_USER_NAME_BY_SESSION_ID, ref pData);
 				oReport = (bodyTypeSessions)pData;
          
 				if (oReport == null)
@@ -181,23 +170,23 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandler
 			Error oError = new Error();
 
 			DeviceInfoClass oDeviceInfo = null;
-			eSAEnumerationsError eError = eSAEnumerationsError.ERR_SUCCESS;
+			eSAEnumerationsError eError = eSAEnumerationsError.SAHW_NO_ERR;
 			object pData = null;
 
 			a_iActiveSessionID = -1;
 
 			try
 			{
-				eError = CSingleton<DeviceManager>.CreateInstance().FindDeviceInfo("ReportSessions", ref oDeviceInfo);
+				eError = CSingleton<DeviceManager>.CreateInstance().FindDeviceInfo("ReportSessions", out oDeviceInfo);
 
-				if (eError != eSAEnumerationsError.ERR_SUCCESS)
+				if (eError != eSAEnumerationsError.SAHW_NO_ERR)
 				{
 					oError.SetError((int)Error.ErrorCodes.SA_ERROR_FAILURE, String.Format("Error: Failed to find device info {0} Error = {1}", "ReportSessions", Enum.GetName(typeof(eSAEnumerationsError), eError)));
 					Log4cplus.ERROR_LogMessage(oError.BuildErrorReport());
 				}
 				else
 				{
-					oDeviceInfo.m_pDevice.StatusChanged(AgentDeviceDefinitions.eAgentDevice, eSAHWEventID.eSAReportSessions, ref pData);
+					oDeviceInfo.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STATUS_ACTIVE, eSAHWEventID.SAHW_QUERY_SESSION, ref pData);
 
 					// A null reply is recorded as an error but does not stop execution; the cast
 					// below then throws and the outer catch sets the error again.

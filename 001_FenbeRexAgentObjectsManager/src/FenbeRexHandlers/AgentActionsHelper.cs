@@ -7,17 +7,11 @@ using System.Xml.Serialization;
 using System.Xml.XPath;
 using System.Runtime.InteropServices;
 using System.Management;
-using FenbeRex.ZendaNex.RegistryHandler;
 
-using FenbeRex.ZendaNex.Dal;
 using FenbeRex.AgentObjectsManager;
-using FenbeRex.AgentObjectsManager.AgentUtils;
 using FenbeRex.BelveRex;
-using FenbeRex.ZendaNex.Session;
 using FenbeRex.ZendaNex.UnmanagedInterface;
 using FenbeRex.AgentObjectsManager.MachineID;
-using FenbeRex.ZendaNex.PathHandlers;
-using FenbeRex.ZendaNex.FileOperations;
 using Newtonsoft.Json;
 
 namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
@@ -34,12 +28,12 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
 
             DeviceInfoClass pDeviceInfo = null;
             Error err = new Error();
-            eSAEnumerationsError sErr = eSAEnumerationsError.SA_ERROR_SUCCESS;
+            eSAEnumerationsError sErr = eSAEnumerationsError.SAHW_NO_ERR;
 
             try
             {
                 sErr = CSingleton<DeviceManager>.CreateInstance().FindDeviceInfo(a_szDeviceName, out pDeviceInfo);
-                if (sErr != eSAEnumerationsError.SA_ERROR_SUCCESS)
+                if (sErr != eSAEnumerationsError.SAHW_NO_ERR)
                 {
                     err.SetError(sErr, string.Format("Failed to find Device {0}, Errro string {1}", a_szDeviceName, Enum.GetName(typeof(eSAEnumerationsError), sErr)));
                     Log4cplus.ERROR_LogMessage(err.BuildErrorReport());
@@ -51,7 +45,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
                 }
                 else
                 {
-                    pDeviceInfo.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICEDEFINITION_HANDLERS, a_eActionEventID, ref a_pActionData);
+                    pDeviceInfo.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STATUS_ACTIVE, a_eActionEventID, ref a_pActionData);
                 }                
             }
             catch (Exception ex)
@@ -74,7 +68,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
             Log4cplus.DEBUG_LogMessage("Enter");
 
             Error err = new Error();
-            eSAEnumerationsError sErr = eSAEnumerationsError.SA_ERROR_SUCCESS;
+            eSAEnumerationsError sErr = eSAEnumerationsError.SAHW_NO_ERR;
             DeviceManager oDeviceManager = null;
             DeviceInfoClass pDeviceInfo = null;
             Dictionary<string, DeviceConfig> DevicesConfig = null;
@@ -99,7 +93,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
                     sErr = oDeviceManager.FindDeviceInfo(a_szDeviceName, out pDeviceInfo);
                     // Only NOT_FOUND leads to creating the device; any other lookup error stops
                     // the reinit.
-                    if (eSAEnumerationsError.SA_ERROR_NOT_FOUND == sErr)
+                    if (eSAEnumerationsError.SAHW_ERR_CANT_FIND_DEVICE == sErr)
                     {
                         Log4cplus.WARN_LogMessage(string.Format("The Device {0} not found need to be created", a_szDeviceName));
 
@@ -116,7 +110,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
                             Log4cplus.INFO_LogMessage(string.Format("The device as Created: {0}",a_szDeviceName));
                         }
                     }
-                    else if (eSAEnumerationsError.SA_ERROR_SUCCESS != sErr)
+                    else if (eSAEnumerationsError.SAHW_NO_ERR != sErr)
                     {
                         err.SetError(sErr, string.Format("Failed to find device: {0}", a_szDeviceName));
                         Log4cplus.ERROR_LogMessage(err.BuildErrorReport());
@@ -133,7 +127,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
                         Log4cplus.INFO_LogMessage(string.Format("The device as stopped: {0}", a_szDeviceName));
 
                         sErr = pDeviceInfo.m_pDevice.Init(pDeviceConfig);
-                        if (sErr != eSAEnumerationsError.SA_ERROR_SUCCESS)
+                        if (sErr != eSAEnumerationsError.SAHW_NO_ERR)
                         {
                             err.SetError(sErr, string.Format("Error: Failed to init device {0}", a_szDeviceName));
                             Log4cplus.ERROR_LogMessage(err.BuildErrorReport());
@@ -188,7 +182,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
                 // The receiver gets an array holding the record first and the callback second, so
                 // this order must stay the same.
                 objActivityLog = new object[] { activityLogEntry, callback };
-                a_BaseHandler.Notify(eSAHWEventID.HWEVENTID_HANDLER_SEND_ACIVITY_LOG, ref objActivityLog); 
+                a_BaseHandler.Notify(eSAHWEventID.SAHW_SEND_TO_ACTIVITY_LOG, ref objActivityLog); 
            }
             catch (Exception ex)
             {

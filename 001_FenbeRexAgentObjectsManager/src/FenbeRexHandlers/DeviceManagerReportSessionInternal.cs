@@ -1,5 +1,4 @@
 using System;
-using FenbeRex.AgentObjectsManager.Helpers;
 
 namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
 {

@@ -73,7 +73,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
             bodyTypeSessionsSession[] pArrayOfRelevantSessions = null; 
             int i_position = 0;
 
-              eSAEnumerationsError resutlOfQuery = eSAEnumerationsError.SA_OK;
+              eSAEnumerationsError resutlOfQuery = eSAEnumerationsError.SAHW_NO_ERR;
               
               string szLogMessage = null;
               string szLocalStatusString = null;
@@ -81,7 +81,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
 
             try
             {
-                szTargetDomainAndUserName = DataToReturn[Enum.GetName(typeof(eBroadCastServerKeys), eBroadCastServerKeys.DOMAIN_USER_NAME)];
+                szTargetDomainAndUserName = DataToReturn[Enum.GetName(typeof(eBroadCastServerKeys), eBroadCastServerKeys.DomainName)];
                 pReportSessionData = new DeviceManagerReportSessionInternal();
                 szLocalStatusString = string.Format("Info: Need to find the session id of the user name {0}", szTargetDomainAndUserName);
                 Log4cplus.INFO_LogMessage(szLocalStatusString);
@@ -105,9 +105,9 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
                 pReturnValue = pReportSessionData;
                 // The device answers through the same ref object. It goes in as the query data and
                 // comes back as the array of matching sessions.
-                a_pReportSessionDevice.m_pDevice.StatusChanged(AgentDeviceDefinitions.AGENT_CONFIG_EX, eSAHWEventID.HWDEV_REQ_SESSIONS_QUERY_BY_USERNAME, ref pReturnValue);
+                a_pReportSessionDevice.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STATUS_ACTIVE, eSAHWEventID.SAHW_QUERY_SESSION_ID, ref pReturnValue);
 
-                if (resutlOfQuery != eSAEnumerationsError.SA_OK)
+                if (resutlOfQuery != eSAEnumerationsError.SAHW_NO_ERR)
                 {
                     szLocalStatusString = string.Format("Error: Failed to  in query session id by user name: {0}\\{1}", pReportSessionData.m_DomainName, pReportSessionData.m_UserName);
                     Log4cplus.ERROR_LogMessage(szLocalStatusString);
@@ -146,7 +146,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
             DeviceManager devManager = null;
             DeviceInfoClass devReportSession = null;
             HandlerHelper helper = null;
-            eSAEnumerationsError resutlOfFindDevice = eSAEnumerationsError.SA_OK;
+            eSAEnumerationsError resutlOfFindDevice = eSAEnumerationsError.SAHW_NO_ERR;
 
             string szLocalStatusString = null;
 
@@ -155,9 +155,9 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
                 helper = new HandlerHelper();
 
                 devManager = CSingleton<DeviceManager>.CreateInstance();
-                resutlOfFindDevice = devManager.FindDeviceInfo("ReportSessions", ref devReportSession);
+                resutlOfFindDevice = devManager.FindDeviceInfo("ReportSessions", out devReportSession);
 
-                if (resutlOfFindDevice != eSAEnumerationsError.SA_OK)
+                if (resutlOfFindDevice != eSAEnumerationsError.SAHW_NO_ERR)
                 {
                     szLocalStatusString = string.Format("Error: Failed to find device {0} Error {1},", "ReportSessions", Enum.GetName(typeof(eSAEnumerationsError), resutlOfFindDevice));
                     Log4cplus.ERROR_LogMessage(szLocalStatusString);
@@ -189,15 +189,15 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
 
             DeviceManager             Manager                                  = null;
             DeviceInfoClass           Device                                    = null;
-            eSAEnumerationsError      Error                           = eSAEnumerationsError.SA_OK;
+            eSAEnumerationsError      Error                           = eSAEnumerationsError.SAHW_NO_ERR;
             DeviceManagerReportSessionInternal m_SessionInfo                   = null;
             bodyTypeSessions          Sessions                        = null;
             object                    pSessions                       = null;
 
             Manager = CSingleton<DeviceManager>.CreateInstance();
-            Error = Manager.FindDeviceInfo("ReportSessions", ref Device);
+            Error = Manager.FindDeviceInfo("ReportSessions", out Device);
 
-            if (Error != eSAEnumerationsError.SA_OK)
+            if (Error != eSAEnumerationsError.SAHW_NO_ERR)
             {
                 Log4cplus.ERROR_LogMessage(string.Format("Error: Can not find device {0} Error {1},", "ReportSessions", Enum.GetName(typeof(eSAEnumerationsError), Error)));
                 bRetStatus = false;
@@ -211,7 +211,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
                 m_SessionInfo.m_DomainName = null;
                 pSessions               = m_SessionInfo;
 
-                Device.m_pDevice.StatusChanged(AgentDeviceDefinitions.AGENT_CONFIG_EX, eSAHWEventID.HWDEV_REQ_SESSIONS_QUERY_BY_ID, ref pSessions);
+                Device.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STATUS_ACTIVE, eSAHWEventID.SAHW_QUERY_USER_NAME_BY_SESSION_ID, ref pSessions);
 
                 // The device replaces pSessions with its reply. A null reply means no session was
                 // found. Only the first session in the reply is used.
@@ -918,7 +918,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
             bool bRetStatus = true;
             DeviceManager DevManager = null;
             DeviceInfoClass Device = null;
-            eSAEnumerationsError DevRetVal = eSAEnumerationsError.SA_OK;
+            eSAEnumerationsError DevRetVal = eSAEnumerationsError.SAHW_NO_ERR;
             messageType OutputMessage = null;
             bodyTypeSessions Sessions = null;
             object pData = null;
@@ -929,9 +929,9 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
             try
             {
                 DevManager = CSingleton<DeviceManager>.CreateInstance();
-                DevRetVal = DevManager.FindDeviceInfo("ReportSessions", ref Device);
+                DevRetVal = DevManager.FindDeviceInfo("ReportSessions", out Device);
 
-                if (DevRetVal != eSAEnumerationsError.SA_OK)
+                if (DevRetVal != eSAEnumerationsError.SAHW_NO_ERR)
                 {
                     szLocalStatusString = string.Format("Error: Failed to find device info {0} Error = {1}", "ReportSessions", Enum.GetName(typeof(eSAEnumerationsError), DevRetVal));
                     Log4cplus.ERROR_LogMessage(szLocalStatusString);
@@ -941,7 +941,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
 
                 // This query takes no input. The device replaces pData with a messageType whose
                 // body item is the session list.
-                Device.m_pDevice.StatusChanged(AgentDeviceDefinitions.AGENT_CONFIG_EX, eSAHWEventID.HWDEV_REQ_SESSIONS_QUERY, ref pData);
+                Device.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STATUS_ACTIVE, eSAHWEventID.SAHW_QUERY_SESSION, ref pData);
 
                 if (pData == null)
                 {
@@ -1101,14 +1101,14 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
             Log4cplus.DEBUG_LogMessage("Enter");
             DeviceManager devManager = null;
             DeviceInfoClass device = null;
-            eSAEnumerationsError resutlOfFindDevice = eSAEnumerationsError.SA_OK;
+            eSAEnumerationsError resutlOfFindDevice = eSAEnumerationsError.SAHW_NO_ERR;
 
             try
             {
                 devManager = CSingleton<DeviceManager>.CreateInstance();
-                resutlOfFindDevice = devManager.FindDeviceInfo(a_szDeviceName, ref device);
+                resutlOfFindDevice = devManager.FindDeviceInfo(a_szDeviceName, out device);
 
-                if (resutlOfFindDevice != eSAEnumerationsError.SA_OK)
+                if (resutlOfFindDevice != eSAEnumerationsError.SAHW_NO_ERR)
                 {
                     string szLocalstring = string.Format("Error: Failed to find Device {0}, Errro string {1}", a_szDeviceName, Enum.GetName(typeof(eSAEnumerationsError), resutlOfFindDevice));
                     Log4cplus.ERROR_LogMessage(szLocalstring);
@@ -1122,7 +1122,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
                 }
                 else
                 {
-                    device.m_pDevice.StatusChanged(AgentDeviceDefinitions.AGENT_CONFIG_EX, a_eActionEventID, ref a_pActionData);  
+                    device.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STATUS_ACTIVE, a_eActionEventID, ref a_pActionData);  
                 }
             }
             catch (Exception ex)
@@ -1192,7 +1192,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
                 pAgentConfig = CSingleton<AgentConfig>.CreateInstance();
                 pConfigHelper = new ConfigurationHelper();
 
-                bRetStatus = pConfigHelper.GetPropertiesValue(pAgentConfig, "PatchManagementHandler", a_szRequiredConfigurationName, ref szTimeFormatString);
+                bRetStatus = ConfigurationHelper.GetPropertiesValue(pAgentConfig, "PatchManagementHandler", a_szRequiredConfigurationName, ref szTimeFormatString).Success;
                 if (!bRetStatus)
                 {
                     szLocalStatusString = string.Format("Error: Patch Management, Failed in GetPropertiesValue for field {0}", a_szRequiredConfigurationName);
@@ -1268,16 +1268,16 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
 
                 // Only scheduled scan and scheduled remediate have a configuration name. Any other
                 // operation type leaves the name empty.
-                if (ePatchMgmtOperationType.SCHEDULED_SCAN == a_ePatchMgmtOperationType)
+                if (ePatchMgmtOperationType.PATCH_MGMT_SCAN_OPERATION == a_ePatchMgmtOperationType)
                 {
                     szMessageToFormat = "LastScheduleScanTime";
                 }
-                else if (ePatchMgmtOperationType.SCHEDULED_REMEDIATE == a_ePatchMgmtOperationType)
+                else if (ePatchMgmtOperationType.PATCH_MGMT_REMEDIATE_OPERATION == a_ePatchMgmtOperationType)
                 {
                     szMessageToFormat = "LastScheduleRemediateTime";
                 }
 
-                bRetStatus = pConfigHelper.SetPropertiesValues(pAgentConfig, "PatchManagementHandler", szMessageToFormat, szTimeBuffer);
+                bRetStatus = ConfigurationHelper.SetPropertiesValues(pAgentConfig, "PatchManagementHandler", szMessageToFormat, szTimeBuffer).Success;
                 if (!bRetStatus)
                 {
                     szLocalStatus = string.Format("Error: Patch Management, Failed to set properties values {0} - {1}", a_ePatchMgmtOperationType, szTimeBuffer);
@@ -1921,7 +1921,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
             string szLocalStatusString = string.Empty;
             string szLocalLogString = string.Empty;
             string szDebugString = string.Empty;
-            eSAEnumerationsError DevRetVal = eSAEnumerationsError.SA_OK;
+            eSAEnumerationsError DevRetVal = eSAEnumerationsError.SAHW_NO_ERR;
             DeviceManager pDeviceManager = null;
             DeviceInfoClass pPatchManagementDevice = null;
             ConfigurationHelper pConfigHelper = null;
@@ -1935,7 +1935,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
             try
             {
                 pConfigHelper = new ConfigurationHelper();
-                bRetStatus = pConfigHelper.GetDevicesConfig(ConfigurationHelper.eBuildDevicesListOptions.INCLUDE_ONLY_CORE_DEVICES, a_pAgentConfig, ref devSectionsColl);
+                bRetStatus = ConfigurationHelper.GetDevicesConfig(ConfigurationHelper.eBuildDevicesListOptions.INCLUDE_ONLY_CORE_DEVICES, a_pAgentConfig, out devSectionsColl);
                 if (!bRetStatus)
                 {
                     szLocalStatusString = string.Format("Error: Failed to Get Devices config objects dictionary");
@@ -1957,15 +1957,15 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
 
                 pPatchManagementDeviceConfig = (DeviceConfig)devSectionsColl[a_szDeviceName];
                 pDeviceManager = CSingleton<DeviceManager>.CreateInstance();
-                DevRetVal = pDeviceManager.FindDeviceInfo(a_szDeviceName, ref pPatchManagementDevice);
+                DevRetVal = pDeviceManager.FindDeviceInfo(a_szDeviceName, out pPatchManagementDevice);
 
 
-                if (DevRetVal == eSAEnumerationsError.SA_SME_MNG_DEVICE_NOT_FOUND)
+                if (DevRetVal == eSAEnumerationsError.SAHW_ERR_CANT_FIND_DEVICE)
                 {
                     szLocalStatusString = string.Format("Warning: The Device {0} not found need to be created", a_szDeviceName);
                     Log4cplus.WARN_LogMessage(szLocalStatusString);
 
-                    bRetStatus = pDeviceManager.CreateDevice(devSectionsColl[a_szDeviceName], ref ai_DeviceIndex);
+                    bRetStatus = pDeviceManager.CreateDevice(devSectionsColl[a_szDeviceName], out ai_DeviceIndex);
                     if (!bRetStatus)
                     {
                         szLocalStatusString = string.Format("Error: Failed to create device {0}", a_szDeviceName);
@@ -1978,7 +1978,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
                     Log4cplus.INFO_LogMessage(szLocalLogString);
                     goto Exit;
                 }
-                else if (DevRetVal != eSAEnumerationsError.SA_OK)
+                else if (DevRetVal != eSAEnumerationsError.SAHW_NO_ERR)
                 {
                     szLocalStatusString = string.Format("Error: Failed to find device: {0}", a_szDeviceName);
                     Log4cplus.ERROR_LogMessage(szLocalStatusString);
@@ -1992,7 +1992,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
 
                 DevRetVal = pPatchManagementDevice.m_pDevice.Init(devSectionsColl[a_szDeviceName]);
 
-                if (DevRetVal != eSAEnumerationsError.SA_OK)
+                if (DevRetVal != eSAEnumerationsError.SAHW_NO_ERR)
                 {
                     szLocalStatusString = string.Format("Error: Failed to init device {0}, error {1}", a_szDeviceName, DevRetVal.ToString());
                     Log4cplus.ERROR_LogMessage(szLocalStatusString);
@@ -2165,7 +2165,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
 
         /// <summary>
         /// Builds an activity-log entry that carries this machine's id, the configured account, the
-        /// given type and body, and protocol version 1. The entry is sent as a HWDEV_ACTIVITY_LOG
+        /// given type and body, and protocol version 1. The entry is sent as a SAHW_SEND_TO_ACTIVITY_LOG
         /// notification through the given handler.
         /// </summary>
         public static bool SendActivityLog(Handler a_BaseHandler, string a_MessageType, string a_MessageBody)
@@ -2191,7 +2191,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
                 ActivityLog.Type = a_MessageType;
                 pData = ActivityLog;
 
-                a_BaseHandler.Notify(eSAHWEventID.HWDEV_ACTIVITY_LOG, ref pData);
+                a_BaseHandler.Notify(eSAHWEventID.SAHW_SEND_TO_ACTIVITY_LOG, ref pData);
             }
             catch (Exception ex)
             {

@@ -51,7 +51,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
         public override eSAEnumerationsError Init()
         {
             m_bIsInstall = true;
-            return eSAEnumerationsError.SA_ERROR_SUCCESS;
+            return eSAEnumerationsError.SAHW_NO_ERR;
         }
         
         public override bool Enable(bool _Enable, long ID)
@@ -63,9 +63,9 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
         {
             if (m_bIsInstall == false) 
             {
-                return eSAEnumerationsError.SA_HANDLER_IS_NOT_INSTALLED;
+                return eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_INSTALL;
             }
-            return eSAEnumerationsError.SA_ERROR_SUCCESS;
+            return eSAEnumerationsError.SAHW_NO_ERR;
         }
         
         public override bool Start()
@@ -88,7 +88,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
         public override eSAEnumerationsError InvokeAction(eSAHWEventID iOpcode, object pData, ref object pResultData)
         {
             Log4cplus.DEBUG_LogMessage("Enter");
-            eSAEnumerationsError ret = eSAEnumerationsError.SA_ERROR_SUCCESS;
+            eSAEnumerationsError ret = eSAEnumerationsError.SAHW_NO_ERR;
             try
             {
                 // Each query case has its own try, so a failed cast or lookup is logged and
@@ -96,11 +96,11 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
                 // The outer catch covers the report case and the default case.
                 switch (iOpcode)
                 {
-                    case eSAHWEventID.SAHW_REPORT_SESSION_STATE:
+                    case eSAHWEventID.SAHW_REPORT_SESSIONS:
                         // regular call by server
                         if (BuildMessageBuffer(out pResultData) == false)
                         {
-                            ret = eSAEnumerationsError.SA_REPORT_SESSION_ERROR_INVOKE;
+                            ret = eSAEnumerationsError.SAHW_ERR_REPORT_SESSION_FAILED;
                             Log4cplus.ERROR_LogMessage("Error in create report session");
                         }
                         break;
@@ -120,7 +120,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
                             (DeviceManagerReportSessionInternal)pResultData;
                             if (!QuerySessionByUserName(ref pInternalCallBackInsideDeviceManager, ref l_BodyTypeSessionsItem))
                             {
-                                ret = eSAEnumerationsError.SA_REPORT_SESSION_ERROR_CANT_FIND_REQUESTED_SESSION;
+                                ret = eSAEnumerationsError.SAHW_ERR_NO_MACH_CONNECT_SESSION_TO_USER;
                                 Log4cplus.ERROR_LogMessage("Error in query session id");
                                 break;
                             };
@@ -136,7 +136,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
                                     "Exception happend when try to InvokeAction in Report Sessions," +
                                     "System Error {0}, System Description {1}",
                                     Marshal.GetLastWin32Error(), ex.Message));
-                            ret = eSAEnumerationsError.SA_REPORT_SESSION_ERROR_INVOKE;
+                            ret = eSAEnumerationsError.SAHW_ERR_REPORT_SESSION_FAILED;
                         }
                         Log4cplus.DEBUG_LogMessage("Leave - SAHW_QUERY_SESSION_ID");
                         break;
@@ -151,7 +151,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
                             DeviceManagerReportSessionInternal pInternalCallBackInsideDeviceManager = (DeviceManagerReportSessionInternal)pResultData;
                             if (!QuerySessionID(pInternalCallBackInsideDeviceManager.m_SessionID, ref pResultData))
                             {
-                                ret = eSAEnumerationsError.SA_REPORT_SESSION_ERROR_FAILED_TO_QUERY_USER_NAME;
+                                ret = eSAEnumerationsError.SAHW_ERR_USER_NAME;
                                 Log4cplus.ERROR_LogMessage("Error: Failed to query user name by session id");
                                 break;
                             }
@@ -163,14 +163,14 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
                                     "Exception happend when try to InvokeAction in Report Sessions," +
                                     "System Error {0}, System Description {1}",
                                     Marshal.GetLastWin32Error(), ex.Message));
-                            ret = eSAEnumerationsError.SA_REPORT_SESSION_ERROR_INVOKE;
+                            ret = eSAEnumerationsError.SAHW_ERR_REPORT_SESSION_FAILED;
                         }
                         Log4cplus.DEBUG_LogMessage("Leave - SAHW_QUERY_USER_NAME_BY_SESSION_ID");
                         break;
                     default:
                         Log4cplus.ERROR_LogMessage(string.Format("Unknown Type of  iOpcode: {0} in  Report Sessions Handler",
                             Enum.GetName(typeof(eSAHWEventID), iOpcode)));
-                        ret = eSAEnumerationsError.SA_ERROR_UNKNOWN_EVENT_ID;
+                        ret = eSAEnumerationsError.SAHW_ERR_UNKNOWN_HW_TYPE;
                         break;
                 }
             }
@@ -181,7 +181,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
                     "Exception happend when try to InvokeAction in Report Sessions," +
                     "System Error {0}, System Description {1}",
                     Marshal.GetLastWin32Error(), ex.Message));
-                ret = eSAEnumerationsError.SA_REPORT_SESSION_ERROR_INVOKE;
+                ret = eSAEnumerationsError.SAHW_ERR_REPORT_SESSION_FAILED;
             }
             Log4cplus.DEBUG_LogMessage("Leave");
             return ret;

@@ -1,10 +1,8 @@
 using System;
 using System.ServiceProcess;
 using FenbeRex.ZendaNex.Error;
-using FenbeRex.ZendaNex.Logger;
 using FenbeRex.BelveRex;
 using FenbeRex.ZendaNex.UnmanagedInterface;
-using FenbeRex.ZendaNex.Utilities;
 
 
 namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers

@@ -3,14 +3,8 @@ using System.Runtime.InteropServices.ComTypes;
 using ICSharpCode.SharpZipLib.Zip;
 using ICSharpCode.SharpZipLib.Core;
 using FenbeRex.ZendaNex.Error;
-using FenbeRex.ZendaNex.Logger;
-using FenbeRex.ZendaNex.Constans.ExitCodes;
 using FenbeRex.ZendaNex.UnmanagedInterface;
-using FenbeRex.ZendaNex.Utilities;
-using FenbeRex.SATaskDispatcher.ExternalTasks;
-using FenbeRex.ZendaNex.Enums;
 using FenbeRex.BelveRex;
-using FenbeRex.ZendaNex.UserNotification;
 namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
 {
     /// <summary>

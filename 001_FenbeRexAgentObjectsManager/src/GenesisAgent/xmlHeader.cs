@@ -7,16 +7,7 @@ using System.Security.Principal;
 using System.Security;
 using Microsoft.Win32;
 using Microsoft.VisualBasic;
-using AutoUpdaterLib;
-using SAEmbeddedServicesInstallationUtility;
-using SAEmbeddedServicesInstallationUtility.Deserialization;
-using SAProtocolUtility;
-using SARConfig;
-using SACommonVarDef;
-using Newtonsoft.Json;
 
-namespace GenesisAgent
-{
 	[System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.6.1055.0")]
 	[System.SerializableAttribute()]
 	[System.Diagnostics.DebuggerStepThroughAttribute()]
@@ -1546,4 +1537,3 @@ namespace GenesisAgent
 			}
 		}
 	}
-}

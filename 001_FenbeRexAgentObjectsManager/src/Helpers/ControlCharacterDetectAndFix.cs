@@ -844,7 +844,7 @@ namespace FenbeRex.AgentObjectsManager.Helpers
         {
             Log4cplus.DEBUG_LogMessage("Enter");
             Error l_pError = null;
-            FenbeRex.BelveRex.eLogLevel eLogLevel = FenbeRex.BelveRex.eLogLevel.Info;
+            FenbeRex.BelveRex.eLogLevel eLogLevel = FenbeRex.BelveRex.eLogLevel.eInfoLevel;
             String l_sXmlString = null;
             String l_sDumpFileName = null;
             String l_sCurrentFolder = null;

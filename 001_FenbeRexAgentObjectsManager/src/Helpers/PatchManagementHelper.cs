@@ -488,7 +488,7 @@ namespace FenbeRex.AgentObjectsManager.Helpers
                 oTransactionFileCommand.DownloadFileTimeOut = pAgentConfig.m_AgentCommunication.m_oAgentHttpConfig.DownloadFileTimeOut;
                 oTransactionFileCommand.UseFlippingMechanism = bUseFlippingMechanism;
                 oTransactionFileCommand.TargetPath = szTargetPath;
-                oTransactionFileCommand.ActionType = TransactionFileCommand.eActionType.TRANSACTION_FILE_ACTION_TYPE_DOWNLOAD;
+                oTransactionFileCommand.ActionType = TransactionFileCommand.eActionType.DownloadFile;
 
                 /* call the transaction file manager to download the need file */
                 oError = pITransactionFileInterface.TransactionFileManager(a_StopEvent, oTransactionFileCommand);
@@ -589,7 +589,7 @@ namespace FenbeRex.AgentObjectsManager.Helpers
                 /* check if the hour given is bigger then max FenbeRex number per day*/
                 if((iGivenFenbeRexHour < 0) || (iGivenFenbeRexHour > iMaxFenbeRexNumberPerDay))
                 {
-                    oError.SetError(eSAEnumerationsError.SA_AGENT_GENERAL_ERROR_CALCULATE_PATCH_MANAGEMENT_IN_DAY_TIME_GIVEN_IS_OUT_OF_RANGE,
+                    oError.SetError(eSAEnumerationsError.SAHW_ERR_BAD_PARAMS,
                         string.Format("Impossible number of time recived from the server: {0}", iGivenFenbeRexHour));
                     Log4cplus.ERROR_LogMessage(oError.BuildErrorReport());
                 }

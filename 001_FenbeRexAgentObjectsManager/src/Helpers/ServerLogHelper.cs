@@ -104,7 +104,7 @@ namespace FenbeRex.AgentObjectsManager.Helpers
 
                     oData = oHandlerPostInformationData;
                     // post data to server through the targer handler
-                    this.m_pTagetHandle.Notify(FenbeRex.BelveRex.eSAHWEventID.eSA_PACK_AND_SEND_RESEV, ref oData);
+                    this.m_pTagetHandle.Notify(FenbeRex.BelveRex.eSAHWEventID.SAHW_GET_SERVER_LOG_ID, ref oData);
 
                     // Blocks the calling thread for up to 30 seconds, or until the stop event
                     // fires.

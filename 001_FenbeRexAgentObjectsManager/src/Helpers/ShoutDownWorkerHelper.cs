@@ -29,7 +29,7 @@ namespace FenbeRex.AgentObjectsManager.Helpers
                 /* notify agaoint start to shut down */
                 Log4cplus.INFO_LogMessage(string.Format("Info: Agent need to reset itself"));
 
-                a_pHandler.Notify(eSAHWEventID.HW_EVENT_AGENT_PREPARE_TO_RESET_PROCESS, ref pResultData);
+                a_pHandler.Notify(eSAHWEventID.SAHW_RESET_AGENT_WORKER_EVENT, ref pResultData);
             }
             catch (Exception e)
             {

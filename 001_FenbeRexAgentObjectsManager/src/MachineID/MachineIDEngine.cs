@@ -7,8 +7,7 @@ using System.Management;
 using FenbeRex.BelveRex;
 using FenbeRex.ZendaNex.UnmanagedInterface;
 using FenbeRex.ZendaNex.AgentConfiguration;
-using FenbeRex.ZendaNex.BusinessLogicLayer;
-using FenbeRex.AgentObjectsManager.LowLayer;
+using UnmanagedInterface = FenbeRex.ZendaNex.UnmanagedInterface;
 using FenbeRex.AgentObjectsManager.FenbeRexHandlers.FenbeRexInventory;
 using FenbeRex.AgentObjectsManager.Helpers;
 using System.Windows.Forms;
@@ -57,6 +56,9 @@ namespace FenbeRex.AgentObjectsManager.MachineID
 
         }
         #region IMachineID Members
+        /// <summary>The local id needs no server, so the queue is not used.</summary>
+        public eSAEnumerationsError Init(FenbeRex.ZendaNex.IPostToServerMsgQ a_PostToServerMsgQ) { return Init(); }
+
         /// <summary>
         /// Fills in only the methods whose stored value is empty. Values already saved are kept,
         /// which keeps the ID stable across runs. Exceptions are logged and not rethrown.
@@ -66,7 +68,7 @@ namespace FenbeRex.AgentObjectsManager.MachineID
             UnmanagedInterface.Log4cplus.DEBUG_LogMessage("Enter");
 
             bool bContinue = true;
-            eSAEnumerationsError eResult = eSAEnumerationsError.NO_ERROR;
+            eSAEnumerationsError eResult = eSAEnumerationsError.SAHW_NO_ERR;
             AgentConfig oAgentConfig = null;
             MachineIdConfig oMachineIdConfig = null;
             bool bUpdateConfigNeeded = false;
@@ -228,7 +230,7 @@ namespace FenbeRex.AgentObjectsManager.MachineID
             try
             {
                 oMachineInventory = new MachineInventory();
-                bContinue = oMachineInventory.BuildMachineInventory(ref oMachineInventoryObject);
+                bContinue = oMachineInventory.BuildMachineInventory(ref oMachineInventoryObject).Success;
                 if (bContinue == false)
                 {
                     szDebugPrint = string.Format("Error: Failed to build machine inventory");
@@ -239,7 +241,7 @@ namespace FenbeRex.AgentObjectsManager.MachineID
                 ControlCharacterDetectAndFix oControlCharacterDetectAndFix = new ControlCharacterDetectAndFix();
                 // A failure here is logged and tolerated; the unfixed inventory data is still
                 // used.
-                bContinue = oControlCharacterDetectAndFix.ValidateAndFixMachineInventoryData(ref oMachineInventoryObject, ref oMachineInventory);
+                bContinue = oControlCharacterDetectAndFix.ValidateAndFixMachineInventoryData(ref oMachineInventoryObject, ref oMachineInventory).Success;
                 if (bContinue == false)
                 {
                     szDebugPrint = string.Format("Error: Failed to run ValidateAndFixMachineInventoryData function");
@@ -411,7 +413,7 @@ namespace FenbeRex.AgentObjectsManager.MachineID
                 oNetworkInventory = new NetworkInventory();
 
                 oUnmanagedInventoryUtilityWrapper = CSingleton<UnmanagedInventoryUtilityWrapper>.CreateInstance();
-                bContinue = oNetworkInventory.BuildNetworkInventory(oUnmanagedInventoryUtilityWrapper, null, ref oNetworkInventoryData);
+                bContinue = oNetworkInventory.BuildNetworkInventory(oUnmanagedInventoryUtilityWrapper, null, ref oNetworkInventoryData).Success;
                 if (bContinue == false ||
                     oNetworkInventoryData == null ||
                     oNetworkInventoryData.tcpip == null ||

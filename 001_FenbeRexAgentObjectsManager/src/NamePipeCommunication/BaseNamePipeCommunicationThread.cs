@@ -181,7 +181,7 @@ namespace FenbeRex.AgentObjectsManager.NamePipeCommunication
             try
             {
                 Log4cplus.INFO_LogMessage("Name pipe client thread received stop comman");
-                m_eSessionManagementCommands = eSessionManagementCommands.eCommandClose;
+                m_eSessionManagementCommands = eSessionManagementCommands.eSendExitCommmandToSessionUtilities;
                 m_pStopEvent.Set();
                 if (m_pWorkerThread.Join(1000) == false)
                 {
@@ -255,7 +255,7 @@ namespace FenbeRex.AgentObjectsManager.NamePipeCommunication
             try
             {
                 pPopUpManager = CSingleton<PopUpManager>.CreateInstance();
-                pPopUpManager.Register(this, eSAHWEventID.SA_HW_EVENT_ID_SESSION_CHANGE);
+                pPopUpManager.Register(this, eSAHWEventID.SAHW_POP_UP_EXIT_EVENT);
 
                 pError = LaunchThread();
                 if (!pError.Success)
@@ -278,7 +278,7 @@ namespace FenbeRex.AgentObjectsManager.NamePipeCommunication
                     // otherwise SynchronizeCompletion could wait forever. If CreateInstance threw,
                     // pPopUpManager is null, the call throws, and the inner catch means the Set
                     // below is skipped.
-                    pPopUpManager.DeRegister(this, eSAHWEventID.SA_HW_EVENT_ID_SESSION_CHANGE);
+                    pPopUpManager.DeRegister(this, eSAHWEventID.SAHW_POP_UP_EXIT_EVENT);
                     m_ThreadCompletedEvent.Set();
                 }
                 catch (Exception ex)
@@ -387,23 +387,23 @@ namespace FenbeRex.AgentObjectsManager.NamePipeCommunication
                     switch (iEvent)
                     {
                         case 0:
-                            m_eSessionManagementCommands = eSessionManagementCommands.eCommandClose;
+                            m_eSessionManagementCommands = eSessionManagementCommands.eSendExitCommmandToSessionUtilities;
                             Log4cplus.INFO_LogMessage(string.Format("Stop event occurred"));
                             break;
                         case 1:
-                            m_eSessionManagementCommands = eSessionManagementCommands.eCommandNotify;
+                            m_eSessionManagementCommands = eSessionManagementCommands.eReceivedExitCommmandFromSessionUtilities;
                             Log4cplus.INFO_LogMessage(string.Format("The process need to be exit"));
                             break;
                         default:
                             Log4cplus.INFO_LogMessage(
                                 string.Format("Wait timeout event occurred send close event to the process"));
-                            m_eSessionManagementCommands = eSessionManagementCommands.eCommandClose;
+                            m_eSessionManagementCommands = eSessionManagementCommands.eSendExitCommmandToSessionUtilities;
                             break;
                     }
 
                     switch (m_eSessionManagementCommands)
                     {
-                        case eSessionManagementCommands.eCommandClose:
+                        case eSessionManagementCommands.eSendExitCommmandToSessionUtilities:
                             pError = HandleStopEvent(ref bExit);
                             if (!pError.Success)
                             {
@@ -414,7 +414,7 @@ namespace FenbeRex.AgentObjectsManager.NamePipeCommunication
                             // cannot keep the thread alive.
                             bExit = true;
                             break;
-                        case eSessionManagementCommands.eCommandNotify:
+                        case eSessionManagementCommands.eReceivedExitCommmandFromSessionUtilities:
                             pError = HandleSessionUtilitiesExit(ref bExit);
                             if (!pError.Success)
                             {
@@ -568,8 +568,8 @@ namespace FenbeRex.AgentObjectsManager.NamePipeCommunication
             try
             {
                 Log4cplus.INFO_LogMessage(
-                    string.Format("Info: Notify event occurred: {0}", eSessionManagementCommands.eCommandNotify.ToString()));
-                m_eSessionManagementCommands = eSessionManagementCommands.eCommandNotify;
+                    string.Format("Info: Notify event occurred: {0}", eSessionManagementCommands.eReceivedExitCommmandFromSessionUtilities.ToString()));
+                m_eSessionManagementCommands = eSessionManagementCommands.eReceivedExitCommmandFromSessionUtilities;
                 m_pClientEvent.Set();
             }
             catch (Exception ex)

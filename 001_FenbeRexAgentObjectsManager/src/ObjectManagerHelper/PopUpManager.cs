@@ -10,7 +10,7 @@ namespace FenbeRex.AgentObjectsManager.ObjectManagerHelper
 {
 	/// <summary>
 	/// Waits on a machine-wide named event that the pop-up process signals on exit, and forwards it
-	/// as eSASendPopUpExitsNotify to registered handlers.
+	/// as SAHW_POP_UP_EXIT_EVENT to registered handlers.
 	/// </summary>
 	public class PopUpManager : Handler, IDisposable
 	{
@@ -49,7 +49,7 @@ namespace FenbeRex.AgentObjectsManager.ObjectManagerHelper
 		public override FenbeRex.BelveRex.eSAEnumerationsError Init()
 		{
 			Log4cplus.DEBUG_LogMessage("Enter");
-			FenbeRex.BelveRex.eSAEnumerationsError retVal = FenbeRex.BelveRex.eSAEnumerationsError.ERR_SUCCESS;
+			FenbeRex.BelveRex.eSAEnumerationsError retVal = FenbeRex.BelveRex.eSAEnumerationsError.SAHW_NO_ERR;
 			System.Security.AccessControl.EventWaitHandleSecurity oEventWaitHandleSecurity = null;
 			System.Security.AccessControl.EventWaitHandleAccessRule oEventWaitHandleAccessRule = null;
 			String szUserName = null;
@@ -63,7 +63,7 @@ namespace FenbeRex.AgentObjectsManager.ObjectManagerHelper
 				else if (false == ConvertSIDStringIntoNtUserString(POPUP_MANAGER_EVERYONE_SID, ref szUserName))
 				{
 					Log4cplus.ERROR_LogMessage(String.Format("Error: Failed to convert sid string into nt user"));
-					retVal = FenbeRex.BelveRex.eSAEnumerationsError.ERR_E_FAIL;
+					retVal = FenbeRex.BelveRex.eSAEnumerationsError.SAHW_ERR_INTERNAL;
 				}
 				else
 				{
@@ -89,7 +89,7 @@ namespace FenbeRex.AgentObjectsManager.ObjectManagerHelper
 			catch (System.Exception exc)
 			{
 				Log4cplus.ERROR_LogMessage(String.Format("Exception: Occurred errCode {0}, System Description {1}", Marshal.GetLastWin32Error(), exc.Message));
-				retVal = FenbeRex.BelveRex.eSAEnumerationsError.ERR_SA_FAIL;
+				retVal = FenbeRex.BelveRex.eSAEnumerationsError.SAHW_ERR_INTERNAL;
 			}
 
 			Log4cplus.DEBUG_LogMessage("Leave");
@@ -105,11 +105,11 @@ namespace FenbeRex.AgentObjectsManager.ObjectManagerHelper
 		public override FenbeRex.BelveRex.eSAEnumerationsError IsInstalled()
 		{
 			Log4cplus.DEBUG_LogMessage("Enter");
-			FenbeRex.BelveRex.eSAEnumerationsError retVal = FenbeRex.BelveRex.eSAEnumerationsError.ERR_SUCCESS;
+			FenbeRex.BelveRex.eSAEnumerationsError retVal = FenbeRex.BelveRex.eSAEnumerationsError.SAHW_NO_ERR;
 
 			if (false == m_bIsInstall)
 			{
-				retVal = FenbeRex.BelveRex.eSAEnumerationsError.ERR_E_NOINTERFACE;
+				retVal = FenbeRex.BelveRex.eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_INSTALL;
 			}
 
 			Log4cplus.DEBUG_LogMessage("Leave");
@@ -124,7 +124,7 @@ namespace FenbeRex.AgentObjectsManager.ObjectManagerHelper
 
 			try
 			{
-				if (FenbeRex.BelveRex.eSAEnumerationsError.ERR_SUCCESS != IsInstalled())
+				if (FenbeRex.BelveRex.eSAEnumerationsError.SAHW_NO_ERR != IsInstalled())
 				{
 					Log4cplus.ERROR_LogMessage("The Object Is not Init");
 					retVal = false;
@@ -246,7 +246,7 @@ namespace FenbeRex.AgentObjectsManager.ObjectManagerHelper
 
 			try
 			{
-				Notify(FenbeRex.BelveRex.eSAHWEventID.eSASendPopUpExitsNotify, ref oData);
+				Notify(FenbeRex.BelveRex.eSAHWEventID.SAHW_POP_UP_EXIT_EVENT, ref oData);
 			}
 			catch (System.Exception exc)
 			{

@@ -1,4 +1,3 @@
-namespace aeImportWMI {
     using System.Xml.Serialization;
     
     
@@ -1670,4 +1669,3 @@ namespace aeImportWMI {
             }
         }
     }
-}

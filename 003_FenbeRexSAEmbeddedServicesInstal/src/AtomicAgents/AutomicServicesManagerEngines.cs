@@ -815,8 +815,8 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Atomic
                     Log4cplus.ERROR_LogMessage("Failed to convert extra data to dictionary");
                     a_EmbeddedServicesResult.ErrorDescription = error.FenbeRexErrorDescription;
                 }
-                else if (!atomicEmebeddedServicesExtendedData.ContainsKey(eAtomicAgentSettingsKeys.Jdk.ToString()) ||
-                    String.IsNullOrEmpty(atomicEmebeddedServicesExtendedData[eAtomicAgentSettingsKeys.Jdk.ToString()]))
+                else if (!atomicEmebeddedServicesExtendedData.ContainsKey(eAtomicAgentSettingsKeys.automicJdkVersion.ToString()) ||
+                    String.IsNullOrEmpty(atomicEmebeddedServicesExtendedData[eAtomicAgentSettingsKeys.automicJdkVersion.ToString()]))
                 {
                     error.SetError(0, string.Format("The Jdk version not been provided for the agent {0}", a_AtomicAgentEmbeddedServiceData.Name));
                     Log4cplus.ERROR_LogMessage(error.BuildErrorReport());
@@ -824,7 +824,7 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Atomic
                 }
                 else
                 {
-                    a_JdkVersion = atomicEmebeddedServicesExtendedData[eAtomicAgentSettingsKeys.Jdk.ToString()];
+                    a_JdkVersion = atomicEmebeddedServicesExtendedData[eAtomicAgentSettingsKeys.automicJdkVersion.ToString()];
                 }
             }
             catch (Exception ex)

@@ -234,7 +234,7 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Embedd
                                 // Only a settings-password failure is kept as the method's result,
                                 // so the caller sees a failed install. Any other feature failure
                                 // is cleared, and the install counts as successful.
-                                if (l_BuildErrorReport.FenbeRexError == eSAEnumerationsError.FAILED_TO_SET_TEAM_VIEWER_SETTINGS_PASSWORD)
+                                if (l_BuildErrorReport.FenbeRexError == eSAEnumerationsError.SAHW_ERR_TEAM_VIEWER_SETTING_PASSWORD_FAILED)
                                 {
                                     Log4cplus.ERROR_LogMessage("Failed to set TeamViewer settings with password. The agent will uninstall the TeamViewer");
                                 }
@@ -323,7 +323,7 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Embedd
                 // existence check.
                 if (false == l_ISystemCall.FileExists(l_updatedTeamviewerFilePath))
                 {
-                    l_BuildErrorReport.SetError(eSAEnumerationsError.ROLLOUT_FILE_NOT_FOUND, string.Format("Failed to find Rollout file in {0}", l_updatedTeamviewerFilePath));
+                    l_BuildErrorReport.SetError(eSAEnumerationsError.SAHW_ERR_TEAM_VIEWER_ROLLOUT_FILE_NOT_EXIST, string.Format("Failed to find Rollout file in {0}", l_updatedTeamviewerFilePath));
                     Log4cplus.ERROR_LogMessage(l_BuildErrorReport.BuildErrorReport());
                     return l_BuildErrorReport;
                 }
@@ -451,7 +451,7 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Embedd
                 l_ExtDataAsList = a_EmbeddedServicesResult.ExtData.AsQueryable().ToList();
                 if (l_ExtDataAsList == null)
                 {
-                    l_BuildErrorReport.SetError(eSAEnumerationsError.CAN_NOT_CANT_CONVERT_EXTDATA_TO_LIST, "Can't convert ExtData to list");
+                    l_BuildErrorReport.SetError(eSAEnumerationsError.SAHW_ERR_CONVERT, "Can't convert ExtData to list");
                     Log4cplus.ERROR_LogMessage(l_BuildErrorReport.BuildErrorReport());
                     return l_BuildErrorReport;
                 }
@@ -463,7 +463,7 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Embedd
 
                 if (!l_ExtDataAsList.Contains(l_SingleActionTypeKey))
                 {
-                    l_BuildErrorReport.SetError(eSAEnumerationsError.EXTDATA_NOT_CONTAIN_VALUE, string.Format("ExtData not contain - {0}", l_Search));
+                    l_BuildErrorReport.SetError(eSAEnumerationsError.SAHW_ERR_CONTAINS, string.Format("ExtData not contain - {0}", l_Search));
                     Log4cplus.ERROR_LogMessage(l_BuildErrorReport.BuildErrorReport());
                     return l_BuildErrorReport;
                 }
@@ -759,7 +759,7 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Embedd
                 bool l_CheckIfFileExists = l_SystemCall.FileExists(l_TeamViewerPath);
                 if (!l_CheckIfFileExists)
                 {
-                    l_BuildErrorReport.SetError(eSAEnumerationsError.SETUP_FILE_DO_NOT_EXISTS, string.Format("File {0} not exists", l_TeamViewerPath));
+                    l_BuildErrorReport.SetError(eSAEnumerationsError.SAHW_ERR_FILE_NOT_FOUND, string.Format("File {0} not exists", l_TeamViewerPath));
                     l_BuildErrorReport.BuildErrorReport();
 
                     return l_BuildErrorReport;
@@ -1055,7 +1055,7 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Embedd
                     if (!l_BuildErrorReport.Success)
                     {
                         l_BuildErrorReport.Reset();
-                        l_BuildErrorReport.SetError(eSAEnumerationsError.FAILED_TO_SET_TEAM_VIEWER_SETTINGS_PASSWORD, "Failed to set TeamViewer settings password - Failed to convert password" + "\n" + "TeamViewer will not be installed");
+                        l_BuildErrorReport.SetError(eSAEnumerationsError.SAHW_ERR_TEAM_VIEWER_SETTING_PASSWORD_FAILED, "Failed to set TeamViewer settings password - Failed to convert password" + "\n" + "TeamViewer will not be installed");
                         return l_BuildErrorReport;
                     }
 
@@ -1067,14 +1067,14 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Embedd
                     else
                     {
                         string l_ErrorDesc = "Failed to set TeamViewer settings password - Failed to convert password" + "\n" + "TeamViewer will not be installed";
-                        l_BuildErrorReport.SetError(eSAEnumerationsError.FAILED_TO_SET_TEAM_VIEWER_SETTINGS_PASSWORD, l_ErrorDesc);
+                        l_BuildErrorReport.SetError(eSAEnumerationsError.SAHW_ERR_TEAM_VIEWER_SETTING_PASSWORD_FAILED, l_ErrorDesc);
                         Log4cplus.ERROR_LogMessage(l_BuildErrorReport.BuildErrorReport());
                     }
                 }
                 else
                 {
                     string l_ErrorDesc = "Failed to set TeamViewer settings password - the password not valid " + "\n" + "TeamViewer will not be installed";
-                    l_BuildErrorReport.SetError(eSAEnumerationsError.FAILED_TO_SET_TEAM_VIEWER_SETTINGS_PASSWORD, l_ErrorDesc);
+                    l_BuildErrorReport.SetError(eSAEnumerationsError.SAHW_ERR_TEAM_VIEWER_SETTING_PASSWORD_FAILED, l_ErrorDesc);
                     Log4cplus.ERROR_LogMessage(l_BuildErrorReport.BuildErrorReport());
 
                 }
@@ -1153,7 +1153,7 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Embedd
                 l_AgentRegistryEmbeddedServices = l_ISystemCall.LocalMachineOpenSubKey("SOFTWARE\\FenbeRex\\SAEmbeddedServices\\TeamViewer\\", true);
                 if (l_AgentRegistryEmbeddedServices == null)
                 {
-                    l_BuildErrorReport.SetError(eSAEnumerationsError.EMBEDDED_SERVICES_REGISTRY_KEY_NOT_EXISTS, string.Format("The path agent embedded services in registry is not found {0}", "SOFTWARE\\FenbeRex\\SAEmbeddedServices\\TeamViewer\\"));
+                    l_BuildErrorReport.SetError(eSAEnumerationsError.SAHW_ERR_CANT_OPEN_KEY, string.Format("The path agent embedded services in registry is not found {0}", "SOFTWARE\\FenbeRex\\SAEmbeddedServices\\TeamViewer\\"));
                     l_IsActionAfterRegistrationSuccesses = false;
                     return;
                 }
@@ -1351,7 +1351,7 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Embedd
                 if (l_AgentRegistryEmbeddedServices == null)
                 {
                     l_IsActionAfterRegistrationSuccesses = false;
-                    l_BuildErrorReport.SetError(eSAEnumerationsError.AGENT_REGISTRY_KEY_AGENT_PATH_NOT_EXISTS, string.Format("The path agent embedded services in registry is not found {0}", "SOFTWARE\\FenbeRex\\SAEmbeddedServices\\TeamViewer\\"));
+                    l_BuildErrorReport.SetError(eSAEnumerationsError.SAHW_ERR_CANT_OPEN_KEY, string.Format("The path agent embedded services in registry is not found {0}", "SOFTWARE\\FenbeRex\\SAEmbeddedServices\\TeamViewer\\"));
                     Log4cplus.WARN_LogMessage(l_BuildErrorReport.BuildErrorReport());
                     return l_BuildErrorReport;
                 }

@@ -44,7 +44,7 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Embedd
                         }
 
                         break;
-                    case eEmbeddedServiceAction.Remove:
+                    case eEmbeddedServiceAction.Undeploy:
                         {
                             error = UnInstallEmbeddedService(a_IEmbeddedServicesEngine, a_EmbeddedServiceData, a_LogId, a_SenderID, ref a_EmbeddedServicesResult);
                         }
@@ -134,7 +134,7 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Embedd
                             if (string.IsNullOrEmpty(a_EmbeddedServicesResult.EmbeddedServiceVersion)) {
                                 a_EmbeddedServicesResult.State = EmbeddedServicesState.InstalledFailed;
                                 a_EmbeddedServicesResult.ErrorDescription = String.Format("Failed to get version for the {0}", a_EmbeddedServiceData.Name);
-                                error.SetError((int)eSAEnumerationsError.AGENT_ERROR_01500, a_EmbeddedServicesResult.ErrorDescription);
+                                error.SetError((int)eSAEnumerationsError.SAHW_ERR_INTERNAL, a_EmbeddedServicesResult.ErrorDescription);
                             } else {
                                 error = a_IEmbeddedServicesEngine.AddExtraData(a_EmbeddedServiceData, a_EmbeddedServicesResult);
                                 if (!error.Success) {
@@ -218,7 +218,7 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Embedd
                 if (!a_IEmbeddedServicesEngine.IsEmbeddedServiceInstalled(a_EmbeddedServiceData)) {
                     a_installed = false;
                 } else if (!a_IEmbeddedServicesEngine.IsEmbeddedServiceInstalledByFenbeRex(a_EmbeddedServiceData)) {
-                    error.SetError((int)eSAEnumerationsError.AGENT_ERROR_01500, String.Format("The embedded service {0} already exists on the machine but it was not installed through FenbeRex", a_EmbeddedServiceData.Name));
+                    error.SetError((int)eSAEnumerationsError.SAHW_ERR_INTERNAL, String.Format("The embedded service {0} already exists on the machine but it was not installed through FenbeRex", a_EmbeddedServiceData.Name));
                     Log4cplus.ERROR_LogMessage(error.BuildErrorReport());
                     if (a_EmbeddedServiceData.Action == eEmbeddedServiceAction.Deploy) {
                         a_EmbeddedServicesResult.State = EmbeddedServicesState.InstalledFailed;
@@ -287,14 +287,14 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Embedd
                 }
 
                 agentConfig = CSingleton<AgentConfig>.CreateInstance();
-                commandParameters.ActionType = TransactionFileCommand.eActionType.GetFileFromServer;
+                commandParameters.ActionType = TransactionFileCommand.eActionType.eDownloadEmbeddedServices;
                 commandParameters.DownloadFileRetries = agentConfig.m_AgentCommunication.m_oAgentHttpConfig.DownloadFileRetries;
                 commandParameters.DownloadFileTimeOut = agentConfig.m_AgentCommunication.m_oAgentHttpConfig.DownloadFileTimeOut;
                 commandParameters.FileName = string.Empty;
                 commandParameters.m_AccountId = agentConfig.m_AgentCommunication.m_oAgentHttpConfig.Account;
-                commandParameters.EmbeddedServiceInformation = new EmbeddedServiceInformation();
-                commandParameters.EmbeddedServiceInformation.Name = a_EmbeddedServiceData.Name;
-                commandParameters.EmbeddedServiceInformation.EmbeddedServiceVersion = a_EmbeddedServiceData.EmbeddedServiceVersion;
+                commandParameters.m_EmbeddedServiceData = new EmbeddedServiceInformation();
+                commandParameters.m_EmbeddedServiceData.Name = a_EmbeddedServiceData.Name;
+                commandParameters.m_EmbeddedServiceData.EmbeddedServiceVersion = a_EmbeddedServiceData.EmbeddedServiceVersion;
                 commandParameters.ProgressChangedEvent = null;
                 commandParameters.FenbeRexRdsNetworkParameters = agentConfig.m_AgentCommunication.m_oAgentHttpConfig.FenbeRexRdsNetworkParameters;
                 commandParameters.FenbeRexServerNetworkParameters = agentConfig.m_AgentCommunication.m_oAgentHttpConfig.FenbeRexServerNetworkParameters;
@@ -302,9 +302,9 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Embedd
                 commandParameters.UploadUrlParameters = null;
                 commandParameters.UseFlippingMechanism = true;
                 if (a_EmbeddedServiceData.HasX64Installation && Wow64Utilities.IsRuningIn64OS()) {
-                    commandParameters.EmbeddedServicePlatformType = TransactionFileCommand.eEmbeddedServicePlatformType.x64;
+                    commandParameters.EmbeddedServicePlatformType = TransactionFileCommand.eEmbeddedServicePlatformType.win64;
                 } else {
-                    commandParameters.EmbeddedServicePlatformType = TransactionFileCommand.eEmbeddedServicePlatformType.x86;
+                    commandParameters.EmbeddedServicePlatformType = TransactionFileCommand.eEmbeddedServicePlatformType.win32;
                 }
 
                 error = CSingleton<TransactionFileFactory>.CreateInstance().CreateInstance().TransactionFileManager(m_StopEvent, commandParameters);
@@ -331,7 +331,7 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Embedd
                 systemCall = CSingleton<SystemCallFactory>.CreateInstance().CreateInstance();
                 error = new Error();
                 if (m_UnZipDlegate == null) {
-                    error.SetError((int)eSAEnumerationsError.AGENT_ERROR_01500, "The uzip method was not provide");
+                    error.SetError((int)eSAEnumerationsError.SAHW_ERR_INTERNAL, "The uzip method was not provide");
                     Log4cplus.ERROR_LogMessage(error.BuildErrorReport());
                 } else {
                     error = DownloadEmbeddedService(a_EmbeddedServiceData, ref zipFile);

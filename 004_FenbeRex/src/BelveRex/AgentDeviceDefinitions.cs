@@ -20,7 +20,8 @@ namespace FenbeRex.BelveRex
         /// <summary>
         /// The device is not responsive
         /// </summary>
-         DEVICE_STATUS_NOT_ACTIVE = 3
+         DEVICE_STATUS_NOT_ACTIVE = 3,
+        AGENT_DEVICE_NULL = 4
     }//AgentDeviceDefinitions
 
 }

@@ -10,6 +10,7 @@ namespace FenbeRex.BelveRex
         INTERNAL_MESSAGES = 0x2,
         UDP_LISTENER = 0x3,
         REST_CONNECTION = 0x4,
-        GUI_INTERACTION = 0x05
+        GUI_INTERACTION = 0x05,
+        relayPatchManagementSettings = 0x06
     }
 }

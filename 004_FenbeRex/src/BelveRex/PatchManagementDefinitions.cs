@@ -94,6 +94,8 @@ namespace FenbeRex.BelveRex
         /// has not been set yet.
         /// </summary>
         PATCH_MGMT_NOT_INITIALIZED_OPERATION = -999 ,
+
+        ePatchMgmtOperationType_DeploySummery = 5,
     }
 
     /// <summary>

@@ -17,7 +17,9 @@ namespace FenbeRex.BelveRex
     public enum eSessionManagementCommands
     {
         eSendExitCommmandToSessionUtilities,
-        eReceivedExitCommmandFromSessionUtilities
+        eReceivedExitCommmandFromSessionUtilities,
+        RESERVED = 2,
+        START_PROCESS = 3
     }
 
     /// <summary>
@@ -58,7 +60,9 @@ namespace FenbeRex.BelveRex
     public enum eTeamViewerActionType
     {
         register = 0,
-        query = 1
+        query = 1,
+        Deploy = 2,
+        Undeploy = 3
     }
 
     /// <summary>

@@ -615,6 +615,8 @@ namespace FenbeRex.BelveRex
 
         SAHW_ERR_FAILED_READ_FILE ,
         SAHW_ERR_FILE_NOT_FOUND ,
+        AGENT_CRITICAL_ERROR_01524 = 116,
+        STOP_EVENT_OCCURRED = 117,
     }
 
     /// <summary>
@@ -759,9 +761,26 @@ namespace FenbeRex.BelveRex
         SAHW_GET_REMOTE_CONTROL_VERSION ,
 
         /// <summary>
-        /// The last member; new events are added after it to keep existing ids stable.
+        /// Last of the original members (62); later events are appended below it with explicit values
+        /// so existing ids stay stable.
         /// </summary>
         SAHW_UPDATE_ACCOUNT_ID ,
+
+        // Observer registrations, requests and 008 callback cases that have no original member.
+        SAHW_QUERY_SESSION = 63,
+        SAHW_SHORTCUT_START = 64,
+        SAHW_NEW_REMOTE_CONTROL_SERVER = 65,
+        SAHW_SHOW_FIRST_TIME_INFO = 66,
+        SAHW_SHORTCUT_AGENT_STARTED = 67,
+        SAHW_SHORTCUT_AGENT_LOGGED_OUT = 68,
+        SAHW_SEND_INFO_ABOUT_REDIRECTION = 69,
+        SA_INITIALIZED = 70,
+        SA_AGENT_INFRASTRUCTURE_RELOAD_HANDLERS = 71,
+        SA_AGENT_UPGRADE_MSI_STATUS_REQUEST = 72,
+        AI_MACHINE_ID_REASSIGNED = 73,
+        eHwRemoteControlGet = 74,
+        eHWRestoreAgentCommParam = 75,
+        eHWResendAgentCommParam = 76,
     }
 
     /// <summary>
@@ -787,6 +806,10 @@ namespace FenbeRex.BelveRex
         UPDATE_FAILURE ,
 
         UPDATE_AGENT_SUCCESS_BUT_SOMETHING_WENT_EORNG ,
+        TextWithMessage = 8,
+        TestOk = 9,
+        RunUpgradeAtStartup = 10,
+        IS_AGENT_UPDATE_SUCCEEDED = 11,
     } 
 
     /// <summary>
@@ -874,6 +897,7 @@ namespace FenbeRex.BelveRex
         SEND_STATUS_REQUEST_PATCH_MANAGEMENT_SCHEDULING ,
         SEND_STATUS_QUERY_PATCH_MANAGEMENT_RELAY_SETTING,
         SEND_STATUS_REPORT_SETTINGS_ID, 
+        PERIODIC_SOCKET_REQUEST_LOOP = 6,
     }
 
     /// <summary>
@@ -916,6 +940,7 @@ namespace FenbeRex.BelveRex
         automicUseOraClient ,
         automicOracleEnableOutput ,
         automicOracleVsessionMachine ,
+        AgentDebuggingFlags = 13,
     }
 
     public enum FenbeRexSecurityProtocolType

@@ -4,11 +4,7 @@ using FenbeRex.ZendaNex;
 using FenbeRex.ZendaNex.AgentConfiguration;
 using FenbeRex.AgentObjectsManager;
 using FenbeRex.BelveRex;
-using FenbeRex.ZendaNex.Communication.AgentGUIPipes;
-using FenbeRex.AgentObjectsManager.Files;
 using FenbeRex.ZendaNex.Communication;
-using TimeStruct;
-using SASysTraySAAgent;
 
 namespace FenbeRex.AgentWorker.CommunicationsLogic
 {

@@ -4,14 +4,10 @@ using System.Runtime.InteropServices;
 using FenbeRex.ZendaNex.UnmanagedInterface;
 using FenbeRex.AgentObjectsManager.MachineID;
 using FenbeRex.ZendaNex;
-using SASysTraySAAgent;
 using FenbeRex.BelveRex;
 using FenbeRex.AgentObjectsManager;
-using FenbeRex.AgentObjectsManager.Geolocation;
 using FenbeRex.ZendaNex.Communication;
 using System.Diagnostics;
-using TimeStruct;
-using SAMisc;
 
 namespace FenbeRex.AgentWorker.CommunicationsLogic
 {
@@ -82,7 +78,7 @@ namespace FenbeRex.AgentWorker.CommunicationsLogic
                 IMachineID oMachineId = CSingleton<RetrieveAssetIdFromServer>.CreateInstance();
                 // Any result other than SaAgentNoError stops Init, so no message handler or HTTP
                 // compiler is registered without a machine ID.
-                if (oMachineId.Init(m_PostToServerMsgQ) != eSAEnumerationsError.SaAgentNoError)
+                if (oMachineId.Init(m_PostToServerMsgQ) != eSAEnumerationsError.SAHW_NO_ERR)
                 {
                     Log4cplus.ERROR_LogMessage("Failed to get machine id");
                     bRes = false;
@@ -97,7 +93,7 @@ namespace FenbeRex.AgentWorker.CommunicationsLogic
 
                 // The compiler table is keyed by incoming method; registering Http only once keeps
                 // the singleton handler from throwing on a duplicate Add.
-                if (!m_opAgentMsgHandler.AgentCompiler.ContainsKey(IncomingMessageMethod.Http))
+                if (!m_opAgentMsgHandler.AgentCompiler.ContainsKey(IncomingMessageMethod.POLLING_SERVER_HTTP))
                 {
 
                     l_oInternalMessagesCompiler = new AgentHttpCompiler(ref pConnMgr);
@@ -110,14 +106,14 @@ namespace FenbeRex.AgentWorker.CommunicationsLogic
                         goto L0;
 
                     }
-                    m_opAgentMsgHandler.AgentCompiler.Add(IncomingMessageMethod.Http, l_oInternalMessagesCompiler);
+                    m_opAgentMsgHandler.AgentCompiler.Add(IncomingMessageMethod.POLLING_SERVER_HTTP, l_oInternalMessagesCompiler);
 
                 }
                 else
                 {
                     // A compiler already present is logged as an error but Init continues and can
                     // still succeed.
-                    Log4cplus.ERROR_LogMessage(String.Format("Error: trying to add compiler that already exists: {0} ", IncomingMessageMethod.Http.ToString()));
+                    Log4cplus.ERROR_LogMessage(String.Format("Error: trying to add compiler that already exists: {0} ", IncomingMessageMethod.POLLING_SERVER_HTTP.ToString()));
                 }
                 bRes = m_AgenHttpConn.Init();
                 if (!bRes)

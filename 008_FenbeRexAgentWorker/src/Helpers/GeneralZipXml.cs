@@ -141,7 +141,7 @@ namespace FenbeRex.AgentWorker.Helpers
             {
                 // Debug copies are written only when the configured log level is at least debug;
                 // otherwise nothing is touched on disk.
-                if (pAgentConfig.m_AgentCommunication.m_oAgentSettingsConfig.LogLevel < (uint)eLogLevel.eLogLevelDebug)
+                if (pAgentConfig.m_AgentCommunication.m_oAgentSettingsConfig.LogLevel < (uint)eLogLevel.eDebug)
                 {
                     goto  L0; 
                 }

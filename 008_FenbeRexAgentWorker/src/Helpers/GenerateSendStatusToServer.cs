@@ -68,8 +68,8 @@ namespace FenbeRex.AgentWorker.Helpers
                                                 string a_szLogInUserName,
                                                 bool a_bGetServerResp,
                                                 PostFinalizeOperationDelegate a_pDelegate,
-                                                bool a_bForceSendRequestInDisableAgentState,
-                                                uint a_SessionID)
+                                                bool a_bForceSendRequestInDisableAgentState = false,
+                                                uint a_SessionID = 0)
         {
             bool bOpertionResult = true;
             int iRequestGetResponse = 0;

@@ -1,5 +1,4 @@
 using FenbeRex.AgentWorker.Common;
-using FenbeRex.AgentWorker.Structure;
 using FenbeRex.AgentWorker.VisitorInternalRequest;
 using FenbeRex.ZendaNex;
 using FenbeRex.ZendaNex.UnmanagedInterface;

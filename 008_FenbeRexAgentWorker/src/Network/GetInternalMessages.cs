@@ -4,7 +4,6 @@ using System.Runtime.InteropServices;
 using FenbeRex.BelveRex;
 using FenbeRex.ZendaNex.UnmanagedInterface;
 using FenbeRex.AgentObjectsManager.Configuration;
-using FenbeRex.AgentObjectsManager.Files;
 using FenbeRex.ZendaNex;
 using FenbeRex.AgentWorker.Compilers;
 namespace FenbeRex.AgentWorker.Network
@@ -116,7 +115,7 @@ namespace FenbeRex.AgentWorker.Network
 
                 // The Internal compiler is registered once per process, since the handler is a
                 // singleton shared with other message sources.
-                if (!m_opAgentMsgHandler.AgentCompiler.ContainsKey(IncomingMessageMethod.Internal))
+                if (!m_opAgentMsgHandler.AgentCompiler.ContainsKey(IncomingMessageMethod.INTERNAL_MESSAGES))
                 {
 
                     l_oInternalMessagesCompiler = new InternalMessagesCompiler(ref pConnMgr);
@@ -129,12 +128,12 @@ namespace FenbeRex.AgentWorker.Network
                         goto L0;
 
                     }
-                    m_opAgentMsgHandler.AgentCompiler.Add(IncomingMessageMethod.Internal, l_oInternalMessagesCompiler);
+                    m_opAgentMsgHandler.AgentCompiler.Add(IncomingMessageMethod.INTERNAL_MESSAGES, l_oInternalMessagesCompiler);
 
                 }
                 else
                 {
-                    Log4cplus.ERROR_LogMessage(String.Format("Error: trying to add compiler that already exists: {0} ", IncomingMessageMethod.Internal.ToString()));
+                    Log4cplus.ERROR_LogMessage(String.Format("Error: trying to add compiler that already exists: {0} ", IncomingMessageMethod.INTERNAL_MESSAGES.ToString()));
                 }
 
                 // Reached only on the success path; an early jump to L0 leaves the login

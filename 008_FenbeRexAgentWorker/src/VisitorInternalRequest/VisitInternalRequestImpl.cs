@@ -5,7 +5,6 @@ using System.Runtime.InteropServices;
 using System.Text;
 using FenbeRex.ZendaNex.UnmanagedInterface;
 using FenbeRex.ZendaNex;
-using TimeStruct;
 
 namespace FenbeRex.AgentWorker.VisitorInternalRequest
 {

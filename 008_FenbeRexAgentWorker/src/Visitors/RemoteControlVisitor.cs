@@ -1,7 +1,4 @@
 using FenbeRex.ZendaNex.UnmanagedInterface;
-using FenbeRex.AgentWorker.Device;
-using FenbeRex.AgentWorker.Infrastructure;
-using FenbeRex.AgentWorker.Unmanaged;
 
 namespace FenbeRex.AgentWorker.Visitors
 {

@@ -1,7 +1,5 @@
 using System;
 using FenbeRex.AgentWorker.Network;
-using FenbeRex.AgentWorker.Utilities;
-using FenbeRex.AgentWorker.Device;
 using FenbeRex.ZendaNex.UnmanagedInterface;
 using System.Runtime.InteropServices;
 using System.Threading;

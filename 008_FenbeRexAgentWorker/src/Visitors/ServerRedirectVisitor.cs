@@ -1,7 +1,5 @@
 using System;
-using FenbeRex.AgentWorker.Device;
 using FenbeRex.AgentWorker.Network;
-using FenbeRex.AgentWorker.Utilities;
 using System.Runtime.InteropServices;
 using FenbeRex.ZendaNex.UnmanagedInterface;
 

@@ -1,7 +1,6 @@
 using System;
 using FenbeRex.ZendaNex.UnmanagedInterface;
 using System.Runtime.InteropServices;
-using FenbeRex.AgentWorker.Device;
 
 namespace FenbeRex.AgentWorker.Visitors
 {

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using FenbeRex.ZendaNex.UnmanagedInterface;
 using FenbeRex.BelveRex;
 using FenbeRex.ZendaNex;
-using FenbeRex.ZendaNex.Error;
+using Error = FenbeRex.ZendaNex.Error;
 using FenbeRex.ZendaNex.Communication;
 using FenbeRex.AgentWorker;
 using FenbeRex.AgentWorker.Common;
@@ -13,7 +13,6 @@ using FenbeRex.AgentWorker.Helpers;
 using FenbeRex.AgentObjectsManager;
 using FenbeRex.AgentObjectsManager.FenbeRexHandlers;
 using FenbeRex.AgentObjectsManager.Handlers.RunExecutableCommand;
-using FenbeRex.AgentWorker.TeamViewerManagement;
 using FenbeRex.AgentWorker.VisitorsRequests;
 
 using Newtonsoft.Json;
@@ -36,7 +35,7 @@ namespace FenbeRex.AgentWorker.Visitors
         public bool Visit(MonitoringRequestVisitor MonitoringReq)
         {
             bool bRetVal = true;
-            eSAEnumerationsError eErrorCode = eSAEnumerationsError.SA_OK;
+            eSAEnumerationsError eErrorCode = eSAEnumerationsError.SAHW_NO_ERR;
 
             try
             {
@@ -49,7 +48,7 @@ namespace FenbeRex.AgentWorker.Visitors
                 try
                 {
                     eErrorCode = objDeviceManager.FindDeviceInfo("RTMonitoring", out objDeviceInfoClass);
-                    if (eErrorCode != eSAEnumerationsError.SA_OK)
+                    if (eErrorCode != eSAEnumerationsError.SAHW_NO_ERR)
                     {
                         Log4cplus.ERROR_LogMessage(string.Format("Error: Failed in FindDeviceInfo = {0}", "RTMonitoring"));
                         bRetVal = false;
@@ -59,18 +58,18 @@ namespace FenbeRex.AgentWorker.Visitors
                     else
                     {
 
-                        if (MonitoringReq.ServerParameterDictionary.ContainsKey(eMonitoringResopnseSessionFields.comp_update.ToString()))
+                        if (MonitoringReq.ServerParameterDictionary.ContainsKey(MonitoringKeyDictionary.COMP_UPDATE))
                         {
                             string.Format("yes");
-                            MonitoringReq.ServerParameterDictionary[eMonitoringResopnseSessionFields.comp_update.ToString()] = new Dictionary<string, object>();
+                            MonitoringReq.ServerParameterDictionary[MonitoringKeyDictionary.COMP_UPDATE] = new Dictionary<string, object>();
                             object ServerParameter = MonitoringReq.ServerParameterDictionary;
-                            objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STARTED, eSAHWEventID.SAEVENT_COMPLIANCE_DATA, ref ServerParameter);
+                            objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STATUS_ACTIVE, eSAHWEventID.SAHW_RT_MONITORING_CHANGED_REQ_INVENTORY, ref ServerParameter);
                         }
                         else
                         {
-                            MonitoringReq.ServerParameterDictionary.Add(eMonitoringResopnseSessionFields.comp_update.ToString(), null);
+                            MonitoringReq.ServerParameterDictionary.Add(MonitoringKeyDictionary.COMP_UPDATE, null);
                             object ServerParameter = MonitoringReq.ServerParameterDictionary;
-                            objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STARTED, eSAHWEventID.SAEVENT_COMPLIANCE_DATA, ref ServerParameter);
+                            objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STATUS_ACTIVE, eSAHWEventID.SAHW_RT_MONITORING_CHANGED_REQ_INVENTORY, ref ServerParameter);
                         }
                     }
                 }
@@ -86,7 +85,7 @@ namespace FenbeRex.AgentWorker.Visitors
                 try
                 {
                     eErrorCode = objDeviceManager.FindDeviceInfo("PerformanceMonitoring", out objDeviceInfoClass);
-                    if (eErrorCode != eSAEnumerationsError.SA_OK)
+                    if (eErrorCode != eSAEnumerationsError.SAHW_NO_ERR)
                     {
                         Log4cplus.ERROR_LogMessage(string.Format("Error: Failed in FindDeviceInfo = {0}", "PerformanceMonitoring"));
                         bRetVal = false;
@@ -94,7 +93,7 @@ namespace FenbeRex.AgentWorker.Visitors
                     else
                     {
                         object ServerParameter = MonitoringReq.ServerParameterDictionary;
-                        objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STARTED, eSAHWEventID.SAEVENT_PERFORMANCE_DATA, ref ServerParameter);
+                        objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STATUS_ACTIVE, eSAHWEventID.SAHW_MONITORING_PERFORMANCE, ref ServerParameter);
                     }
                 }
                 catch (Exception ex)
@@ -117,7 +116,7 @@ namespace FenbeRex.AgentWorker.Visitors
         public bool Visit(InventoryRequestVisitor InvRequest)
         {
             bool bRetVal = true;
-            eSAEnumerationsError eErrorCode = eSAEnumerationsError.SA_OK;
+            eSAEnumerationsError eErrorCode = eSAEnumerationsError.SAHW_NO_ERR;
             try
             {
 
@@ -126,13 +125,13 @@ namespace FenbeRex.AgentWorker.Visitors
                 DeviceManager objDeviceManager = CSingleton<DeviceManager>.CreateInstance();
                 DeviceInfoClass objDeviceInfoClass = null;
                 eErrorCode = objDeviceManager.FindDeviceInfo(InvRequest.DeviceName, out objDeviceInfoClass);
-                if (eErrorCode != eSAEnumerationsError.SA_OK)
+                if (eErrorCode != eSAEnumerationsError.SAHW_NO_ERR)
                 {
                     Log4cplus.ERROR_LogMessage(string.Format("Error: Failed in FindDeviceInfo = {0}", InvRequest.DeviceName));
                     bRetVal = false;
                 }
                 object ServerParameter = InvRequest.ServerParameterDictionary;
-                objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STARTED, eSAHWEventID.SAEVENT_INVENTORY_DATA, ref ServerParameter);
+                objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STATUS_ACTIVE, eSAHWEventID.SAHW_INVENTORY_GENERATION, ref ServerParameter);
             }
             catch (Exception ex)
             {
@@ -146,7 +145,7 @@ namespace FenbeRex.AgentWorker.Visitors
         public bool Visit(ReportSessionRequestVisitor RepotSessionReq)
         {
             bool bRetVal = true;
-            eSAEnumerationsError eErrorCode = eSAEnumerationsError.SA_OK;
+            eSAEnumerationsError eErrorCode = eSAEnumerationsError.SAHW_NO_ERR;
             try
             {
                 Log4cplus.DEBUG_LogMessage("Enter");
@@ -155,13 +154,13 @@ namespace FenbeRex.AgentWorker.Visitors
                 DeviceManager objDeviceManager = CSingleton<DeviceManager>.CreateInstance();
                 DeviceInfoClass objDeviceInfoClass = null;
                 eErrorCode = objDeviceManager.FindDeviceInfo(RepotSessionReq.DeviceName, out objDeviceInfoClass);
-                if (eErrorCode != eSAEnumerationsError.SA_OK)
+                if (eErrorCode != eSAEnumerationsError.SAHW_NO_ERR)
                 {
                     Log4cplus.ERROR_LogMessage(string.Format("Error: Failed in FindDeviceInfo = {0}", RepotSessionReq.DeviceName));
                     bRetVal = false;
                 }
                 object ServerParameter = szTemp;
-                objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STARTED, eSAHWEventID.SAEVENT_SEND_SESSIONS_TO_SERVER, ref ServerParameter);
+                objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STATUS_ACTIVE, eSAHWEventID.SAHW_REPORT_SESSIONS, ref ServerParameter);
             }
             catch (Exception ex)
             {
@@ -176,7 +175,7 @@ namespace FenbeRex.AgentWorker.Visitors
         {
             Log4cplus.DEBUG_LogMessage("Enter");
             Error.Error objError = null;
-            eSAEnumerationsError eErrorCode = eSAEnumerationsError.SA_OK;
+            eSAEnumerationsError eErrorCode = eSAEnumerationsError.SAHW_NO_ERR;
             DeviceManager objDeviceManager = null;
             DeviceInfoClass objDeviceInfoClass = null;
             object ServerParameter = null;
@@ -189,7 +188,7 @@ namespace FenbeRex.AgentWorker.Visitors
                 objError = new Error.Error();
                 objDeviceManager = CSingleton<DeviceManager>.CreateInstance();
                 eErrorCode = objDeviceManager.FindDeviceInfo(pSessionChanged.DeviceName, out objDeviceInfoClass);
-                if (eErrorCode != eSAEnumerationsError.SA_OK)
+                if (eErrorCode != eSAEnumerationsError.SAHW_NO_ERR)
                 {
                     objError.SetError(0, String.Format("Failed  to find device info for device name {0}", pSessionChanged.DeviceName));
                     Log4cplus.ERROR_LogMessage(objError.BuildErrorReport());
@@ -197,7 +196,7 @@ namespace FenbeRex.AgentWorker.Visitors
                 }
 
                 //Get the session status from the device
-                objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STARTED, eSAHWEventID.SAEVENT_GET_SESSION_LIST, ref ServerParameter);
+                objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STATUS_ACTIVE, eSAHWEventID.SAHW_QUERY_SESSION, ref ServerParameter);
                 if (ServerParameter == null)
                 {
                     objError.SetError(0, "Failed to received empty buffer from status changed");
@@ -252,7 +251,7 @@ namespace FenbeRex.AgentWorker.Visitors
         {
             Log4cplus.DEBUG_LogMessage("Enter");
             Error.Error objError = null;
-            eSAEnumerationsError eErrorCode = eSAEnumerationsError.SA_OK;
+            eSAEnumerationsError eErrorCode = eSAEnumerationsError.SAHW_NO_ERR;
             DeviceInfoClass objDeviceInfoClass = null;
             object objServerParameter = null;
 
@@ -261,7 +260,7 @@ namespace FenbeRex.AgentWorker.Visitors
                 objError = new Error.Error();
 
                 eErrorCode = a_DeviceManager.FindDeviceInfo("HotKey", out objDeviceInfoClass);
-                if (eErrorCode != eSAEnumerationsError.SA_OK)
+                if (eErrorCode != eSAEnumerationsError.SAHW_NO_ERR)
                 {
                     objError.SetError(0, String.Format("Failed  to find device info for device name {0}", "HotKey"));
                     Log4cplus.ERROR_LogMessage(objError.BuildErrorReport());
@@ -272,7 +271,7 @@ namespace FenbeRex.AgentWorker.Visitors
                 //We will generate shortcut in the start up menu, so the HW tray can strat on demand.
                 //We do it after we have succeeded to send the session list, because this action can be bocken, and we don't want it should
                 //affect the session list sending
-                objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STARTED, eSAHWEventID.SAEVENT_GENERATE_SHORTCUT, ref objServerParameter);
+                objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STATUS_ACTIVE, eSAHWEventID.SAHW_BUILD_HOT_KEY_SHORTCUT, ref objServerParameter);
 
             }
             catch (Exception ex)
@@ -287,7 +286,7 @@ namespace FenbeRex.AgentWorker.Visitors
         public bool Visit(BroadcastRequestVisitor BroadCastReq)
         {
             bool bRetVal = true;
-            eSAEnumerationsError eErrorCode = eSAEnumerationsError.SA_OK;
+            eSAEnumerationsError eErrorCode = eSAEnumerationsError.SAHW_NO_ERR;
             try
             {
                 Log4cplus.DEBUG_LogMessage("Enter");
@@ -296,14 +295,14 @@ namespace FenbeRex.AgentWorker.Visitors
                 DeviceManager objDeviceManager = CSingleton<DeviceManager>.CreateInstance();
                 DeviceInfoClass objDeviceInfoClass = null;
                 eErrorCode = objDeviceManager.FindDeviceInfo(BroadCastReq.DeviceName, out objDeviceInfoClass);
-                if (eErrorCode != eSAEnumerationsError.SA_OK)
+                if (eErrorCode != eSAEnumerationsError.SAHW_NO_ERR)
                 {
                     Log4cplus.ERROR_LogMessage(string.Format("Error: Failed in FindDeviceInfo = {0}", BroadCastReq.DeviceName));
                     bRetVal = false;
                 }
 
                 object ServerParameter = BroadCastReq.ServerParameterDictionary;
-                objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STARTED, eSAHWEventID.SAEVENT_BROADCAST_MESSAGE, ref ServerParameter);
+                objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STATUS_ACTIVE, eSAHWEventID.SAHW_BROADCAT, ref ServerParameter);
 
             }
             catch (Exception ex)
@@ -333,14 +332,14 @@ namespace FenbeRex.AgentWorker.Visitors
                     Log4cplus.ERROR_LogMessage(string.Format("Error: The remote control device is not active, can not perform remote control operation"));
                     bRetVal = false;
                 }
-                else if (objDeviceInfoClass.m_pDevice.DeviceStatus != AgentDeviceDefinitions.DEVICE_STARTED)
+                else if (objDeviceInfoClass.m_pDevice.DeviceStatus != AgentDeviceDefinitions.DEVICE_STATUS_ACTIVE)
                 {
                     Log4cplus.ERROR_LogMessage(string.Format("Error: The remote control device is not active, can not perform remote control operation"));
                     bRetVal = false;
                 }
                 else
                 {
-                    objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STARTED, eSAHWEventID.SAEVENT_REMOTE_CONTROL, ref serverParms);
+                    objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STATUS_ACTIVE, eSAHWEventID.SAHW_REMOTE_CONTROL, ref serverParms);
                 }
 
             }
@@ -358,7 +357,7 @@ namespace FenbeRex.AgentWorker.Visitors
                     {
                         SAHardwareImplementations objSaHardWareImpl = CSingleton<SAHardwareImplementations>.CreateInstance();
                         ServerParameter = ("failed").ToString();
-                        objSaHardWareImpl.HWCalbackInstance(0, eSAHWEventID.SAEVENT_REMOTE_CONTROL, ref ServerParameter);
+                        objSaHardWareImpl.HWCalbackInstance(0, eSAHWEventID.SAHW_REMOTE_CONTROL, ref ServerParameter);
                     }
                 }
                 catch (Exception ex)
@@ -384,7 +383,7 @@ namespace FenbeRex.AgentWorker.Visitors
                 DeviceInfoClass objDeviceInfoClass = null;
                 objDeviceManager.FindDeviceInfo(ChatReq.DeviceName, out objDeviceInfoClass);
                 object serverParms = ChatReq.ServerParameterDictionary;
-                objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STARTED, eSAHWEventID.SAEVENT_CHAT_MESSAGE, ref serverParms);
+                objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STATUS_ACTIVE, eSAHWEventID.SAHW_CHAT, ref serverParms);
 
             }
             catch (Exception ex)
@@ -399,7 +398,7 @@ namespace FenbeRex.AgentWorker.Visitors
         public bool Visit(UpgradeRequestVisitor Upgradereq)
         {
             bool bRetVal = true;
-            eSAEnumerationsError eErrorCode = eSAEnumerationsError.SA_OK;
+            eSAEnumerationsError eErrorCode = eSAEnumerationsError.SAHW_NO_ERR;
 
             try
             {
@@ -408,14 +407,14 @@ namespace FenbeRex.AgentWorker.Visitors
                 DeviceManager objDeviceManager = CSingleton<DeviceManager>.CreateInstance();
                 DeviceInfoClass objDeviceInfoClass = null;
                 eErrorCode = objDeviceManager.FindDeviceInfo(Upgradereq.DeviceName, out objDeviceInfoClass);
-                if (eErrorCode != eSAEnumerationsError.SA_OK)
+                if (eErrorCode != eSAEnumerationsError.SAHW_NO_ERR)
                 {
                     Log4cplus.ERROR_LogMessage(string.Format("Error: Failed in FindDeviceInfo = {0}", Upgradereq.DeviceName));
                     bRetVal = false;
                 }
 
                 object szData = Upgradereq.AgentData;
-                objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STARTED, eSAHWEventID.SAEVENT_AGENT_UPGRADE, ref szData);
+                objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STATUS_ACTIVE, eSAHWEventID.SAHW_AGENT_UPGRADE, ref szData);
             }
             catch (Exception ex)
             {
@@ -430,7 +429,7 @@ namespace FenbeRex.AgentWorker.Visitors
         public bool Visit(ServerRedirectVisitor RedirectServerReq)
         {
             bool bRetVal = true;
-            eSAEnumerationsError eErrorCode = eSAEnumerationsError.SA_OK;
+            eSAEnumerationsError eErrorCode = eSAEnumerationsError.SAHW_NO_ERR;
 
             try
             {
@@ -439,14 +438,14 @@ namespace FenbeRex.AgentWorker.Visitors
                 DeviceManager objDeviceManager = CSingleton<DeviceManager>.CreateInstance();
                 DeviceInfoClass objDeviceInfoClass = null;
                 eErrorCode = objDeviceManager.FindDeviceInfo(RedirectServerReq.DeviceName, out objDeviceInfoClass);
-                if (eErrorCode != eSAEnumerationsError.SA_OK)
+                if (eErrorCode != eSAEnumerationsError.SAHW_NO_ERR)
                 {
                     Log4cplus.ERROR_LogMessage(string.Format("Error: Failed in FindDeviceInfo = {0}", RedirectServerReq.DeviceName));
                     bRetVal = false;
                 }
 
                 object szData = RedirectServerReq.AgentData;
-                objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STARTED, eSAHWEventID.SAEVENT_AGENT_REDIRECT_SERVER, ref szData);
+                objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STATUS_ACTIVE, eSAHWEventID.SAWH_SERVER_REDIRECTING, ref szData);
             }
             catch (Exception ex)
             {
@@ -461,7 +460,7 @@ namespace FenbeRex.AgentWorker.Visitors
         public bool Visit(RDSRedirectVisitor RedirectRDSReq)
         {
             bool bRetVal = true;
-            eSAEnumerationsError eErrorCode = eSAEnumerationsError.SA_OK;
+            eSAEnumerationsError eErrorCode = eSAEnumerationsError.SAHW_NO_ERR;
 
             try
             {
@@ -470,14 +469,14 @@ namespace FenbeRex.AgentWorker.Visitors
                 DeviceManager objDeviceManager = CSingleton<DeviceManager>.CreateInstance();
                 DeviceInfoClass objDeviceInfoClass = null;
                 eErrorCode = objDeviceManager.FindDeviceInfo(RedirectRDSReq.DeviceName, out objDeviceInfoClass);
-                if (eErrorCode != eSAEnumerationsError.SA_OK)
+                if (eErrorCode != eSAEnumerationsError.SAHW_NO_ERR)
                 {
                     Log4cplus.ERROR_LogMessage(string.Format("Error: Failed in FindDeviceInfo = {0}", RedirectRDSReq.DeviceName));
                     bRetVal = false;
                 }
 
                 object szData = RedirectRDSReq.AgentData;
-                objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STARTED, eSAHWEventID.SAEVENT_RDS_REDIRECT_SERVER, ref szData);
+                objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STATUS_ACTIVE, eSAHWEventID.SAWH_RDS_REDIRECTING, ref szData);
 
             }
             catch (Exception ex)
@@ -493,7 +492,7 @@ namespace FenbeRex.AgentWorker.Visitors
         public bool Visit(DisableEnableAsset DisableEnableAssetReq)
         {
             bool bRetVal = true;
-            eSAEnumerationsError eErrorCode = eSAEnumerationsError.SA_OK;
+            eSAEnumerationsError eErrorCode = eSAEnumerationsError.SAHW_NO_ERR;
 
             try
             {
@@ -502,7 +501,7 @@ namespace FenbeRex.AgentWorker.Visitors
                 DeviceManager objDeviceManager = CSingleton<DeviceManager>.CreateInstance();
                 DeviceInfoClass objDeviceInfoClass = null;
                 eErrorCode = objDeviceManager.FindDeviceInfo(DisableEnableAssetReq.DeviceName, out objDeviceInfoClass);
-                if (eErrorCode != eSAEnumerationsError.SA_OK)
+                if (eErrorCode != eSAEnumerationsError.SAHW_NO_ERR)
                 {
                     Log4cplus.ERROR_LogMessage(string.Format("Error: Failed in FindDeviceInfo = {0}", DisableEnableAssetReq.DeviceName));
                     bRetVal = false;
@@ -519,7 +518,7 @@ namespace FenbeRex.AgentWorker.Visitors
                     bRetVal = false;
                 }
 
-                objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STARTED, eSAHWEventID.SAEVENT_DISBALE_ENABLE_ASSET, ref szData);
+                objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STATUS_ACTIVE, eSAHWEventID.SAHW_DISABLE_AGENT, ref szData);
             }
             catch (Exception ex)
             {
@@ -535,7 +534,7 @@ namespace FenbeRex.AgentWorker.Visitors
         public bool Visit(VisitorsRequests.PatchManagementVisitor PatchManagementReq)
         {
             bool bRetVal = true;
-            eSAEnumerationsError eErrorCode = eSAEnumerationsError.SA_OK;
+            eSAEnumerationsError eErrorCode = eSAEnumerationsError.SAHW_NO_ERR;
             string szError;
             string szOperation;
             DeviceManager objDeviceManager = null;
@@ -552,7 +551,7 @@ namespace FenbeRex.AgentWorker.Visitors
                 szOperation = string.Empty;
 
                 eErrorCode = objDeviceManager.FindDeviceInfo(PatchManagementReq.DeviceName, out objDeviceInfoClass);
-                if (eErrorCode != eSAEnumerationsError.SA_OK)
+                if (eErrorCode != eSAEnumerationsError.SAHW_NO_ERR)
                 {
                     szError = string.Format("Error: Failed in FindDeviceInfo = {0}", PatchManagementReq.DeviceName);
                     Log4cplus.ERROR_LogMessage(szError);
@@ -575,7 +574,7 @@ namespace FenbeRex.AgentWorker.Visitors
                             }
 
                             szData = objPolicySettings;
-                            objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STARTED, eSAHWEventID.SAEVENT_PATCH_MANAGEMENT_POLICY_SETTINGS, ref szData);
+                            objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STATUS_ACTIVE, eSAHWEventID.SAHW_POLICY_SETTINGS_COMMAND, ref szData);
                             break;
 
 
@@ -583,7 +582,7 @@ namespace FenbeRex.AgentWorker.Visitors
                             szData = new object();
                             szError = string.Format("Error: ==========> Patch Management, command accepted {0}", eServerRequests.removePolicySettings.ToString());
                             Log4cplus.ERROR_LogMessage(szError);
-                            objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STARTED, eSAHWEventID.SAEVENT_PATCH_MANAGEMENT_REMOVE_POLICY, ref szData);
+                            objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STATUS_ACTIVE, eSAHWEventID.SAHW_PATCH_MANAGEMENT_REMOVE_POLICY_SETTINGS, ref szData);
                             break;
 
                         case eServerRequests.ScheduledRefreshPatchesList:
@@ -596,7 +595,7 @@ namespace FenbeRex.AgentWorker.Visitors
                             }
 
                             szData = objRefreshPatchesList;
-                            objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STARTED, eSAHWEventID.SAEVENT_PATCH_MANAGEMENT_SCHEDULED_REFRESH_PATCHES_LIST, ref szData);
+                            objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STATUS_ACTIVE, eSAHWEventID.SAHW_PATCH_MANAGEMENT_RECEIVE_REMEDIATE_LIST, ref szData);
                             break;
 
                         default:
@@ -658,19 +657,19 @@ namespace FenbeRex.AgentWorker.Visitors
 
             try
             {
-                eSAEnumerationsError eErrorCode = eSAEnumerationsError.SA_OK;
+                eSAEnumerationsError eErrorCode = eSAEnumerationsError.SAHW_NO_ERR;
                 DeviceInfoClass objDeviceInfoClass = null;
                 pmRelaySettings objRelaySettings = null;
 
                 //Convert string to an object
-                if (!SchemaHelper.ConvertStringToObjectSchema<pmRelaySettings>(pPatchManagementRelayServer.AgentData, out objRelaySettings).Success)
+                if (!SchemaHelper.ConvertStringToObjectSchema<pmRelaySettings>(pPatchManagementRelayServer.AgentData, ref objRelaySettings).Success)
                 {
                     Log4cplus.ERROR_LogMessage(string.Format("Error: Failed in function ConvertStringToObjectSchema"));
                     bRetVal = false;
                 }
                 DeviceManager objDeviceManager = CSingleton<DeviceManager>.CreateInstance();
                 eErrorCode = objDeviceManager.FindDeviceInfo(pPatchManagementRelayServer.DeviceName, out objDeviceInfoClass);
-                if (eErrorCode != eSAEnumerationsError.SA_OK)
+                if (eErrorCode != eSAEnumerationsError.SAHW_NO_ERR)
                 {
                     Log4cplus.ERROR_LogMessage(string.Format("Error: Failed in FindDeviceInfo = {0}", pPatchManagementRelayServer.DeviceName));
                     bRetVal = false;
@@ -678,7 +677,7 @@ namespace FenbeRex.AgentWorker.Visitors
                 else
                 {
                     object szData = objRelaySettings;
-                    objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STARTED, eSAHWEventID.SAEVENT_PATCH_MANAGEMENT_RELAY_SERVER, ref szData);
+                    objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STATUS_ACTIVE, eSAHWEventID.SAHW_PATCH_MANAGEMENT_RELAY_UPDATE_SETTING_COMMAND, ref szData);
                     Log4cplus.INFO_LogMessage(string.Format("Info: Message from the get message pPatchManagementRelayServer"));
                 }
 
@@ -699,9 +698,9 @@ namespace FenbeRex.AgentWorker.Visitors
         {
             Log4cplus.DEBUG_LogMessage("Enter");
             bool bRetVal = true;
-            eSAEnumerationsError eErrorCode = eSAEnumerationsError.SA_OK;
+            eSAEnumerationsError eErrorCode = eSAEnumerationsError.SAHW_NO_ERR;
             DeviceInfoClass objDeviceInfoClass = null;
-            eAgentSettingsProtocolID eProtocolID = eAgentSettingsProtocolID.eAgentSettingsProtocolID_Undefined;
+            eAgentSettingsProtocolID eProtocolID = eAgentSettingsProtocolID.eUnsupportedAgentSettings;
             BaseAgentSettings objBaseAgentSettings = null;
 
             try
@@ -713,7 +712,7 @@ namespace FenbeRex.AgentWorker.Visitors
                     Log4cplus.ERROR_LogMessage(string.Format("Error: Failed to read agent setting protocol id"));
                     bRetVal = false;
                 }
-                else if (eProtocolID == eAgentSettingsProtocolID.eAgentSettingsProtocolID_Undefined)
+                else if (eProtocolID == eAgentSettingsProtocolID.eUnsupportedAgentSettings)
                 {
                     Log4cplus.ERROR_LogMessage(string.Format("Error: The protocol id is unsupported in this agent version"));
                     bRetVal = false;
@@ -730,7 +729,7 @@ namespace FenbeRex.AgentWorker.Visitors
                     {
                         DeviceManager objDeviceManager = CSingleton<DeviceManager>.CreateInstance();
                         eErrorCode = objDeviceManager.FindDeviceInfo(a_pDynamicConfigurationVisitor.DeviceName, out objDeviceInfoClass);
-                        if (eErrorCode != eSAEnumerationsError.SA_OK)
+                        if (eErrorCode != eSAEnumerationsError.SAHW_NO_ERR)
                         {
                             Log4cplus.ERROR_LogMessage(string.Format("Error: Failed in FindDeviceInfo = {0}", a_pDynamicConfigurationVisitor.DeviceName));
                             bRetVal = false;
@@ -738,7 +737,7 @@ namespace FenbeRex.AgentWorker.Visitors
                         else
                         {
                             object szData = objBaseAgentSettings;
-                            objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STARTED, eSAHWEventID.SAEVENT_DYNAMIC_CONFIGURATION_AGENT_SETTINGS, ref szData);
+                            objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STATUS_ACTIVE, eSAHWEventID.SAHW_DYNAMIC_CONFIGURATION_MSG_ACCEPTED, ref szData);
                             Log4cplus.INFO_LogMessage(string.Format("Info: Message from the get message a_pDSendLogsToServerVisitor"));
                         }
                     }
@@ -763,11 +762,11 @@ namespace FenbeRex.AgentWorker.Visitors
             try
             {
                 Log4cplus.DEBUG_LogMessage("Enter");
-                eSAEnumerationsError eErrorCode = eSAEnumerationsError.SA_OK;
+                eSAEnumerationsError eErrorCode = eSAEnumerationsError.SAHW_NO_ERR;
                 DeviceInfoClass objDeviceInfoClass = null;
                 DeviceManager objDeviceManager = CSingleton<DeviceManager>.CreateInstance();
                 eErrorCode = objDeviceManager.FindDeviceInfo(a_pDSendLogsToServerVisitor.DeviceName, out objDeviceInfoClass);
-                if (eErrorCode != eSAEnumerationsError.SA_OK)
+                if (eErrorCode != eSAEnumerationsError.SAHW_NO_ERR)
                 {
                     Log4cplus.ERROR_LogMessage(string.Format("Error: Failed in FindDeviceInfo = {0}", a_pDSendLogsToServerVisitor.DeviceName));
                     bRetVal = false;
@@ -775,7 +774,7 @@ namespace FenbeRex.AgentWorker.Visitors
                 else
                 {
                     object szData = null;
-                    objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STARTED, eSAHWEventID.SAEVENT_SEND_LOGS_TO_SERVER, ref szData);
+                    objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STATUS_ACTIVE, eSAHWEventID.SAHW_SEND_AGENT_LOG_FILES, ref szData);
                     Log4cplus.INFO_LogMessage(string.Format("Info: Message from the get message a_pDSendLogsToServerVisitor"));
                 }
 
@@ -800,11 +799,11 @@ namespace FenbeRex.AgentWorker.Visitors
 
             try
             {
-                eSAEnumerationsError eErrorCode = eSAEnumerationsError.SA_OK;
+                eSAEnumerationsError eErrorCode = eSAEnumerationsError.SAHW_NO_ERR;
                 DeviceInfoClass objDeviceInfoClass = null;
                 DeviceManager objDeviceManager = CSingleton<DeviceManager>.CreateInstance();
                 eErrorCode = objDeviceManager.FindDeviceInfo(a_AiVisitor.DeviceName, out objDeviceInfoClass);
-                if (eErrorCode != eSAEnumerationsError.SA_OK)
+                if (eErrorCode != eSAEnumerationsError.SAHW_NO_ERR)
                 {
                     Log4cplus.ERROR_LogMessage(string.Format("Failed in FindDeviceInfo = {0}", a_AiVisitor.DeviceName));
                     bRetVal = false;
@@ -812,7 +811,7 @@ namespace FenbeRex.AgentWorker.Visitors
                 }
 
                 object szData = a_AiVisitor.AiDto;
-                objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STARTED, eSAHWEventID.SAEVENT_ARTIFICIAL_INTELLIGENCE, ref szData);
+                objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STATUS_ACTIVE, eSAHWEventID.SAHW_SEND_TO_AI, ref szData);
                 Log4cplus.INFO_LogMessage(string.Format("Message from the get message a_AiVisitor"));
 
             }
@@ -830,7 +829,7 @@ namespace FenbeRex.AgentWorker.Visitors
             Log4cplus.DEBUG_LogMessage("Enter");
             bool bRetVal = true;
 
-            eSAEnumerationsError eErrorCode = eSAEnumerationsError.SA_OK;
+            eSAEnumerationsError eErrorCode = eSAEnumerationsError.SAHW_NO_ERR;
             DeviceInfoClass objDeviceInfoClass = null;
             runExecutableCommand objExeCommand = null;
             object ServerParameter = null;
@@ -840,7 +839,7 @@ namespace FenbeRex.AgentWorker.Visitors
 
                 DeviceManager objDeviceManager = CSingleton<DeviceManager>.CreateInstance();
                 eErrorCode = objDeviceManager.FindDeviceInfo(a_pRunExecutableCommandVisitor.DeviceName, out objDeviceInfoClass);
-                if (eErrorCode != eSAEnumerationsError.SA_OK)
+                if (eErrorCode != eSAEnumerationsError.SAHW_NO_ERR)
                 {
                     Log4cplus.ERROR_LogMessage(string.Format("Error: Failed in FindDeviceInfo = {0}", a_pRunExecutableCommandVisitor.DeviceName));
                     bRetVal = false;
@@ -848,11 +847,11 @@ namespace FenbeRex.AgentWorker.Visitors
                 else
                 {
                     RunExecutableCommandInformation objInfo = new RunExecutableCommandInformation();
-                    SchemaHelper.ConvertStringToObjectSchema<runExecutableCommand>(a_pRunExecutableCommandVisitor.AgentData, out objExeCommand);
+                    SchemaHelper.ConvertStringToObjectSchema<runExecutableCommand>(a_pRunExecutableCommandVisitor.AgentData, ref objExeCommand);
                     objInfo.CommandData = objExeCommand;
                     objInfo.SSLCommunication = a_pRunExecutableCommandVisitor.MessagesReachedFromSSL;
                     ServerParameter = objInfo;
-                    objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STARTED, eSAHWEventID.SAEVENT_RUN_EXECUTABLE_WITH_PARAMETERS, ref ServerParameter);
+                    objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STATUS_ACTIVE, eSAHWEventID.SAHW_RUN_EXECUTABLE_COMMAND, ref ServerParameter);
 
                 }
             }
@@ -870,7 +869,7 @@ namespace FenbeRex.AgentWorker.Visitors
         {
             Log4cplus.DEBUG_LogMessage("Enter");
             Error.Error objError = new Error.Error();
-            eSAEnumerationsError eErrorCode = eSAEnumerationsError.SA_OK;
+            eSAEnumerationsError eErrorCode = eSAEnumerationsError.SAHW_NO_ERR;
             DeviceInfoClass objDeviceInfoClass = null;
             object ServerParameter = null;
 
@@ -879,7 +878,7 @@ namespace FenbeRex.AgentWorker.Visitors
 
                 DeviceManager objDeviceManager = CSingleton<DeviceManager>.CreateInstance();
                 eErrorCode = objDeviceManager.FindDeviceInfo(a_EmbeddedServicesVisitor.DeviceName, out objDeviceInfoClass);
-                if (eErrorCode != eSAEnumerationsError.SA_OK)
+                if (eErrorCode != eSAEnumerationsError.SAHW_NO_ERR)
                 {
                     objError.SetError(eErrorCode, string.Format("Failed to find device info = {0}", a_EmbeddedServicesVisitor.DeviceName));
                     Log4cplus.ERROR_LogMessage(objError.BuildErrorReport());
@@ -887,7 +886,7 @@ namespace FenbeRex.AgentWorker.Visitors
                 else
                 {
                     ServerParameter = a_EmbeddedServicesVisitor.EmbeddedServicesTask;
-                    objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STARTED, eSAHWEventID.SAEVENT_EMBEDDED_SERVICES, ref ServerParameter);
+                    objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STATUS_ACTIVE, eSAHWEventID.SAHW_APPLY_EMBEDDED_SERVICES, ref ServerParameter);
                 }
             }
             catch (Exception ex)
@@ -903,7 +902,7 @@ namespace FenbeRex.AgentWorker.Visitors
         {
             Log4cplus.DEBUG_LogMessage("Enter");
             Error.Error objError = new Error.Error();
-            eSAEnumerationsError eErrorCode = eSAEnumerationsError.SA_OK;
+            eSAEnumerationsError eErrorCode = eSAEnumerationsError.SAHW_NO_ERR;
             DeviceInfoClass objDeviceInfoClass = null;
             object ServerParameter = null;
 
@@ -912,7 +911,7 @@ namespace FenbeRex.AgentWorker.Visitors
 
                 DeviceManager objDeviceManager = CSingleton<DeviceManager>.CreateInstance();
                 eErrorCode = objDeviceManager.FindDeviceInfo(a_TeamViewerVisitor.DeviceName, out objDeviceInfoClass);
-                if (eErrorCode != eSAEnumerationsError.SA_OK)
+                if (eErrorCode != eSAEnumerationsError.SAHW_NO_ERR)
                 {
                     objError.SetError(eErrorCode, string.Format("Failed to find device info = {0}", a_TeamViewerVisitor.DeviceName));
                     Log4cplus.ERROR_LogMessage(objError.BuildErrorReport());
@@ -920,7 +919,7 @@ namespace FenbeRex.AgentWorker.Visitors
                 else
                 {
                     ServerParameter = a_TeamViewerVisitor.TeamViewerTask;
-                    objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STARTED, eSAHWEventID.SAEVENT_TEAMVIEWER, ref ServerParameter);
+                    objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STATUS_ACTIVE, eSAHWEventID.SAHW_TEAM_VIEWER_START_SESSION, ref ServerParameter);
                 }
             }
             catch (Exception ex)
@@ -936,7 +935,7 @@ namespace FenbeRex.AgentWorker.Visitors
         {
             Log4cplus.DEBUG_LogMessage("Enter");
             Error.Error objError = new Error.Error();
-            eSAEnumerationsError eErrorCode = eSAEnumerationsError.SA_OK;
+            eSAEnumerationsError eErrorCode = eSAEnumerationsError.SAHW_NO_ERR;
             DeviceInfoClass objDeviceInfoClass = null;
             object ServerParameter = null;
 
@@ -945,7 +944,7 @@ namespace FenbeRex.AgentWorker.Visitors
 
                 DeviceManager objDeviceManager = CSingleton<DeviceManager>.CreateInstance();
                 eErrorCode = objDeviceManager.FindDeviceInfo(a_AttendedTeamViewerVisitor.DeviceName, out objDeviceInfoClass);
-                if (eErrorCode != eSAEnumerationsError.SA_OK)
+                if (eErrorCode != eSAEnumerationsError.SAHW_NO_ERR)
                 {
                     objError.SetError(eErrorCode, string.Format("Failed to find device info = {0}", a_AttendedTeamViewerVisitor.DeviceName));
                     Log4cplus.ERROR_LogMessage(objError.BuildErrorReport());
@@ -953,7 +952,7 @@ namespace FenbeRex.AgentWorker.Visitors
                 else
                 {
                     ServerParameter = a_AttendedTeamViewerVisitor.TeamViewerTask;
-                    objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STARTED, eSAHWEventID.SAEVENT_ATTENDED_TEAMVIEWER, ref ServerParameter);
+                    objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STATUS_ACTIVE, eSAHWEventID.SAHW_TEAM_VIEWER_START_ATTENDED_SESSION, ref ServerParameter);
                 }
             }
             catch (Exception ex)
@@ -970,12 +969,12 @@ namespace FenbeRex.AgentWorker.Visitors
             bool bRetVal = true;
             Log4cplus.DEBUG_LogMessage("Enter");
             Error.Error objError = new Error.Error();
-            eSAEnumerationsError eErrorCode = eSAEnumerationsError.SA_OK;
+            eSAEnumerationsError eErrorCode = eSAEnumerationsError.SAHW_NO_ERR;
             DeviceInfoClass objDeviceInfoClass = null;
             object ServerParameter = a_UpdateAccountIdVisitor.AgentData;
 
             eErrorCode = CSingleton<DeviceManager>.CreateInstance().FindDeviceInfo(a_UpdateAccountIdVisitor.DeviceName, out objDeviceInfoClass);
-            if (eErrorCode != eSAEnumerationsError.SA_OK)
+            if (eErrorCode != eSAEnumerationsError.SAHW_NO_ERR)
             {
                 objError.SetError(eErrorCode, string.Format("Failed to find device info = {0}", a_UpdateAccountIdVisitor.DeviceName));
                 Log4cplus.ERROR_LogMessage(objError.BuildErrorReport());
@@ -983,7 +982,7 @@ namespace FenbeRex.AgentWorker.Visitors
             }
             else
             {
-                objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STARTED, eSAHWEventID.SAEVENT_UPDATE_ACCOUNT_ID, ref ServerParameter);
+                objDeviceInfoClass.m_pDevice.StatusChanged(AgentDeviceDefinitions.DEVICE_STATUS_ACTIVE, eSAHWEventID.SAHW_UPDATE_ACCOUNT_ID, ref ServerParameter);
             }
 
             Log4cplus.DEBUG_LogMessage("Leave");
@@ -1001,12 +1000,12 @@ namespace FenbeRex.AgentWorker.Visitors
 
             System.Xml.XmlElement objXmlElementID = null;
             int iTempValue = 0;
-            a_eProtocolID = eAgentSettingsProtocolID.eAgentSettingsProtocolID_Undefined;
+            a_eProtocolID = eAgentSettingsProtocolID.eUnsupportedAgentSettings;
 
             try
             {
 
-                a_eProtocolID = eAgentSettingsProtocolID.eAgentSettingsProtocolID_Undefined;
+                a_eProtocolID = eAgentSettingsProtocolID.eUnsupportedAgentSettings;
 
                 System.Xml.XmlDocument objRootDoc = new System.Xml.XmlDocument();
                 objRootDoc.LoadXml(a_szAgentSettingXmlString);
@@ -1015,7 +1014,7 @@ namespace FenbeRex.AgentWorker.Visitors
                 if (null == objXmlElementID)
                 {
                     Log4cplus.INFO_LogMessage(string.Format("Info: The xml element {0} is not fond in the agent setting command, Assume this is old agent setting schema", "agen:protocolId"));
-                    a_eProtocolID = eAgentSettingsProtocolID.eAgentSettingsProtocolID_V0;
+                    a_eProtocolID = eAgentSettingsProtocolID.eAgentSettingsV0;
                 }
                 else
                 {
@@ -1023,7 +1022,7 @@ namespace FenbeRex.AgentWorker.Visitors
                     if (bRetVal)
                     {
                         Log4cplus.ERROR_LogMessage(string.Format("Error: The protocol id element not have any value, The Agent setting command is not valid"));
-                        a_eProtocolID = eAgentSettingsProtocolID.eAgentSettingsProtocolID_Undefined;
+                        a_eProtocolID = eAgentSettingsProtocolID.eUnsupportedAgentSettings;
                         bRetVal = false;
                     }
                     else
@@ -1033,7 +1032,7 @@ namespace FenbeRex.AgentWorker.Visitors
                         if (!bRetVal)
                         {
                             Log4cplus.ERROR_LogMessage(string.Format("Error: The protocol Id element not value is not number string {0}, The Agent setting command is not valid", objXmlElementID.InnerText));
-                            a_eProtocolID = eAgentSettingsProtocolID.eAgentSettingsProtocolID_Undefined;
+                            a_eProtocolID = eAgentSettingsProtocolID.eUnsupportedAgentSettings;
                             bRetVal = false;
                         }
                         else
@@ -1044,7 +1043,7 @@ namespace FenbeRex.AgentWorker.Visitors
                             if (!bRetVal)
                             {
                                 Log4cplus.ERROR_LogMessage(string.Format("Error: The protocol Id value is Unsupported {0}, The Agent setting command is not valid", iTempValue));
-                                a_eProtocolID = eAgentSettingsProtocolID.eAgentSettingsProtocolID_Undefined;
+                                a_eProtocolID = eAgentSettingsProtocolID.eUnsupportedAgentSettings;
                                 bRetVal = false;
                             }
                             else
@@ -1080,7 +1079,7 @@ namespace FenbeRex.AgentWorker.Visitors
             {
                 switch (a_eProtocolID)
                 {
-                    case eAgentSettingsProtocolID.eAgentSettingsProtocolID_V0:
+                    case eAgentSettingsProtocolID.eAgentSettingsV0:
                         {
                             objAgentSettingV0 = new AgentSettingV0();
                             bRetVal = objAgentSettingV0.Init(a_szAgentSettingXmlString);
@@ -1093,9 +1092,9 @@ namespace FenbeRex.AgentWorker.Visitors
                             a_pBaseAgentSettings = objAgentSettingV0;
                         }
                         break;
-                    case eAgentSettingsProtocolID.eAgentSettingsProtocolID_V2:
+                    case eAgentSettingsProtocolID.eAgentSettingsV2:
                         {
-                            if (!SchemaHelper.ConvertStringToObjectSchema<agentSettingsv2>(a_szAgentSettingXmlString, out objAgentSettingV2).Success)
+                            if (!SchemaHelper.ConvertStringToObjectSchema<agentSettingsv2>(a_szAgentSettingXmlString, ref objAgentSettingV2).Success)
                             {
                                 Log4cplus.ERROR_LogMessage(string.Format("Error: Failed to convert  agent setting {0} XML buffer to data object", typeof(agentSettingsv2)));
                                 bRetVal = false;

@@ -1,5 +1,4 @@
 using FenbeRex.ZendaNex.UnmanagedInterface;
-using TimeStruct;
 using System.Linq;
 using System.Xml;
 

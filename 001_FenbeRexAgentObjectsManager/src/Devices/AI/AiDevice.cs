@@ -22,11 +22,11 @@ namespace FenbeRex.AgentObjectsManager.Devices.AI
         {
             Log4cplus.DEBUG_LogMessage("Enter");
             // Default return value
-            eSAEnumerationsError eRetStatus = eSAEnumerationsError.SA_NO_ERROR;
+            eSAEnumerationsError eRetStatus = eSAEnumerationsError.SAHW_NO_ERR;
             // Base init must succeed first, since it fills m_HandlerListInstalled, which the
             // lookup below depends on.
             eRetStatus = base.Init(a_DeviceConfig);
-            if (eRetStatus != eSAEnumerationsError.SA_NO_ERROR)
+            if (eRetStatus != eSAEnumerationsError.SAHW_NO_ERR)
             {
                 return eRetStatus;
             }
@@ -35,12 +35,12 @@ namespace FenbeRex.AgentObjectsManager.Devices.AI
             if (m_HandlerListInstalled.ContainsKey("AiHandler") == false)
             {
                 Log4cplus.ERROR_LogMessage(String.Format("Failed to find handler: {0}", "AiHandler"));
-                eRetStatus = eSAEnumerationsError.AI_INIT_ERROR;
+                eRetStatus = eSAEnumerationsError.SAHW_ERR_CANT_FIND_HANDLER;
                 return eRetStatus;
             }
-            // Both events are registered, but StatusChanged acts only on AI_MACHINE_ID_CHANGED; a
+            // Both events are registered, but StatusChanged acts only on SAHW_SEND_TO_AI; a
             // reassigned event reaches the unknown-opcode branch.
-            m_HandlerListInstalled["AiHandler"].Register(this, FenbeRex.BelveRex.eSAHWEventID.AI_MACHINE_ID_CHANGED);
+            m_HandlerListInstalled["AiHandler"].Register(this, FenbeRex.BelveRex.eSAHWEventID.SAHW_SEND_TO_AI);
             m_HandlerListInstalled["AiHandler"].Register(this, FenbeRex.BelveRex.eSAHWEventID.AI_MACHINE_ID_REASSIGNED);
 
             Log4cplus.DEBUG_LogMessage("Leave");
@@ -68,7 +68,7 @@ namespace FenbeRex.AgentObjectsManager.Devices.AI
                 return;
             }
 
-            if (this.m_HandlerListInstalled["AiHandler"].IsInstalled() != eSAEnumerationsError.SA_NO_ERROR)
+            if (this.m_HandlerListInstalled["AiHandler"].IsInstalled() != eSAEnumerationsError.SAHW_NO_ERR)
             {
                 Log4cplus.ERROR_LogMessage("The handler is not initialized");
                 return;
@@ -76,7 +76,7 @@ namespace FenbeRex.AgentObjectsManager.Devices.AI
 
             // The change is handed back to the AI handler with pData unchanged; pData keeps its
             // value on this path.
-            if (iOpcode == eSAHWEventID.AI_MACHINE_ID_CHANGED)
+            if (iOpcode == eSAHWEventID.SAHW_SEND_TO_AI)
             {
                 // the result data and the return value are not used
                 m_HandlerListInstalled["AiHandler"].InvokeAction(iOpcode, pData, ref pResultData);

@@ -41,14 +41,14 @@ namespace FenbeRex.AgentObjectsManager.Devices.Broadcast
             eSAEnumerationsError i_Error;
             bool b_HandlerReady = true;
 
-            if (iOpcode == eSAHWEventID.SA_POP_UP_LAUNCHER_EVENT)
+            if (iOpcode == eSAHWEventID.SAHW_BROADCAT)
             {
                 Log4cplus.DEBUG_LogMessage("Get pop up launcher event");
                 // A missing "PopUpLauncherHandler" leaves only an error code in a local variable,
                 // with no log entry.
                 if (!m_HandlerListInstalled.ContainsKey("PopUpLauncherHandler"))
                 {
-                    i_Error = eSAEnumerationsError.SA_DEVICE_ENUMERATION_ERROR;
+                    i_Error = eSAEnumerationsError.SAHW_ERR_CANT_FIND_HANDLER;
                 }
                 else
                 {
@@ -57,12 +57,12 @@ namespace FenbeRex.AgentObjectsManager.Devices.Broadcast
                     // The handler is initialized on demand when it does not report itself
                     // installed.
                     i_Error = i_AssignedHandler.IsInstalled();
-                    if (i_Error != eSAEnumerationsError.SA_HANDLER_IS_INSTALLED)
+                    if (i_Error != eSAEnumerationsError.SAHW_NO_ERR)
                     {
                         i_Error = i_AssignedHandler.Init();
                         // When Init fails, the event is dropped silently and the handler is not
                         // invoked.
-                        if (i_Error != eSAEnumerationsError.SA_HANDLER_ENUMERATION_SUCESS)
+                        if (i_Error != eSAEnumerationsError.SAHW_NO_ERR)
                         {
                             //no further action.
                             b_HandlerReady = false;
@@ -73,7 +73,7 @@ namespace FenbeRex.AgentObjectsManager.Devices.Broadcast
                     {
                         // The result object is discarded; a failed InvokeAction is only logged.
                         i_Error = i_AssignedHandler.InvokeAction(iOpcode, pData, ref i_pResultObject);
-                        if (i_Error != eSAEnumerationsError.SA_HANDLER_ENUMERATION_SUCESS)
+                        if (i_Error != eSAEnumerationsError.SAHW_NO_ERR)
                         {
                             Log4cplus.ERROR_LogMessage(string.Format("Error In InvokeAction of  {0} Error: {1}", "PopUpLauncherHandler", Enum.GetName(typeof(eSAEnumerationsError), i_Error)));
                         }
@@ -107,7 +107,7 @@ namespace FenbeRex.AgentObjectsManager.Devices.Broadcast
             bool b_RetVal = true;
             a_pHandler = null;
 
-            eSAEnumerationsError e_Err = eSAEnumerationsError.SA_DEVICE_ENUMERATION_SUCESS;
+            eSAEnumerationsError e_Err = eSAEnumerationsError.SAHW_NO_ERR;
             Log4cplus.DEBUG_LogMessage("Enter");
 
             if (!m_HandlerListInstalled.ContainsKey(a_szHandlerName))
@@ -119,13 +119,13 @@ namespace FenbeRex.AgentObjectsManager.Devices.Broadcast
             {
                 a_pHandler = m_HandlerListInstalled[a_szHandlerName];
                 e_Err = a_pHandler.IsInstalled();
-                if (e_Err != eSAEnumerationsError.SA_HANDLER_IS_INSTALLED)
+                if (e_Err != eSAEnumerationsError.SAHW_NO_ERR)
                 {
                     //try to check if we can init handler
                     Log4cplus.DEBUG_LogMessage(string.Format("{0} Is Not Installed", a_szHandlerName));
 
                     e_Err = a_pHandler.Init();
-                    if (e_Err != eSAEnumerationsError.SA_HANDLER_ENUMERATION_SUCESS)
+                    if (e_Err != eSAEnumerationsError.SAHW_NO_ERR)
                     {
                         Log4cplus.ERROR_LogMessage(string.Format("Error In Init {0} Error: {1}", a_szHandlerName, Enum.GetName(typeof(eSAEnumerationsError), e_Err)));
                         b_RetVal = false;

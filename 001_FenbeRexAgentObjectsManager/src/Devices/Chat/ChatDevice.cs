@@ -22,12 +22,12 @@ namespace FenbeRex.AgentObjectsManager.Devices.Chat
         {
             Log4cplus.DEBUG_LogMessage("Enter");
 
-            eSAEnumerationsError i_Error = eSAEnumerationsError.SA_DEVICE_ENUMERATION_SUCESS;
+            eSAEnumerationsError i_Error = eSAEnumerationsError.SAHW_NO_ERR;
 
             // Base initialization runs first because the handler list checked next is read only
             // after it; any failure is passed back unchanged.
             i_Error = base.Init(a_DeviceConfig);
-            if (i_Error != eSAEnumerationsError.SA_DEVICE_ENUMERATION_SUCESS)
+            if (i_Error != eSAEnumerationsError.SAHW_NO_ERR)
             {
                 return i_Error;
             }
@@ -37,7 +37,7 @@ namespace FenbeRex.AgentObjectsManager.Devices.Chat
             if (!m_HandlerListInstalled.ContainsKey("ChatlauncherHandler") )
             {
                 Log4cplus.ERROR_LogMessage(string.Format("Failed to find handler: {0}", "ChatlauncherHandler"));
-                i_Error = eSAEnumerationsError.SA_DEVICE_ENUMERATION_FAILED_TO_FIND_HANDLER;
+                i_Error = eSAEnumerationsError.SAHW_ERR_CANT_FIND_HANDLER;
                 return i_Error;
             }
             // Registers this device with the handler for initialization and handler reload events;
@@ -63,14 +63,14 @@ namespace FenbeRex.AgentObjectsManager.Devices.Chat
             eSAEnumerationsError i_Error ;
             bool        b_HandlerReady      = true;
 
-            if (iOpcode == eSAHWEventID.SA_CHAT_LAUNCHER_SESSION_EVENT)
+            if (iOpcode == eSAHWEventID.SAHW_CHAT)
             {
                 Log4cplus.DEBUG_LogMessage("Get chat launcher event");
                 // A missing handler leaves only an error code in a local variable; nothing is
                 // logged and the caller is not told.
                 if (!m_HandlerListInstalled.ContainsKey("ChatlauncherHandler") )
                 {
-                    i_Error = eSAEnumerationsError.SA_DEVICE_ENUMERATION_ERROR;
+                    i_Error = eSAEnumerationsError.SAHW_ERR_CANT_FIND_HANDLER;
                 }
                 else
                 {
@@ -79,12 +79,12 @@ namespace FenbeRex.AgentObjectsManager.Devices.Chat
                     // The handler is started on demand: Init runs only when it does not report
                     // itself installed.
                     i_Error = i_AssignedHandler.IsInstalled();
-                    if (i_Error!= eSAEnumerationsError.SA_HANDLER_IS_INSTALLED)
+                    if (i_Error!= eSAEnumerationsError.SAHW_NO_ERR)
                     {
                         i_Error = i_AssignedHandler.Init();
                         // When Init fails, the event is dropped without a log entry and
                         // InvokeAction is skipped.
-                        if (i_Error!= eSAEnumerationsError.SA_HANDLER_ENUMERATION_SUCESS)
+                        if (i_Error!= eSAEnumerationsError.SAHW_NO_ERR)
                         {
                             //no further action.
                             b_HandlerReady = false;
@@ -96,7 +96,7 @@ namespace FenbeRex.AgentObjectsManager.Devices.Chat
                         // The result object is never read after the call, and failures are only
                         // logged, so the caller sees no outcome.
                         i_Error = i_AssignedHandler.InvokeAction( iOpcode, pData, ref i_pResultObject);
-                        if (i_Error != eSAEnumerationsError.SA_HANDLER_ENUMERATION_SUCESS)
+                        if (i_Error != eSAEnumerationsError.SAHW_NO_ERR)
                         {
                             Log4cplus.ERROR_LogMessage(string.Format("Error In InvokeAction of  {0} Error: {1}", "ChatlauncherHandler", Enum.GetName(typeof(eSAEnumerationsError),i_Error) ));
                         }
@@ -123,7 +123,7 @@ namespace FenbeRex.AgentObjectsManager.Devices.Chat
             bool b_RetVal = true;
             a_pHandler = null;
 
-            eSAEnumerationsError e_Err = eSAEnumerationsError.SA_DEVICE_ENUMERATION_SUCESS;
+            eSAEnumerationsError e_Err = eSAEnumerationsError.SAHW_NO_ERR;
             Log4cplus.DEBUG_LogMessage("Enter");
 
             if (!m_HandlerListInstalled.ContainsKey(a_szHandlerName))
@@ -135,13 +135,13 @@ namespace FenbeRex.AgentObjectsManager.Devices.Chat
             {
                 a_pHandler = m_HandlerListInstalled[a_szHandlerName];
                 e_Err = a_pHandler.IsInstalled();
-                if (e_Err != eSAEnumerationsError.SA_HANDLER_IS_INSTALLED)
+                if (e_Err != eSAEnumerationsError.SAHW_NO_ERR)
                 {
                     //try to check if we can init handler
                     Log4cplus.DEBUG_LogMessage(string.Format("{0} Is Not Installed", a_szHandlerName));
 
                     e_Err = a_pHandler.Init();
-                    if (e_Err!= eSAEnumerationsError.SA_HANDLER_ENUMERATION_SUCESS)
+                    if (e_Err!= eSAEnumerationsError.SAHW_NO_ERR)
                     {
                         Log4cplus.ERROR_LogMessage(string.Format("Error In Init {0} Error: {1}", a_szHandlerName, Enum.GetName(typeof(eSAEnumerationsError),e_Err) ));
                         b_RetVal = false;

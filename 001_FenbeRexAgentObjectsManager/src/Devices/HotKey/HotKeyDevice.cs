@@ -3,10 +3,7 @@ using FenbeRex.ZendaNex.AgentConfiguration;
 using FenbeRex.BelveRex;
 using FenbeRex.ZendaNex.Error;
 using FenbeRex.ZendaNex.UnmanagedInterface;
-using FenbeRex.ZendaNex.AgentCommunication;
 using System.Security.Principal;
-using FenbeRex.ZendaNex.Utils;
-using FenbeRex.BelveRex.Json;
 
 
 namespace FenbeRex.AgentObjectsManager.Devices.HotKey
@@ -29,11 +26,11 @@ namespace FenbeRex.AgentObjectsManager.Devices.HotKey
             {
 				// The event is dispatched through this device's own StatusChanged, so it goes
 				// through the same handler lookup and on-demand init as an external event.
-				StatusChanged(AgentDeviceDefinitions.AGENT_DEVICE_NULL, eSAHWEventID.SAHW_ADD_SHORTCUT, ref pData);
+				StatusChanged(AgentDeviceDefinitions.AGENT_DEVICE_NULL, eSAHWEventID.SAHW_BUILD_HOT_KEY_SHORTCUT, ref pData);
             }
 
             // This shortcut event is sent on every Init, whether or not this is the first run.
-            StatusChanged(AgentDeviceDefinitions.AGENT_DEVICE_NULL, eSAHWEventID.SAHW_ADD_ESET_LICENSE_SHORTCUT_IP, ref pData);
+            StatusChanged(AgentDeviceDefinitions.AGENT_DEVICE_NULL, eSAHWEventID.SAHW_GENERATE_SHORTCUT_IN_START_MENU, ref pData);
 
             Log4cplus.DEBUG_LogMessage("Leave");
 
@@ -51,7 +48,7 @@ namespace FenbeRex.AgentObjectsManager.Devices.HotKey
 
             Error error = null;
             IHandler handler = null;
-            eSAEnumerationsError installRes = eSAEnumerationsError.SA_ERROR_SUCCESS;
+            eSAEnumerationsError installRes = eSAEnumerationsError.SAHW_NO_ERR;
 
             try
             {
@@ -70,7 +67,7 @@ namespace FenbeRex.AgentObjectsManager.Devices.HotKey
 
                 installRes = handler.IsInstalled();
 
-                if (installRes != eSAEnumerationsError.SA_ERROR_SUCCESS)
+                if (installRes != eSAEnumerationsError.SAHW_NO_ERR)
                 {
                     // This message always names "HotKeyHandler", even when a_HandlerName is a
                     // different handler.
@@ -78,7 +75,7 @@ namespace FenbeRex.AgentObjectsManager.Devices.HotKey
 
                     installRes = handler.Init();
 
-                    if (installRes != eSAEnumerationsError.SA_ERROR_SUCCESS)
+                    if (installRes != eSAEnumerationsError.SAHW_NO_ERR)
                     {
                         error.SetError(installRes, string.Format("Failed to init handler {0}", a_HandlerName));
                         Log4cplus.ERROR_LogMessage(error.BuildErrorReport());
@@ -103,10 +100,10 @@ namespace FenbeRex.AgentObjectsManager.Devices.HotKey
 		{
 			Log4cplus.DEBUG_LogMessage("Enter");
 
-			eSAEnumerationsError eSAErrorEnum = eSAEnumerationsError.SA_ERROR_SUCCESS;
+			eSAEnumerationsError eSAErrorEnum = eSAEnumerationsError.SAHW_NO_ERR;
 
 			eSAErrorEnum = base.Init(a_DeviceConfig);
-			if (eSAErrorEnum != eSAEnumerationsError.SA_ERROR_SUCCESS)
+			if (eSAErrorEnum != eSAEnumerationsError.SAHW_NO_ERR)
 			{
 				return eSAErrorEnum;
 			}
@@ -116,11 +113,11 @@ namespace FenbeRex.AgentObjectsManager.Devices.HotKey
 			if (!m_HandlerListInstalled.ContainsKey("HotKeyHandler"))
 			{
 				Log4cplus.ERROR_LogMessage(string.Format("Failed to find handler: {0}", "HotKeyHandler"));
-				eSAErrorEnum = eSAEnumerationsError.SA_DEVICE_INIT_ERROR;
+				eSAErrorEnum = eSAEnumerationsError.SAHW_ERR_CANT_FIND_HANDLER;
 				return eSAErrorEnum;
 			}
 
-			m_HandlerListInstalled["HotKeyHandler"].Register(this, eSAHWEventID.SAHW_INVOKE_HOTKEY);
+			m_HandlerListInstalled["HotKeyHandler"].Register(this, eSAHWEventID.SAHW_HOT_KEY_EVENT);
 			m_HandlerListInstalled["HotKeyHandler"].Register(this, eSAHWEventID.SAHW_SHOW_FIRST_TIME_INFO);
 			m_HandlerListInstalled["HotKeyHandler"].Register(this, eSAHWEventID.SAHW_SHORTCUT_AGENT_STARTED);
 			m_HandlerListInstalled["HotKeyHandler"].Register(this, eSAHWEventID.SAHW_SHORTCUT_AGENT_LOGGED_OUT);
@@ -139,10 +136,10 @@ namespace FenbeRex.AgentObjectsManager.Devices.HotKey
 			Log4cplus.DEBUG_LogMessage("Enter");
 
 			IHandler handler = null;
-			eSAEnumerationsError err = eSAEnumerationsError.SA_ERROR_SUCCESS;
+			eSAEnumerationsError err = eSAEnumerationsError.SAHW_NO_ERR;
 			object retData = null;
 
-			if (iOpcode == eSAHWEventID.SAHW_INVOKE_HOTKEY)
+			if (iOpcode == eSAHWEventID.SAHW_HOT_KEY_EVENT)
 			{
 				Log4cplus.DEBUG_LogMessage("Get HotKey Event");
 				handler = GetHandler("HotKeyHandler");
@@ -152,10 +149,10 @@ namespace FenbeRex.AgentObjectsManager.Devices.HotKey
 
 				err = handler.InvokeAction(iOpcode, pData, ref retData);
 
-				if (err != eSAEnumerationsError.SA_ERROR_SUCCESS)
+				if (err != eSAEnumerationsError.SAHW_NO_ERR)
 					Log4cplus.ERROR_LogMessage(string.Format("Failed to invoke action of  {0} error: {1}", "HotKeyHandler", System.Enum.GetName(typeof(eSAEnumerationsError), err)));
 			}
-			else if (iOpcode >= eSAHWEventID.SAHW_ADD_SHORTCUT && iOpcode <= eSAHWEventID.SAHW_ADD_ESET_LICENSE_SHORTCUT_IP)
+			else if (iOpcode >= eSAHWEventID.SAHW_BUILD_HOT_KEY_SHORTCUT && iOpcode <= eSAHWEventID.SAHW_GENERATE_SHORTCUT_IN_START_MENU)
 			{
 				handler = GetHandler("ShortcutHandler");
 
@@ -164,7 +161,7 @@ namespace FenbeRex.AgentObjectsManager.Devices.HotKey
 
 				err = handler.InvokeAction(iOpcode, pData, ref retData);
 
-				if (err != eSAEnumerationsError.SA_ERROR_SUCCESS)
+				if (err != eSAEnumerationsError.SAHW_NO_ERR)
 					Log4cplus.ERROR_LogMessage(string.Format("failed to invoke action of  {0} error: {1}", "ShortcutHandler", System.Enum.GetName(typeof(eSAEnumerationsError), err)));
 			}
 			else

@@ -1,7 +1,6 @@
 using System;
 using FenbeRex.BelveRex;
 using FenbeRex.AgentObjectsManager.FenbeRexHandlers;
-using FenbeRex.AgentObjectsManager.Handlers.PerformanceMonitoring;
 using FenbeRex.SAEmbeddedServicesInstallationUtility;
 using FenbeRex.ZendaNex;
 using FenbeRex.ZendaNex.UnmanagedInterface;
@@ -22,10 +21,10 @@ namespace FenbeRex.AgentObjectsManager.Devices.PerformanceMonitoring
         public override eSAEnumerationsError Init(FenbeRex.ZendaNex.AgentConfiguration.DeviceConfig a_DeviceConfig)
         {
             Log4cplus.DEBUG_LogMessage("Enter");
-            eSAEnumerationsError l_RetVal = eSAEnumerationsError.E_SA_ERROR;
+            eSAEnumerationsError l_RetVal = eSAEnumerationsError.SAHW_ERR_INTERNAL;
 
             l_RetVal = base.Init(a_DeviceConfig);
-            if (l_RetVal != eSAEnumerationsError.E_SA_SUCCESS)
+            if (l_RetVal != eSAEnumerationsError.SAHW_NO_ERR)
             {
                 return l_RetVal;
             }
@@ -34,14 +33,14 @@ namespace FenbeRex.AgentObjectsManager.Devices.PerformanceMonitoring
             if (false == m_HandlerListInstalled.ContainsKey("PerformanceMonitoringHandler"))
             {
                 Log4cplus.ERROR_LogMessage(String.Format("Failed to find handler: {0}", "PerformanceMonitoringHandler"));
-                l_RetVal = eSAEnumerationsError.E_SA_EMBEDDED_SERVICES_INSTALLATION_FAIL_INIT;
+                l_RetVal = eSAEnumerationsError.SAHW_ERR_INIT_PERFORMANCE_MONITORING_HANDLER;
                 return l_RetVal;
             }
 
             // Two events are registered, for loading sensors and for counter values, and both go
             // through StatusChanged.
-            m_HandlerListInstalled["PerformanceMonitoringHandler"].Register(this, eSAHWEventID.HW_LOAD_SENSORS);
-            m_HandlerListInstalled["PerformanceMonitoringHandler"].Register(this, eSAHWEventID.HW_GET_COUNTER_VALUES);
+            m_HandlerListInstalled["PerformanceMonitoringHandler"].Register(this, eSAHWEventID.SAHW_ENABLE_STATUS_CODE);
+            m_HandlerListInstalled["PerformanceMonitoringHandler"].Register(this, eSAHWEventID.SAHW_MONITORING_PERFORMANCE);
             Log4cplus.DEBUG_LogMessage("Leave");
             return l_RetVal;
         }
@@ -56,7 +55,7 @@ namespace FenbeRex.AgentObjectsManager.Devices.PerformanceMonitoring
         {
             Log4cplus.DEBUG_LogMessage("Enter");
             IHandler l_Handler = null;
-            eSAEnumerationsError l_RetVal = eSAEnumerationsError.E_SA_ERROR;
+            eSAEnumerationsError l_RetVal = eSAEnumerationsError.SAHW_ERR_INTERNAL;
             object l_RetData = null;
 
             // Unlike the real-time device, the opcode is not checked here, so any opcode that
@@ -70,11 +69,11 @@ namespace FenbeRex.AgentObjectsManager.Devices.PerformanceMonitoring
             l_RetVal = l_Handler.IsInstalled();
             // A handler that is not installed is initialised on demand; if Init fails, the request
             // is dropped and only an error is logged.
-            if (l_RetVal != eSAEnumerationsError.E_SA_SUCCESS)
+            if (l_RetVal != eSAEnumerationsError.SAHW_NO_ERR)
             {
                 Log4cplus.DEBUG_LogMessage(String.Format("{0} Is Not Installed", "PerformanceMonitoringHandler"));
                 l_RetVal = l_Handler.Init();
-                if (l_RetVal != eSAEnumerationsError.E_SA_SUCCESS)
+                if (l_RetVal != eSAEnumerationsError.SAHW_NO_ERR)
                 {
                     Log4cplus.ERROR_LogMessage(String.Format("Error In Init {0} Error: {1}", "PerformanceMonitoringHandler", Enum.GetName(typeof(eSAEnumerationsError), l_RetVal)));
                     return;
@@ -83,7 +82,7 @@ namespace FenbeRex.AgentObjectsManager.Devices.PerformanceMonitoring
 
             l_RetVal = l_Handler.InvokeAction(iOpcode, pData, ref l_RetData);
 
-            if (l_RetVal != eSAEnumerationsError.E_SA_SUCCESS)
+            if (l_RetVal != eSAEnumerationsError.SAHW_NO_ERR)
             {
                 Log4cplus.ERROR_LogMessage(String.Format("Error In InvokeAction of  {0} Error: {1}", "PerformanceMonitoringHandler", Enum.GetName(typeof(eSAEnumerationsError), l_RetVal)));
             }

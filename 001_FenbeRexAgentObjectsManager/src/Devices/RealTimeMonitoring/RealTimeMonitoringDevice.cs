@@ -1,7 +1,6 @@
 using System;
 using FenbeRex.BelveRex;
 using FenbeRex.AgentObjectsManager.FenbeRexHandlers;
-using FenbeRex.AgentObjectsManager.Handlers.RealTimeMonitoring;
 using FenbeRex.SAEmbeddedServicesInstallationUtility;
 using FenbeRex.ZendaNex;
 using FenbeRex.ZendaNex.UnmanagedInterface;
@@ -22,12 +21,12 @@ namespace FenbeRex.AgentObjectsManager.Devices.RealTimeMonitoring
         public override eSAEnumerationsError Init(FenbeRex.ZendaNex.AgentConfiguration.DeviceConfig a_DeviceConfig)
         {
             Log4cplus.DEBUG_LogMessage("Enter");
-            eSAEnumerationsError l_RetVal = eSAEnumerationsError.E_SA_ERROR;
+            eSAEnumerationsError l_RetVal = eSAEnumerationsError.SAHW_ERR_INTERNAL;
 
             // Base initialisation must succeed first, because it fills the installed handler list
             // that is checked next.
             l_RetVal = base.Init(a_DeviceConfig);
-            if (l_RetVal != eSAEnumerationsError.E_SA_SUCCESS)
+            if (l_RetVal != eSAEnumerationsError.SAHW_NO_ERR)
             {
                 return l_RetVal;
             }
@@ -37,11 +36,11 @@ namespace FenbeRex.AgentObjectsManager.Devices.RealTimeMonitoring
             if (false == m_HandlerListInstalled.ContainsKey("RTMonitoringHandler"))
             {
                 Log4cplus.ERROR_LogMessage(String.Format("Failed to find handler: {0}", "RTMonitoringHandler"));
-                l_RetVal = eSAEnumerationsError.E_SA_EMBEDDED_SERVICES_INSTALLATION_FAIL_INIT;
+                l_RetVal = eSAEnumerationsError.SAHW_ERR_INIT_REAL_TIME_MONITORING_HANDLER;
                 return l_RetVal;
             }
 
-            m_HandlerListInstalled["RTMonitoringHandler"].Register(this, eSAHWEventID.HW_LISTEN_RT_MONITORING);
+            m_HandlerListInstalled["RTMonitoringHandler"].Register(this, eSAHWEventID.SAHW_RT_MONITORING_CHANGED_REQ_INVENTORY);
             Log4cplus.DEBUG_LogMessage("Leave");
             return l_RetVal;
         }
@@ -56,11 +55,11 @@ namespace FenbeRex.AgentObjectsManager.Devices.RealTimeMonitoring
         {
             Log4cplus.DEBUG_LogMessage("Enter");
             IHandler l_Handler = null;
-            eSAEnumerationsError l_RetVal = eSAEnumerationsError.E_SA_ERROR;
+            eSAEnumerationsError l_RetVal = eSAEnumerationsError.SAHW_ERR_INTERNAL;
             object l_RetData = null;
             // Only the real-time monitoring opcode it registered for is accepted; anything else is
             // logged and dropped.
-            if (iOpcode != eSAHWEventID.HW_LISTEN_RT_MONITORING)
+            if (iOpcode != eSAHWEventID.SAHW_RT_MONITORING_CHANGED_REQ_INVENTORY)
             {
                 Log4cplus.ERROR_LogMessage(String.Format("Unsupported iOpcode for this device: {0}", Enum.GetName(typeof(eSAHWEventID), iOpcode)));
                 return;
@@ -74,11 +73,11 @@ namespace FenbeRex.AgentObjectsManager.Devices.RealTimeMonitoring
             // A handler that is not installed is initialised lazily on first use; if that fails,
             // the request is dropped without being retried.
             l_RetVal = l_Handler.IsInstalled();
-            if (l_RetVal != eSAEnumerationsError.E_SA_SUCCESS)
+            if (l_RetVal != eSAEnumerationsError.SAHW_NO_ERR)
             {
                 Log4cplus.DEBUG_LogMessage(String.Format("{0} Is Not Installed", "RTMonitoringHandler"));
                 l_RetVal = l_Handler.Init();
-                if (l_RetVal != eSAEnumerationsError.E_SA_SUCCESS)
+                if (l_RetVal != eSAEnumerationsError.SAHW_NO_ERR)
                 {
                     Log4cplus.ERROR_LogMessage(String.Format("Error In Init {0} Error: {1}", "RTMonitoringHandler", Enum.GetName(typeof(eSAEnumerationsError), l_RetVal)));
                     return;
@@ -88,7 +87,7 @@ namespace FenbeRex.AgentObjectsManager.Devices.RealTimeMonitoring
             // The handler's return data is not passed back to the caller, and failures are only
             // logged.
             l_RetVal = l_Handler.InvokeAction(iOpcode, pData, ref l_RetData);
-            if (l_RetVal != eSAEnumerationsError.E_SA_SUCCESS)
+            if (l_RetVal != eSAEnumerationsError.SAHW_NO_ERR)
             {
                 Log4cplus.ERROR_LogMessage(String.Format("Error In InvokeAction of  {0} Error: {1}", "RTMonitoringHandler", Enum.GetName(typeof(eSAEnumerationsError), l_RetVal)));
             }

@@ -1,9 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using FenbeRex.ZendaNex.AgentConfiguration;
-using FenbeRex.ZendaNex.Utils;
 using FenbeRex.BelveRex;
-using FenbeRex.ZendaNex.AgentCommunication;
 using FenbeRex.ZendaNex.Error;
 using FenbeRex.ZendaNex.UnmanagedInterface;
 
@@ -20,10 +18,10 @@ namespace FenbeRex.AgentObjectsManager.Devices.Redirecting
         {
             Log4cplus.DEBUG_LogMessage("Enter");
 
-            eSAEnumerationsError eSAErrorEnum = eSAEnumerationsError.SA_ERROR_SUCCESS;
+            eSAEnumerationsError eSAErrorEnum = eSAEnumerationsError.SAHW_NO_ERR;
 
             eSAErrorEnum = base.Init(a_DeviceConfig);
-            if (eSAErrorEnum != eSAEnumerationsError.SA_ERROR_SUCCESS)
+            if (eSAErrorEnum != eSAEnumerationsError.SAHW_NO_ERR)
             {
                 return eSAErrorEnum;
             }
@@ -31,14 +29,14 @@ namespace FenbeRex.AgentObjectsManager.Devices.Redirecting
             if (!m_HandlerListInstalled.ContainsKey("RDSRedirectingHandler"))
             {
                 Log4cplus.ERROR_LogMessage(string.Format("Failed to find handler: {0}", "RDSRedirectingHandler"));
-                eSAErrorEnum = eSAEnumerationsError.SA_DEVICE_INIT_ERROR;
+                eSAErrorEnum = eSAEnumerationsError.SAHW_ERR_CANT_FIND_HANDLER;
                 return eSAErrorEnum;
             }
 
             // Two events are registered here, but only the registry-changes event is acted on. The
             // redirection-info event falls into the unsupported branch and is only logged.
             m_HandlerListInstalled["RDSRedirectingHandler"].Register(this,
-                                                                     eSAHWEventID.SAHW_ADD_USER_REGISTRY_CHANGES);
+                                                                     eSAHWEventID.SAWH_RDS_REDIRECTING);
             m_HandlerListInstalled["RDSRedirectingHandler"].Register(this,
                                                                      eSAHWEventID.SAHW_SEND_INFO_ABOUT_REDIRECTION);
 
@@ -51,10 +49,10 @@ namespace FenbeRex.AgentObjectsManager.Devices.Redirecting
             Log4cplus.DEBUG_LogMessage("Enter");
 
             IHandler handler = null;
-            eSAEnumerationsError err = eSAEnumerationsError.SA_ERROR_SUCCESS;
+            eSAEnumerationsError err = eSAEnumerationsError.SAHW_NO_ERR;
             object retData = null;
 
-            if (iOpcode == eSAHWEventID.SAHW_ADD_USER_REGISTRY_CHANGES)
+            if (iOpcode == eSAHWEventID.SAWH_RDS_REDIRECTING)
             {
                 // Reaching this branch with the handler missing logs at debug level only. In Init,
                 // by contrast, a missing handler is treated as an error.
@@ -68,14 +66,14 @@ namespace FenbeRex.AgentObjectsManager.Devices.Redirecting
 
                     err = handler.IsInstalled();
 
-                    if (err != eSAEnumerationsError.SA_ERROR_SUCCESS)
+                    if (err != eSAEnumerationsError.SAHW_NO_ERR)
                     {
                         Log4cplus.DEBUG_LogMessage(string.Format("{0} Is Not Installed", "RDSRedirectingHandler"));
                         // Init is attempted on every event for as long as IsInstalled keeps
                         // failing; no failure count is kept.
                         err = handler.Init();
                         {
-                            if (err != eSAEnumerationsError.SA_ERROR_SUCCESS)
+                            if (err != eSAEnumerationsError.SAHW_NO_ERR)
                             {
                                 Log4cplus.ERROR_LogMessage(string.Format("Error In Init {0} Error: {1}",
                                                                             "RDSRedirectingHandler",
@@ -85,13 +83,13 @@ namespace FenbeRex.AgentObjectsManager.Devices.Redirecting
                         }
                     }
 
-                    if (err == eSAEnumerationsError.SA_ERROR_SUCCESS)
+                    if (err == eSAEnumerationsError.SAHW_NO_ERR)
                     {
                         // pData is passed to the handler by value, and retData is discarded. Any
                         // result the handler returns never reaches the caller.
                         err = handler.InvokeAction(iOpcode, pData, ref retData);
                         {
-                            if (err != eSAEnumerationsError.SA_ERROR_SUCCESS)
+                            if (err != eSAEnumerationsError.SAHW_NO_ERR)
                             {
                                 Log4cplus.ERROR_LogMessage(string.Format("Error In InvokeAction of  {0} Error: {1}",
                                                                             "RDSRedirectingHandler",
@@ -127,10 +125,10 @@ namespace FenbeRex.AgentObjectsManager.Devices.Redirecting
         {
             Log4cplus.DEBUG_LogMessage("Enter");
 
-            eSAEnumerationsError eSAErrorEnum = eSAEnumerationsError.SA_ERROR_SUCCESS;
+            eSAEnumerationsError eSAErrorEnum = eSAEnumerationsError.SAHW_NO_ERR;
 
             eSAErrorEnum = base.Init(a_DeviceConfig);
-            if (eSAErrorEnum != eSAEnumerationsError.SA_ERROR_SUCCESS)
+            if (eSAErrorEnum != eSAEnumerationsError.SAHW_NO_ERR)
             {
                 return eSAErrorEnum;
             }
@@ -138,18 +136,18 @@ namespace FenbeRex.AgentObjectsManager.Devices.Redirecting
             if (!m_HandlerListInstalled.ContainsKey("ServerRedirectingHandler"))
             {
                 Log4cplus.ERROR_LogMessage(string.Format("Failed to find handler: {0}", "ServerRedirectingHandler"));
-                eSAErrorEnum = eSAEnumerationsError.SA_DEVICE_INIT_ERROR;
+                eSAErrorEnum = eSAEnumerationsError.SAHW_ERR_CANT_FIND_HANDLER;
                 return eSAErrorEnum;
             }
 
             // Three events are registered here. The redirection-info event is not in the accepted
             // set in StatusChanged, so it is logged as unsupported.
             m_HandlerListInstalled["ServerRedirectingHandler"].Register(this,
-                                                                     eSAHWEventID.SAHW_ADD_CONTROL_USERS_PERMISSIONS);
+                                                                     eSAHWEventID.SAWH_SERVER_REDIRECTING);
             m_HandlerListInstalled["ServerRedirectingHandler"].Register(this,
                                                                      eSAHWEventID.SAHW_SEND_INFO_ABOUT_REDIRECTION);
             m_HandlerListInstalled["ServerRedirectingHandler"].Register(this,
-																	eSAHWEventID.SAHW_SHOW_SERVER_LOGS);
+																	eSAHWEventID.SAHW_UPDATE_ACCOUNT_ID);
 
             Log4cplus.DEBUG_LogMessage("Leave");
             return eSAErrorEnum;
@@ -160,12 +158,12 @@ namespace FenbeRex.AgentObjectsManager.Devices.Redirecting
             Log4cplus.DEBUG_LogMessage("Enter");
 
             IHandler handler = null;
-            eSAEnumerationsError err = eSAEnumerationsError.SA_ERROR_SUCCESS;
+            eSAEnumerationsError err = eSAEnumerationsError.SAHW_NO_ERR;
             object retData = null;
 
             // Both accepted events go to the same handler unchanged; the handler tells them apart
             // by iOpcode.
-            if (iOpcode == eSAHWEventID.SAHW_ADD_CONTROL_USERS_PERMISSIONS || iOpcode == eSAHWEventID.SAHW_SHOW_SERVER_LOGS)
+            if (iOpcode == eSAHWEventID.SAWH_SERVER_REDIRECTING || iOpcode == eSAHWEventID.SAHW_UPDATE_ACCOUNT_ID)
             {
                 if (!m_HandlerListInstalled.ContainsKey("ServerRedirectingHandler"))
                 {
@@ -177,14 +175,14 @@ namespace FenbeRex.AgentObjectsManager.Devices.Redirecting
 
                     err = handler.IsInstalled();
 
-                    if (err != eSAEnumerationsError.SA_ERROR_SUCCESS)
+                    if (err != eSAEnumerationsError.SAHW_NO_ERR)
                     {
                         Log4cplus.DEBUG_LogMessage(string.Format("{0} Is Not Installed", "ServerRedirectingHandler"));
                         // On a failed IsInstalled check, Init is tried on every call. If Init
                         // fails, the action is skipped and the event is dropped after logging.
                         err = handler.Init();
                         {
-                            if (err != eSAEnumerationsError.SA_ERROR_SUCCESS)
+                            if (err != eSAEnumerationsError.SAHW_NO_ERR)
                             {
                                 Log4cplus.ERROR_LogMessage(string.Format("Error In Init {0} Error: {1}",
                                                                             "ServerRedirectingHandler",
@@ -194,13 +192,13 @@ namespace FenbeRex.AgentObjectsManager.Devices.Redirecting
                         }
                     }
 
-                    if (err == eSAEnumerationsError.SA_ERROR_SUCCESS)
+                    if (err == eSAEnumerationsError.SAHW_NO_ERR)
                     {
                         // Input goes to the handler by value, and retData is discarded, so pData
                         // is left unchanged for the caller.
                         err = handler.InvokeAction(iOpcode, pData, ref retData);
                         {
-                            if (err != eSAEnumerationsError.SA_ERROR_SUCCESS)
+                            if (err != eSAEnumerationsError.SAHW_NO_ERR)
                             {
                                 Log4cplus.ERROR_LogMessage(string.Format("Error In InvokeAction of  {0} Error: {1}",
                                                                             "ServerRedirectingHandler",

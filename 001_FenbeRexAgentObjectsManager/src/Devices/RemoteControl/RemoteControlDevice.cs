@@ -1,8 +1,6 @@
 using System;
 using FenbeRex.ZendaNex.AgentConfiguration;
-using FenbeRex.ZendaNex.Utils;
 using FenbeRex.BelveRex;
-using FenbeRex.ZendaNex.AgentCommunication;
 using FenbeRex.ZendaNex.Error;
 using FenbeRex.ZendaNex.UnmanagedInterface;
 
@@ -19,10 +17,10 @@ namespace FenbeRex.AgentObjectsManager.Devices.RemoteControl
         {
             Log4cplus.DEBUG_LogMessage("Enter");
 
-            eSAEnumerationsError eSAErrorEnum = eSAEnumerationsError.SA_ERROR_SUCCESS;
+            eSAEnumerationsError eSAErrorEnum = eSAEnumerationsError.SAHW_NO_ERR;
 
             eSAErrorEnum = base.Init(a_DeviceConfig);
-            if (eSAErrorEnum != eSAEnumerationsError.SA_ERROR_SUCCESS)
+            if (eSAErrorEnum != eSAEnumerationsError.SAHW_NO_ERR)
             {
                 return eSAErrorEnum;
             }
@@ -30,11 +28,11 @@ namespace FenbeRex.AgentObjectsManager.Devices.RemoteControl
             if (!m_HandlerListInstalled.ContainsKey("RcLauncherHandler"))
             {
                 Log4cplus.ERROR_LogMessage(string.Format("Failed to find handler: {0}", "RcLauncherHandler"));
-                eSAErrorEnum = eSAEnumerationsError.SA_DEVICE_INIT_ERROR;
+                eSAErrorEnum = eSAEnumerationsError.SAHW_ERR_CANT_FIND_HANDLER;
                 return eSAErrorEnum;
             }
 
-            m_HandlerListInstalled["RcLauncherHandler"].Register(this, eSAHWEventID.SAHW_NEW_REMOTE_CONTROL);
+            m_HandlerListInstalled["RcLauncherHandler"].Register(this, eSAHWEventID.SAHW_REMOTE_CONTROL);
             // Three events are registered here, but StatusChanged acts only on the
             // new-remote-control event. The other two are logged as unknown, and pData is set to
             // null.
@@ -49,13 +47,13 @@ namespace FenbeRex.AgentObjectsManager.Devices.RemoteControl
         {
             Log4cplus.DEBUG_LogMessage("Enter");
 
-            eSAEnumerationsError eSAErrorEnum = eSAEnumerationsError.SA_ERROR_SUCCESS;
+            eSAEnumerationsError eSAErrorEnum = eSAEnumerationsError.SAHW_NO_ERR;
 
-            if (iOpcode == eSAHWEventID.SAHW_NEW_REMOTE_CONTROL)
+            if (iOpcode == eSAHWEventID.SAHW_REMOTE_CONTROL)
             {
                 eSAErrorEnum = InvokeRemoteControl(iStatus, iOpcode, ref pData);
 
-                if (eSAErrorEnum != eSAEnumerationsError.SA_ERROR_SUCCESS)
+                if (eSAErrorEnum != eSAEnumerationsError.SAHW_NO_ERR)
                 {
                     Log4cplus.ERROR_LogMessage(string.Format("Error: Failed to invoke remote control,Error {0}",
                                                                 System.Enum.GetName(typeof (eSAEnumerationsError),
@@ -68,7 +66,7 @@ namespace FenbeRex.AgentObjectsManager.Devices.RemoteControl
                                                             System.Enum.GetName(typeof (eSAHWEventID), iOpcode)));
                 // This error code is computed but never returned, because StatusChanged returns
                 // void.
-                eSAErrorEnum = eSAEnumerationsError.SA_SAHW_UNKNOWN_OPCODE;
+                eSAErrorEnum = eSAEnumerationsError.SAHW_ERR_UNKNOWN_HW_TYPE;
                 pData = null;
             }
 
@@ -102,26 +100,26 @@ namespace FenbeRex.AgentObjectsManager.Devices.RemoteControl
         {
             Log4cplus.DEBUG_LogMessage("Enter");
 
-            eSAEnumerationsError eSAErrorEnum = eSAEnumerationsError.SA_ERROR_SUCCESS;
+            eSAEnumerationsError eSAErrorEnum = eSAEnumerationsError.SAHW_NO_ERR;
             IHandler handler = null;
             object retData = null;
             if (!m_HandlerListInstalled.ContainsKey("RcLauncherHandler"))
             {
                 Log4cplus.ERROR_LogMessage(string.Format("Error: can not find handler {0}", "RcLauncherHandler"));
-                eSAErrorEnum = eSAEnumerationsError.SA_HANDLER_NOT_FOUND_ERROR;
+                eSAErrorEnum = eSAEnumerationsError.SAHW_ERR_CANT_FIND_HANDLER;
             }
             else
             {
                 handler = m_HandlerListInstalled["RcLauncherHandler"];
                 eSAErrorEnum = handler.IsInstalled();
 
-                if (eSAErrorEnum != eSAEnumerationsError.SA_ERROR_SUCCESS)
+                if (eSAErrorEnum != eSAEnumerationsError.SAHW_NO_ERR)
                 {
                     Log4cplus.INFO_LogMessage(string.Format("Info: The handler {0} is not Install try to install it",
                                                                "RcLauncherHandler"));
                     eSAErrorEnum = handler.Init();
 
-                    if (eSAErrorEnum != eSAEnumerationsError.SA_ERROR_SUCCESS)
+                    if (eSAErrorEnum != eSAEnumerationsError.SAHW_NO_ERR)
                     {
                         Log4cplus.ERROR_LogMessage(
                             string.Format("Error: Failed to Install the handler {0},Error: {1}", "RcLauncherHandler",
@@ -129,11 +127,11 @@ namespace FenbeRex.AgentObjectsManager.Devices.RemoteControl
                     }
                 }
 
-                if (eSAErrorEnum == eSAEnumerationsError.SA_ERROR_SUCCESS)
+                if (eSAErrorEnum == eSAEnumerationsError.SAHW_NO_ERR)
                 {
                     eSAErrorEnum = handler.InvokeAction(iOpcode, pData, ref retData);
 
-                    if (eSAErrorEnum != eSAEnumerationsError.SA_ERROR_SUCCESS)
+                    if (eSAErrorEnum != eSAEnumerationsError.SAHW_NO_ERR)
                     {
                         Log4cplus.ERROR_LogMessage(string.Format("Error: Failed to invoke action {0},Error: {1}",
                                                                     "RcLauncherHandler",

@@ -19,11 +19,11 @@ namespace FenbeRex.AgentObjectsManager.Devices.ReportSession
         {
             Log4cplus.DEBUG_LogMessage("Enter");
 
-            eSAEnumerationsError retRes = eSAEnumerationsError.SA_ERROR_SUCCESS;
+            eSAEnumerationsError retRes = eSAEnumerationsError.SAHW_NO_ERR;
 
             retRes = base.Init(a_DeviceConfig);
 
-            if (retRes != eSAEnumerationsError.SA_ERROR_SUCCESS)
+            if (retRes != eSAEnumerationsError.SAHW_NO_ERR)
             {
                 return retRes;
             }
@@ -32,14 +32,14 @@ namespace FenbeRex.AgentObjectsManager.Devices.ReportSession
             {
                 Log4cplus.ERROR_LogMessage(string.Format("Failed to find handler: {0}",
                                                             "ReportSessionsHandler"));
-                retRes = eSAEnumerationsError.SA_DEVICE_INIT_ERROR;
+                retRes = eSAEnumerationsError.SAHW_ERR_CANT_FIND_HANDLER;
                 return retRes;
             }
 
             // Only the updates event is registered with the handler; the query events reach this
             // device only when passed to StatusChanged directly.
             m_HandlerListInstalled["ReportSessionsHandler"].Register(this,
-                                                                     eSAHWEventID.SAHW_REPORT_SESSIONS_UPDATES);
+                                                                     eSAHWEventID.SAHW_REPORT_SESSIONS);
 
             Log4cplus.DEBUG_LogMessage("Leave");
             return retRes;
@@ -53,16 +53,16 @@ namespace FenbeRex.AgentObjectsManager.Devices.ReportSession
             {
                 switch (iOpcode)
                 {
-                    case eSAHWEventID.SAHW_REPORT_SESSIONS_UPDATES:
+                    case eSAHWEventID.SAHW_REPORT_SESSIONS:
                         if (
                             InvokeReportSessions(iStatus, iOpcode, ref pData)
                             !=
-                            eSAEnumerationsError.SA_ERROR_SUCCESS)
+                            eSAEnumerationsError.SAHW_NO_ERR)
                         {
                             Log4cplus.WARN_LogMessage(
                                 string.Format(
                                     @"Error: InvokeReportSessions failed request= SAHW_REPORT_SESSIONS:{0} ",
-                                    (int)eSAHWEventID.SAHW_REPORT_SESSIONS_UPDATES));
+                                    (int)eSAHWEventID.SAHW_REPORT_SESSIONS));
                         }
 
                         // The event is passed on to the base class after the handler call, even
@@ -75,21 +75,21 @@ namespace FenbeRex.AgentObjectsManager.Devices.ReportSession
                         // A session query is served as a sessions-updates request. Unlike the
                         // updates case, it is not passed on to the base class.
                         if (
-                            InvokeReportSessions(iStatus, eSAHWEventID.SAHW_REPORT_SESSIONS_UPDATES, ref pData)
+                            InvokeReportSessions(iStatus, eSAHWEventID.SAHW_REPORT_SESSIONS, ref pData)
                             !=
-                            eSAEnumerationsError.SA_ERROR_SUCCESS)
+                            eSAEnumerationsError.SAHW_NO_ERR)
                         {
                             Log4cplus.WARN_LogMessage(
                                 string.Format(
                                     @"Error: InvokeReportSessions failed request= SAHW_REPORT_SESSIONS:{0} ",
-                                    (int)eSAHWEventID.SAHW_REPORT_SESSIONS_UPDATES));
+                                    (int)eSAHWEventID.SAHW_REPORT_SESSIONS));
                         }
 
                         break;
 
                     case eSAHWEventID.SAHW_QUERY_SESSION_ID:
                         if (InvokeReportSessions(iStatus, iOpcode, ref pData) !=
-                            eSAEnumerationsError.SA_ERROR_SUCCESS)
+                            eSAEnumerationsError.SAHW_NO_ERR)
                         {
                             Log4cplus.WARN_LogMessage(
                                 string.Format(
@@ -101,7 +101,7 @@ namespace FenbeRex.AgentObjectsManager.Devices.ReportSession
 
                     case eSAHWEventID.SAHW_QUERY_USER_NAME_BY_SESSION_ID:
                         if (InvokeReportSessions(iStatus, iOpcode, ref pData) !=
-                            eSAEnumerationsError.SA_ERROR_SUCCESS)
+                            eSAEnumerationsError.SAHW_NO_ERR)
                         {
                             Log4cplus.ERROR_LogMessage(
                                 string.Format(
@@ -143,24 +143,24 @@ namespace FenbeRex.AgentObjectsManager.Devices.ReportSession
         {
             Log4cplus.DEBUG_LogMessage("Enter");
 
-            eSAEnumerationsError retRes = eSAEnumerationsError.SA_ERROR_SUCCESS;
+            eSAEnumerationsError retRes = eSAEnumerationsError.SAHW_NO_ERR;
             IHandler handler = null;
 
             if (!m_HandlerListInstalled.ContainsKey("ReportSessionsHandler"))
             {
-                retRes = eSAEnumerationsError.SA_HANDLER_NOT_FOUND_ERROR;
+                retRes = eSAEnumerationsError.SAHW_ERR_CANT_FIND_HANDLER;
             }
             else
             {
                 handler = m_HandlerListInstalled["ReportSessionsHandler"];
                 retRes = handler.IsInstalled();
 
-                if (retRes != eSAEnumerationsError.SA_ERROR_SUCCESS)
+                if (retRes != eSAEnumerationsError.SAHW_NO_ERR)
                 {
                     retRes = handler.Init();
                 }
 
-                if (retRes == eSAEnumerationsError.SA_ERROR_SUCCESS)
+                if (retRes == eSAEnumerationsError.SAHW_NO_ERR)
                 {
                     object retData = null;
                     retRes = handler.InvokeAction(iOpcode, retData, ref pData);

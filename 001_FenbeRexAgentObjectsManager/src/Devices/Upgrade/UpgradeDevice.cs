@@ -21,12 +21,12 @@ namespace FenbeRex.AgentObjectsManager.Devices.Upgrade
         public override eSAEnumerationsError Init(DeviceConfig a_DeviceConfig)
         {
             Log4cplus.DEBUG_LogMessage("Enter");
-            eSAEnumerationsError e_Err = eSAEnumerationsError.SA_DEVICE_ENUMERATION_SUCESS;
+            eSAEnumerationsError e_Err = eSAEnumerationsError.SAHW_NO_ERR;
 
             // Base initialization must succeed before the handler list is checked; its error is
             // returned unchanged.
             e_Err = base.Init(a_DeviceConfig);
-            if (e_Err != eSAEnumerationsError.SA_DEVICE_ENUMERATION_SUCESS)
+            if (e_Err != eSAEnumerationsError.SAHW_NO_ERR)
             {
                 return e_Err;
             }
@@ -35,13 +35,13 @@ namespace FenbeRex.AgentObjectsManager.Devices.Upgrade
             if (!m_HandlerListInstalled.ContainsKey("AgentUpgradeHandler") )
             {
                 Log4cplus.ERROR_LogMessage(string.Format("Failed to find handler: {0}", "AgentUpgradeHandler"));
-                e_Err = eSAEnumerationsError.SA_DEVICE_ENUMERATION_FAILED_TO_FIND_HANDLER;
+                e_Err = eSAEnumerationsError.SAHW_ERR_CANT_FIND_HANDLER;
                 return e_Err;
             }
             // Subscribes to initialization, upgrade request, installer status request and handler
             // reload events from the handler.
             m_HandlerListInstalled["AgentUpgradeHandler"].Register (this, eSAHWEventID.SA_INITIALIZED);
-            m_HandlerListInstalled["AgentUpgradeHandler"].Register (this, eSAHWEventID.SA_AGENT_UPGRADE_REQUEST);
+            m_HandlerListInstalled["AgentUpgradeHandler"].Register (this, eSAHWEventID.SAHW_AGENT_UPGRADE);
             m_HandlerListInstalled["AgentUpgradeHandler"].Register(this, eSAHWEventID.SA_AGENT_UPGRADE_MSI_STATUS_REQUEST);
             m_HandlerListInstalled["AgentUpgradeHandler"].Register(this, eSAHWEventID.SA_AGENT_INFRASTRUCTURE_RELOAD_HANDLERS);
 
@@ -60,13 +60,13 @@ namespace FenbeRex.AgentObjectsManager.Devices.Upgrade
 
             // Only new-version events are acted on here; all other opcodes are logged as
             // unsupported.
-            if (iOpcode == eSAHWEventID.SA_AGENT_UPGRADE_NEW_VERSION_EVENT)
+            if (iOpcode == eSAHWEventID.SAHW_AGENT_UPGRADE)
             {
                 Log4cplus.DEBUG_LogMessage("Get agent upgrade event");
                 if ( !m_HandlerListInstalled.ContainsKey("AgentUpgradeHandler") )
                 {
                     Log4cplus.ERROR_LogMessage(string.Format("Error: can not find handler {0}", "AgentUpgradeHandler"));
-                    i_Error = eSAEnumerationsError.SA_DEVICE_ENUMERATION_ERROR;
+                    i_Error = eSAEnumerationsError.SAHW_ERR_CANT_FIND_HANDLER;
                 }
                 else
                 {
@@ -74,11 +74,11 @@ namespace FenbeRex.AgentObjectsManager.Devices.Upgrade
                     i_Error = i_AssignedHandler.IsInstalled();
                     // Starts the handler on demand when it does not report itself installed,
                     // logging that it was not yet initialized.
-                    if (i_Error != eSAEnumerationsError.SA_HANDLER_IS_INSTALLED)
+                    if (i_Error != eSAEnumerationsError.SAHW_NO_ERR)
                     {
                         Log4cplus.INFO_LogMessage(string.Format("Info: The handler {0} is not init", "AgentUpgradeHandler"));
                         i_Error = i_AssignedHandler.Init();
-                        if (i_Error != eSAEnumerationsError.SA_HANDLER_ENUMERATION_SUCESS)
+                        if (i_Error != eSAEnumerationsError.SAHW_NO_ERR)
                         {
                             // An Init failure is logged at info level, and the event is then
                             // dropped without invoking the handler.
@@ -91,7 +91,7 @@ namespace FenbeRex.AgentObjectsManager.Devices.Upgrade
                     {
                         // The result object is never used; failures are only logged.
                         i_Error = i_AssignedHandler.InvokeAction(iOpcode, pData, ref i_pResultObject);
-                        if (i_Error != eSAEnumerationsError.SA_HANDLER_ENUMERATION_SUCESS)
+                        if (i_Error != eSAEnumerationsError.SAHW_NO_ERR)
                         {
                             Log4cplus.ERROR_LogMessage(string.Format("Error In InvokeAction of  {0} Error: {1}", "AgentUpgradeHandler", Enum.GetName(typeof(eSAEnumerationsError),i_Error) ));
                         }

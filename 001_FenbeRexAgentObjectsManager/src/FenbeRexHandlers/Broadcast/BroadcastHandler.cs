@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using FenbeRex.BelveRex;
 using FenbeRex.ZendaNex.UnmanagedInterface;
-using FenbeRex.AgentObjectsManager.BaseHandlers;
 using FenbeRex.ZendaNex.AgentConfiguration;
 using FenbeRex.ZendaNex.Error;
 using FenbeRex.AgentObjectsManager.UserInterfaceManager;
@@ -50,7 +49,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Broadcast
         /// </summary>
         protected eSAEnumerationsError InitInternalHandler(HandlerConfig a_oAgentConfig)
         {
-            eSAEnumerationsError eRes = eSAEnumerationsError.SA_NO_ERROR;
+            eSAEnumerationsError eRes = eSAEnumerationsError.SAHW_NO_ERR;
             Log4cplus.DEBUG_LogMessage("Enter");
 
             foreach (HandlerProperty oProperty in a_oAgentConfig.HandlerPropertyList)
@@ -84,12 +83,12 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Broadcast
         {
             Log4cplus.DEBUG_LogMessage("Enter");
             Error oError = new Error();
-            eSAEnumerationsError eRes = eSAEnumerationsError.SA_NO_ERROR;
+            eSAEnumerationsError eRes = eSAEnumerationsError.SAHW_NO_ERR;
             Dictionary<string, string> broadCastParams = null;
             int iUserSessionID = 0;
             BroadcastNotificationData oData = null;
             NotificationImp oNotificaion = null;
-            string SHOW_MORE_BUTTON_KEY = Enum.GetName(typeof(eBroadCastServerKeys), eBroadCastServerKeys.SHOW_MORE_BUTTON_VALUE);
+            string SHOW_MORE_BUTTON_KEY = Enum.GetName(typeof(eBroadCastServerKeys), eBroadCastServerKeys.ShowMoreButtonTxt);
             AgentConfig oConfig = null;
             try
             {
@@ -101,13 +100,13 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Broadcast
                 oConfig = CSingleton<AgentConfig>.CreateInstance();
 
                 oData = new BroadcastNotificationData();
-                oData.BroadcastType = broadCastParams[Enum.GetName(typeof(eBroadCastServerKeys), eBroadCastServerKeys.MESSAGE_TYPE_VALUE)];
+                oData.BroadcastType = broadCastParams[Enum.GetName(typeof(eBroadCastServerKeys), eBroadCastServerKeys.Parameter1)];
                 // The server marks line breaks with the token "TTTT", and every occurrence becomes
                 // CRLF. For example, "LineTTTTNext" is shown as two lines. Any literal "TTTT" in
                 // the text is also replaced.
-                oData.MessageBody = broadCastParams[Enum.GetName(typeof(eBroadCastServerKeys), eBroadCastServerKeys.MESSAGE_VALUE)].Replace(FENBEREX_NEW_LINE_VALUE, "\r\n");
-                oData.ButtonValue = broadCastParams[Enum.GetName(typeof(eBroadCastServerKeys), eBroadCastServerKeys.BROADCAST_TITLE_VALUE)];
-                oData.UserName = broadCastParams[Enum.GetName(typeof(eBroadCastServerKeys), eBroadCastServerKeys.USER_NAME_VT_KEY)];
+                oData.MessageBody = broadCastParams[Enum.GetName(typeof(eBroadCastServerKeys), eBroadCastServerKeys.MsgText)].Replace(FENBEREX_NEW_LINE_VALUE, "\r\n");
+                oData.ButtonValue = broadCastParams[Enum.GetName(typeof(eBroadCastServerKeys), eBroadCastServerKeys.LeftButtonTxt)];
+                oData.UserName = broadCastParams[Enum.GetName(typeof(eBroadCastServerKeys), eBroadCastServerKeys.DomainName)];
                 oData.MessageHeader = ReadBroadcastHeaderValueFromConfiguration();
                 // Show-more is the only optional key. Every other key read here must be present in
                 // the dictionary.
@@ -122,7 +121,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Broadcast
                 }
                 // Only the value "rtl", compared case-insensitively, gives right-to-left layout.
                 // The handler-level m_bRTL config flag is not used here.
-                if (broadCastParams[Enum.GetName(typeof(eBroadCastServerKeys), eBroadCastServerKeys.SLV_REPLIES_VALUE)].ToLower() == "rtl")
+                if (broadCastParams[Enum.GetName(typeof(eBroadCastServerKeys), eBroadCastServerKeys.TextDirection)].ToLower() == "rtl")
                 {
                     oData.RTL = true;
                 }
@@ -132,7 +131,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Broadcast
                 }
                 oNotificaion = new NotificationImp();
                 oNotificaion.BroadcastNotification = oData;
-                oNotificaion.NotificationType = eNotificationTypes.BROADCAST_NOTIFICATION;
+                oNotificaion.NotificationType = eNotificationTypes.eBroadcastNotification;
                 // Both callbacks must be attached before ShowNotification so that a notification
                 // that completes quickly still reports its result.
                 oNotificaion.SuccessCallback += SuccessCallback;
@@ -142,7 +141,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Broadcast
                 if (!eErrorDesc.Success)
                 {
                     Log4cplus.ERROR_LogMessage("Error: Failed to Show Notification in session " + iUserSessionID);
-                    eRes = eSAEnumerationsError.SA_GEN_ERROR;
+                    eRes = eSAEnumerationsError.SAHW_ERR_INTERNAL;
                 }
             }
             catch (Exception e)
@@ -150,7 +149,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Broadcast
                 Log4cplus.ERROR_LogMessage(string.Format("Exception Occurred, System Error {0}, System Description {1}",
                                             Marshal.GetLastWin32Error(),
                                             e.Message));
-                eRes = eSAEnumerationsError.SA_GEN_ERROR;
+                eRes = eSAEnumerationsError.SAHW_ERR_INTERNAL;
             }
 
             Log4cplus.DEBUG_LogMessage("Leave");
@@ -279,14 +278,14 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Broadcast
         public override eSAEnumerationsError Init()
         {
             Log4cplus.DEBUG_LogMessage("Enter");
-            eSAEnumerationsError eRes = eSAEnumerationsError.SA_NO_ERROR;
+            eSAEnumerationsError eRes = eSAEnumerationsError.SAHW_NO_ERR;
             AgentConfig oAgentConfig = CSingleton<AgentConfig>.CreateInstance();
             HandlerConfig oHandlerConfig = null;
             try
             {
                 if (m_bIsInstall)
                 {
-                    eRes = eSAEnumerationsError.SA_HANDLER_ALREADY_INIT_ERROR;
+                    eRes = eSAEnumerationsError.SAHW_ERR_ALREADY_INITIALIZED;
                     Log4cplus.DEBUG_LogMessage("BroadcastHandler already initialized");
                 }
                 else
@@ -296,12 +295,12 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Broadcast
                     if (oHandlerConfig == null)
                     {
                         Log4cplus.ERROR_LogMessage("Missing Handler from config file :" + "PopUpLauncherHandler");
-                        eRes = eSAEnumerationsError.SA_FIND_HANDLER_ERROR;
+                        eRes = eSAEnumerationsError.SAHW_ERR_CANT_FIND_HANDLER;
                     }
                     else
                     {
                         eRes = InitInternalHandler(oHandlerConfig);
-                        if (eRes != eSAEnumerationsError.SA_NO_ERROR)
+                        if (eRes != eSAEnumerationsError.SAHW_NO_ERR)
                         {
                             Log4cplus.ERROR_LogMessage("Error happened in InitInternalHandler : " + Enum.GetName(typeof(eSAEnumerationsError), eRes));
                         }
@@ -317,7 +316,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Broadcast
                 Log4cplus.ERROR_LogMessage(string.Format("Exception Occurred, System Error {0}, System Description {1}",
                                              Marshal.GetLastWin32Error(),
                                              e.Message));
-                eRes = eSAEnumerationsError.SA_GEN_ERROR;
+                eRes = eSAEnumerationsError.SAHW_ERR_INTERNAL;
             }
             Log4cplus.DEBUG_LogMessage("Leave");
             return eRes;
@@ -331,10 +330,10 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Broadcast
         public override eSAEnumerationsError IsInstalled()
         {
             Log4cplus.DEBUG_LogMessage("Enter");
-            eSAEnumerationsError eRes = eSAEnumerationsError.SA_NO_ERROR;
+            eSAEnumerationsError eRes = eSAEnumerationsError.SAHW_NO_ERR;
             if (!m_bIsInstall)
             {
-                eRes = eSAEnumerationsError.AO_HANDLER_NOT_INSTALLED_ERROR;
+                eRes = eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_INSTALL;
             }
             Log4cplus.DEBUG_LogMessage("Leave");
             return eRes;
@@ -354,7 +353,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Broadcast
         }
 
         /// <summary>
-        /// Serves only HWE_BROADCAST_NOTIFICATION, and only after a successful Init. The session
+        /// Serves only SAHW_BROADCAT, and only after a successful Init. The session
         /// lookup must succeed before LaunchBroadCast reads SESSION_ID from the same data.
         /// </summary>
         public override eSAEnumerationsError InvokeAction(eSAHWEventID iOpcode,
@@ -362,25 +361,25 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Broadcast
                                                           ref object pResultData)
         {
             Log4cplus.DEBUG_LogMessage("Enter");
-            eSAEnumerationsError eRes = eSAEnumerationsError.SA_NO_ERROR;
+            eSAEnumerationsError eRes = eSAEnumerationsError.SAHW_NO_ERR;
             try
             {
                 if (!m_bIsInstall)
                 {
-                    eRes = eSAEnumerationsError.AO_HANDLER_NOT_INSTALLED_ERROR;
+                    eRes = eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_INSTALL;
                     Log4cplus.ERROR_LogMessage(string.Format("Error The handler {0} not install", "PopUpLauncherHandler"));
                 }
-                else if (iOpcode == eSAHWEventID.HWE_BROADCAST_NOTIFICATION)
+                else if (iOpcode == eSAHWEventID.SAHW_BROADCAT)
                 {
                     if (!ReportSessionHelper.GetUserSessionID(pData))
                     {
-                        eRes = eSAEnumerationsError.AO_GET_SESSION_INFO_ERROR;
+                        eRes = eSAEnumerationsError.SAHW_ERR_NO_MACH_CONNECT_SESSION_TO_USER;
                         Log4cplus.ERROR_LogMessage("Error: Failed to get user session id from the user name");
                     }
                     else
                     {
                         eRes = LaunchBroadCast(pData);
-                        if (eRes != eSAEnumerationsError.SA_NO_ERROR)
+                        if (eRes != eSAEnumerationsError.SAHW_NO_ERR)
                         {
                             Log4cplus.ERROR_LogMessage(string.Format("Error: Failed  to launch Popup Window"));
                         }
@@ -390,7 +389,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Broadcast
                 else
                 {
                     Log4cplus.ERROR_LogMessage(string.Format("Unknown Type of  iOpcode: {0} in  BroadcastHandler", Enum.GetName(typeof(eSAHWEventID), iOpcode)));
-                    eRes = eSAEnumerationsError.SA_INVALID_INPUT_PARAMS;
+                    eRes = eSAEnumerationsError.SAHW_ERR_BAD_PARAMS;
                 }
             }
             catch (Exception e)
@@ -398,7 +397,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Broadcast
                 Log4cplus.ERROR_LogMessage(string.Format("Exception Occurred, System Error {0}, System Description {1}",
                                              Marshal.GetLastWin32Error(),
                                              e.Message));
-                eRes = eSAEnumerationsError.SA_GEN_ERROR;
+                eRes = eSAEnumerationsError.SAHW_ERR_INTERNAL;
             }
 
             Log4cplus.DEBUG_LogMessage("Leave");

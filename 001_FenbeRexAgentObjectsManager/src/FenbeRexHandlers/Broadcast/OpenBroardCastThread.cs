@@ -107,7 +107,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Broadcast
         public eSAEnumerationsError Init(object a_pData)
         {
             Log4cplus.DEBUG_LogMessage("Enter");
-            eSAEnumerationsError eResult = eSAEnumerationsError.SA_ERROR_SUCCESS;
+            eSAEnumerationsError eResult = eSAEnumerationsError.SAHW_NO_ERR;
             Dictionary<string, string> oBroadCastServerValues = (Dictionary<string,string>) a_pData;
             
             string szValue       = null;
@@ -123,7 +123,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Broadcast
                     // Null when the singleton could not be created in the constructor.
                     if (m_oCreateProcessInSessionUtility == null)
                     {
-                        eResult = eSAEnumerationsError.SA_ERROR_FAILED_TO_INIT_CREATE_PROCESS_IN_SESSION_UTILITY;
+                        eResult = eSAEnumerationsError.SAHW_ERR_INIT_CREATE_PROCESS_AS_USER_LIBRARY;
                         szMessage = string.Format("Error: The create process in session interface can not initialize Error={0}", eResult);
                         Log4cplus.ERROR_LogMessage(szMessage);
                     }
@@ -132,7 +132,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Broadcast
                         bResult = m_oCreateProcessInSessionUtility.Init();
                         if (bResult != true)
                         {
-                            eResult = eSAEnumerationsError.SA_ERROR_FAILED_TO_INIT_CREATE_PROCESS_IN_SESSION_UTILITY;
+                            eResult = eSAEnumerationsError.SAHW_ERR_INIT_CREATE_PROCESS_AS_USER_LIBRARY;
                             szMessage = string.Format("Error: Failed to init create process in session utility");
                             Log4cplus.ERROR_LogMessage(szMessage);
                             // Cleared after a failed Init, so a second Init call returns the same
@@ -148,13 +148,13 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Broadcast
                             // both the pipe name and the target session use that value.
                             uint.TryParse(szValue, out m_oSessionID);
 
-                            m_oBroadcastType = oBroadCastServerValues[System.Enum.GetName(typeof(eBroadCastServerKeys), eBroadCastServerKeys.eBroadCastServerKeys_DisplayType)];
-                            m_oBroadcastBody = oBroadCastServerValues[System.Enum.GetName(typeof(eBroadCastServerKeys), eBroadCastServerKeys.eBroadCastServerKeys_MESSAGE)];
+                            m_oBroadcastType = oBroadCastServerValues[System.Enum.GetName(typeof(eBroadCastServerKeys), eBroadCastServerKeys.Parameter1)];
+                            m_oBroadcastBody = oBroadCastServerValues[System.Enum.GetName(typeof(eBroadCastServerKeys), eBroadCastServerKeys.MsgText)];
                             // Each "TTTT" marker in the body becomes a blank line. For example,
                             // "ATTTTB" becomes "A", a blank line, then "B".
                             m_oBroadcastBody = m_oBroadcastBody.Replace(FENBEREX_NEW_LINE_VALUE, "\r\n\r\n");
 
-                            szValue = oBroadCastServerValues[System.Enum.GetName(typeof(eBroadCastServerKeys), eBroadCastServerKeys.eBroadCastServerKeys_Alignment)];
+                            szValue = oBroadCastServerValues[System.Enum.GetName(typeof(eBroadCastServerKeys), eBroadCastServerKeys.TextDirection)];
 
                             // Only "rtl" (in any case) selects right-to-left; every other value,
                             // including an empty one, gives left-to-right.
@@ -167,7 +167,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Broadcast
                                 m_bRTL = false;
                             }
 
-                            m_buttonValue = oBroadCastServerValues[System.Enum.GetName(typeof(eBroadCastServerKeys), eBroadCastServerKeys.eBroadCastServerKeys_ButtonValue)];
+                            m_buttonValue = oBroadCastServerValues[System.Enum.GetName(typeof(eBroadCastServerKeys), eBroadCastServerKeys.LeftButtonTxt)];
 
                             // A failed configuration read does not fail Init; the header then
                             // falls back to its default text.
@@ -218,7 +218,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Broadcast
                 AgentConfig oConfig = CSingleton<AgentConfig>.CreateInstance();
                 ConfigurationHelper oConfigHelper = new ConfigurationHelper();
 
-                bResult = oConfigHelper.GetPropertiesValue(oConfig, "PopUpLauncherHandler", BROADCAST_MESSAGE_PROPERTY, ref m_BroadCastMsgHeader);
+                bResult = ConfigurationHelper.GetPropertiesValue(oConfig, "PopUpLauncherHandler", BROADCAST_MESSAGE_PROPERTY, ref m_BroadCastMsgHeader).Success;
                 if (!bResult)
                 {
                     szMessage = string.Format("Error: Patch management, Failed to get last scan date in config file");
@@ -252,7 +252,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Broadcast
         protected eSAEnumerationsError InvokeBroadcast( )
         {
             Log4cplus.DEBUG_LogMessage("Enter");
-            eSAEnumerationsError eResult = eSAEnumerationsError.SA_ERROR_SUCCESS;
+            eSAEnumerationsError eResult = eSAEnumerationsError.SAHW_NO_ERR;
             uint uProcessID = 0;
             string szMessage = string.Empty;
             
@@ -265,7 +265,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Broadcast
                     // other value is taken as a process id.
                     if (uProcessID == uint.MaxValue)
                     {
-                        eResult = eSAEnumerationsError.SA_ERROR_BROADCAST_FAILED_TO_CREATE_LAUNCHER;
+                        eResult = eSAEnumerationsError.SAHW_ERR_CREATE_CREATE_PROCESS_AS_USER_FAILED;
                         szMessage = string.Format("Error Crate Process In Session  {0} Failed: {1}", m_oSessionID, m_szCommandLine);
                         Log4cplus.ERROR_LogMessage(szMessage);
                     }
@@ -283,19 +283,19 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Broadcast
                         // and ends with an error code.
                         if (!m_oLaunchPopupUtility.Init(m_szNamePipe, m_oBroadcastType, m_oBroadcastBody, null, m_bRTL.ToString(),m_buttonValue, m_BroadCastMsgHeader))
                         {
-                            eResult = eSAEnumerationsError.SA_ERROR_BROADCAST_FAILED_TO_BROADCAST_MESSAGE;
+                            eResult = eSAEnumerationsError.SAHW_ERR_IN_INIT_MESSAGE_PIPE_UTILITY;
                             szMessage = string.Format("Error failed Send message to  pipe {0}", m_szNamePipe);
                             Log4cplus.ERROR_LogMessage(szMessage);
                         }
                         else if (!m_oLaunchPopupUtility.ConnectToPipeServer())
                         {
-                            eResult = eSAEnumerationsError.SA_ERROR_BROADCAST_FAILED_TO_BROADCAST_MESSAGE;
+                            eResult = eSAEnumerationsError.SAHW_ERR_IN_INIT_MESSAGE_PIPE_UTILITY;
                             szMessage = string.Format("Error failed to connect to pipe Server {0},System Error {1}", m_szNamePipe, Marshal.GetLastWin32Error());
                             Log4cplus.ERROR_LogMessage(szMessage);
                         }
                         else if (!m_oLaunchPopupUtility.BroadcastMessage())
                         {
-                            eResult = eSAEnumerationsError.SA_ERROR_BROADCAST_FAILED_TO_SEND_MESSAGE;
+                            eResult = eSAEnumerationsError.SAHW_ERR_IN_SEND_MESSAGE_THROUGH_PIPE;
                             szMessage = string.Format("Error failed to send  message through pipe {0},System Error {1}", m_szNamePipe, Marshal.GetLastWin32Error());
                             Log4cplus.ERROR_LogMessage(szMessage);
                         }
@@ -309,7 +309,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Broadcast
             }
             catch (Exception e )
             {
-                eResult = eSAEnumerationsError.SA_ERROR_BROADCAST_FAILED_TO_BROADCAST_MESSAGE;
+                eResult = eSAEnumerationsError.SAHW_ERR_IN_INIT_MESSAGE_PIPE_UTILITY;
                 szMessage = string.Format("Exception Happened when try to send  message to  pipe {0}, System Error {1}, System Description:{2}", m_szNamePipe, Marshal.GetLastWin32Error(),e.Message);
                 Log4cplus.ERROR_LogMessage(szMessage);
             }
@@ -317,7 +317,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Broadcast
             {
                 // Each failure is reported through the activity log callback, so that callback
                 // must be set before Start, or this finally block throws.
-                if (eResult != eSAEnumerationsError.SA_ERROR_SUCCESS)
+                if (eResult != eSAEnumerationsError.SAHW_NO_ERR)
                 {
                     if (string.IsNullOrEmpty(szMessage) == false)
                     {
@@ -365,7 +365,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Broadcast
                     bTerminateSessionUtilities = false;
                     switch (m_eSessionManagementCommands)
                     {
-                        case eSessionManagementCommands.SESSION_UTILITIES_EXIT:
+                        case eSessionManagementCommands.eReceivedExitCommmandFromSessionUtilities:
                             bResult = HandleSessionUtilitiesExit(ref bTerminateSessionUtilities);
                             if (!bResult)
                             {
@@ -378,7 +378,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Broadcast
                             }
                             break;
 
-                        case eSessionManagementCommands.SESSION_UTILITIES_STOP:
+                        case eSessionManagementCommands.eSendExitCommmandToSessionUtilities:
                             bResult = HandleStopEvent();
                             if (!bResult)
                             {
@@ -571,17 +571,17 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Broadcast
         {
             Log4cplus.DEBUG_LogMessage("Enter");
             string szMessage = string.Empty;
-            eSAEnumerationsError eRetVal = eSAEnumerationsError.SA_ERROR_SUCCESS;
+            eSAEnumerationsError eRetVal = eSAEnumerationsError.SAHW_NO_ERR;
             PopUpManager pPopupLuancherMgr = null;
 
             try
             {
                 pPopupLuancherMgr = CSingleton<PopUpManager>.CreateInstance();
-                pPopupLuancherMgr.Register(this, eSAHWEventID.eSAHWEventID_BroadCastResult);
+                pPopupLuancherMgr.Register(this, eSAHWEventID.SAHW_POP_UP_EXIT_EVENT);
      
 
                 eRetVal = InvokeBroadcast();
-                if (eRetVal != eSAEnumerationsError.SA_ERROR_SUCCESS)
+                if (eRetVal != eSAEnumerationsError.SAHW_NO_ERR)
                 {
                     szMessage = string.Format("Error: Failed to invoke broadcast");
                     Log4cplus.ERROR_LogMessage(szMessage);
@@ -589,7 +589,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Broadcast
 
                 // Skipped if InvokeBroadcast throws past its own catch; Stop then deregisters only
                 // when the join times out.
-                pPopupLuancherMgr.DeRegister(this, eSAHWEventID.eSAHWEventID_BroadCastResult);
+                pPopupLuancherMgr.DeRegister(this, eSAHWEventID.SAHW_POP_UP_EXIT_EVENT);
                
             }
             catch (Exception e)
@@ -635,7 +635,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Broadcast
                 // waits for the thread to finish.
                 if (m_oSessionProcess != null && m_oSessionProcess.HasExited == false)
                 {
-                    m_eSessionManagementCommands = eSessionManagementCommands.SESSION_UTILITIES_STOP;
+                    m_eSessionManagementCommands = eSessionManagementCommands.eSendExitCommmandToSessionUtilities;
                     m_oPopUpMgrEvent.Set();
                 }
                 // Waits up to one second for HandleCommunication to see the stop and return.
@@ -651,7 +651,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Broadcast
                         m_oSessionProcess.Kill();
                     }
 
-                    pPopUpMgr.DeRegister(this, eSAHWEventID.eSAHWEventID_BroadCastResult);
+                    pPopUpMgr.DeRegister(this, eSAHWEventID.SAHW_POP_UP_EXIT_EVENT);
                     // Thread.Abort is the last resort when the worker does not finish within the
                     // timeout.
                     m_oWorkingThread.Abort();
@@ -724,7 +724,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Broadcast
             Log4cplus.DEBUG_LogMessage("Enter");
             // The command is written before Set so the woken loop reads it; a Stop arriving at the
             // same moment can overwrite it.
-            m_eSessionManagementCommands = eSessionManagementCommands.SESSION_UTILITIES_EXIT;
+            m_eSessionManagementCommands = eSessionManagementCommands.eReceivedExitCommmandFromSessionUtilities;
             m_oPopUpMgrEvent.Set();
             Log4cplus.DEBUG_LogMessage("Leave");
         }      

@@ -6,12 +6,9 @@ using System.Windows.Forms;
 using FenbeRex.ZendaNex;
 using FenbeRex.ZendaNex.UnmanagedInterface;
 using FenbeRex.ZendaNex.Configuration;
-using FenbeRex.ZendaNex.ActionCenter;
 using FenbeRex.ZendaNex.Error;
 using FenbeRex.ZendaNex.AgentConfiguration;
 using FenbeRex.BelveRex;
-using FenbeRex.BelveRex.UnmanagedInterface;
-using FenbeRex.BelveRex.Infrastructure;
 using FenbeRex.ZendaNex.NotificationData;
 using FenbeRex.AgentObjectsManager.FenbeRexHandlers.Broadcast;
 
@@ -69,7 +66,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Chat
       Log4cplus.DEBUG_LogMessage("Enter");
 
       // default is no error 
-      eSAEnumerationsError rc = eSAEnumerationsError.NO_ERROR;
+      eSAEnumerationsError rc = eSAEnumerationsError.SAHW_NO_ERR;
       // Created before the configuration is parsed, and replaced on every InitInternalHandler
       // call.
       m_pMinTimeIntervalBetweenOperations = new MinTimeIntervalBetweenOperations(MIN_TIME_BETWEEN_TWO_CHAT_CALLS);
@@ -131,19 +128,19 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Chat
       if (m_ChatMessage == null || m_ChatMessage.Length == 0)
       {
         Log4cplus.ERROR_LogMessage(string.Format("Error: No value for chat message"));
-        rc = eSAEnumerationsError.eInvalidData;
+        rc = eSAEnumerationsError.SAHW_ERR_BAD_PARAMS;
       }
       // wait server to send value for chat deny 
       else if (m_ChatControlDeny == null || m_ChatControlDeny.Length == 0)
       {
         Log4cplus.ERROR_LogMessage(string.Format("Error: No value for chat Deny"));
-        rc = eSAEnumerationsError.eInvalidData;
+        rc = eSAEnumerationsError.SAHW_ERR_BAD_PARAMS;
       }
       // wait server to send value for chat accept
       else if (m_ChatControlAccept == null || m_ChatControlAccept.Length == 0)
       {
         Log4cplus.ERROR_LogMessage(string.Format("Error: No value for chat accept"));
-        rc = eSAEnumerationsError.eInvalidData;
+        rc = eSAEnumerationsError.SAHW_ERR_BAD_PARAMS;
       }
       else if (m_ChatHeaderTitle == null || m_ChatHeaderTitle.Length == 0)
       {
@@ -158,7 +155,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Chat
       Log4cplus.DEBUG_LogMessage("Enter");
       
       FenbeRex.ZendaNex.Error.Error SAError = new FenbeRex.ZendaNex.Error.Error();
-			eSAEnumerationsError rc = eSAEnumerationsError.NO_ERROR;
+			eSAEnumerationsError rc = eSAEnumerationsError.SAHW_NO_ERR;
       ChatNotificationData chatNotification = null;
       Dictionary<string, string> dict = null;
       NotificationImp notification = null;
@@ -166,7 +163,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Chat
       string adminName = null;
       string notificationText = null;
       int sessionID = 0;
-      string ShowMoreButtonKey = Enum.GetName(typeof(eChatServerKeys), eChatServerKeys.ETESTCHAT_SHOW_MORE_BUTTON_KEY);
+      string ShowMoreButtonKey = Enum.GetName(typeof(eChatServerKeys), eChatServerKeys.ShowMoreButtonTxt);
       AgentConfig agentConfig = null;
       dict = (Dictionary<string, string>)a_inputArgs;
       agentConfig = CSingleton<AgentConfig>.CreateInstance();
@@ -178,7 +175,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Chat
       if (ExtractChatURLAndAdminName(dict, ref chatURL, ref adminName) == false)
       {
         Log4cplus.ERROR_LogMessage("Error: Failed to extract chat url and admin name");
-        rc = eSAEnumerationsError.eInternalError;
+        rc = eSAEnumerationsError.SAHW_ERR_INTERNAL;
       }
       else
       {
@@ -196,7 +193,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Chat
         chatNotification.ChatURL = chatURL;
         // The user name key is required: without it the indexer throws and the whole launch fails
         // through the exception handler in InvokeAction.
-        chatNotification.UserName = dict[Enum.GetName(typeof(eChatServerKeys), eChatServerKeys.ETSTCHAT_USERNAME)];
+        chatNotification.UserName = dict[Enum.GetName(typeof(eChatServerKeys), eChatServerKeys.DomainName)];
         // ContainsKey is checked before the indexer because the show-more key is optional; a
         // missing or empty value falls back to "More".
         if (dict.ContainsKey(ShowMoreButtonKey) == false || string.IsNullOrEmpty(dict[ShowMoreButtonKey]))
@@ -210,7 +207,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Chat
         
         notification = new NotificationImp();
         notification.ChatNotification = chatNotification;
-        notification.NotificationType = eNotificationTypes.CHAT;
+        notification.NotificationType = eNotificationTypes.eChatNotification;
         // The callbacks run after the user answers or the display fails; they report back to the
         // server, so the activity log only hears about refusals and errors, never acceptances.
         notification.SuccessCallback = new OnFinish(SuccessCallback);
@@ -219,7 +216,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Chat
         if (CSingleton<SessionsManager>.CreateInstance().ShowNotification(sessionID, notification).Success == false)
         {
           Log4cplus.ERROR_LogMessage(String.Format("Error: Failed to Show Notification in session {0}", sessionID));
-          rc = eSAEnumerationsError.eInternalError;
+          rc = eSAEnumerationsError.SAHW_ERR_INTERNAL;
         }
       }
     
@@ -233,7 +230,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Chat
       int index = 0;
       try
       {
-        a_ChatURL = a_inputArgs[Enum.GetName(typeof(eChatServerKeys), eChatServerKeys.ETESTCHAT_CHAT_SERVER)];
+        a_ChatURL = a_inputArgs[Enum.GetName(typeof(eChatServerKeys), eChatServerKeys.ChatURL)];
         // The admin name is the value after the first "admin=" in the URL up to the next '&' or
         // the end, e.g. "...?id=7&admin=Dana&lang=en" gives "Dana". The match is case-sensitive
         // and also hits any key ending in "admin=", such as "subadmin=".
@@ -340,12 +337,12 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Chat
     /// <summary>
     /// method init the ChatHandler.
     /// </summary>
-    /// <returns>eSAEnumerationsError.NO_ERROR if success . error otherwise </returns>
+    /// <returns>eSAEnumerationsError.SAHW_NO_ERR if success . error otherwise </returns>
     public override eSAEnumerationsError Init()
     {
       Log4cplus.DEBUG_LogMessage("Enter");
       
-      eSAEnumerationsError rc = eSAEnumerationsError.NO_ERROR;
+      eSAEnumerationsError rc = eSAEnumerationsError.SAHW_NO_ERR;
       AgentConfig agentConf = CSingleton<AgentConfig>.CreateInstance();
       HandlerConfig handlerConfig = null;
 
@@ -354,7 +351,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Chat
         //make sure that the env was init  only once 
         if (m_bIsInstall == true)
         {
-          rc = eSAEnumerationsError.eWasAlreadyinstalled;
+          rc = eSAEnumerationsError.SAHW_ERR_ALREADY_INITIALIZED;
           Log4cplus.DEBUG_LogMessage("ChatHandler all ready initialized");
         }
         else // install just once
@@ -367,15 +364,15 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Chat
           if (handlerConfig == null)
           {
             Log4cplus.ERROR_LogMessage(String.Format("Error: Missing handler from config file :{0}", "ChatlauncherHandler"));
-            rc = eSAEnumerationsError.eNoHandlerFound;
+            rc = eSAEnumerationsError.SAHW_ERR_CANT_FIND_HANDLER;
           }
           #endregion // get Config Hnadler 
 
           #region init  internal handler
-          if (rc == eSAEnumerationsError.NO_ERROR)
+          if (rc == eSAEnumerationsError.SAHW_NO_ERR)
           {
             rc = InitInternalHandler(handlerConfig);
-            if (rc != eSAEnumerationsError.NO_ERROR)
+            if (rc != eSAEnumerationsError.SAHW_NO_ERR)
             {
               Log4cplus.ERROR_LogMessage(String.Format("Error: Failed to init internal handler : {0}", Enum.GetName(typeof(eSAEnumerationsError), rc)));
             }
@@ -393,7 +390,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Chat
       catch (Exception exception)
       {
         Log4cplus.ERROR_LogMessage(String.Format("Exception: Occurred errCode {0}, System Description {1}", Marshal.GetLastWin32Error(), exception.Message));
-        rc = eSAEnumerationsError.eInternalError;
+        rc = eSAEnumerationsError.SAHW_ERR_INTERNAL;
       }
       #endregion // catch exception 
       Log4cplus.DEBUG_LogMessage("Leave");
@@ -412,10 +409,10 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Chat
     {
       Log4cplus.DEBUG_LogMessage("Enter");
       
-      eSAEnumerationsError rc = eSAEnumerationsError.NO_ERROR;
+      eSAEnumerationsError rc = eSAEnumerationsError.SAHW_NO_ERR;
       if (m_bIsInstall == false) // the environment was not initialized yet
       {
-        rc = eSAEnumerationsError.eNot_Installed;
+        rc = eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_INSTALL;
       }
       Log4cplus.DEBUG_LogMessage("Leave");
       return rc;
@@ -454,23 +451,23 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Chat
     {
       Log4cplus.DEBUG_LogMessage("Enter");
       
-      eSAEnumerationsError rc = eSAEnumerationsError.NO_ERROR;
+      eSAEnumerationsError rc = eSAEnumerationsError.SAHW_NO_ERR;
       try
       {
         if (m_bIsInstall == false)
         {
-          rc = eSAEnumerationsError.eNot_Installed;
+          rc = eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_INSTALL;
           Log4cplus.ERROR_LogMessage(String.Format("Error: The handler {0} not install", "ChatlauncherHandler"));
         }
         else // m_bIsInstall == true
         {
           // check the value of opcode (is the same as register in the conf)
-          if (iOpcode == eSAHWEventID.eSARequestNotifyToastNotification)
+          if (iOpcode == eSAHWEventID.SAHW_CHAT)
           {
             // update the session id 
             if (ReportSessionHelper.GetUserSessionID(pData) == false)
             {
-              rc = eSAEnumerationsError.eNotLoggedIn;
+              rc = eSAEnumerationsError.SAHW_ERR_NO_MACH_CONNECT_SESSION_TO_USER;
               Log4cplus.ERROR_LogMessage("Error: Failed to get user session id from the user name");
             }
             else // get session id 
@@ -478,7 +475,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Chat
 
               // call function that know to handle this case
               rc = LaunchChat(pData);
-              if (rc != eSAEnumerationsError.NO_ERROR)
+              if (rc != eSAEnumerationsError.SAHW_NO_ERR)
               {
                 Log4cplus.ERROR_LogMessage(String.Format("Error: Failed to launch chat Window"));
               }
@@ -487,7 +484,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Chat
           else // Unknown requese 
           {
             Log4cplus.ERROR_LogMessage(String.Format("Error: Unknown Type of iOpcode: {0} in ChatHandler", Enum.GetName(typeof(eSAHWEventID), iOpcode)));
-            rc = eSAEnumerationsError.eInvalidData;
+            rc = eSAEnumerationsError.SAHW_ERR_BAD_PARAMS;
           }
         }// end else is install
       }// end try
@@ -495,7 +492,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Chat
       catch (Exception exception)
       {
         Log4cplus.ERROR_LogMessage(String.Format("Exception: Occurred errCode {0}, System Description {1}", Marshal.GetLastWin32Error(), exception.Message));
-        rc = eSAEnumerationsError.eInternalError;
+        rc = eSAEnumerationsError.SAHW_ERR_INTERNAL;
       }
       #endregion catch exception 
 

@@ -102,7 +102,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Chat
             
             Log4cplus.DEBUG_LogMessage("Enter");
 
-            eSAEnumerationsError eRetErrorCode = eSAEnumerationsError.CommonSuccess;
+            eSAEnumerationsError eRetErrorCode = eSAEnumerationsError.SAHW_NO_ERR;
             Boolean bRetVal = true;
             string szErrMsg = String.Empty;
             string szSessionID = null;
@@ -119,7 +119,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Chat
                 bRetVal = m_oCreateProcessInSessionUtility.Init();
                 if (bRetVal == false)
                 {
-                    eRetErrorCode = eSAEnumerationsError.ChatManagerFailedInitialization;
+                    eRetErrorCode = eSAEnumerationsError.SAHW_ERR_INIT_CREATE_PROCESS_AS_USER_LIBRARY;
                     szErrMsg = String.Format("Error: Failed to create process in session utility");
                     Log4cplus.ERROR_LogMessage(szErrMsg);
                     // The utility reference is cleared on failure. Starting this object after a
@@ -133,14 +133,14 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Chat
                     bRetVal = UInt32.TryParse(szSessionID, out m_SessionID);
                     if (bRetVal == false)
                     {
-                        eRetErrorCode = eSAEnumerationsError.ChatManagerFailedInitialization;
+                        eRetErrorCode = eSAEnumerationsError.SAHW_ERR_INIT_CREATE_PROCESS_AS_USER_LIBRARY;
                         szErrMsg = String.Format("Error: Failed to convert the SessionID to number {0}",szSessionID);
                         Log4cplus.ERROR_LogMessage(szErrMsg);
                         m_oCreateProcessInSessionUtility = null;
                     }
                     else
                     {
-                        m_ChatURL = dict[Enum.GetName(typeof(eChatServerKeys), eChatServerKeys.CHAT_PARAM_URL)];
+                        m_ChatURL = dict[Enum.GetName(typeof(eChatServerKeys), eChatServerKeys.ChatURL)];
 
                         //Extract admin from url
                         ExtractAdminFromTheURL(m_ChatURL, ref szInvitingUserName);
@@ -179,7 +179,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Chat
                 szErrMsg = String.Format("Error: Exception occurred, System Error {0}, System description: {1}",
                     Marshal.GetLastWin32Error(), e.Message);
                 Log4cplus.ERROR_LogMessage(szErrMsg);
-                eRetErrorCode = eSAEnumerationsError.CommonSystemError;
+                eRetErrorCode = eSAEnumerationsError.SAHW_ERR_INTERNAL;
 
             }
             Log4cplus.DEBUG_LogMessage("Leave");
@@ -191,7 +191,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Chat
             Log4cplus.DEBUG_LogMessage("Enter");
 
             string szErrMsg = String.Empty;
-            eSAEnumerationsError errCode = eSAEnumerationsError.CommonSuccess;
+            eSAEnumerationsError errCode = eSAEnumerationsError.SAHW_NO_ERR;
             PopUpManager oPopupMgr = null;
             
             try
@@ -201,17 +201,17 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Chat
                 // Registration happens before the chat is launched, so activity notifications that
                 // arrive while the popup starts are not lost. They set the event and are handled
                 // once HandleCommunication waits on it.
-                oPopupMgr.Register(this, eSAHWEventID.eCOM_EVENT_ACTIVE);
+                oPopupMgr.Register(this, eSAHWEventID.SAHW_POP_UP_EXIT_EVENT);
                 
                 errCode = InvokeChat();
 
-                if (errCode != eSAEnumerationsError.CommonSuccess)
+                if (errCode != eSAEnumerationsError.SAHW_NO_ERR)
                 {
                     szErrMsg = String.Format("Error: Failed to invoke chat");
                     Log4cplus.ERROR_LogMessage(szErrMsg);
                 }
 
-                oPopupMgr.DeRegister(this, eSAHWEventID.eCOM_EVENT_ACTIVE);
+                oPopupMgr.DeRegister(this, eSAHWEventID.SAHW_POP_UP_EXIT_EVENT);
             
             }
             catch (Exception e)
@@ -229,7 +229,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Chat
             Log4cplus.DEBUG_LogMessage("Enter");
             Boolean bRetVal = true;
             string szErrMsg = String.Empty;
-            eSAEnumerationsError errCode = eSAEnumerationsError.CommonSuccess;
+            eSAEnumerationsError errCode = eSAEnumerationsError.SAHW_NO_ERR;
             uint processId = 0;
 
             try
@@ -242,7 +242,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Chat
                 
                 if (processId == UInt32.MaxValue)
                 {
-                    errCode = eSAEnumerationsError.ChatManagerFailedLaunchingChatPopup;
+                    errCode = eSAEnumerationsError.SAHW_ERR_CREATE_CREATE_PROCESS_AS_USER_FAILED;
                     // CreateProcessInSession reports failure as UInt32.MaxValue rather than by
                     // throwing, so that value must be checked before it is cast to an int process
                     // id below.
@@ -261,7 +261,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Chat
                     // is given the pipe name passed on that process's command line.
                     if (m_oLaunchPopupUtility.Init(m_szNamePipe, m_Chatmessage, m_ChatURL, m_bRTL,  m_ChatControlDeny, m_ChatControlAccept, m_ChatMessageHeader) == false)
                     {
-                        errCode = eSAEnumerationsError.ChatManagerFailedConnectingChatPopup;
+                        errCode = eSAEnumerationsError.SAHW_ERR_IN_INIT_MESSAGE_PIPE_UTILITY;
                         string szInitErrMsg = String.Format("Error: Failed to send message to  pipe {0}",
                             m_szNamePipe);
                         Log4cplus.ERROR_LogMessage(szInitErrMsg);
@@ -271,14 +271,14 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Chat
                         bRetVal = m_oLaunchPopupUtility.ConnectToPipeServer();
                         if (bRetVal == false)
                         {
-                            errCode = eSAEnumerationsError.ChatManagerFailedConnectingChatPopup;
+                            errCode = eSAEnumerationsError.SAHW_ERR_IN_INIT_MESSAGE_PIPE_UTILITY;
                             szErrMsg = String.Format("Error: Failed to connect to pipe Server {0},System Error {1}",
                                 m_szNamePipe,Marshal.GetLastWin32Error());
                             Log4cplus.ERROR_LogMessage(szErrMsg);
                         }
                         else if (m_oLaunchPopupUtility.BroadcastMessage() == false)
                         {
-                            errCode = eSAEnumerationsError.ChatManagerErrorCommunicateWithChatPopup;
+                            errCode = eSAEnumerationsError.SAHW_ERR_IN_SEND_MESSAGE_THROUGH_PIPE;
                             szErrMsg = String.Format("Error: Failed to send  message through pipe {0},System Error {1}",
                                 m_szNamePipe, Marshal.GetLastWin32Error());
                             Log4cplus.ERROR_LogMessage(szErrMsg);
@@ -291,7 +291,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Chat
                             bRetVal = HandleCommunication();
                             if (bRetVal == false)
                             {
-                                errCode = eSAEnumerationsError.CommonSystemError;
+                                errCode = eSAEnumerationsError.SAHW_ERR_INTERNAL;
                                 szErrMsg = String.Format("Error: Failed to Handle Communication");
                                 Log4cplus.ERROR_LogMessage(szErrMsg);
                             }
@@ -302,7 +302,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Chat
             }
             catch (Exception e)
             {
-                errCode = eSAEnumerationsError.ChatManagerFailedConnectingChatPopup;
+                errCode = eSAEnumerationsError.SAHW_ERR_IN_INIT_MESSAGE_PIPE_UTILITY;
                 szErrMsg = String.Format("Error: Exception occurred, System Error {0}, System description: {1}",
                     Marshal.GetLastWin32Error(), e.Message);
                 Log4cplus.ERROR_LogMessage(szErrMsg);
@@ -369,7 +369,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Chat
                     // one, and only the last command written is handled.
                     switch (m_eSessionManagementCommands)
                     {
-                        case eSessionManagementCommands.HandleSessionUtilitiesExit:
+                        case eSessionManagementCommands.eReceivedExitCommmandFromSessionUtilities:
                             //Ask the session utilities for their status
                             bRetVal = HandleSessionUtilitiesExit(ref bSessionUtiAsExit);
                             // If the status query fails, the loop ends without waiting for the
@@ -384,7 +384,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Chat
                             }
                             break;
 
-                        case eSessionManagementCommands.Stop:
+                        case eSessionManagementCommands.eSendExitCommmandToSessionUtilities:
                             //Send signal telling that the process need to exit
                             bRetVal = HandleStopEvent();
                             if (bRetVal == false)
@@ -568,7 +568,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Chat
                 // worker is left to finish on its own.
                 if ((this.m_oSessionProcess != null) && (this.m_oSessionProcess.HasExited == false))
                 {
-                    this.m_eSessionManagementCommands = eSessionManagementCommands.Stop;
+                    this.m_eSessionManagementCommands = eSessionManagementCommands.eSendExitCommmandToSessionUtilities;
                     m_oChatMgrEvent.Set();
                 }
 
@@ -584,7 +584,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Chat
                     // The worker normally deregisters at the end of Run. When the worker is
                     // aborted it never reaches that line, so it is done here to stop further
                     // Notify calls on this object.
-                    oPopupMgr.DeRegister(this, eSAHWEventID.eCOM_EVENT_ACTIVE);
+                    oPopupMgr.DeRegister(this, eSAHWEventID.SAHW_POP_UP_EXIT_EVENT);
                     this.m_oWorkingThread.Abort();
                 }
 
@@ -642,7 +642,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Chat
             Log4cplus.DEBUG_LogMessage("Enter");
             // Each notification asks the worker to poll the popup's status over the pipe. The
             // command is written before Set so that the worker reads it after waking.
-            m_eSessionManagementCommands = eSessionManagementCommands.HandleSessionUtilitiesExit;
+            m_eSessionManagementCommands = eSessionManagementCommands.eReceivedExitCommmandFromSessionUtilities;
             m_oChatMgrEvent.Set();
             Log4cplus.DEBUG_LogMessage("Leave");
         }

@@ -83,7 +83,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.CredentialProviders
             Log4cplus.DEBUG_LogMessage("Enter");
 
             //error enumeration
-            eSAEnumerationsError iError = eSAEnumerationsError.ERROR_SUCCESS;
+            eSAEnumerationsError iError = eSAEnumerationsError.SAHW_NO_ERR;
             //string to hold key name
             string szKey = null;
 
@@ -133,7 +133,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.CredentialProviders
         {
             Log4cplus.DEBUG_LogMessage("Enter");
 
-            eSAEnumerationsError iError = eSAEnumerationsError.ERROR_SUCCESS;
+            eSAEnumerationsError iError = eSAEnumerationsError.SAHW_NO_ERR;
             //hold the file path
             string szFilePath = null;
 
@@ -141,7 +141,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.CredentialProviders
             if (m_szCurrentInstallMode != "install" && m_szCurrentInstallMode != "uninstall")
             {
                 Log4cplus.ERROR_LogMessage(string.Format("Error Missing Property {0}", "installedstate"));
-                iError = eSAEnumerationsError.ERROR_NOT_ENOUGH_PARAMETERS;
+                iError = eSAEnumerationsError.SAHW_ERR_BAD_PARAMS;
                 goto Exit;
             }
 
@@ -149,7 +149,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.CredentialProviders
             if (m_CredentialProvidersGuid == null || m_CredentialProvidersGuid.Length == 0)
             {
                 Log4cplus.ERROR_LogMessage(string.Format("Error Missing Property {0}", CREDENTIAL_PROVIDERS_GUID));
-                iError = eSAEnumerationsError.ERROR_NOT_ENOUGH_PARAMETERS;
+                iError = eSAEnumerationsError.SAHW_ERR_BAD_PARAMS;
                 goto Exit;
             }
 
@@ -157,7 +157,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.CredentialProviders
             if (m_szCredentialProvidersLibraryFileName == null || m_szCredentialProvidersLibraryFileName.Length == 0)
             {
                 Log4cplus.ERROR_LogMessage(string.Format("Error Missing Property {0}", CREDENTIAL_PROVIDERS_DLL_FILE_NAME));
-                iError = eSAEnumerationsError.ERROR_NOT_ENOUGH_PARAMETERS;
+                iError = eSAEnumerationsError.SAHW_ERR_BAD_PARAMS;
                 goto Exit;
             }
 
@@ -166,7 +166,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.CredentialProviders
             if (!File.Exists(szFilePath))
             {
                 Log4cplus.ERROR_LogMessage(string.Format("Error The  credential providers DLL not found in agent install Folder: {0}", szFilePath));
-                iError = eSAEnumerationsError.ERROR_CRED_PROV_CREDENTIAL_PROVIDERS_A_MISSING_DLL;
+                iError = eSAEnumerationsError.SAHW_ERR_CREDENTIAL_PROVIDER_DLL_NOT_FOUND;
                 goto Exit;
             }
 
@@ -185,7 +185,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.CredentialProviders
             Log4cplus.DEBUG_LogMessage("Enter");
 
             //return error
-            eSAEnumerationsError iError = eSAEnumerationsError.ERROR_SUCCESS;
+            eSAEnumerationsError iError = eSAEnumerationsError.SAHW_NO_ERR;
             //string hold the file path location
             string szFilePathParentDir = null;
             string szFilePathFileName = null;
@@ -212,7 +212,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.CredentialProviders
             catch (Exception e)
             {
                 Log4cplus.ERROR_LogMessage(string.Format("Exception happened in registration config file change event,System Error {0}, System Description {1}", Marshal.GetLastWin32Error(), e.Message));
-                iError = eSAEnumerationsError.ERROR_CRED_PROV_CREDENTIAL_PROVIDERS_CONFIGURATION_WATCHER_INIT;
+                iError = eSAEnumerationsError.SAHW_ERR_REGISTRATION_CONFIG_FILE_CHANGE_EVENT;
                 goto Exit;
             }
 
@@ -235,7 +235,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.CredentialProviders
             Error oError = new Error();
             AgentConfig oConfiguration = null;
             //hold the return value
-            eSAEnumerationsError iError = eSAEnumerationsError.ERROR_SUCCESS;
+            eSAEnumerationsError iError = eSAEnumerationsError.SAHW_NO_ERR;
 
             //hold the install/uninstall value from status
             string szCurrentInstallMode = null;
@@ -299,7 +299,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.CredentialProviders
                         //perform install or uninstall action by evaluating values in configuration file/status
                         bool bForceApply = false;
                         iError = ApplyCredentialProviders(szCurrentInstallMode, oConfiguration, bForceApply);
-                        if (iError != eSAEnumerationsError.ERROR_SUCCESS)
+                        if (iError != eSAEnumerationsError.SAHW_NO_ERR)
                         {
                             Log4cplus.ERROR_LogMessage(string.Format("Error in apply credential providers in system,Error {0}", Enum.GetName(typeof(eSAEnumerationsError), iError)));
                         }
@@ -332,7 +332,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.CredentialProviders
         {
             Log4cplus.DEBUG_LogMessage("Enter");
             //return enumeration
-            eSAEnumerationsError pEnumeration = eSAEnumerationsError.ERROR_SUCCESS;
+            eSAEnumerationsError pEnumeration = eSAEnumerationsError.SAHW_NO_ERR;
             //for collecting os inventory
             UnmanagedInventoryUtilityWrapper oUnmanagedInventoryUtility = null;
             //holding defintion of operatingSystemType
@@ -347,7 +347,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.CredentialProviders
             if (!inventory.BuildOSInventory(oUnmanagedInventoryUtility, ref osVersion).Success)
             {
                 Log4cplus.ERROR_LogMessage(string.Format("Failed to build os inventory"));
-                pEnumeration = eSAEnumerationsError.ERROR_GENERAL_FAILURE;
+                pEnumeration = eSAEnumerationsError.SAHW_ERR_INTERNAL;
                 goto Exit;
             }
 
@@ -355,7 +355,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.CredentialProviders
             if (osVersion.osMajorVersion <= 5)
             {
                 Log4cplus.ERROR_LogMessage(string.Format("The OS {0} not Support in credential providers", osVersion.osVersionEx));
-                pEnumeration = eSAEnumerationsError.ERROR_CRED_PROV_OS_MAJOR_VERSION_NOT_SUPPORTED;
+                pEnumeration = eSAEnumerationsError.SAHW_ERR_OS_NOT_SUPPORTED;
                 goto Exit;
             }
 
@@ -378,7 +378,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.CredentialProviders
             Log4cplus.DEBUG_LogMessage("Enter");
            
             //return enumeration
-            eSAEnumerationsError pEnumeration = eSAEnumerationsError.ERROR_SUCCESS;
+            eSAEnumerationsError pEnumeration = eSAEnumerationsError.SAHW_NO_ERR;
 
             //if there is disable in agent cfg file in agent disable set it to uninstall mode
             if (a_oAgentConfig.m_AgentCommunication.m_oAgentSettingsConfig.DisableAgent.ToLower() == "Y".ToLower())
@@ -422,7 +422,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.CredentialProviders
             //legal installation mode is not supported
             else
             {
-                pEnumeration = eSAEnumerationsError.ERROR_NOT_ENOUGH_PARAMETERS;
+                pEnumeration = eSAEnumerationsError.SAHW_ERR_BAD_PARAMS;
                 Log4cplus.ERROR_LogMessage(String.Format("Unknown value for the install mode in the configuration file: {0}",a_szCurrentInstallMode));
             }
 
@@ -441,7 +441,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.CredentialProviders
         {
             Log4cplus.DEBUG_LogMessage("Enter");
 
-            eSAEnumerationsError iError = eSAEnumerationsError.ERROR_SUCCESS;
+            eSAEnumerationsError iError = eSAEnumerationsError.SAHW_NO_ERR;
 
             string szSourePath = null;
             string szTargetPath = null;
@@ -454,7 +454,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.CredentialProviders
             //write credential providers to registry in order to register it
             iError = ApplyCredentialProvidersInRegistry(true);
 
-            if (iError != eSAEnumerationsError.ERROR_SUCCESS)
+            if (iError != eSAEnumerationsError.SAHW_NO_ERR)
             {
                 Log4cplus.ERROR_LogMessage(String.Format("Error failed to put the credential providers values in the registry, Error: {0}",Enum.GetName(typeof(eSAEnumerationsError),iError)));
             }
@@ -464,7 +464,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.CredentialProviders
                 if (!CreateCredentialProvidersINIFile())
                 {
                     Log4cplus.ERROR_LogMessage("Error: failed to create ini file in system 32 folder");
-                    iError = eSAEnumerationsError.ERROR_CRED_PROV_WRITE_TO_INI_FILE_FAILURE;
+                    iError = eSAEnumerationsError.SAHW_ERR_IN_INSTALL_CREDENTIAL_PROVIDER;
                     goto Exit;
                 }
 
@@ -472,7 +472,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.CredentialProviders
                 if (!CopyCredentialProvidersLibrary(szSourePath, szTargetPath))
                 {
                     Log4cplus.ERROR_LogMessage("Error: failed to copy credential providers to system 32 path");
-                    iError = eSAEnumerationsError.ERROR_CRED_PROV_WRITE_TO_INI_FILE_FAILURE;
+                    iError = eSAEnumerationsError.SAHW_ERR_IN_INSTALL_CREDENTIAL_PROVIDER;
                     goto Exit;
                 }
             }
@@ -491,12 +491,12 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.CredentialProviders
             Log4cplus.DEBUG_LogMessage("Enter");
 
             //return error code
-            eSAEnumerationsError eError = eSAEnumerationsError.ERROR_SUCCESS;
+            eSAEnumerationsError eError = eSAEnumerationsError.SAHW_NO_ERR;
 
 
             //uninstall the credential providers
             eError = ApplyCredentialProvidersInRegistry(false);
-            if (eError != eSAEnumerationsError.ERROR_SUCCESS)
+            if (eError != eSAEnumerationsError.SAHW_NO_ERR)
             {
                 Log4cplus.ERROR_LogMessage(String.Format("Error:  Failed to remove the credential providers values from the registry, Error: {0}",Enum.GetName(typeof(eSAEnumerationsError),eError)));
             }
@@ -521,13 +521,13 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.CredentialProviders
                     if (!DeleteCredentialProvidersFile(CREDENTIAL_PROVIDERS_INI_FILE_NAME))
                     {
                         Log4cplus.ERROR_LogMessage("Error: Failed to delete credential providers ini file  from system32");
-                        eError = eSAEnumerationsError.ERROR_CRED_PROV_CREDENTIAL_PROVIDERS_LIBRARY_FILE_NOT_DELETED;
+                        eError = eSAEnumerationsError.SAHW_ERR_IN_UNINSTALL_CREDENTIAL_PROVIDER;
                     }
                     //delete library file
                     if (!DeleteCredentialProvidersFile(m_szCredentialProvidersLibraryFileName))
                     {
                         Log4cplus.ERROR_LogMessage("Error: Failed to delete credential providers library from system32");
-                        eError = eSAEnumerationsError.ERROR_CRED_PROV_CREDENTIAL_PROVIDERS_LIBRARY_FILE_NOT_DELETED;
+                        eError = eSAEnumerationsError.SAHW_ERR_IN_UNINSTALL_CREDENTIAL_PROVIDER;
                     }
                 }
 
@@ -598,7 +598,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.CredentialProviders
             Log4cplus.DEBUG_LogMessage("Enter");
 
             //return error code
-            eSAEnumerationsError iReturnValue = eSAEnumerationsError.ERROR_SUCCESS;
+            eSAEnumerationsError iReturnValue = eSAEnumerationsError.SAHW_NO_ERR;
 
             //saving pointer of the unmanaged utility instance
             CredentialProvidersInstallUtility pUnmanagedCredUtility = null;
@@ -615,7 +615,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.CredentialProviders
             //init the thread data that we need
             if (!pUnmanagedCredUtility.Init())
             {
-                iReturnValue = eSAEnumerationsError.ERROR_CRED_PROV_CC_INVOKE_UN_INSTALLATION_UTILITY_FAILURE;
+                iReturnValue = eSAEnumerationsError.SAHW_ERR_IN_INIT_CREDENTIAL_PROVIDER_UTILITY;
                 Log4cplus.ERROR_LogMessage("Error in Init Create credential providers Utilities object");
                 goto Exit;
             }
@@ -628,7 +628,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.CredentialProviders
             //invoke installation process
             if (!pUnmanagedCredUtility.InvokeInstallCredentialProviders(szCredentialProvidersDLLFileFullPath, szCredentialProvidersGuid, a_bInstallCredentialProviders))
             {
-                iReturnValue = eSAEnumerationsError.ERROR_CRED_PROV_WRITE_TO_INI_FILE_FAILURE;
+                iReturnValue = eSAEnumerationsError.SAHW_ERR_IN_INSTALL_CREDENTIAL_PROVIDER;
                 Log4cplus.ERROR_LogMessage(string.Format("Error: Failed to install credential provider"));
                 goto Exit;
             }
@@ -885,7 +885,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.CredentialProviders
                             {
                                 Log4cplus.INFO_LogMessage(string.Format("Install command has been accepted, installing Credential Provider"));
                                 //perform the installation
-                                if (InstallCredentialProviders() != eSAEnumerationsError.ERROR_SUCCESS)
+                                if (InstallCredentialProviders() != eSAEnumerationsError.SAHW_NO_ERR)
                                 {
                                     Log4cplus.ERROR_LogMessage(string.Format("Failed to Install Credential Providers"));
                                 }
@@ -905,7 +905,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.CredentialProviders
                             {
                                 Log4cplus.INFO_LogMessage(string.Format("UnInstall command has been accepted, Removing Credential Provider"));
                                 //perform the un-installation
-                                if (UnInstallCredentialProviders() != eSAEnumerationsError.ERROR_SUCCESS)
+                                if (UnInstallCredentialProviders() != eSAEnumerationsError.SAHW_NO_ERR)
                                 {
                                     Log4cplus.ERROR_LogMessage(string.Format("UnInstall command accepted, Credential Provider failed"));
                                 }
@@ -928,7 +928,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.CredentialProviders
                             {
                                 Log4cplus.INFO_LogMessage(string.Format("The service get stop command has been received, watchdog thread will go out and try to release Credential provider resources"));
                                 //perform the un-installation and don't wait for LogonUI to stop
-                                if (UnInstallCredentialProviders() != eSAEnumerationsError.ERROR_SUCCESS)
+                                if (UnInstallCredentialProviders() != eSAEnumerationsError.SAHW_NO_ERR)
                                 {
                                     Log4cplus.ERROR_LogMessage("UnInstall command failed");
                                 }
@@ -975,7 +975,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.CredentialProviders
         {
             Log4cplus.DEBUG_LogMessage("Enter");
             //return error
-            eSAEnumerationsError iError = eSAEnumerationsError.ERROR_SUCCESS;
+            eSAEnumerationsError iError = eSAEnumerationsError.SAHW_NO_ERR;
             //error object
             Error oError = new Error();
             //configuration object
@@ -987,7 +987,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.CredentialProviders
 
             iError = ApplyCredentialProviders(m_szCurrentInstallMode, oConfiguration, true);
 
-            if (iError != eSAEnumerationsError.ERROR_SUCCESS)
+            if (iError != eSAEnumerationsError.SAHW_NO_ERR)
             {
                 oError.SetError(iError, "Failed to apply credential providers status");
                 Log4cplus.ERROR_LogMessage(oError.BuildErrorReport());
@@ -1052,7 +1052,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.CredentialProviders
             Log4cplus.DEBUG_LogMessage("Enter");
 
             //return enumeration
-            eSAEnumerationsError iError = eSAEnumerationsError.ERROR_SUCCESS;
+            eSAEnumerationsError iError = eSAEnumerationsError.SAHW_NO_ERR;
             //agent configuration
             AgentConfig oAgentConfig = CSingleton<AgentConfig>.CreateInstance();
             //the wanted handler
@@ -1061,7 +1061,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.CredentialProviders
             //verify that we are not already install this handler
             if (m_bIsInstall == true)
             {
-                iError = eSAEnumerationsError.ERROR_AGENT_OBJ_MGR_HANDLER_ALRDY_INSTALLED;
+                iError = eSAEnumerationsError.SAHW_ERR_ALREADY_INITIALIZED;
                 goto Exit;
             }
 
@@ -1071,7 +1071,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.CredentialProviders
             if (oHandler == null)
             {
                 Log4cplus.ERROR_LogMessage(string.Format("Failed to find Handler {0} in the agent configuration file", "CredentialProviderHandler"));
-                iError = eSAEnumerationsError.ERROR_CONF_MGR_HANDLER_NOT_FOUND;
+                iError = eSAEnumerationsError.SAHW_ERR_CANT_FIND_HANDLER;
                 goto Exit;
             }
 
@@ -1079,14 +1079,14 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.CredentialProviders
             if (oHandler.Enable == 0)
             {
                 Log4cplus.WARN_LogMessage(string.Format("The Handler {0} is not  enable", "CredentialProviderHandler"));
-                iError = eSAEnumerationsError.ERROR_CONF_MGR_HANDLER_NOT_ENABLED;
+                iError = eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_ENABLED;
                 goto Exit;
             }
 
             //after we know that handler is enable , we check if the operating system is supported
             iError = OperatingsystemSupportVerify();
             //if not so return
-            if (iError != eSAEnumerationsError.ERROR_SUCCESS)
+            if (iError != eSAEnumerationsError.SAHW_NO_ERR)
             {
                 Log4cplus.WARN_LogMessage(string.Format("The operating system not supported"));
                 goto Exit;
@@ -1098,7 +1098,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.CredentialProviders
 
             // A read error does not stop Init. The verify step that follows decides whether the
             // values are usable.
-            if (iError != eSAEnumerationsError.ERROR_SUCCESS)
+            if (iError != eSAEnumerationsError.SAHW_NO_ERR)
             {
                 Log4cplus.ERROR_LogMessage(string.Format("Failed to read credential providers configuration handler try to verified if same data missing"));
             }
@@ -1106,7 +1106,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.CredentialProviders
             //verified that we have all values
             iError = VerifiedCredentialProvidersValues();
             //if we had values missing we want to exit 
-            if (iError != eSAEnumerationsError.ERROR_SUCCESS)
+            if (iError != eSAEnumerationsError.SAHW_NO_ERR)
             {
                 Log4cplus.ERROR_LogMessage(string.Format("Credential providers configuration handler missing same property"));
                 goto Exit;
@@ -1119,7 +1119,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.CredentialProviders
             //registration for config file change
             iError = RegistrationConfigFileChangeEvent();
 
-            if (iError != eSAEnumerationsError.ERROR_SUCCESS)
+            if (iError != eSAEnumerationsError.SAHW_NO_ERR)
             {
                 Log4cplus.ERROR_LogMessage("Failed to registration callback on configuration file change");
                 goto Exit;
@@ -1153,13 +1153,13 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.CredentialProviders
             Log4cplus.DEBUG_LogMessage("Enter");
 
             //return enumeration
-            eSAEnumerationsError iError = eSAEnumerationsError.ERROR_SUCCESS;
+            eSAEnumerationsError iError = eSAEnumerationsError.SAHW_NO_ERR;
 
             //return if we need to install 
             if (!m_bIsInstall)
             {
                 //if not installed return handler not installed correctly
-                iError = eSAEnumerationsError.ERROR_AGENT_OBJ_MGR_HANDLER_NOT_INSTALLED;
+                iError = eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_INSTALL;
                 goto Exit;
             }
 
@@ -1221,12 +1221,12 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.CredentialProviders
         {
             Log4cplus.DEBUG_LogMessage("Enter");
 
-            eSAEnumerationsError iError = eSAEnumerationsError.ERROR_SUCCESS;
+            eSAEnumerationsError iError = eSAEnumerationsError.SAHW_NO_ERR;
 
             //verify that we are install
             if (!m_bIsInstall)
             {
-                iError = eSAEnumerationsError.ERROR_AGENT_OBJ_MGR_HANDLER_NOT_INSTALLED;
+                iError = eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_INSTALL;
                 Log4cplus.ERROR_LogMessage(String.Format("The handler {0} not install", "CredentialProviderHandler"));
                 goto Exit;
             }
@@ -1235,7 +1235,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.CredentialProviders
             {
                 // Forces a new apply of the current mode even when it has not changed. It is
                 // skipped if the watchdog is not ready within about 2000 ms.
-                case eSAHWEventID.ENUM_HW_REBUILD_CRED_PROVIDERS:
+                case eSAHWEventID.SAWH_FORCE_APPLY_CREDENTIAL_PROVIDERS:
                     {
                         //read configuration
                         AgentConfig oAgentConfig = CSingleton<AgentConfig>.CreateInstance();
@@ -1255,7 +1255,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.CredentialProviders
                         ApplyCredentialProviders(m_szCurrentInstallMode, oAgentConfig, IsFirstRun);
                         break;
                     }
-                case eSAHWEventID.ENUM_HW_REBUILD_CRED_PROVIDERS_INI_FILE:
+                case eSAHWEventID.SAWH_CREDENTIAL_PROVIDERS:
                     {
                         Log4cplus.INFO_LogMessage("The credential providers thread to rebuild the credential providers ini file with the new server parameters");
                         // Setting the install event reruns the whole install. The ini is rewritten
@@ -1268,7 +1268,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.CredentialProviders
                 default:
                     {
                         Log4cplus.ERROR_LogMessage(string.Format("Unknown Type of  iOpcode: {0} in  Credential Providers", Enum.GetName(typeof(eSAHWEventID), iOpcode)));
-                        iError = eSAEnumerationsError.ERROR_NOT_ENOUGH_PARAMETERS;
+                        iError = eSAEnumerationsError.SAHW_ERR_BAD_PARAMS;
                         break;
                     }
             }

@@ -6,7 +6,6 @@ using Microsoft.Win32;
 using FenbeRex.BelveRex;
 using FenbeRex.ZendaNex.AgentConfiguration;
 using FenbeRex.ZendaNex.UnmanagedInterface;
-using FenbeRex.BelveRex.FenbeRexHandlers;
 
 namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.DisableAgent
 {
@@ -58,7 +57,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.DisableAgent
                 Log4cplus.DEBUG_LogMessage("Enter");
 
                 //Init all local\Handled objects
-                eSAEnumerationsError iRes = eSAEnumerationsError.SA_ERROR_SUCCEEDED;
+                eSAEnumerationsError iRes = eSAEnumerationsError.SAHW_NO_ERR;
                 // The configuration object is shared through the singleton, so this is the same
                 // instance that ApplyDisableAgent updates.
                 AgentConfig oAgentConfig = CSingleton<AgentConfig>.CreateInstance();
@@ -70,7 +69,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.DisableAgent
                 if (m_bIsInstall == true)
                 {
                     // handler already install
-                    iRes = eSAEnumerationsError.SA_ERROR_ALREADY_EXISTS;
+                    iRes = eSAEnumerationsError.SAHW_ERR_ALREADY_INITIALIZED;
                 }
                 else
                 {
@@ -79,12 +78,12 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.DisableAgent
                     if (oHandlerConfig == null)
                     {
                         Log4cplus.ERROR_LogMessage(String.Format("Missing Handler from config file :{0}", "DisableAgentHandler"));
-                        iRes = eSAEnumerationsError.SA_ERROR_MISSING_VALUE;
+                        iRes = eSAEnumerationsError.SAHW_ERR_MISSING_SETTINGS;
                     }
                     else if (oHandlerConfig.Enable == 0)
                     {
                         Log4cplus.ERROR_LogMessage(String.Format("Handler is not  enable :{0}", "DisableAgentHandler"));
-                        iRes = eSAEnumerationsError.SA_ERROR_INVALID_CONFIGURATION;
+                        iRes = eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_ENABLED;
                     }
                     else
                     {
@@ -109,12 +108,12 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.DisableAgent
         {
                 Log4cplus.DEBUG_LogMessage("Enter");
 
-                eSAEnumerationsError iRes = eSAEnumerationsError.SA_ERROR_SUCCEEDED;
+                eSAEnumerationsError iRes = eSAEnumerationsError.SAHW_NO_ERR;
                 // This only reflects whether Init succeeded; it does not look at the configuration
                 // again.
                 if (m_bIsInstall== false)
                 {
-                    iRes = eSAEnumerationsError.SA_ERROR_NOT_INSTALL;
+                    iRes = eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_INSTALL;
                 }
 
                 Log4cplus.DEBUG_LogMessage("Leave");
@@ -144,31 +143,31 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.DisableAgent
         {
             Log4cplus.DEBUG_LogMessage("Enter");
 
-            eSAEnumerationsError oRes = eSAEnumerationsError.SA_ERROR_SUCCEEDED;
+            eSAEnumerationsError oRes = eSAEnumerationsError.SAHW_NO_ERR;
 
             // Requests that arrive before a successful Init are rejected with NOT_INSTALL and
             // change nothing.
             if (m_bIsInstall == false)
             {
-                oRes = eSAEnumerationsError.SA_ERROR_NOT_INSTALL;
+                oRes = eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_INSTALL;
                 Log4cplus.ERROR_LogMessage(String.Format("Error The handler {0} not install", "DisableAgentHandler"));
             }
             else
             {
                 // Only the disable-agent opcode is handled; any other opcode returns
                 // INVALID_OPERATION with no side effects.
-                if (iOpcode == eSAHWEventID.SA_DISABLE_AGENT_VALUE)
+                if (iOpcode == eSAHWEventID.SAHW_DISABLE_AGENT)
                 {
                     ApplyDisableAgent(pData);
                     // Listeners are told after the value is saved, and they are told even if
                     // saving failed, because ApplyDisableAgent catches its own errors.
-                    Notify(eSAHWEventID.SA_DISABLE_AGENT_VALUE,ref pData);
+                    Notify(eSAHWEventID.SAHW_DISABLE_AGENT,ref pData);
                 }
                 else
                 {
                     Log4cplus.ERROR_LogMessage(String.Format("Unknown Type of  iOpcode: {0} in  Credential Providers",
                                                Enum.GetName(typeof(eSAHWEventID), iOpcode)));
-                    oRes = eSAEnumerationsError.SA_ERROR_INVALID_OPERATION;
+                    oRes = eSAEnumerationsError.SAHW_ERR_UNKNOWN_HW_TYPE;
                 }
             }
             Log4cplus.DEBUG_LogMessage("Leave");

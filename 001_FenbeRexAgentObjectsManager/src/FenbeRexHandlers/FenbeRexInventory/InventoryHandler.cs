@@ -21,7 +21,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.FenbeRexInventory
         /// requests while it is false.
         /// </summary>
         bool m_bIsInstall = false;
-        protected eSAEnumerationsError m_eInitLastError = eSAEnumerationsError.CONST_ERROR_SUCCESS;
+        protected eSAEnumerationsError m_eInitLastError = eSAEnumerationsError.SAHW_NO_ERR;
         protected InventoryTaskManager m_InventoryTaskManager = null;
 
         #endregion Attributes
@@ -83,7 +83,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.FenbeRexInventory
         {
             UnmanagedInterface.Log4cplus.DEBUG_LogMessage("Enter");
             Error oError = null;
-            eSAEnumerationsError eError = eSAEnumerationsError.CONST_ERROR_SUCCESS;
+            eSAEnumerationsError eError = eSAEnumerationsError.SAHW_NO_ERR;
             AgentConfig oAgentConfig = FenbeRex.BelveRex.CSingleton<AgentConfig>.CreateInstance();
 
             try
@@ -93,14 +93,14 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.FenbeRexInventory
                 // second task manager.
                 if (m_bIsInstall)
                 {
-                    eError = eSAEnumerationsError.CONST_INFO_IS_ALREADY;
+                    eError = eSAEnumerationsError.SAHW_ERR_ALREADY_INITIALIZED;
                 }
                 else if(ConfigurationHelper.FindHandler("InventoryHandler", oAgentConfig)==null)
                 {
                     UnmanagedInterface.Log4cplus.ERROR_LogMessage(String.Format("Missing Handler from config file :{0}", "InventoryHandler"));
-                    eError = eSAEnumerationsError.CONST_ERROR_BAD_ENVIRONMENT;
+                    eError = eSAEnumerationsError.SAHW_ERR_MISSING_SETTINGS;
                 }
-                else if (eError != eSAEnumerationsError.CONST_ERROR_SUCCESS)
+                else if (eError != eSAEnumerationsError.SAHW_NO_ERR)
                 {
                     UnmanagedInterface.Log4cplus.ERROR_LogMessage(String.Format("Error happened in InitInternalHandler : {0}", (Enum.GetName(typeof(eSAEnumerationsError), eError))));
                 }
@@ -113,7 +113,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.FenbeRexInventory
                     if (!oError.Success)
                     {
                         UnmanagedInterface.Log4cplus.ERROR_LogMessage(string.Format("Failed to init inventory task manager"));
-                        eError = eSAEnumerationsError.CONST_ERROR_FAILED;
+                        eError = eSAEnumerationsError.SAHW_ERR_INTERNAL;
                     }
                     else
                     {
@@ -126,7 +126,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.FenbeRexInventory
                 oError.SetError(oException);
                 UnmanagedInterface.Log4cplus.ERROR_LogMessage(oError.BuildErrorReport());
 
-                eError = eSAEnumerationsError.CONST_ERROR_INTERNAL_EXCEPTION;
+                eError = eSAEnumerationsError.SAHW_ERR_INTERNAL;
             }
 
             // Records the outcome of every call, including the already-installed case.
@@ -154,11 +154,11 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.FenbeRexInventory
         {
             if (m_bIsInstall)
             {
-                return eSAEnumerationsError.CONST_ERROR_SUCCESS;
+                return eSAEnumerationsError.SAHW_NO_ERR;
             }
             else
             {
-                return eSAEnumerationsError.CONST_ERROR_NOT_INSTALLED;
+                return eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_INSTALL;
             }
         }
 
@@ -227,17 +227,17 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.FenbeRexInventory
         public override eSAEnumerationsError InvokeAction(eSAHWEventID iOpcode, object pData, ref object pResultData)
         {
             UnmanagedInterface.Log4cplus.DEBUG_LogMessage("Enter");
-            eSAEnumerationsError eError = eSAEnumerationsError.CONST_ERROR_SUCCESS;
+            eSAEnumerationsError eError = eSAEnumerationsError.SAHW_NO_ERR;
             Dictionary<int, string> aryQueryKeys = null;
 
             try
             {
                 if (!m_bIsInstall)
                 {
-                    eError = eSAEnumerationsError.CONST_ERROR_NOT_INSTALLED;
+                    eError = eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_INSTALL;
                     UnmanagedInterface.Log4cplus.ERROR_LogMessage(String.Format("Error The handler {0} not install", "InventoryHandler"));
                 }
-                else if (iOpcode == eSAHWEventID.CONST_EMIT_DEVICE_INVENTORY_EVENT)
+                else if (iOpcode == eSAHWEventID.SAHW_INVENTORY_GENERATION)
                 {
                     // Null input and input of an unexpected type both queue an empty key set, so
                     // an inventory still runs, just with no registry keys to read.
@@ -275,13 +275,13 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.FenbeRexInventory
                     // The message names HotKeyHandler, although it is logged from the inventory
                     // handler.
                     UnmanagedInterface.Log4cplus.ERROR_LogMessage(string.Format(@"Unknown Type of  iOpcode: {0} in  HotKeyHandler", Enum.GetName(typeof(eSAHWEventID), iOpcode)));
-                    eError = eSAEnumerationsError.CONST_ERROR_UNKNOWN_CODE_TYPE;
+                    eError = eSAEnumerationsError.SAHW_ERR_UNKNOWN_HW_TYPE;
                 }
             }
             catch (Exception oException)
             {
                 UnmanagedInterface.Log4cplus.ERROR_LogMessage(String.Format("Exception: Occurred errCode {0}, System Description {1}", System.Runtime.InteropServices.Marshal.GetLastWin32Error(), oException.Message));
-                eError = eSAEnumerationsError.CONST_ERROR_FAILED;
+                eError = eSAEnumerationsError.SAHW_ERR_INTERNAL;
             }
 
             UnmanagedInterface.Log4cplus.DEBUG_LogMessage("Leave");

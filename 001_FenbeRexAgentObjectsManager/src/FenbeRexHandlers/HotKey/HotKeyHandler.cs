@@ -70,7 +70,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.HotKey
         /// <summary>
         /// Initalize Error
         /// </summary>
-        protected eSAEnumerationsError m_eInitLastError = eSAEnumerationsError.SA_ERROR_SUCCESS;
+        protected eSAEnumerationsError m_eInitLastError = eSAEnumerationsError.SAHW_NO_ERR;
 
         /// <summary>
         /// CreatePorcessAsUser interface, required to lunach bmp image processing.
@@ -130,7 +130,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.HotKey
             m_oWorkingThread = null;
             m_StopEvent = null;
             m_NewPipeConnectEvent = null;
-            m_eInitLastError = eSAEnumerationsError.SA_ERROR_SUCCESS;
+            m_eInitLastError = eSAEnumerationsError.SAHW_NO_ERR;
             m_oCreateProcessInSessionInterface = null;
             m_hPipeLibrary = System.IntPtr.Zero;
             m_bIsHotKeyThreadOnLine = false;
@@ -159,7 +159,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.HotKey
             // Init receives it.
             Log4cplus.DEBUG_LogMessage("Enter");
             Error.Error l_oError = new Error.Error();
-            eSAEnumerationsError eError = eSAEnumerationsError.SA_ERROR_SUCCESS;
+            eSAEnumerationsError eError = eSAEnumerationsError.SAHW_NO_ERR;
             this.m_eInitLastError = eError;
             // The default is set first, so the interval is valid even if reading the property
             // fails or is never reached.
@@ -168,21 +168,21 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.HotKey
             {
                 if (false == InitCreateProcessAsUserInterface())
                 {
-                    eError = eSAEnumerationsError.SA_ERROR_NPIPES_INIT_CREATE_PROCESS_INTERFACE_FAILED;
+                    eError = eSAEnumerationsError.SAHW_ERR_INIT_CREATE_PROCESS_AS_USER_LIBRARY;
                     Log4cplus.ERROR_LogMessage("Error: Failed to init create process as user interface");
                 }
                 else
                 {
                     if (false == InitUnmangedNamePipeUtility())
                     {
-                        eError = eSAEnumerationsError.SA_ERROR_NPIPES_INIT_PIPES_LIB_FAILED;
+                        eError = eSAEnumerationsError.SAHW_ERR_INIT_HOT_KEY_PIPE;
                         Log4cplus.ERROR_LogMessage(string.Format("Error: Failed to init pipe library"));
                     }
                     else
                     {
                         if (false == InitThreads())
                         {
-                            eError = eSAEnumerationsError.SA_ERROR_NPIPES_INIT_NPIPE_WORK_THREAD_FAILED;
+                            eError = eSAEnumerationsError.SAHW_ERR_INIT_HOT_KEY_THRED;
                             Log4cplus.ERROR_LogMessage(string.Format("Error: Failed to init threads"));
                         }
                         else
@@ -190,7 +190,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.HotKey
                             m_pHotKeyNamePipeServer = new HotKeyNamePipeServer();
                             if (false == m_pHotKeyNamePipeServer.Init(m_oUnmangedNamePipeUtility, m_StopEvent, m_NewPipeConnectEvent))
                             {
-                                eError = eSAEnumerationsError.SA_ERROR_NPIPES_INIT_PIPES_LIB_FAILED;
+                                eError = eSAEnumerationsError.SAHW_ERR_INIT_HOT_KEY_PIPE;
                                 Log4cplus.ERROR_LogMessage(string.Format("Error: Failed to init hot key name pipe server"));
                             }
                             else
@@ -198,7 +198,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.HotKey
 
                                 if (false == CreateCaptureDesktopImageFolder())
                                 {
-                                    eError = eSAEnumerationsError.SA_ERROR_NPIPES_INIT_NPIPE_WORK_THREAD_FAILED;
+                                    eError = eSAEnumerationsError.SAHW_ERR_INIT_HOT_KEY_THRED;
                                     Log4cplus.ERROR_LogMessage(string.Format("Error: Failed to capture capture desktop image folder"));
                                 }
                                 else
@@ -210,12 +210,12 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.HotKey
                                     if (false == ReadSessionOverloadingProperty(a_oConfig))
                                     {
                                         Log4cplus.WARN_LogMessage(string.Format("Warning: Failed to read session overloading properties"));
-                                        eError = eSAEnumerationsError.SA_ERROR_SUCCESS;
+                                        eError = eSAEnumerationsError.SAHW_NO_ERR;
                                     }
 
                                     if (false == ReadSubmitURLProperty(a_oConfig))
                                     {
-                                        eError = eSAEnumerationsError.SA_ERROR_NPIPES_INIT_READ_SUBMIT_PROPERTIES;
+                                        eError = eSAEnumerationsError.SAHW_ERR_HOT_KEY_CAN_NOT_READ_SUBMIT_URL;
                                         Log4cplus.ERROR_LogMessage(string.Format("Error: Failed to read submit url properties"));
                                     }
                                     else
@@ -230,7 +230,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.HotKey
                                         if (false == l_oError.Success)
                                         {
                                             Log4cplus.ERROR_LogMessage("Failed to init video recording");
-                                            eError = eSAEnumerationsError.SA_ERROR_GENERAL;
+                                            eError = eSAEnumerationsError.SAHW_ERR_INTERNAL;
                                         }
                                     }
                                 }
@@ -656,7 +656,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.HotKey
                 // parse the XML data /
                 if (a_bWasPostSuccess == false)
                 {
-                    l_oError.SetError(eSAEnumerationsError.SA_ERROR_NPIPES_INIT_NPIPE_WORK_THREAD_FAILED, "Failed to get token hot-key value from FenbeRex server");
+                    l_oError.SetError(eSAEnumerationsError.SAHW_ERR_INTERNAL, "Failed to get token hot-key value from FenbeRex server");
                     Log4cplus.ERROR_LogMessage(l_oError.BuildErrorReport());
                     
                    
@@ -810,7 +810,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.HotKey
                 SeesionID = a_SeesionID,
                 ResponseCallback = IsVideoRecordingInServerSideEnableCallback
             };
-            Notify(eSAHWEventID.SA_ACTION_REQUEST_IS_VIDEO_TICKET_ENABLED, ref o);
+            Notify(eSAHWEventID.SAHW_SEND_VIDEO_RECORDING_ENABLED, ref o);
             Log4cplus.DEBUG_LogMessage("Leave");
         }
 
@@ -873,7 +873,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.HotKey
                     RequestData = l_abtTranslationRequtest,
                     ResponseCallback = TranslationStringsCallback
                 };
-                Notify(eSAHWEventID.SA_ACTION_GET_TICKET_TRANSLATION_STRINGS, ref o);
+                Notify(eSAHWEventID.SAHW_SEND_VIDEO_RECORDING_TRANSLATIONS, ref o);
             }
             Log4cplus.DEBUG_LogMessage("Leave");
         }
@@ -912,7 +912,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.HotKey
                         // here we are disable the notification icon 
                         // becuse if it apear the video recording on master screen will look as somthing is not right.
                         // so will disabe it for now.
-                        CSingleton<SessionsManager>.CreateInstance().CloseNotificationByType(eNotificationTypes.LOADING);
+                        CSingleton<SessionsManager>.CreateInstance().CloseNotificationByType(eNotificationTypes.eShowLoadingNotification);
                     }
                 }
             }
@@ -941,7 +941,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.HotKey
                 l_oLoadingData.SessionID = a_SeesionID;
 
                 l_oNotification = new NotificationImp();
-                l_oNotification.NotificationType = eNotificationTypes.LOADING;
+                l_oNotification.NotificationType = eNotificationTypes.eShowLoadingNotification;
 
 
                 l_oNotification.SuccessCallback += LaunchLoadingSuccessCallBack;
@@ -1013,13 +1013,13 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.HotKey
         public override FenbeRex.BelveRex.eSAEnumerationsError Init()
         {
             Log4cplus.DEBUG_LogMessage("Enter");
-            eSAEnumerationsError eError = eSAEnumerationsError.SA_ERROR_SUCCESS;
+            eSAEnumerationsError eError = eSAEnumerationsError.SAHW_NO_ERR;
             AgentConfig l_oAgentConfig = CSingleton<AgentConfig>.CreateInstance();
             HandlerConfig l_oHandlerConfig = null;
 
             if (m_bIsInstall == true)
             {
-                eError = eSAEnumerationsError.SA_ERROR_WINSERVICE_HANDLER_ALREADY_INSTALLED;
+                eError = eSAEnumerationsError.SAHW_ERR_ALREADY_INITIALIZED;
             }
             else
             {
@@ -1027,12 +1027,12 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.HotKey
                 if (null == l_oHandlerConfig)
                 {
                     FenbeRex.ZendaNex.UnmanagedInterface.Log4cplus.ERROR_LogMessage(string.Format("Error: missing handler from config file :{0}", "HotKeyHandler"));
-                    eError = eSAEnumerationsError.SA_ERROR_WINSERVICE_HANDLER_NOT_FOUND;
+                    eError = eSAEnumerationsError.SAHW_ERR_CANT_FIND_HANDLER;
                 }
                 else
                 {
                     eError = InitInternalHandler(l_oHandlerConfig);
-                    if (eError != eSAEnumerationsError.SA_ERROR_SUCCESS)
+                    if (eError != eSAEnumerationsError.SAHW_NO_ERR)
                     {
                         Log4cplus.ERROR_LogMessage(string.Format("Error: init internal handler failed: {0}", Enum.GetName(typeof(eSAEnumerationsError), eError)));
                     }
@@ -1065,10 +1065,10 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.HotKey
         public override eSAEnumerationsError IsInstalled()
         {
             Log4cplus.DEBUG_LogMessage("Enter");
-            eSAEnumerationsError eError = eSAEnumerationsError.SA_ERROR_SUCCESS;
+            eSAEnumerationsError eError = eSAEnumerationsError.SAHW_NO_ERR;
             if (m_bIsInstall == false)
             {
-                eError = eSAEnumerationsError.SA_ERROR_NPIPES_IS_INSTALL_FALSE_ERROR;
+                eError = eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_INSTALL;
             }
             Log4cplus.DEBUG_LogMessage("Leave");
             return eError;
@@ -1192,16 +1192,16 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.HotKey
             // No action opcode is handled here. Once the handler is installed, every opcode
             // returns SA_ERROR_WINSERVICE_INVOKE_ACTION_FAILED.
             Log4cplus.DEBUG_LogMessage("Enter");
-            eSAEnumerationsError eError = eSAEnumerationsError.SA_ERROR_SUCCESS;
+            eSAEnumerationsError eError = eSAEnumerationsError.SAHW_NO_ERR;
             if (false == m_bIsInstall)
             {
-                eError = eSAEnumerationsError.SA_ERROR_NPIPES_IS_INSTALL_FALSE_ERROR;
+                eError = eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_INSTALL;
                 Log4cplus.ERROR_LogMessage(string.Format("Error: The handler {0} not install", "HotKeyHandler"));
             }
             else
             {
                 Log4cplus.ERROR_LogMessage(string.Format("ERROR: Unknown type of  iopcode: {0} in  HotKey handler", Enum.GetName(typeof(eSAHWEventID), iOpcode)));
-                eError = eSAEnumerationsError.SA_ERROR_WINSERVICE_INVOKE_ACTION_FAILED;
+                eError = eSAEnumerationsError.SAHW_ERR_UNKNOWN_HW_TYPE;
             }
             Log4cplus.DEBUG_LogMessage("Leave");
             return eError;

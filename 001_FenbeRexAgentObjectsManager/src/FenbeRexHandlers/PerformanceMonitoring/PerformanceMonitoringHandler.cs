@@ -8,9 +8,7 @@ using FenbeRex.ZendaNex.UnmanagedInterface;
 using FenbeRex.AgentObjectsManager.Helpers;
 using System.ServiceProcess;
 using FenbeRex.BelveRex;
-using FenbeRex.ZendaNex.Settings;
 using FenbeRex.AgentObjectsManager.FenbeRexHandlers.FenbeRexInventory;
-using FenbeRex.AgentObjectsManager.AgentCommunication;
 using System.Diagnostics;
 using FenbeRex.SAEmbeddedServicesInstallationUtility;
 using System.Runtime.InteropServices;
@@ -270,8 +268,8 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.PerformanceMonitoring
                 // The handler states changed above are written to the config first. After that,
                 // the server is asked for an immediate status send.
                 l_oAgentConfig.FlushConfig();
-                Object l_oResult = (Object)ePeriodicSendStatusNames.NOW;
-                Notify(eSAHWEventID.SAPeriodicSendStatus, ref l_oResult);
+                Object l_oResult = (Object)ePeriodicSendStatusNames.SEND_STATUS_REQUEST_MONITORING;
+                Notify(eSAHWEventID.SAHW_ENABLE_STATUS_CODE, ref l_oResult);
                 // This opens the gate in Run, so DoMonitoring runs on the next span tick.
                 m_bSendMonitoringRequest = true;
 
@@ -792,7 +790,7 @@ CLEAN_UP:
                 if (l_oPrefomanceMonitoringResultSchema.IsDataAvailable)
                 {
                     Object l_oResult = (Object)l_oPrefomanceMonitoringResultSchema;
-                    this.Notify(eSAHWEventID.SASndPrefomanceMonitoringResult, ref l_oResult);
+                    this.Notify(eSAHWEventID.SAHW_MONITORING_PERFORMANCE, ref l_oResult);
                 }
             }
             Log4cplus.DEBUG_LogMessage("Leave");
@@ -1528,7 +1526,7 @@ CLEAN_UP:
         public override eSAEnumerationsError Init()
         {
             Log4cplus.DEBUG_LogMessage("Enter");
-            eSAEnumerationsError l_eRetVal = eSAEnumerationsError.SA_GENERAL_ERROR_CODE;
+            eSAEnumerationsError l_eRetVal = eSAEnumerationsError.SAHW_NO_ERR;
             AgentConfig l_oAgentConfig = CSingleton<AgentConfig>.CreateInstance();
             HandlerConfig l_oPerformanceMonitoringHandlerConfig = null;
             int l_CpuTimerSpanTime = 0;
@@ -1536,14 +1534,14 @@ CLEAN_UP:
             {
                 if (m_bIsInstall)
                 {
-                    l_eRetVal = eSAEnumerationsError.SA_HANDLER_ALLREADY_EXIST_ERROR_CODE;
+                    l_eRetVal = eSAEnumerationsError.SAHW_ERR_ALREADY_INITIALIZED;
                     goto CLEAN_UP;
                 }
                 l_oPerformanceMonitoringHandlerConfig = ConfigurationHelper.FindHandler(HandlersNames.PerformanceMonitoringHandler, l_oAgentConfig);
                 if (l_oPerformanceMonitoringHandlerConfig == null)
                 {
                     Log4cplus.ERROR_LogMessage(string.Format("Error: Missing handler from config file :{0}", HandlersNames.PerformanceMonitoringHandler));
-                    l_eRetVal = eSAEnumerationsError.HANDLER_NOT_FOUND;
+                    l_eRetVal = eSAEnumerationsError.SAHW_ERR_CANT_FIND_HANDLER;
                     goto CLEAN_UP;
                 }
                 if (!InitInternalHandler(l_oPerformanceMonitoringHandlerConfig))
@@ -1556,7 +1554,7 @@ CLEAN_UP:
                 if (m_oCPUMonitoringHandler == null)
                 {
                     Log4cplus.ERROR_LogMessage(string.Format("Error: Missing handler from config file :{0}", HandlersNames.CPUMonitoringHandler));
-                    l_eRetVal = eSAEnumerationsError.HANDLER_NOT_FOUND;
+                    l_eRetVal = eSAEnumerationsError.SAHW_ERR_CANT_FIND_HANDLER;
                     goto CLEAN_UP;
                 }
                 GetCPUTimerSpanTime(m_oCPUMonitoringHandler, out  l_CpuTimerSpanTime);
@@ -1594,7 +1592,7 @@ CLEAN_UP:
             catch (Exception ex)
             {
                 Log4cplus.ERROR_LogMessage(string.Format("Error: Exception Occurred, System Error code {0}, System Description {1}", Marshal.GetLastWin32Error(), ex.Message));
-                l_eRetVal = eSAEnumerationsError.GENERAL_INTERNAL_ERROR_CODE;
+                l_eRetVal = eSAEnumerationsError.SAHW_ERR_INTERNAL;
             }
 CLEAN_UP:
             Log4cplus.DEBUG_LogMessage("Leave");
@@ -1613,11 +1611,11 @@ CLEAN_UP:
         public override eSAEnumerationsError IsInstalled()
         {
             Log4cplus.DEBUG_LogMessage("Enter");
-            eSAEnumerationsError l_eRetVal = eSAEnumerationsError.SA_GENERAL_ERROR_CODE;
+            eSAEnumerationsError l_eRetVal = eSAEnumerationsError.SAHW_NO_ERR;
 
             if (!m_bIsInstall)
             {
-                l_eRetVal = eSAEnumerationsError.HANDLER_NOT_INSTALLED;
+                l_eRetVal = eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_INSTALL;
             }
             Log4cplus.DEBUG_LogMessage("Leave");
             return l_eRetVal;
@@ -1690,22 +1688,22 @@ CLEAN_UP:
         }
 
         /// <summary>
-        /// The only opcode accepted is SAPostGetPerformanceMonitoring. Every other opcode returns
+        /// The only opcode accepted is SAHW_MONITORING_PERFORMANCE. Every other opcode returns
         /// SA_INVALID_COMMAND_EXECUTION.
         /// </summary>
         public override eSAEnumerationsError InvokeAction(eSAHWEventID iOpcode, object pData, ref object pResultData)
         {
             Log4cplus.DEBUG_LogMessage("Enter");
-            eSAEnumerationsError l_eRetVal = eSAEnumerationsError.SA_GENERAL_ERROR_CODE;
+            eSAEnumerationsError l_eRetVal = eSAEnumerationsError.SAHW_NO_ERR;
 
             if (!m_bIsInstall)
             {
-                l_eRetVal = eSAEnumerationsError.HANDLER_NOT_INSTALLED;
+                l_eRetVal = eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_INSTALL;
                 Log4cplus.ERROR_LogMessage(string.Format("Error: The handler {0} not install", HandlersNames.PerformanceMonitoringHandler));
                 goto CLEAN_UP;
             }
          
-            if (iOpcode == eSAHWEventID.SAPostGetPerformanceMonitoring)
+            if (iOpcode == eSAHWEventID.SAHW_MONITORING_PERFORMANCE)
             {
                 // On this path the return value stays SA_GENERAL_ERROR_CODE, whatever the outcome
                 // of the request.
@@ -1715,7 +1713,7 @@ CLEAN_UP:
             else
             {
                 Log4cplus.ERROR_LogMessage(string.Format("Error: Unknown type of  iopcode: {0} in  performance monitoring handler", Enum.GetName(typeof(eSAHWEventID), iOpcode)));
-                l_eRetVal = eSAEnumerationsError.SA_INVALID_COMMAND_EXECUTION;
+                l_eRetVal = eSAEnumerationsError.SAHW_ERR_UNKNOWN_HW_TYPE;
             }
 CLEAN_UP:
             Log4cplus.DEBUG_LogMessage("Leave");

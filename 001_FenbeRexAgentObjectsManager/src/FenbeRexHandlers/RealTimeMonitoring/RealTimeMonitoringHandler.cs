@@ -727,7 +727,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.RealTimeMonitoring
                     ForceSendRequestInDisableAgentState = false
                 };
                 // update in Notify if we need to send data to server or not
-                Notify(eSAHWEventID.SApOnChangeConfiguration, ref oData);
+                Notify(eSAHWEventID.SAHW_RT_MONITORING_CHANGED_REQ_INVENTORY, ref oData);
             }
 
             catch (System.Exception oExp)
@@ -748,14 +748,14 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.RealTimeMonitoring
         public override eSAEnumerationsError Init()
         {
             Log4cplus.DEBUG_LogMessage("Enter");
-            eSAEnumerationsError retCode = eSAEnumerationsError.RetCodeSAOK;
+            eSAEnumerationsError retCode = eSAEnumerationsError.SAHW_NO_ERR;
             AgentConfig oAgentConfig = CSingleton<AgentConfig>.CreateInstance();
             HandlerConfig oHandlerConfig = null;
             // Init runs only once. After a successful install, any later call returns
             // RetCodeAlreadyExist without re-reading the config.
             if (m_bIsInstall)
             {
-                retCode = eSAEnumerationsError.RetCodeAlreadyExist;
+                retCode = eSAEnumerationsError.SAHW_ERR_ALREADY_INITIALIZED;
             }
             else
             {
@@ -765,12 +765,12 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.RealTimeMonitoring
                 if (oHandlerConfig == null)
                 {
                     Log4cplus.ERROR_LogMessage(String.Format("Missing Handler from config file :{0}", "RTMonitoringHandler"));
-                    retCode = eSAEnumerationsError.RetCodeMissingConfigFile;
+                    retCode = eSAEnumerationsError.SAHW_ERR_MISSING_SETTINGS;
                 }
                 else if (!(InitInternalHandler(oHandlerConfig)))
                 {
                     Log4cplus.ERROR_LogMessage(String.Format("Error in initialization the real time monitoring handler"));
-                    retCode = eSAEnumerationsError.RetCodeCantInstall;
+                    retCode = eSAEnumerationsError.SAHW_ERR_INIT_REAL_TIME_MONITORING_HANDLER;
                 }
                 else
                 {
@@ -799,10 +799,10 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.RealTimeMonitoring
         public override eSAEnumerationsError IsInstalled()
         {
             Log4cplus.DEBUG_LogMessage("Enter");
-            eSAEnumerationsError retCode = eSAEnumerationsError.RetCodeSAOK;
+            eSAEnumerationsError retCode = eSAEnumerationsError.SAHW_NO_ERR;
             if(!m_bIsInstall)
             {
-                retCode = eSAEnumerationsError.RetCodeNotInstall;
+                retCode = eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_INSTALL;
             }
             Log4cplus.DEBUG_LogMessage("Leave");
             return retCode;
@@ -886,7 +886,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.RealTimeMonitoring
         /// <summary>
         /// This function get message invoke by the handler Manger DTA object 
         /// </summary>
-        /// <param name="iOpcode">The opcode eSAHWEventID.SApOnChangeConfiguration</param>
+        /// <param name="iOpcode">The opcode eSAHWEventID.SAHW_RT_MONITORING_CHANGED_REQ_INVENTORY</param>
         /// <param name="pData">handlers dictionary
         /// key: 'comp_update', value: dictionary of handlers
         /// </param>
@@ -894,16 +894,16 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.RealTimeMonitoring
         public override eSAEnumerationsError InvokeAction(eSAHWEventID iOpcode, object pData, ref object pResultData)
          {
             Log4cplus.DEBUG_LogMessage("Enter");
-            eSAEnumerationsError retCode = eSAEnumerationsError.RetCodeSAOK;
+            eSAEnumerationsError retCode = eSAEnumerationsError.SAHW_NO_ERR;
             // Configuration requests are rejected until Init has succeeded, because
             // SetRTConfigFile needs the lock object and the timer that Init creates.
             if (!m_bIsInstall)
             {
                 //check that the handler has been installed 
-                retCode = eSAEnumerationsError.RetCodeNotInstall;
+                retCode = eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_INSTALL;
                 Log4cplus.ERROR_LogMessage(String.Format("Error The handler {0} not install", "RTMonitoringHandler"));
             }
-            else if (iOpcode == eSAHWEventID.SApOnChangeConfiguration)
+            else if (iOpcode == eSAHWEventID.SAHW_RT_MONITORING_CHANGED_REQ_INVENTORY)
             {
                 // set the config file 
                 SetRTConfigFile(pData);
@@ -911,7 +911,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.RealTimeMonitoring
                 else
             {
                 Log4cplus.ERROR_LogMessage(String.Format("Unknown Type of  iOpcode: {0} in  PerformanceMonitoringHandler", Enum.GetName(typeof(eSAHWEventID), iOpcode)));
-                retCode = eSAEnumerationsError.RetCodeInvaledParamater;
+                retCode = eSAEnumerationsError.SAHW_ERR_BAD_PARAMS;
             }
             Log4cplus.DEBUG_LogMessage("Leave");
             return retCode;

@@ -14,7 +14,7 @@ using FenbeRex.BelveRex;
 namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Redirecting
 {
     /// <summary>
-    /// Handles the SA_AGENT_RDS_REDIRECTING action: it stores the new remote server name and URL in
+    /// Handles the SAWH_RDS_REDIRECTING action: it stores the new remote server name and URL in
     /// the agent configuration and then asks the worker to shut down so the new settings take
     /// effect.
     /// </summary>
@@ -30,15 +30,15 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Redirecting
         {
             Log4cplus.DEBUG_LogMessage("Enter");
             Error err = new Error();
-            eSAEnumerationsError eErr = eSAEnumerationsError.SA_AGENT_OBJECT_NO_ERROR;
-            SchemaHelper.DataContractHandler ocDataContractHandler;
+            eSAEnumerationsError eErr = eSAEnumerationsError.SAHW_NO_ERR;
+            Error ocDataContractHandler;
             getRdsRedirect getRdsRedirect = null;
             try
             {
                 ocDataContractHandler = SchemaHelper.ConvertStringToObjectSchema<getRdsRedirect>(pData, ref getRdsRedirect);
                 if (!ocDataContractHandler.Success)
                 {
-                    eErr = eSAEnumerationsError.SA_AGENT_OBJECT_INVALID_MESSAGE_FORMAT;
+                    eErr = eSAEnumerationsError.SAHW_ERR_REDIRECTING_SCHEMA_NOT_VALID;
                 }
                 else
                 {
@@ -49,7 +49,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Redirecting
             catch (Exception e)
             {
                 Log4cplus.ERROR_LogMessage(string.Format("Exception happened in RDS Redirecting,System Error {0}, System Description {1}", Marshal.GetLastWin32Error(), e.Message));
-                eErr = eSAEnumerationsError.SA_AGENT_OBJECT_INVALID_MESSAGE_FORMAT;
+                eErr = eSAEnumerationsError.SAHW_ERR_REDIRECTING_SCHEMA_NOT_VALID;
             }
             Log4cplus.DEBUG_LogMessage("Leave");
             return eErr;
@@ -145,13 +145,13 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Redirecting
         public override eSAEnumerationsError Init()
         {
             Log4cplus.DEBUG_LogMessage("Enter");
-            eSAEnumerationsError eErr = eSAEnumerationsError.SA_AGENT_OBJECT_NO_ERROR;
+            eSAEnumerationsError eErr = eSAEnumerationsError.SAHW_NO_ERR;
             AgentConfig config = CSingleton<AgentConfig>.CreateInstance();
             HandlerConfig pHandlerConfig;
 
             if (m_bIsInstall == true)
             {
-                eErr = eSAEnumerationsError.SA_AGENT_OBJECT_ALREADY_INITIALIZED;
+                eErr = eSAEnumerationsError.SAHW_ERR_ALREADY_INITIALIZED;
             }
             else
             {
@@ -159,7 +159,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Redirecting
                 if (pHandlerConfig == null)
                 {
                     Log4cplus.ERROR_LogMessage(string.Format("Missing Handler from config file :{0}", nameof(RDSRedirectingHandler)));
-                    eErr = eSAEnumerationsError.SA_AGENT_OBJECT_MISSING_PARAM;
+                    eErr = eSAEnumerationsError.SAHW_ERR_MISSING_SETTINGS;
                 }
                 else
                 {
@@ -178,10 +178,10 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Redirecting
         public override eSAEnumerationsError IsInstalled()
         {
             Log4cplus.DEBUG_LogMessage("Enter");
-            eSAEnumerationsError eErr = eSAEnumerationsError.SA_AGENT_OBJECT_NO_ERROR;
+            eSAEnumerationsError eErr = eSAEnumerationsError.SAHW_NO_ERR;
             if (m_bIsInstall == false)
             {
-                eErr = eSAEnumerationsError.SA_AGENT_OBJECT_NOT_INITIALIZED;
+                eErr = eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_INSTALL;
             }
             Log4cplus.DEBUG_LogMessage("Leave");
             return eErr;
@@ -203,30 +203,30 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Redirecting
         public override eSAEnumerationsError InvokeAction(eSAHWEventID iOpcode, object pData, ref object pResultData)
         {
             Log4cplus.DEBUG_LogMessage("Enter");
-            eSAEnumerationsError eErr = eSAEnumerationsError.SA_AGENT_OBJECT_NO_ERROR;
+            eSAEnumerationsError eErr = eSAEnumerationsError.SAHW_NO_ERR;
 
 
             if (m_bIsInstall == false)
             {
-                eErr = eSAEnumerationsError.SA_AGENT_OBJECT_NOT_INITIALIZED;
+                eErr = eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_INSTALL;
                 Log4cplus.ERROR_LogMessage(string.Format("Error The handler {0} not install", nameof(RDSRedirectingHandler)));
             }
             else
             {
                 switch (iOpcode)
                 {
-                    case eSAHWEventID.SA_AGENT_RDS_REDIRECTING:
+                    case eSAHWEventID.SAWH_RDS_REDIRECTING:
                         // pData must be a string; any other type throws InvalidCastException, and
                         // this method does not catch it.
                         eErr = RDSRedirecting((string)pData);
-                        if (eErr != eSAEnumerationsError.SA_AGENT_OBJECT_NO_ERROR)
+                        if (eErr != eSAEnumerationsError.SAHW_NO_ERR)
                         {
                             Log4cplus.ERROR_LogMessage(string.Format("Error Can not Redirecting RDS, Error {0}", Enum.GetName(typeof(eSAEnumerationsError), eErr)));
                         }
                         break;
                     default:
                         Log4cplus.ERROR_LogMessage(string.Format("Unknown Type of  iOpcode: {0} in  PerformanceMonitoringHandler", Enum.GetName(typeof(eSAHWEventID), iOpcode)));
-                        eErr = eSAEnumerationsError.SA_AGENT_OBJECT_OPCODE_NOT_FOUND;
+                        eErr = eSAEnumerationsError.SAHW_ERR_UNKNOWN_HW_TYPE;
                         break;
                 }
             }

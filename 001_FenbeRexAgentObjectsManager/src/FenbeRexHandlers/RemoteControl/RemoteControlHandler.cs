@@ -185,11 +185,11 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.RemoteControl
         {
             if (this.m_bIsInstall == false)
             {
-                return eSAEnumerationsError.NOT_INITIALIZED;
+                return eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_INSTALL;
             }
             else
             {
-                return eSAEnumerationsError.OP_SUCCESS;
+                return eSAEnumerationsError.SAHW_NO_ERR;
             }
         }
 
@@ -263,7 +263,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.RemoteControl
 
             Error l_Error = null;
 
-            eRemoteControlStatus l_RemoteControlStatus = eRemoteControlStatus.NOT_INSTALLED;
+            eRemoteControlStatus l_RemoteControlStatus = eRemoteControlStatus.eNotFound;
 
 
 
@@ -310,24 +310,24 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.RemoteControl
                 // throw.
                 if (this.m_EnabledRemoteControl == false)
                 {
-                    l_Error.SetError(eSAEnumerationsError.REMOTE_CONTROL_FAILED,
+                    l_Error.SetError(eSAEnumerationsError.SAHW_ERR_REMOTE_CONTROL_NOT_ENABLED,
                                      "The remote control is not enabled can't not start sesion");
                     Log4cplus.ERROR_LogMessage(l_Error.BuildErrorReport());
                     l_ObjSatatusVal = "disable";
                     // Each early rejection sends a status string to the server: "disable",
                     // "notready" or "failed". Failures in the later confirmation steps send none
                     // from here.
-                    this.Notify(eSAHWEventID.SA_REMOTE_CONTROL_STATUS, ref l_ObjSatatusVal);
+                    this.Notify(eSAHWEventID.SAHW_REMOTE_CONTROL, ref l_ObjSatatusVal);
                 }
 
-                else if (this.m_RemoteControlDownloadManager.RemoteControlStatus != eRemoteControlStatus.READY)
+                else if (this.m_RemoteControlDownloadManager.RemoteControlStatus != eRemoteControlStatus.eReady)
                 {
 
-                    l_Error.SetError(eSAEnumerationsError.REMOTE_CONTROL_FAILED,
+                    l_Error.SetError(eSAEnumerationsError.SAHW_ERR_INTERNAL,
                                      "The remote control component is not ready to use");
                     Log4cplus.ERROR_LogMessage(l_Error.BuildErrorReport());
                     l_ObjSatatusVal = "notready";
-                    this.Notify(eSAHWEventID.SA_REMOTE_CONTROL_STATUS, ref l_ObjSatatusVal);
+                    this.Notify(eSAHWEventID.SAHW_REMOTE_CONTROL, ref l_ObjSatatusVal);
                 }
 
 
@@ -340,7 +340,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.RemoteControl
                     {
                         Log4cplus.ERROR_LogMessage("Failed to read remote control settings into notification structure");
                         l_ObjSatatusVal = "failed";
-                        this.Notify(eSAHWEventID.SA_REMOTE_CONTROL_STATUS, ref l_ObjSatatusVal);
+                        this.Notify(eSAHWEventID.SAHW_REMOTE_CONTROL, ref l_ObjSatatusVal);
                     }
                     else
                     {
@@ -349,7 +349,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.RemoteControl
                         {
                             Log4cplus.ERROR_LogMessage("Failed to validate the remote control command settings");
                             l_ObjSatatusVal = "failed";
-                            this.Notify(eSAHWEventID.SA_REMOTE_CONTROL_STATUS, ref l_ObjSatatusVal);
+                            this.Notify(eSAHWEventID.SAHW_REMOTE_CONTROL, ref l_ObjSatatusVal);
                         }
 
                         else
@@ -810,12 +810,12 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.RemoteControl
             // Any failure, whatever its detailed code, is reported to the caller as OP_ERROR.
             if (l_Error.Success == false)
             {
-                return eSAEnumerationsError.OP_ERROR;
+                return eSAEnumerationsError.SAHW_ERR_INTERNAL;
             }
 
             else
             {
-                return eSAEnumerationsError.OP_SUCCESS;
+                return eSAEnumerationsError.SAHW_NO_ERR;
             }
         }
 

@@ -48,7 +48,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.RemoteControlAcceleratio
         protected eSAEnumerationsError ReadUPDValues(HandlerConfig a_pHandlerConfig)
         {
             Log4cplus.DEBUG_LogMessage("Enter");
-            eSAEnumerationsError eErr = eSAEnumerationsError.SA_AGENT_OBJECT_NO_ERROR;
+            eSAEnumerationsError eErr = eSAEnumerationsError.SAHW_NO_ERR;
             foreach (HandlerProperty oElement in a_pHandlerConfig.HandlerPropertyList)
             {
 
@@ -57,7 +57,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.RemoteControlAcceleratio
 
                     if (oElement.value == null || oElement.value.Length == 0)
                     {
-                        eErr = eSAEnumerationsError.SA_AGENT_OBJECT_ERROR_MISSING_UPD_PORT;
+                        eErr = eSAEnumerationsError.SAHW_UPD_PORT_VALUE_NOT_EXISTS;
                         Log4cplus.ERROR_LogMessage("Error the upd port  value not exists");
                         break;
                     }
@@ -67,7 +67,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.RemoteControlAcceleratio
                     // fire and NOT_NUMBER is kept as the result.
                     if (!int.TryParse(oElement.value, out m_iUpdPort))
                     {
-                        eErr = eSAEnumerationsError.SA_AGENT_OBJECT_ERROR_UPD_PORT_NOT_NUMBER;
+                        eErr = eSAEnumerationsError.SAHW_UPD_PORT_VALUE_NOT_NUMBER;
                         Log4cplus.ERROR_LogMessage("Error the upd port  value not a number");
                         break;
                     }
@@ -80,7 +80,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.RemoteControlAcceleratio
             // as with the text "-1".
             if (m_iUpdPort == -1)
             {
-                eErr = eSAEnumerationsError.SA_AGENT_OBJECT_ERROR_MISSING_UPD_PORT;
+                eErr = eSAEnumerationsError.SAHW_UPD_PORT_VALUE_NOT_EXISTS;
                 Log4cplus.ERROR_LogMessage("Error the upd port  value not exists");
             }
 
@@ -225,7 +225,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.RemoteControlAcceleratio
                             Log4cplus.INFO_LogMessage("Notification about this event has been passed to worker");
                             // The original-case message text is passed as the event parameter,
                             // boxed as object because Notify takes it by ref.
-                            Notify(eSAHWEventID.SA_AGENT_WAKEUP, ref oParm);
+                            Notify(eSAHWEventID.SAHW_REMOTE_CONTROL, ref oParm);
                         }
                         break;
                     case "version":
@@ -259,13 +259,13 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.RemoteControlAcceleratio
         public override eSAEnumerationsError Init()
         {
             Log4cplus.DEBUG_LogMessage("Enter");
-            eSAEnumerationsError eErr = eSAEnumerationsError.SA_AGENT_OBJECT_NO_ERROR;
+            eSAEnumerationsError eErr = eSAEnumerationsError.SAHW_NO_ERR;
             AgentConfig config = CSingleton<AgentConfig>.CreateInstance();
             HandlerConfig pHandlerConfig;
 
             if (m_bIsInstall == true)
             {
-                eErr = eSAEnumerationsError.SA_AGENT_OBJECT_ALREADY_INITIALIZED;
+                eErr = eSAEnumerationsError.SAHW_ERR_ALREADY_INITIALIZED;
             }
             else
             {
@@ -273,7 +273,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.RemoteControlAcceleratio
                 if (pHandlerConfig == null)
                 {
                     Log4cplus.ERROR_LogMessage(string.Format("Missing Handler from config file :{0}", nameof(UDPAccelerationHandler)));
-                    eErr = eSAEnumerationsError.SA_AGENT_OBJECT_MISSING_PARAM;
+                    eErr = eSAEnumerationsError.SAHW_ERR_MISSING_SETTINGS;
                 }
                 else
                 {
@@ -281,14 +281,14 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.RemoteControlAcceleratio
                     if (pHandlerConfig.Enable == 0)
                     {
                         Log4cplus.ERROR_LogMessage(string.Format("Handler is not  enable :{0}", nameof(UDPAccelerationHandler)));
-                        eErr = eSAEnumerationsError.SA_AGENT_OBJECT_NOT_ENABLE;
+                        eErr = eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_ENABLED;
                     }
                     else
                     {
 
                         eErr = this.ReadUPDValues(pHandlerConfig);
 
-                        if (eErr != eSAEnumerationsError.SA_AGENT_OBJECT_NO_ERROR)
+                        if (eErr != eSAEnumerationsError.SAHW_NO_ERR)
                         {
                             Log4cplus.ERROR_LogMessage(string.Format("Error in read UPD Values,Error {0}", Enum.GetName(typeof(eSAEnumerationsError),eErr)));
                         }
@@ -312,10 +312,10 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.RemoteControlAcceleratio
         public override eSAEnumerationsError IsInstalled()
         {
             Log4cplus.DEBUG_LogMessage("Enter");
-            eSAEnumerationsError eErr = eSAEnumerationsError.SA_AGENT_OBJECT_NO_ERROR;
+            eSAEnumerationsError eErr = eSAEnumerationsError.SAHW_NO_ERR;
             if (m_bIsInstall == false)
             {
-                eErr = eSAEnumerationsError.SA_AGENT_OBJECT_NOT_INITIALIZED;
+                eErr = eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_INSTALL;
             }
             Log4cplus.DEBUG_LogMessage("Leave");
             return eErr;
@@ -392,18 +392,18 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.RemoteControlAcceleratio
         public override eSAEnumerationsError InvokeAction(eSAHWEventID iOpcode, object pData, ref object pResultData)
         {
             Log4cplus.DEBUG_LogMessage("Enter");
-            eSAEnumerationsError eErr = eSAEnumerationsError.SA_AGENT_OBJECT_NO_ERROR;
+            eSAEnumerationsError eErr = eSAEnumerationsError.SAHW_NO_ERR;
 
 
             if (m_bIsInstall == false)
             {
-                eErr = eSAEnumerationsError.SA_AGENT_OBJECT_NOT_INITIALIZED;
+                eErr = eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_INSTALL;
                 Log4cplus.ERROR_LogMessage(string.Format("Error The handler {0} not install", nameof(UDPAccelerationHandler)));
             }
             else
             {
                 Log4cplus.ERROR_LogMessage(string.Format("Unknown Type of  iOpcode: {0} in  Credential Providers", Enum.GetName(typeof(eSAHWEventID), iOpcode)));
-                eErr = eSAEnumerationsError.SA_AGENT_OBJECT_OPCODE_NOT_FOUND;
+                eErr = eSAEnumerationsError.SAHW_ERR_UNKNOWN_HW_TYPE;
             }
 
             Log4cplus.DEBUG_LogMessage("Leave");

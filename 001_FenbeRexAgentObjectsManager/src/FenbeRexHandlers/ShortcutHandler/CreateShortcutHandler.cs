@@ -92,10 +92,10 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.ShortcutHandler
                 oError = new Error();
                 switch (a_eShortcutType)
                 {
-                    case eShortcutType.Desktop:
+                    case eShortcutType.eDesktopShortcut:
                         oError = RegistrationDesktopShortcut(a_AllExplorerRuningProcess);
                         break;
-                    case eShortcutType.StartMenu:
+                    case eShortcutType.eStartMenuShortcut:
                         oError = GenerateShortcutInStartMenu(a_AllExplorerRuningProcess);
 
                         break;
@@ -347,7 +347,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.ShortcutHandler
         {
             Log4cplus.DEBUG_LogMessage("Enter");
 
-            eSAEnumerationsError eReturn = eSAEnumerationsError.Success;
+            eSAEnumerationsError eReturn = eSAEnumerationsError.SAHW_NO_ERR;
 
             string szKey = string.Empty;
 
@@ -363,7 +363,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.ShortcutHandler
                         if (oProperty.value == null || oProperty.value.Length == 0)
                         {
                             Log4cplus.ERROR_LogMessage(string.Format("Error: missing shortcut hot key value"));
-                            eReturn = eSAEnumerationsError.InvalidParamType;
+                            eReturn = eSAEnumerationsError.SAHW_ERR_BAD_PARAMS;
                             continue;
                         }
                         // On a failed parse TryParse writes 0 into the field, so a bad hot key
@@ -371,7 +371,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.ShortcutHandler
                         if (!int.TryParse(oProperty.value, out m_szShortcutKeyValue))
                         {
                             Log4cplus.ERROR_LogMessage(string.Format("Error:  shortcut hot key value not a number"));
-                            eReturn = eSAEnumerationsError.InvalidParamType;
+                            eReturn = eSAEnumerationsError.SAHW_ERR_BAD_PARAMS;
                             continue;
                         }
                         break;
@@ -391,7 +391,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.ShortcutHandler
                         if (!int.TryParse(oProperty.value, out iResult))
                         {
                             Log4cplus.ERROR_LogMessage(string.Format("Error: Refresh icons value not a number"));
-                            eReturn = eSAEnumerationsError.InvalidParamType;
+                            eReturn = eSAEnumerationsError.SAHW_ERR_BAD_PARAMS;
                             continue;
                         }
                         // Only exactly 1 enables refresh; any other number disables it.
@@ -536,7 +536,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.ShortcutHandler
         public override eSAEnumerationsError Init()
         {
             Log4cplus.DEBUG_LogMessage("Enter");
-            eSAEnumerationsError eReturn = eSAEnumerationsError.Success;
+            eSAEnumerationsError eReturn = eSAEnumerationsError.SAHW_NO_ERR;
 
             Error oError = new Error();
 
@@ -547,20 +547,20 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.ShortcutHandler
             // Init runs only once; Stop clears the flag so Init can run again.
             if (m_bIsInstall)
             {
-                eReturn = eSAEnumerationsError.ObjectIsAlreadyInitializeERROR; goto Leave;
+                eReturn = eSAEnumerationsError.SAHW_ERR_ALREADY_INITIALIZED; goto Leave;
             }
 
             oHandlerConfig = ConfigurationHelper.FindHandler("ShortcutHandler", oAgentConfig);
             if (oHandlerConfig == null)
             {
                 Log4cplus.ERROR_LogMessage(string.Format("Missing Handler from config file :{0}", "ShortcutHandler"));
-                eReturn = eSAEnumerationsError.MissingValueInConfiguration; goto Leave;
+                eReturn = eSAEnumerationsError.SAHW_ERR_MISSING_SETTINGS; goto Leave;
             }
 
 
             eReturn = ReadConfigHandler(oHandlerConfig);
 
-            if (eReturn != eSAEnumerationsError.Success)
+            if (eReturn != eSAEnumerationsError.SAHW_NO_ERR)
             {
                 Log4cplus.ERROR_LogMessage(string.Format("Error in read the handler config :{0}", Enum.GetName(typeof(eSAEnumerationsError), eReturn)));
                 goto Leave;
@@ -601,9 +601,9 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.ShortcutHandler
         {
             Log4cplus.DEBUG_LogMessage("Enter");
 
-            eSAEnumerationsError eReturn = eSAEnumerationsError.Success;
+            eSAEnumerationsError eReturn = eSAEnumerationsError.SAHW_NO_ERR;
             if (!m_bIsInstall)
-                eReturn = eSAEnumerationsError.HandlerNotInstalledError;
+                eReturn = eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_INSTALL;
 
 
             Log4cplus.DEBUG_LogMessage("Leave");
@@ -640,26 +640,26 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.ShortcutHandler
 
             Error oError = new Error();
 
-            eSAEnumerationsError eReturn = eSAEnumerationsError.Success;
+            eSAEnumerationsError eReturn = eSAEnumerationsError.SAHW_NO_ERR;
             if (!m_bIsInstall)
             {
-                eReturn = eSAEnumerationsError.HandlerNotInstalledError;
+                eReturn = eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_INSTALL;
                 Log4cplus.ERROR_LogMessage(string.Format("Error The handler {0} not install", "ShortcutHandler"));
                 goto Leave;
             }
 
             switch (iOpcode)
             {
-                case eSAHWEventID.RegistrationDesktopShortcut:
-                    m_RegistrationShortcutSchedulerTasks.Enqueue(eShortcutType.Desktop);
+                case eSAHWEventID.SAHW_BUILD_HOT_KEY_SHORTCUT:
+                    m_RegistrationShortcutSchedulerTasks.Enqueue(eShortcutType.eDesktopShortcut);
                     break;
-                case eSAHWEventID.GenerateShortcutInStartMenu:
-                    m_RegistrationShortcutSchedulerTasks.Enqueue(eShortcutType.StartMenu);
+                case eSAHWEventID.SAHW_GENERATE_SHORTCUT_IN_START_MENU:
+                    m_RegistrationShortcutSchedulerTasks.Enqueue(eShortcutType.eStartMenuShortcut);
                     break;
-                case eSAHWEventID.DeleteShortcutFile:
+                case eSAHWEventID.SAHW_DELETE_HOT_KEY_SHORTCUT:
                     if (!DeleteShortcutFile().Success)
                     {
-                        eReturn = eSAEnumerationsError.FilePermissionFailed;
+                        eReturn = eSAEnumerationsError.SAHW_ERR_IN_CREATE_SHORTCUT;
                         Log4cplus.ERROR_LogMessage(string.Format("Error: Failed to Delete Shortcut File"));
                     }
                     break;
@@ -667,7 +667,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.ShortcutHandler
                     Log4cplus.ERROR_LogMessage(string.Format("Unknown Type of  iOpcode: {0} in  HotKeyHandler",
 
                         Enum.GetName(typeof(eSAHWEventID), iOpcode)));
-                    eReturn = eSAEnumerationsError.InvalidParamType;
+                    eReturn = eSAEnumerationsError.SAHW_ERR_BAD_PARAMS;
                     break;
 
             }

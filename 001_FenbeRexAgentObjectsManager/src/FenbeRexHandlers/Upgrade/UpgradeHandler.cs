@@ -58,13 +58,13 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Upgrade
         /// Invoke Upgrade Handling
         /// </summary>
         /// <param name="a_szNewAgentVersion">New Agent Vesion</param>
-        /// <returns>On Success eSAEnumerationsError.Success else the error that occurred</returns>
+        /// <returns>On Success eSAEnumerationsError.SAHW_NO_ERR else the error that occurred</returns>
         protected eSAEnumerationsError InvokeUpgradeHandling(string a_szNewAgentVersion)
         {
             Log4cplus.DEBUG_LogMessage("Enter");
 
             Error pError = new Error();
-            eSAEnumerationsError eResult = eSAEnumerationsError.Success;
+            eSAEnumerationsError eResult = eSAEnumerationsError.SAHW_NO_ERR;
 
             string szcorrectNewAgentVersion = null;
             bool bIfNeedToUpgrade = false;
@@ -77,7 +77,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Upgrade
             if (!CorrectPrefixAgentVersion(a_szNewAgentVersion, ref szcorrectNewAgentVersion))
             {
                 Log4cplus.ERROR_LogMessage(string.Format("Error: Failed to correct prefix agent version: {0}", a_szNewAgentVersion));
-                eResult = eSAEnumerationsError.InvokeUpgradeError;
+                eResult = eSAEnumerationsError.SAHW_ERR_WRONG_AGENT_VERSION_FORMAT;
                 goto Leave;
             }
 
@@ -88,7 +88,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Upgrade
             if (!VersionsHelper.IfNeedToUpgrade(pAgentConfig.m_AgentCommunication.m_oAgentSettingsConfig.AgentVersion, szcorrectNewAgentVersion, UPGRADED_MAX_VERSION_SIZE, ref bIfNeedToUpgrade).Success)
             {
                 Log4cplus.ERROR_LogMessage(string.Format("Error: Failed to check if need to Upgrade agent"));
-                eResult = eSAEnumerationsError.InvokeUpgradeError;
+                eResult = eSAEnumerationsError.SAHW_ERR_INTERNAL;
                 goto Leave;
             }
             // Having no need to upgrade is not an error. eResult is still Success here, so the
@@ -408,12 +408,12 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Upgrade
         /// <summary>
         /// Init Handler
         /// </summary>
-        /// <returns>On Success eSAEnumerationsError.Success else the error that occurred</returns>
+        /// <returns>On Success eSAEnumerationsError.SAHW_NO_ERR else the error that occurred</returns>
         public override eSAEnumerationsError Init()
         {
             Log4cplus.DEBUG_LogMessage("Enter");
 
-            eSAEnumerationsError eHandlerError = eSAEnumerationsError.Success;
+            eSAEnumerationsError eHandlerError = eSAEnumerationsError.SAHW_NO_ERR;
             string szData = string.Empty;
             string szTmpData = string.Empty;
             string szCurrent_AgentVersion = string.Empty;
@@ -425,7 +425,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Upgrade
             // the cleanup or the registration.
             if (m_bIsInstall)
             {
-                eHandlerError = eSAEnumerationsError.HandlerAlreadyInitialized;
+                eHandlerError = eSAEnumerationsError.SAHW_ERR_ALREADY_INITIALIZED;
                 Log4cplus.WARN_LogMessage(string.Format("Warning: Upgrade Handler all ready initialized"));
                 goto Leave;
             }
@@ -436,7 +436,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Upgrade
             if (ConfigurationHelper.FindHandler("AgentUpgradeHandler", pAgentConfig) == null)
             {
                 Log4cplus.ERROR_LogMessage(string.Format("Missing Handler from config file :{0}", "AgentUpgradeHandler"));
-                eHandlerError = eSAEnumerationsError.MissingHandlerRegistrationString;
+                eHandlerError = eSAEnumerationsError.SAHW_ERR_MISSING_SETTINGS;
                 goto Leave;
             }
             // The handler is marked installed before the remaining steps run. If a later step
@@ -454,7 +454,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Upgrade
             if (!RegisterTheAgentInUninstallList())
             {
                 Log4cplus.ERROR_LogMessage(string.Format("Error: Failed register the agent in uninstall"));
-                eHandlerError = eSAEnumerationsError.SystemError;
+                eHandlerError = eSAEnumerationsError.SAHW_ERR_INTERNAL;
                 goto Leave;
             }
 
@@ -464,7 +464,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Upgrade
             if (!m_pUpgradeSynchronizationEngine.Init(this))
             {
                 Log4cplus.ERROR_LogMessage(string.Format("Error: Failed to init upgrade synchronization engine"));
-                eHandlerError = eSAEnumerationsError.SystemError;
+                eHandlerError = eSAEnumerationsError.SAHW_ERR_INTERNAL;
                 goto Leave;
             }
 
@@ -492,10 +492,10 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Upgrade
         {
             Log4cplus.DEBUG_LogMessage("Enter");
 
-            eSAEnumerationsError eHandlerError = eSAEnumerationsError.Success;
+            eSAEnumerationsError eHandlerError = eSAEnumerationsError.SAHW_NO_ERR;
             if (!m_bIsInstall)
             {
-                eHandlerError = eSAEnumerationsError.HandlerNotInitialized;
+                eHandlerError = eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_INSTALL;
             }
             Log4cplus.DEBUG_LogMessage("Leave");
             return eHandlerError;
@@ -581,22 +581,22 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Upgrade
         {
             Log4cplus.DEBUG_LogMessage("Enter");
 
-            eSAEnumerationsError eResult = eSAEnumerationsError.Success;
+            eSAEnumerationsError eResult = eSAEnumerationsError.SAHW_NO_ERR;
             // Actions are rejected until Init has passed the configuration check.
             if (!m_bIsInstall)
             {
-                eResult = eSAEnumerationsError.HandlerNotInitialized;
+                eResult = eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_INSTALL;
                 Log4cplus.ERROR_LogMessage(string.Format("Error The handler {0} not install", "BroadcastHandler"));
                 goto Leave;
             }
             
             switch (iOpcode)
             {
-                case eSAHWEventID.opUpgradeNotification:
+                case eSAHWEventID.SAHW_AGENT_UPGRADE:
                     // pData must be a string. Any other type throws InvalidCastException, which is
                     // not caught in this method.
                     eResult = InvokeUpgradeHandling((string)pData);
-                    if (eResult != eSAEnumerationsError.Success)
+                    if (eResult != eSAEnumerationsError.SAHW_NO_ERR)
                     {
                         Log4cplus.ERROR_LogMessage(string.Format("Error when try to Upgrade the agent to new version,Error :{0}", Enum.GetName(typeof(eSAEnumerationsError), eResult)));
                         goto Leave; 
@@ -607,7 +607,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Upgrade
                 // ActionNotExist.
                 default:
                     Log4cplus.ERROR_LogMessage(string.Format("Unknown Type of  iOpcode: {0} in  ChatHandler", Enum.GetName(typeof(eSAHWEventID), iOpcode)));
-                    eResult = eSAEnumerationsError.ActionNotExist;
+                    eResult = eSAEnumerationsError.SAHW_ERR_UNKNOWN_HW_TYPE;
                     break;
             }
 

@@ -394,7 +394,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Upgrade
 
                     switch (m_eUpgradeSynchronizationEngine)
                     {
-                        case eUpgradeSynchronizationEngine.UPGRADE_THREAD_STOP_EVENT:
+                        case eUpgradeSynchronizationEngine.STOP_EVENT:
                         {
                             Log4cplus.INFO_LogMessage(String.Format("Info: Stop event accepted"));
                             // Ends the loop after this iteration even if Stop was not the caller,
@@ -404,7 +404,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Upgrade
                         }
                         break;
 
-                        case eUpgradeSynchronizationEngine.UPGRADE_THREAD_NEW_UPGRADE_TASK_EVENT:
+                        case eUpgradeSynchronizationEngine.NEW_UPGREDE_TASK:
                         {
                             Log4cplus.INFO_LogMessage(String.Format("Info: New task event accepted"));
 
@@ -416,7 +416,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Upgrade
                                 Log4cplus.ERROR_LogMessage(String.Format("Error: Failed to handle new upgrade task event"));
 
                                 hwResult = false;
-                                m_pUpgradeHandler.Notify(eSAHWEventID.SAHWEventIDUpgrade, ref hwResult);
+                                m_pUpgradeHandler.Notify(eSAHWEventID.SAHW_SET_MESSAGES_BLOCKING_EXECUTE_FLAG_STATE, ref hwResult);
 
                                 
                                 lock (m_pSynchronizationObject)
@@ -432,7 +432,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Upgrade
                         // The updater signals this event whenever it exits, and any exit is
                         // treated as a failed upgrade. The failure is recorded in the agent
                         // configuration, the device is reinitialised, and the block is released.
-                        case eUpgradeSynchronizationEngine.UPGRADE_THREAD_UPGRADE_PROCESS_EXIT_EVENT:
+                        case eUpgradeSynchronizationEngine.UPGRADE_PROCESS_EXIT_EVENT_OCCURRED:
                         {
                             Log4cplus.ERROR_LogMessage(String.Format("Error: The upgrade process has existed that it failed, otherwise agent cannot fetch that information"));
 
@@ -519,7 +519,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Upgrade
                 else
                 {
                     hwResult = true;
-                    m_pUpgradeHandler.Notify(eSAHWEventID.SAHWEventIDUpgrade, ref hwResult);
+                    m_pUpgradeHandler.Notify(eSAHWEventID.SAHW_SET_MESSAGES_BLOCKING_EXECUTE_FLAG_STATE, ref hwResult);
                     
                     // The block is raised and every other queued request is discarded in one
                     // locked step. Only this first request runs, and later EnqueueNewUpgradeTask
@@ -589,7 +589,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Upgrade
                     
                     szErrorDescription = string.Format("Error: Failed to prepare download folder {0}", szDownloadFolderPath);
                     Log4cplus.ERROR_LogMessage(szErrorDescription);
-                    oError.SetError(eSAEnumerationsError.SA_ERROR, szErrorDescription);
+                    oError.SetError(eSAEnumerationsError.SAHW_ERR_CREATE_UPDATE_FOLDER, szErrorDescription);
                     
                 }
                 else
@@ -616,7 +616,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Upgrade
                     
                     oTransactionFile.DownloadFileRetries = oAgentConfig.m_AgentCommunication.m_oAgentHttpConfig.DownloadFileRetries;
                     oTransactionFile.DownloadFileTimeOut = oAgentConfig.m_AgentCommunication.m_oAgentHttpConfig.DownloadFileTimeOut;
-                    oTransactionFile.ActionType = TransactionFileCommand.eActionType.DOWNLOAD_FILE;
+                    oTransactionFile.ActionType = TransactionFileCommand.eActionType.DownloadFile;
 
                     // The stop event is handed to the download so that Stop can interrupt a long
                     // transfer.
@@ -635,7 +635,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Upgrade
                       
                         // A checksum failure gets its own message, which states that the file was
                         // deleted.
-                        if (oError.FenbeRexError == eSAEnumerationsError.FILE_FAILED_SHA_256_TEST)
+                        if (oError.FenbeRexError == eSAEnumerationsError.SAHW_ERR_SHA256)
                         {
                             szActivityLog = string.Format("{0} failed - {1} failed SHA256 checksum test - file deleted.",
                                 szActivityLogName, "Update.zip");
@@ -675,7 +675,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Upgrade
                                     szErrorDescription = string.Format("Error: Failed to execute process {0}", szDownloadFolderPath);
                                     Log4cplus.ERROR_LogMessage(szErrorDescription);
 
-                                    oError.SetError(eSAEnumerationsError.SA_ERROR, szErrorDescription);
+                                    oError.SetError(eSAEnumerationsError.SAHW_ERR_CREATE_UPADTE_PROCESS, szErrorDescription);
                                 }
 
                             }
@@ -940,7 +940,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Upgrade
             try
             {
                 hwResult = false;
-                m_pUpgradeHandler.Notify(eSAHWEventID.SAHWEventIDUpgrade, ref hwResult);
+                m_pUpgradeHandler.Notify(eSAHWEventID.SAHW_SET_MESSAGES_BLOCKING_EXECUTE_FLAG_STATE, ref hwResult);
 
                 lock(m_pSynchronizationObject)
                 {

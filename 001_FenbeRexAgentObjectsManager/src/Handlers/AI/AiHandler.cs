@@ -17,7 +17,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.AI
         public override eSAEnumerationsError Init()
         {
             Log4cplus.DEBUG_LogMessage("Enter");
-            eSAEnumerationsError errCode = eSAEnumerationsError.ERROR_SUCCESS;
+            eSAEnumerationsError errCode = eSAEnumerationsError.SAHW_NO_ERR;
 
             try
             {
@@ -25,7 +25,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.AI
                 // lost.
                 if (m_bIsInstall == true)
                 {
-                    errCode = eSAEnumerationsError.DEVICE_ALREADY_INITIALIZED;
+                    errCode = eSAEnumerationsError.SAHW_ERR_ALREADY_INITIALIZED;
                     Log4cplus.WARN_LogMessage(string.Format("The Handler {0} is already_initialized", "AgentStartupHandler"));
                     goto Cleaup;
                 }
@@ -40,7 +40,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.AI
                 Log4cplus.ERROR_LogMessage(string.Format("Exception: Occurred errCode {0}, System Description {1}",
                                                             System.Runtime.InteropServices.Marshal.GetLastWin32Error(),
                                                              exp.Message));
-                errCode = eSAEnumerationsError.VERIFY_DEVICE_OPERATGION_ERROR;
+                errCode = eSAEnumerationsError.SAHW_ERR_INTERNAL;
             }
 
         Cleaup:
@@ -49,7 +49,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.AI
         }
 
         /// <summary>
-        /// Only eSaveDMP is handled, and pData must be an AiDto. Any other type throws
+        /// Only SAHW_SEND_TO_AI is handled, and pData must be an AiDto. Any other type throws
         /// InvalidCastException, which the catch turns into the returned error.
         /// </summary>
         public override eSAEnumerationsError InvokeAction(eSAHWEventID iOpcode, object pData, ref object pResultData)
@@ -63,7 +63,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.AI
             {
                 if (m_bIsInstall == false)
                 {
-                    Error.SetError(eSAEnumerationsError.DRIVER_NOT_INSTALLED, string.Format(@"The handler {0} not install", "AiHandler"));
+                    Error.SetError(eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_INSTALL, string.Format(@"The handler {0} not install", "AiHandler"));
                     Log4cplus.ERROR_LogMessage(Error.BuildErrorReport());
                     // This exit returns without the "Leave" log line.
                     return Error.FenbeRexError;
@@ -71,7 +71,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.AI
 
                 switch (iOpcode)
                 {
-                    case eSAHWEventID.eSaveDMP:
+                    case eSAHWEventID.SAHW_SEND_TO_AI:
                         {
                             aiDto = (AiDto)pData;
                             m_AiManager.EnqueueTask(aiDto);
@@ -79,7 +79,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.AI
                         break;
                     default:
                         {
-                            Error.SetError(eSAEnumerationsError.INVALID_PARAMETER, string.Format("Unknown Type of  iOpcode: {0} in  Credential Providers", System.Enum.GetName(typeof(eSAHWEventID), iOpcode)));
+                            Error.SetError(eSAEnumerationsError.SAHW_ERR_BAD_PARAMS, string.Format("Unknown Type of  iOpcode: {0} in  Credential Providers", System.Enum.GetName(typeof(eSAHWEventID), iOpcode)));
                             Log4cplus.ERROR_LogMessage(Error.BuildErrorReport());
                         }
                         break;
@@ -97,9 +97,9 @@ namespace FenbeRex.AgentObjectsManager.Handlers.AI
         public override eSAEnumerationsError IsInstalled()
         {
             if (m_bIsInstall == false)
-                return eSAEnumerationsError.DRIVER_NOT_INSTALLED;
+                return eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_INSTALL;
 
-            return eSAEnumerationsError.ERROR_SUCCESS;
+            return eSAEnumerationsError.SAHW_NO_ERR;
         }
 
         /// <summary>

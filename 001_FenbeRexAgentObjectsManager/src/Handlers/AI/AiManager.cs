@@ -114,7 +114,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.AI
                 a_TaskID.m_callback = PostCallback;
 
                 l_MessageForServer = a_TaskID;
-                m_Handler.Notify(eSAHWEventID.HW_NOTIFY_SEND_WINDOWS_EVENT_LOGS, ref l_MessageForServer);
+                m_Handler.Notify(eSAHWEventID.SAHW_SEND_TO_AI, ref l_MessageForServer);
             }
             catch (Exception l_Exp)
             {

@@ -12,7 +12,6 @@ using FenbeRex.ZendaNex.Error;
 using FenbeRex.AgentObjectsManager.UserInterfaceManager;
 using FenbeRex.AgentObjectsManager.Handlers;
 using FenbeRex.AgentObjectsManager.FenbeRexHandlers;
-using FenbeRex.ZendaNex.NamedPipe;
 using System.Diagnostics;
 using System.ServiceProcess;
 
@@ -60,7 +59,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.AgentStartup
             Log4cplus.DEBUG_LogMessage( "Enter" );
             Error.Error l_Error = new Error.Error();
 
-            eSAEnumerationsError leRc = eSAEnumerationsError.NoError;
+            eSAEnumerationsError leRc = eSAEnumerationsError.SAHW_NO_ERR;
 
             m_AgentConfig = CSingleton<AgentConfig>.CreateInstance();
             try
@@ -69,7 +68,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.AgentStartup
                 // call after success returns HANDLER_WAS_ALREADY_INITIALIZED.
                 if( m_bIsInstall ) 
                 {
-                    leRc = eSAEnumerationsError.HANDLER_WAS_ALREADY_INITIALIZED;
+                    leRc = eSAEnumerationsError.SAHW_ERR_ALREADY_INITIALIZED;
                     Log4cplus.WARN_LogMessage(string.Format("The Handler {0} is already_initialized", "AgentStartupHandler"));
                     
                 }
@@ -91,7 +90,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.AgentStartup
                         // to the default case when the message is built.
                         if (m_ReturnValueAgentStartupProperty.Equals(string.Empty))
                         {
-                            m_ReturnValueAgentStartupProperty = eAgentStartupProperty.NoDefine.ToString();
+                            m_ReturnValueAgentStartupProperty = eAgentStartupProperty.NONE.ToString();
                             Log4cplus.ERROR_LogMessage(string.Format("The property value {0} from hendlar {1} is Empty It means the Agent install manually", "AgentStartupProperty", "AgentStartupHandler"));
 
                         }
@@ -138,7 +137,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.AgentStartup
 
                             // leRc is still NoError here, so the timer is always built on this
                             // path.
-                            if (leRc != eSAEnumerationsError.NoError)
+                            if (leRc != eSAEnumerationsError.SAHW_NO_ERR)
                             {
                                 Log4cplus.ERROR_LogMessage(string.Format("Error happened in AgentStartupHandler : {0}", System.Enum.GetName(typeof(eSAEnumerationsError), leRc)));
                             }
@@ -163,7 +162,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.AgentStartup
             catch (Exception e)
             {
                 Log4cplus.ERROR_LogMessage(string.Format("Exception: Occurred errCode {0}, System Description {1}", Marshal.GetLastWin32Error(), e.Message));
-                leRc = eSAEnumerationsError.CALL_INIT_HANDLER_ERROR;
+                leRc = eSAEnumerationsError.SAHW_ERR_INTERNAL;
             }
             
             m_eInitLastError = leRc;
@@ -174,9 +173,9 @@ namespace FenbeRex.AgentObjectsManager.Handlers.AgentStartup
         {
             // Reports NOT_INITIALIZED both before a successful Init and after Stop(), because Stop
             // clears m_bIsInstall.
-            if( false == m_bIsInstall ) return eSAEnumerationsError.HANDLER_WAS_NOT_INITIALIZED;
+            if( false == m_bIsInstall ) return eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_INSTALL;
             
-            return eSAEnumerationsError.NoError;
+            return eSAEnumerationsError.SAHW_NO_ERR;
 
         }
         
@@ -316,29 +315,29 @@ namespace FenbeRex.AgentObjectsManager.Handlers.AgentStartup
 
                 switch (eAgentStartupPropertyTemp)
                 {
-                    case eAgentStartupProperty.MSI:
+                    case eAgentStartupProperty.INSTALL_FROM_MSI:
                         // With no MSI uninstall GUID configured, the message stays empty.
                         if (!string.IsNullOrEmpty(m_ReturnValueMsiUninstallGuidProperty))
                         {
                             m_MessageForAgentStartupProperty = string.Format("Agent version {0} was deployed using an MSI package", m_CurrentAgentVersion);
                         }
                         break;
-                    case eAgentStartupProperty.RDS:
+                    case eAgentStartupProperty.INSTALL_FROM_NETWORK_DISCOVERY:
                         m_MessageForAgentStartupProperty =  string.Format("Agent version {0} was deployed from RDS '{1}'", m_CurrentAgentVersion, m_RdsName );
                         break;
-                    case eAgentStartupProperty.UpgradeFromMSI:
+                    case eAgentStartupProperty.UPDATE_FROM_MSI:
                         m_MessageForAgentStartupProperty = string.Format( "Agent upgraded from {0} to {1} using an MSI package", m_ReturnValueOldAgentVersion, m_CurrentAgentVersion );
                         break;
 
-                    case eAgentStartupProperty.UpgradeFromRDS:
+                    case eAgentStartupProperty.UPDATE_FROM_NETWORK_DISCOVERY:
                         m_MessageForAgentStartupProperty = string.Format( "Agent upgraded from {0} to {1} by RDS '{2}'", m_ReturnValueOldAgentVersion, m_CurrentAgentVersion , m_RdsName );
                         break;
                         
-                    case eAgentStartupProperty.UpgradeFromAutoUpgrade:
+                    case eAgentStartupProperty.UPDATE_AGENT_REGULAR:
                         m_MessageForAgentStartupProperty = string.Format("Agent upgraded from {0} to {1} by scheduled agent upgrade task", m_ReturnValueOldAgentVersion, m_CurrentAgentVersion);
                         break;
                     
-                    case eAgentStartupProperty.RollBackFromAgentUpgrade:
+                    case eAgentStartupProperty.UPDATE_FAILURE:
                         // The argument order is reversed compared with the upgrade cases. The
                         // current version is printed as the "from" version.
                         m_MessageForAgentStartupProperty = string.Format("Failed to upgrade agent from {0} to {1} - Rollback performed. Check the agent logs for more information", m_CurrentAgentVersion, m_ReturnValueOldAgentVersion);
@@ -433,7 +432,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.AgentStartup
         )
         {
             Log4cplus.DEBUG_LogMessage("Enter");
-            eSAEnumerationsError leRc = eSAEnumerationsError.NoError;
+            eSAEnumerationsError leRc = eSAEnumerationsError.SAHW_NO_ERR;
                        
             Log4cplus.DEBUG_LogMessage("Leave");
             return leRc;

@@ -47,7 +47,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.DynamicConfiguration
             string l_sErrorDescription = string.Empty;
             string l_sDescription = string.Empty;
 
-            eSAEnumerationsError enError = eSAEnumerationsError.SA_GEN_NO_ERROR;
+            eSAEnumerationsError enError = eSAEnumerationsError.SAHW_NO_ERR;
 
             try
             {
@@ -65,7 +65,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.DynamicConfiguration
                     HandlerConfig l_pCurrentHandler = ConfigurationHelper.FindHandler("DynamicConfigurationHandler", l_pAgentConf);
                     if (l_pCurrentHandler == null)
                     {
-                        enError = eSAEnumerationsError.SA_FAILURE;
+                        enError = eSAEnumerationsError.SAHW_ERR_INTERNAL;
                         m_bIsInstall = false;
                         goto function_Exit;
                     }
@@ -97,7 +97,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.DynamicConfiguration
                 Log4cplus.ERROR_LogMessage(string.Format("Exception: Occurred error Code {0}, System Description {1}",
                                      Marshal.GetLastWin32Error(), l_oExp.Message));
 
-                enError = eSAEnumerationsError.SA_FAILURE;
+                enError = eSAEnumerationsError.SAHW_ERR_INTERNAL;
             }
             Log4cplus.DEBUG_LogMessage("Leave");
             return enError;
@@ -115,9 +115,9 @@ namespace FenbeRex.AgentObjectsManager.Handlers.DynamicConfiguration
         {
             if (m_bIsInstall == false)
             {
-                return eSAEnumerationsError.SA_NA;
+                return eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_INSTALL;
             }
-            return eSAEnumerationsError.SA_GEN_NO_ERROR;
+            return eSAEnumerationsError.SAHW_NO_ERR;
         }
 
         /// <summary>
@@ -141,7 +141,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.DynamicConfiguration
             string l_sError = string.Empty;
             string l_sErrorDescription = string.Empty;
             string l_sDescription = string.Empty;
-            eSAEnumerationsError enError = eSAEnumerationsError.SA_GEN_NO_ERROR;
+            eSAEnumerationsError enError = eSAEnumerationsError.SAHW_NO_ERR;
 
             Log4cplus.DEBUG_LogMessage("Enter");
 
@@ -151,7 +151,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.DynamicConfiguration
                 // SA_BAD_COMMAND without touching the config.
                 switch (iOpcode)
                 {
-                    case eSAHWEventID.SA_EVENT_AGENT_SETTINGS_EXECUTE:
+                    case eSAHWEventID.SAHW_DYNAMIC_CONFIGURATION_MSG_ACCEPTED:
                         // The handler's result here does not change the return code; failures are
                         // logged and were already reported to the server inside the call.
                         if (!ActivateRequiredOperationAccepted(pData))
@@ -161,7 +161,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.DynamicConfiguration
                         break;
                     default:
                         Log4cplus.ERROR_LogMessage(string.Format("Unknown Type of iOpcode: {0} in Dynamic configuration", iOpcode));
-                        enError = eSAEnumerationsError.SA_BAD_COMMAND;
+                        enError = eSAEnumerationsError.SAHW_ERR_DYMANIC_CONFIGURATION_ANALYSIS_COMMAND;
                         break;
                 }
             }
@@ -169,7 +169,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.DynamicConfiguration
             {
                 Log4cplus.ERROR_LogMessage(string.Format("Exception: Occurred error Code {0}, System Description {1})", Marshal.GetLastWin32Error(), l_oExp.Message));
 
-                enError = eSAEnumerationsError.SA_FAILURE;
+                enError = eSAEnumerationsError.SAHW_ERR_INTERNAL;
             }
             Log4cplus.DEBUG_LogMessage("Enter");
             return enError;
@@ -206,19 +206,19 @@ namespace FenbeRex.AgentObjectsManager.Handlers.DynamicConfiguration
             string l_sErrorDescription = string.Empty;
             string l_sDescription = string.Empty;
             BaseAgentSettings l_pSettingData = null;
-            eAgentSettingsProtocolID l_enAgentSettingsProtocolID = eAgentSettingsProtocolID.UNASSIGNED_ID;
+            eAgentSettingsProtocolID l_enAgentSettingsProtocolID = eAgentSettingsProtocolID.eUnsupportedAgentSettings;
             List<IAgentSettingTask> l_pAgentSettingTaskList = null;
             int l_iAgentSettingsID = 0;
             object l_pEventID = null;
 
-            eSAEnumerationsError l_eError = eSAEnumerationsError.SA_GEN_NO_ERROR;
+            eSAEnumerationsError l_eError = eSAEnumerationsError.SAHW_NO_ERR;
             string l_szErrorDescription = null;
 
             try
             {
                 if (pData == null)
                 {
-                    l_eError = eSAEnumerationsError.SA_BAD_COMMAND;
+                    l_eError = eSAEnumerationsError.SAHW_ERR_DYMANIC_CONFIGURATION_ANALYSIS_COMMAND;
                     Log4cplus.ERROR_LogMessage(string.Format("Error: The Settings data has not been provided"));
                     goto function_exit;
                 }
@@ -229,7 +229,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.DynamicConfiguration
                 l_pSettingData = (BaseAgentSettings)pData;
                 if (l_pSettingData == null)
                 {
-                    l_eError = eSAEnumerationsError.SA_BAD_COMMAND;
+                    l_eError = eSAEnumerationsError.SAHW_ERR_DYMANIC_CONFIGURATION_ANALYSIS_COMMAND;
                     Log4cplus.ERROR_LogMessage(string.Format("Error: The Settings data has not been provided"));
                     goto function_exit;
                 }
@@ -240,13 +240,13 @@ namespace FenbeRex.AgentObjectsManager.Handlers.DynamicConfiguration
                 // create task
                 switch (l_enAgentSettingsProtocolID)
                 {
-                    case eAgentSettingsProtocolID.AGENT_SETTINGS_V0:
+                    case eAgentSettingsProtocolID.eAgentSettingsV0:
                         bOperationSucceded = BuildAgentSettingTasks((AgentSettingV0)l_pSettingData, l_pAgentSettingTaskList, ref l_eError, ref l_szErrorDescription);
                         // V0 commands carry no settings ID, so 0 is both stored and reported for
                         // them.
                         l_iAgentSettingsID = 0;
                         break;
-                    case eAgentSettingsProtocolID.AGENT_SETTINGS_V1:
+                    case eAgentSettingsProtocolID.eAgentSettingsV2:
                         bOperationSucceded = BuildAgentSettingTasks((agentSettingsv2)l_pSettingData, l_pAgentSettingTaskList, ref l_eError, ref l_szErrorDescription);
                         // The V1 protocol ID uses the agentSettingsv2 type, and only that type
                         // carries settingsId.
@@ -255,7 +255,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.DynamicConfiguration
                     // An unknown protocol ID is reported to the server with
                     // SA_PROTOCOL_NOT_SUPPORTED and the raw ID in the description.
                     default:
-                        l_eError = eSAEnumerationsError.SA_PROTOCOL_NOT_SUPPORTED;
+                        l_eError = eSAEnumerationsError.SAHW_ERR_DYMANIC_CONFIGURATION_PROTOCOLID_UNSUPPORTED;
                         Log4cplus.ERROR_LogMessage(l_szErrorDescription = string.Format("Error: The Protocol ID {0} is unsupported", l_pSettingData.protocolId));
                         bOperationSucceded = false;
                         break;
@@ -300,7 +300,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.DynamicConfiguration
                 // The restart is requested only after a successful apply and save, so the socket
                 // loop picks up the new communication settings. A failed apply never reaches here.
                 l_pEventID = ePeriodicSendStatusNames.PERIODIC_SOCKET_REQUEST_LOOP;
-                Notify(eSAHWEventID.SA_EVENT_AGENT_RESTARTER_RESTART, ref l_pEventID);
+                Notify(eSAHWEventID.SAHW_RESET_AGENT_WORKER_EVENT, ref l_pEventID);
                 Log4cplus.Persistent_LogMessage(string.Format("Info: AgentSetting request has been applied successfully"));
             }
             catch (Exception l_oExp)
@@ -383,7 +383,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.DynamicConfiguration
             {
                 // Exceptions during the build are reported as SA_BUILD_AGENT_TASK_FAILED with the
                 // exception message as the description.
-                a_eError = eSAEnumerationsError.SA_BUILD_AGENT_TASK_FAILED;
+                a_eError = eSAEnumerationsError.SAHW_ERR_DYMANIC_CONFIGURATION_ANALYSIS_COMMAND;
                 l_szErrorDescription = string.Format("Exception occurred, System Error {0}, System Description {1}", System.Runtime.InteropServices.Marshal.GetLastWin32Error(), l_oExp.Message);
                 a_szErrorDescription = l_szErrorDescription;
                 Log4cplus.ERROR_LogMessage(l_szErrorDescription);
@@ -559,7 +559,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.DynamicConfiguration
             }
             catch (Exception l_oExp)
             {
-                a_eError = eSAEnumerationsError.SA_BUILD_AGENT_TASK_FAILED;
+                a_eError = eSAEnumerationsError.SAHW_ERR_DYMANIC_CONFIGURATION_ANALYSIS_COMMAND;
                 l_szErrorDescription = string.Format("Exception occurred, System Error {0}, System Description {1}", System.Runtime.InteropServices.Marshal.GetLastWin32Error(), l_oExp.Message);
                 a_szErrorDescription = l_szErrorDescription;
                 Log4cplus.ERROR_LogMessage(l_szErrorDescription);
@@ -631,7 +631,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.DynamicConfiguration
                 l_oError = l_pBackUpAgentConfig.LoadConf();
                 if (!l_oError.Success)
                 {
-                    a_eError = eSAEnumerationsError.SA_BACKUP_AGENT_CONFIG_FAILED;
+                    a_eError = eSAEnumerationsError.SAHW_ERR_DYMANIC_CONFIGURATION_FAILED_LOAD_AGENT_CONFIG;
                     l_szDescription = string.Format("Error: Failed to load the agent config to backup object");
                     Log4cplus.ERROR_LogMessage(l_szDescription);
                     a_szErrorDescription = l_szDescription;
@@ -675,7 +675,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.DynamicConfiguration
                 ConfigurationHelper.SetPropertiesValues(l_pAgentConfig, "DynamicConfigurationHandler", "AgentSettingsID", a_pSettingsID.ToString());
                 if (!bOperationSucceded)
                 {
-                    a_eError = eSAEnumerationsError.SA_FAILED_TO_SET_PROPERY_VALUE;
+                    a_eError = eSAEnumerationsError.SAHW_ERR_DYMANIC_CONFIGURATION_FAILED_SET_SETTING_ID_IN_CONFIG;
                     l_szDescription = string.Format("Error: Failed to set the property value: Handler: {0}, Property {1}", "DynamicConfigurationHandler", "AgentSettingsID");
                     Log4cplus.ERROR_LogMessage(l_szDescription);
                     a_szErrorDescription = l_szDescription;
@@ -688,7 +688,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.DynamicConfiguration
                 l_oError = l_pAgentConfig.FlushConfig();
                 if (!l_oError.Success)
                 {
-                    a_eError = eSAEnumerationsError.SA_CONFIGURATION_FLUSH_FAILED;
+                    a_eError = eSAEnumerationsError.SAHW_ERR_DYMANIC_CONFIGURATION_FAILED_FLASH_AGENT_CONFIG;
                     l_szDescription = string.Format("Error: Failed to flash the agent config file with the new settings");
                     a_szErrorDescription = l_szDescription;
                     Log4cplus.ERROR_LogMessage(l_szDescription);
@@ -697,7 +697,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.DynamicConfiguration
             }
             catch (Exception l_oExp)
             {
-                a_eError = eSAEnumerationsError.SA_APPLY_AGENT_SETTINGS_FAILED;
+                a_eError = eSAEnumerationsError.SAHW_ERR_DYMANIC_CONFIGURATION_FAILED_APPLY_NEW_SETTINGS;
                 l_szDescription = string.Format("Exception occurred, System Error {0}, System Description {1}", System.Runtime.InteropServices.Marshal.GetLastWin32Error(), l_oExp.Message);
                 a_szErrorDescription = l_szDescription;
                 Log4cplus.ERROR_LogMessage(l_szDescription);
@@ -830,7 +830,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.DynamicConfiguration
 
                 // The push goes through Notify, so this method returns true once the notification
                 // is raised, whatever the server answers.
-                Notify(eSAHWEventID.SA_EVENT_AGENT_PUSH_DATA, ref l_pHandlerPostInformationData);
+                Notify(eSAHWEventID.SAHW_DYNAMIC_CONFIGURATION_REPORT_ERROR, ref l_pHandlerPostInformationData);
 
             }
             catch (Exception l_oExp)

@@ -33,7 +33,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.EmbeddedServices
         public override eSAEnumerationsError Init()
         {
             Log4cplus.DEBUG_LogMessage("Enter");
-            eSAEnumerationsError enError = eSAEnumerationsError.Success;
+            eSAEnumerationsError enError = eSAEnumerationsError.SAHW_NO_ERR;
             AgentConfig agentMgr = CSingleton<AgentConfig>.CreateInstance();
             HandlerConfig handlerConfig = null;
             // The global switch is checked before anything else, so with EnableEmbeddedServices
@@ -41,27 +41,27 @@ namespace FenbeRex.AgentObjectsManager.Handlers.EmbeddedServices
             if (ConfigurationHelper.GetPropertiesValueAsNumber(agentMgr, "EmbeddedServicesHandler", "EnableEmbeddedServices", 0) == 0)
             {
                 Log4cplus.Persistent_LogMessage("The Embedded Services is disable, To Enable set Property EnableEmbeddedServices value to 1");
-                return eSAEnumerationsError.Canceled;
+                return eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_ENABLED;
             }
 
             // A second Init after success returns HandleExistsID and keeps the existing timer and
             // manager instead of replacing them.
             if (m_bIsInstall)
             {
-                return eSAEnumerationsError.HandleExistsID;
+                return eSAEnumerationsError.SAHW_ERR_ALREADY_INITIALIZED;
             }
             ConfigurationHelper Cnf = new ConfigurationHelper();
             handlerConfig = ConfigurationHelper.FindHandler("EmbeddedServicesHandler", agentMgr);
             if (handlerConfig == null)
             {
                 Log4cplus.ERROR_LogMessage(string.Format("Missing Handler from config file :{0}", "EmbeddedServicesHandler"));
-                return eSAEnumerationsError.InvalidArg;
+                return eSAEnumerationsError.SAHW_ERR_MISSING_SETTINGS;
             }
 
             if (handlerConfig.Enable == 0)
             {
                 Log4cplus.Persistent_LogMessage(string.Format("Handler is not enable :{0}", "EmbeddedServicesHandler"));
-                return eSAEnumerationsError.HANDLER_NOT_ENABLED;
+                return eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_ENABLED;
             }
             m_SendStatusInterval = ConfigurationHelper.GetPropertiesValueAsNumber(agentMgr, "EmbeddedServicesHandler", "SendStatusInterval", SEND_STATUS_INTERVAL_DEFAULT);
             m_SendStatusTimer = new System.Timers.Timer();
@@ -93,10 +93,10 @@ namespace FenbeRex.AgentObjectsManager.Handlers.EmbeddedServices
         {
             Log4cplus.DEBUG_LogMessage("Enter");
 
-            eSAEnumerationsError enError = eSAEnumerationsError.Success;
+            eSAEnumerationsError enError = eSAEnumerationsError.SAHW_NO_ERR;
             if (m_bIsInstall == false)
             {
-                enError = eSAEnumerationsError.HandleNotExistsID;
+                enError = eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_INSTALL;
             }
             Log4cplus.DEBUG_LogMessage("Leave");
 
@@ -151,7 +151,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.EmbeddedServices
 
             if (m_bIsInstall == false)
             {
-                oError.SetError(eSAEnumerationsError.HandleNotExistsID, string.Format("The handler {0} not install", "EmbeddedServicesHandler"));
+                oError.SetError(eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_INSTALL, string.Format("The handler {0} not install", "EmbeddedServicesHandler"));
                 Log4cplus.ERROR_LogMessage(oError.BuildErrorReport());
             }
             else
@@ -159,7 +159,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.EmbeddedServices
                 // need to handle all the server's actions
                 switch (iOpcode)
                 {
-                    case eSAHWEventID.SA_EVENT_EMBSVC_INFO_EVY:
+                    case eSAHWEventID.SAHW_APPLY_EMBEDDED_SERVICES:
                         //we got the embedded services list, queue it and stop requesting it.
                         embeddedServicesList = (EmbeddedServicesList)pData;
                         m_EmbeddedServicesManager.Enqueue(embeddedServicesList);
@@ -169,7 +169,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.EmbeddedServices
                         m_SendStatusTimer.Enabled = false;
                         break;
                     default:
-                        oError.SetError(eSAEnumerationsError.INVALID_PARAM, string.Format("Unknown Type of  iOpcode: {0} in  Credential Providers", Enum.GetName(typeof(eSAHWEventID), iOpcode)));
+                        oError.SetError(eSAEnumerationsError.SAHW_ERR_BAD_PARAMS, string.Format("Unknown Type of  iOpcode: {0} in  Credential Providers", Enum.GetName(typeof(eSAHWEventID), iOpcode)));
                         Log4cplus.ERROR_LogMessage(oError.BuildErrorReport());
                         break;
                 }
@@ -220,7 +220,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.EmbeddedServices
                 if (bSendRequest)
                 {
                     object pData = embeddedServiceStatus;
-                    Notify(eSAHWEventID.SA_EVENT_EMBSVC_SERVICES_LIST_RQST, ref pData);
+                    Notify(eSAHWEventID.SAHW_EMBEDDED_SERVICES_STATUS_CODE, ref pData);
                 }
                 // The logged next-attempt time is an estimate, now plus the interval, e.g.
                 // 10:00:00 plus 300000 ms gives 10:05:00; it is logged even when the request was

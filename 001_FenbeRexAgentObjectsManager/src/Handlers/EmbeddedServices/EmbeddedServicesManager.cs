@@ -369,7 +369,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.EmbeddedServices
                             // Prepared the result to server
                             l_EmbeddedServicesResult = new EmbeddedServicesDTO.EmbeddedServicesResult();
 
-                            l_EmbeddedServicesResult.State = EmbeddedServicesDTO.EmbeddedServicesState.Fail;
+                            l_EmbeddedServicesResult.State = EmbeddedServicesDTO.EmbeddedServicesState.InstalledFailed;
                             l_EmbeddedServicesResult.ErrorDescription = l_Error.FenbeRexErrorDescription;
 
                             // Send to server
@@ -528,7 +528,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.EmbeddedServices
                 
                 // Notify receives the object by ref as the registered entry itself, so the
                 // callback sees the same instance held in the dictionary.
-                m_ServerCallback.Notify(eSAHWEventID.ID_OP_CS_CLIENT_SEND_EMBEDDED_SERVICES_RESULT, ref l_SendObject);
+                m_ServerCallback.Notify(eSAHWEventID.SAHW_EMBEDDED_SERVICES_TASK_RESULT, ref l_SendObject);
             }
             catch (Exception e)
             {
@@ -596,7 +596,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.EmbeddedServices
                     }
 
                     // Re-sending is only considered for Add actions.
-                    if (l_EmbeddedServicesResultWithCallback.m_EmbeddedServiceData.Action == EmbeddedServicesDTO.eEmbeddedServiceAction.Add)
+                    if (l_EmbeddedServicesResultWithCallback.m_EmbeddedServiceData.Action == EmbeddedServicesDTO.eEmbeddedServiceAction.Deploy)
                     {
                         // Check if need to send the object
                         l_NumberOfPostToServer = l_EmbeddedServicesResultWithCallback.m_IEmbeddedServicesEngine.GetNumberOfPostToServer();

@@ -94,7 +94,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.F11
 
                         // This closes hotkey notifications by type, not by session, and it runs
                         // while the list lock is held.
-                        CSingleton<SessionsManager>.CreateInstance().CloseNotificationByType(eNotificationTypes.HotKeyEventNotificationType); 
+                        CSingleton<SessionsManager>.CreateInstance().CloseNotificationByType(eNotificationTypes.eHotKeyNotification); 
                     }
                 }
             }

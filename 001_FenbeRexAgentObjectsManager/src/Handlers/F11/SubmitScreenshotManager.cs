@@ -70,7 +70,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.F11
             try
             {
                 // close the capture desktop image bubble notification
-                CSingleton<SessionsManager>.CreateInstance().CloseNotificationByType(eNotificationTypes.CAPTURE_DESKTOP_IMAGE);
+                CSingleton<SessionsManager>.CreateInstance().CloseNotificationByType(eNotificationTypes.eShowLoadingNotification);
                 // The indexer result is used with no null check, so an unregistered session ends
                 // in the catch block, which unregisters it again.
                 objHotKeyEventNotificationData = m_HotKeyEventManager[a_TargetSessionID];
@@ -137,7 +137,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.F11
             oPostInformationData = objHandlerPostInformationData;
 
             // send post request
-            m_BaseHandler.Notify(eSAHWEventID.SERVER_SESSION_EVENT_ID, ref oPostInformationData);
+            m_BaseHandler.Notify(eSAHWEventID.SAHW_REQUEST_HOTKEY_SESSION_ID, ref oPostInformationData);
 
             Log4cplus.DEBUG_LogMessage("Leave");
             return objError;
@@ -271,7 +271,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.F11
                 SessionID = a_SessionID,
             };
 
-            m_BaseHandler.Notify(eSAHWEventID.HOT_KEY_EVENT_ID, ref oPostInformationData);
+            m_BaseHandler.Notify(eSAHWEventID.SAHW_HOT_KEY_EVENT, ref oPostInformationData);
             Log4cplus.DEBUG_LogMessage("Leave");
             return;
         }

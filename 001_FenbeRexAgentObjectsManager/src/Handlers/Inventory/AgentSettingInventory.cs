@@ -6,7 +6,6 @@ using System.Reflection;
 
 using FenbeRex.ZendaNex.Heplers;
 using FenbeRex.ZendaNex.UnmanagedInterface;
-using FenbeRex.ZendaNex.MachineID;
 using FenbeRex.ZendaNex.AgentConfiguration;
 using FenbeRex.ZendaNex.Error;
 

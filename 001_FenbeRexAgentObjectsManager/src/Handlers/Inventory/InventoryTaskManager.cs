@@ -669,7 +669,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
                     lHandlerPostData.ForceSendRequestInDisableAgentState = false;
                     lHandlerPostData.SessionID = lszDictonaryKey;
                     Object lPostData = lHandlerPostData;
-                    m_Handler.Notify(eSAHWEventID.EventID_ServerPost, ref lPostData);
+                    m_Handler.Notify(eSAHWEventID.SAHW_INVENTORY_GENERATION, ref lPostData);
                 }
             }
             catch (Exception ex)
@@ -814,8 +814,8 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
                     // hash, so unchanged inventories stop being sent.
                     lAgentConfiguration.m_AgentCommunication.m_oAgentSettingsConfig.FirstTime = "N";
                     lAgentConfiguration.FlushConfig();
-                    Object lSendPeriodicStatusName = FenbeRex.BelveRex.ePeriodicSendStatusNames.InventoryTask;
-                    m_Handler.Notify(FenbeRex.BelveRex.eSAHWEventID.PeriodicSend, ref lSendPeriodicStatusName);
+                    Object lSendPeriodicStatusName = FenbeRex.BelveRex.ePeriodicSendStatusNames.SEND_STATUS_REQUEST_INVENTORY;
+                    m_Handler.Notify(FenbeRex.BelveRex.eSAHWEventID.SAHW_ENABLE_STATUS_CODE, ref lSendPeriodicStatusName);
                 }
             }catch(Exception ex)
             {

@@ -1315,7 +1315,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PackManagement
 
             try
             {
-                Notify(eSAHWEventID.COMPUTER_INFORMATION_GET_EXTRA_SYSTEM_INFORMATION, ref l_pOutputData);
+                Notify(eSAHWEventID.SAHW_UNINSTALL_AGENT_EVENT, ref l_pOutputData);
 
             }
             catch(Exception _Err)

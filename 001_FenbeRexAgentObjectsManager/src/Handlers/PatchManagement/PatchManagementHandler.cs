@@ -230,8 +230,8 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement
                 pPolicySettings = (patchManagementPolicySettings)a_pData;
                 // The hardware-collect event is raised for every valid policy before it is
                 // examined, including policies that only disable patching.
-                object eStatus = ePeriodicSendStatusNames.ePatchType;
-                Notify(eSAHWEventID.eCollectHWEvent, ref eStatus);
+                object eStatus = ePeriodicSendStatusNames.SEND_STATUS_REQUEST_PATCH_MANAGEMENT_SCHEDULING;
+                Notify(eSAHWEventID.SAHW_ENABLE_STATUS_CODE, ref eStatus);
                 // stop all trasactions 
                 if (pPolicySettings.disablePatchManagement)/// note if sets only disable all other commands are ignored
                 {
@@ -624,14 +624,14 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement
                 Log4cplus.Persistent_LogMessage("All reboot setting have been removed");
                 m_pPatchMgmtTimerMangerInfc = CSingleton<PatchMgmtTimerManger>.CreateInstance();
 
-                pError = m_pPatchMgmtTimerMangerInfc.RemoveAllTimerInPack(ePatchMgmtOperationType.eScan);
+                pError = m_pPatchMgmtTimerMangerInfc.RemoveAllTimerInPack(ePatchMgmtOperationType.PATCH_MGMT_SCAN_OPERATION);
                 if (!pError.Success)
                 {
                     Log4cplus.ERROR_LogMessage(String.Format("Failed to remove all scan timer"));
                     goto Exit_Lbl;
                 }
                 Log4cplus.Persistent_LogMessage("All scan setting have been removed");
-                pError = m_pPatchMgmtTimerMangerInfc.RemoveAllTimerInPack(ePatchMgmtOperationType.eRemediate);
+                pError = m_pPatchMgmtTimerMangerInfc.RemoveAllTimerInPack(ePatchMgmtOperationType.PATCH_MGMT_REMEDIATE_OPERATION);
                 if (!pError.Success)
                 {
                     Log4cplus.ERROR_LogMessage("Failed to remove all remediate timer");
@@ -951,7 +951,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement
                     ForceSendRequestInDisableAgentState = false
                 };
                 Log4cplus.Persistent_LogMessage("Notifying worker to for refresh remediate timer");
-                Notify(eSAHWEventID.eRefreshRemediateTimerRequest, ref objPersistentPatchesList);
+                Notify(eSAHWEventID.SAHW_PATCH_MANAGEMENT_SEND_STATUS_REMEDIATE_REFRESH_LIST, ref objPersistentPatchesList);
             }
             catch (Exception ex)
             {
@@ -1479,19 +1479,19 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement
                 }
 
                 CSingleton<PatchMgmtTimerManger>.CreateInstance();
-                ePatchMgmtOperationType eOperation = ePatchMgmtOperationType.eNotInitialized;
+                ePatchMgmtOperationType eOperation = ePatchMgmtOperationType.PATCH_MGMT_NOT_INITIALIZED_OPERATION;
                 // The wire value of patchCommand is cast straight to ePatchMgmtOperationType, so
                 // the sender's numbering must match this enum. Any value other than scan or
                 // remediate leaves eOperation uninitialized and ends the method.
                 switch ((ePatchMgmtOperationType)a_pPatchCommandSchedule.patchCommand)
                 {
-                    case ePatchMgmtOperationType.eScan: eOperation = ePatchMgmtOperationType.eScan; break;
-                    case ePatchMgmtOperationType.eRemediate: eOperation = ePatchMgmtOperationType.eRemediate; break;
+                    case ePatchMgmtOperationType.PATCH_MGMT_SCAN_OPERATION: eOperation = ePatchMgmtOperationType.PATCH_MGMT_SCAN_OPERATION; break;
+                    case ePatchMgmtOperationType.PATCH_MGMT_REMEDIATE_OPERATION: eOperation = ePatchMgmtOperationType.PATCH_MGMT_REMEDIATE_OPERATION; break;
                     default: pError.SetError(0, String.Format("Schedule operation not found {0} ", a_pPatchCommandSchedule.patchCommand));
                         Log4cplus.ERROR_LogMessage(pError.BuildErrorReport());
                         break;
                 }
-                if ((!pError.Success) || (eOperation == ePatchMgmtOperationType.eNotInitialized))
+                if ((!pError.Success) || (eOperation == ePatchMgmtOperationType.PATCH_MGMT_NOT_INITIALIZED_OPERATION))
                 {
                     goto ExitProc;
                 }
@@ -1695,12 +1695,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement
         {
             Log4cplus.DEBUG_LogMessage("Enter");
             Error pError = new Error();
-            eSAEnumerationsError eError = eSAEnumerationsError.SA_RT_OK;
+            eSAEnumerationsError eError = eSAEnumerationsError.SAHW_NO_ERR;
             AgentConfig pAgentConfig = CSingleton<AgentConfig>.CreateInstance();
             if (m_bIsInstall)
             {
                 /// the handler is already installed, do not install!
-                eError = eSAEnumerationsError.SA_E_ALREADYINSTALLED;
+                eError = eSAEnumerationsError.SAHW_ERR_ALREADY_INITIALIZED;
                 goto ExitProc;
             }
             // init patch management install engine, installer.
@@ -1711,7 +1711,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement
             if (ConfigurationHelper.FindHandler("PatchManagementHandler", pAgentConfig) == null)
             {
                 Log4cplus.ERROR_LogMessage(String.Format("Missing handler from config file :{0}", "PatchManagementHandler"));
-                eError = eSAEnumerationsError.SA_I_DISABLEMODULE;
+                eError = eSAEnumerationsError.SAHW_ERR_MISSING_SETTINGS;
                 goto ExitProc;
             }
             /// Timers spessific 
@@ -1722,7 +1722,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement
             pError = InitScheduling(pScanDelegate, pRemediateDelegate, pRebootDelegate, pRebootNotificationDelegate);
             if (!pError.Success)
             {
-                eError = eSAEnumerationsError.SA_E_FAILED_INIT_RESOURCE;
+                eError = eSAEnumerationsError.SAHW_ERR_INIT_SCHEDULING;
                 Log4cplus.ERROR_LogMessage("Failed to init scheduling");
                 goto ExitProc;
             }
@@ -1747,7 +1747,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement
             pError = m_pPatchManagementRemediateEngine.Init(m_pPatchManagementInstallationEngine, m_pPatchScanEngine);
             if (!pError.Success)
             {
-                eError = eSAEnumerationsError.SA_E_FAILED_INIT_COMPONENT;
+                eError = eSAEnumerationsError.SAHW_ERR_PATCH_MANAGEMENT_REMEDIATE_INIT;
                 Log4cplus.ERROR_LogMessage("Failed to init remediate engine");
                 goto ExitProc;
             }
@@ -1756,7 +1756,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement
             pError = m_pUpgradePatchManagementAgentEngine.Init(this, pAgentConfig, m_pPatchManagementInstallationEngine);
             if (!pError.Success)
             {
-                eError = eSAEnumerationsError.SA_E_FAILED_INIT_COMPONENT;
+                eError = eSAEnumerationsError.SAHW_ERR_INIT_PATCH_MANAGEMENT_INTERFACE;
                 Log4cplus.ERROR_LogMessage("Failed to init upgrade patch management agent engine");
                 goto ExitProc;
             }
@@ -1765,7 +1765,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement
             pError = InitRebootInterface(ref pobj);
             if (!pError.Success)
             {
-                eError = eSAEnumerationsError.SA_E_FAILED_INIT_INTERFACE;
+                eError = eSAEnumerationsError.SAHW_ERR_PATCH_MANAGEMENT_INIT_REBOOT;
                 Log4cplus.ERROR_LogMessage(" Failed to init reboot interface");
                 goto ExitProc;
             }
@@ -1792,11 +1792,11 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement
         public override eSAEnumerationsError IsInstalled()
         {
             Log4cplus.DEBUG_LogMessage("Enter");
-            eSAEnumerationsError eError = eSAEnumerationsError.SA_RT_OK;
+            eSAEnumerationsError eError = eSAEnumerationsError.SAHW_NO_ERR;
 
             if (!m_bIsInstall)
             {
-                eError = eSAEnumerationsError.SA_E_NOTINSTALLED;
+                eError = eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_INSTALL;
             }
             Log4cplus.DEBUG_LogMessage("Leave");
             return eError;
@@ -1896,7 +1896,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement
         public override eSAEnumerationsError InvokeAction(eSAHWEventID iOpcode, object pData, ref object pResultData)
         {
             Log4cplus.DEBUG_LogMessage("Enter");
-            eSAEnumerationsError eError = eSAEnumerationsError.SA_RT_OK;
+            eSAEnumerationsError eError = eSAEnumerationsError.SAHW_NO_ERR;
             Error pError = new Error();
             try
             {
@@ -1904,7 +1904,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement
                 // m_bIsInstall is only set at the end of Init.
                 if (!m_bIsInstall)
                 {
-                    eError = eSAEnumerationsError.SA_E_NOTINSTALLED;
+                    eError = eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_INSTALL;
                     Log4cplus.ERROR_LogMessage(String.Format("Error: The handler {0} not install", "PerformanceMonitoringHandler"));
                     goto Exit_Lbl;
                 }
@@ -1916,8 +1916,8 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement
                     /// Patch management disable policy has been setted to disable
                     /// need to reject all commands that are not neccessary for enabling or 
                     /// upgrading
-                    if ((iOpcode != eSAHWEventID.ePatchMgmtUpgrade) &&                     /// skip request to upgrade patch management
-                        (iOpcode != eSAHWEventID.eeSAHWEventIDPATCH_POLICY) &&            /// Skip policy settings request
+                    if ((iOpcode != eSAHWEventID.SAHW_PATCH_MANAGEMENT_UPGRADE) &&                     /// skip request to upgrade patch management
+                        (iOpcode != eSAHWEventID.SAHW_POLICY_SETTINGS_COMMAND) &&            /// Skip policy settings request
                         (m_PatchManagementDisable))                                     /// the patch management could be disabled
                     {
                         Log4cplus.ERROR_LogMessage(String.Format("Received a command = {0}, while patch management functionality is disabled ", iOpcode.ToString()));
@@ -1936,16 +1936,16 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement
                 }
                 switch (iOpcode)
                 {
-                    case eSAHWEventID.eeSAHWEventIDPATCH_POLICY:
+                    case eSAHWEventID.SAHW_POLICY_SETTINGS_COMMAND:
                         pError = ReceivePolicySettings(pData);
                         break;
-                    case eSAHWEventID.eRemedaiteRequestResponse:
+                    case eSAHWEventID.SAHW_PATCH_MANAGEMENT_RECEIVE_REMEDIATE_LIST:
                         pError = ReceiveRemediatePatchesList(pData);
                         break;
-                    case eSAHWEventID.ePatchMgmtUpgrade:
+                    case eSAHWEventID.SAHW_PATCH_MANAGEMENT_UPGRADE:
                         pError = ReceivePatchManagementUpgrade(pData);
                         break;
-                    case eSAHWEventID.ePatchMgmtDisable:
+                    case eSAHWEventID.SAHW_PATCH_MANAGEMENT_REMOVE_POLICY_SETTINGS:
                         // Unlike the disable that arrives in a policy, this opcode clears timers
                         // and queues but does not queue the agent uninstall or set the disabled
                         // flag.
@@ -1957,7 +1957,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement
                         Log4cplus.ERROR_LogMessage(pError.BuildErrorReport());
                         // Only an unknown opcode changes the return code. A handler that fails
                         // with a known opcode is logged but still returns SA_RT_OK.
-                        eError = eSAEnumerationsError.SA_E_BADPARMS;
+                        eError = eSAEnumerationsError.SAHW_ERR_BAD_PARAMS;
                         break;
                 }
                 if (!pError.Success)
@@ -1970,7 +1970,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement
             {
                pError.SetError(ex);
                 Log4cplus.ERROR_LogMessage(pError.BuildErrorReport());
-                eError = eSAEnumerationsError.SA_E_FATALERROR;
+                eError = eSAEnumerationsError.SAHW_ERR_INTERNAL;
             }
 
             Log4cplus.DEBUG_LogMessage("Leave");

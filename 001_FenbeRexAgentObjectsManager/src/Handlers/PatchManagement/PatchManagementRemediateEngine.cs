@@ -286,13 +286,13 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement
 						if (false == CSingleton<PatchMgmtRebootSettingImp>.CreateInstance().OweReboot)
 						{
 							PatchMgmtTimerManger pPatchMgmtTimerManger = CSingleton<PatchMgmtTimerManger>.CreateInstance();
-							pError = pPatchMgmtTimerManger.RemoveAllTimerInPack(ePatchMgmtOperationType.StartReboot);
+							pError = pPatchMgmtTimerManger.RemoveAllTimerInPack(ePatchMgmtOperationType.PATCH_MGMT_REBOOT_OPERATION);
 							if (false == pError.Success)
 							{
 								Log4cplus.ERROR_LogMessage("Failed in remove reboot timer");
 								goto CLEAR_RESOURCES;
 							}
-							pError = pPatchMgmtTimerManger.RemoveAllTimerInPack(ePatchMgmtOperationType.RebootNotification);
+							pError = pPatchMgmtTimerManger.RemoveAllTimerInPack(ePatchMgmtOperationType.PATCH_MGMT_REBOOT_NOTIFICATION);
 							if (false == pError.Success)
 							{
 								Log4cplus.ERROR_LogMessage("Failed in remove reboot notification timer");
@@ -918,12 +918,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement
 								szDescriptionReasonToSend = string.Format("Patch Installation Failed: The agent could not locate the patch , Patch Name {0}, Patch Title: {1}, Note that the data from the previous scan job may be out of date. Consider refresh scan", a_pRemediateTask.PatchName, a_pRemediateTask.FileDigestTitle);
 								break;
 							}
-						case eFileDigestState.eFileDigestInMissingList:
+						case eFileDigestState.eFileDigestFoundInMissingList:
 							{
 								szDescriptionReasonToSend = string.Format("Patch Installation Failed: {0}", szErrorReason);
 								break;
 							}
-						case eFileDigestState.eFileDigestInInstalledList:
+						case eFileDigestState.eFileDigestFoundInInstalledList:
 							{
 								szDescriptionReasonToSend = string.Format("Patch Installation Failed: {0}, Station has indicated that patch Name {1}, Patch Title: {2}, has been marked as installed on this asset. Consider refresh scan ", szErrorReason, a_pRemediateTask.PatchName, a_pRemediateTask.FileDigestTitle);
 								break;
@@ -1298,7 +1298,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement
 				};
 				// The report is handed to the target handler without waiting for a server
 				// response.
-				m_pTagetHandle.Notify(eSAHWEventID.ePostPatchMgmtApplicationInfo, ref HandleParameters);
+				m_pTagetHandle.Notify(eSAHWEventID.SAHW_PATCH_MANAGEMENT_REPORT, ref HandleParameters);
 
 
 				// Dummy reports do not update LastRemediateTime, so they never make CheckRebootOwe
@@ -1446,7 +1446,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement
 				if ((true == pError.Success) && (true == bIsFileDigestFound))
 				{
 					Log4cplus.INFO_LogMessage("Found the file digest in the missing List");
-					a_eFileDigestState = eFileDigestState.eFileDigestInMissingList;
+					a_eFileDigestState = eFileDigestState.eFileDigestFoundInMissingList;
 					goto CLEAR_RESOURCES;
 				}
 
@@ -1454,7 +1454,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement
 				if ((true == pError.Success) && (true == bIsFileDigestFound))
 				{
 					Log4cplus.INFO_LogMessage("Found the file digest in the installed list");
-					a_eFileDigestState = eFileDigestState.eFileDigestInInstalledList;
+					a_eFileDigestState = eFileDigestState.eFileDigestFoundInInstalledList;
 					goto CLEAR_RESOURCES;
 				}
 

@@ -264,7 +264,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement
             int nWaitResult = 0;
             TimeSpan ts = TimeSpan.MinValue;
 
-            eScanResult eTheScanResult = eScanResult.eFailed;
+            eScanResult eTheScanResult = eScanResult.eScanFailed;
 
 
             do
@@ -289,18 +289,18 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement
                             err = HandleNewScanEvent(ref eTheScanResult);
                             if (!err.Success) {
                                 Log4cplus.ERROR_LogMessage("Failed to handle new scan event");
-                                eTheScanResult = eScanResult.eFailed;
+                                eTheScanResult = eScanResult.eScanFailed;
                             }
                             stopWatch1.Stop();
                             ts = stopWatch1.Elapsed;
                             switch (eTheScanResult) { 
-                                case  eScanResult.eFailed:
+                                case  eScanResult.eScanFailed:
                                     Log4cplus.ERROR_LogMessage(String.Format("Patch Scan has been completed with failure, Elapsed time {0:00}:{1:00}:{2:00}.{3:00}", ts.Hours, ts.Minutes, ts.Seconds, ts.Milliseconds / 10));
                                     break;
-                                case eScanResult.eSucceeded:
+                                case eScanResult.eScanCompletedSuccessfully:
                                     Log4cplus.Persistent_LogMessage(String.Format("Patch Scan has been completed successfully, Elapsed time {0:00}:{1:00}:{2:00}.{3:00}", ts.Hours, ts.Minutes, ts.Seconds, ts.Milliseconds / 10));
                                     break;
-                                case eScanResult.eRetry:
+                                case eScanResult.eScanNeedRetry:
                                     Log4cplus.ERROR_LogMessage(String.Format("Patch reschedule for retry, Elapsed time {0:00}:{1:00}:{2:00}.{3:00}", ts.Hours, ts.Minutes, ts.Seconds, ts.Milliseconds / 10));
                                     break;
                                 default:
@@ -317,19 +317,19 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement
                             if (!err.Success)
                             {
                                 Log4cplus.ERROR_LogMessage("Failed to handle rescan event");
-                                eTheScanResult = eScanResult.eFailed;
+                                eTheScanResult = eScanResult.eScanFailed;
                             }
                             stopWatch2.Stop();
                             ts = stopWatch2.Elapsed;
                             switch (eTheScanResult)
                             {
-                                case eScanResult.eFailed: 
+                                case eScanResult.eScanFailed: 
                                     Log4cplus.ERROR_LogMessage(String.Format("Patch rescan has been completed with failure, Elapsed time {0:00}:{1:00}:{2:00}.{3:00}", ts.Hours, ts.Minutes, ts.Seconds, ts.Milliseconds / 10));
                                     break;
-                                case eScanResult.eSucceeded:
+                                case eScanResult.eScanCompletedSuccessfully:
                                     Log4cplus.INFO_LogMessage(String.Format("Patch rescan has been completed successfully, Elapsed time {0:00}:{1:00}:{2:00}.{3:00}", ts.Hours, ts.Minutes, ts.Seconds, ts.Milliseconds / 10));
                                     break;
-                                case  eScanResult.eRetry:
+                                case  eScanResult.eScanNeedRetry:
                                     Log4cplus.INFO_LogMessage(String.Format("Patch reschedule for retry, Elapsed time {0:00}:{1:00}:{2:00}.{3:00}", ts.Hours, ts.Minutes, ts.Seconds, ts.Milliseconds / 10));
                                     break;
                                 default:
@@ -525,7 +525,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement
 
 
                 pThreadParameterArray = new object[3];
-                pThreadParameterArray[0] = eScanResult.eSucceeded;
+                pThreadParameterArray[0] = eScanResult.eScanCompletedSuccessfully;
                 pThreadParameterArray[1] = a_pPatchManagementScanObjectCommand;
                 pThreadParameterArray[2] = null;
 
@@ -546,7 +546,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement
                         ApplyAccountOnScanResultsSchema(a_pPatchManagementScanObjectCommand, pPreviousFenbeRexScanResults);
                         
                         
-                        pThreadParameterArray[0] = eScanResult.eFailed;
+                        pThreadParameterArray[0] = eScanResult.eScanFailed;
                         pThreadParameterArray[1] = a_pPatchManagementScanObjectCommand;
                         pThreadParameterArray[2] = pPreviousFenbeRexScanResults;
 
@@ -683,7 +683,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement
         {
             Log4cplus.DEBUG_LogMessage("Enter");
             Error err = new Error();
-            eScanResult eScanResult = eScanResult.eSucceeded;
+            eScanResult eScanResult = eScanResult.eScanCompletedSuccessfully;
             PatchManagementScanObjectCommand pScanCommand = null;
             patchScanResults pScanResults = null;
 
@@ -697,7 +697,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement
                 pScanCommand = (PatchManagementScanObjectCommand)l_pInputArgument[1];
                 pScanResults = (patchScanResults)l_pInputArgument[2];
                 switch (eScanResult) { 
-                    case eScanResult.eSucceeded: // scan completed  successfully need to handle 
+                    case eScanResult.eScanCompletedSuccessfully: // scan completed  successfully need to handle 
                         Log4cplus.INFO_LogMessage("The Task scan was successfully completed, sending result to FenbeRex Server");
                         // Jobs are cleaned only after a successful send. A failed send leaves the
                         // other queued jobs in place.
@@ -717,7 +717,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement
                             }
                         }
                         break;
-                    case eScanResult.eFailed:
+                    case eScanResult.eScanFailed:
                         Log4cplus.INFO_LogMessage("The Task scan was Ended in failure, sending result to FenbeRex Server");
                         err = SendScanResultToFenbeRexServer(pScanCommand, pScanResults);
                         if (!err.Success)
@@ -727,7 +727,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement
                         break;
                         
                         
-                    case eScanResult.eRetry:
+                    case eScanResult.eScanNeedRetry:
                         Log4cplus.INFO_LogMessage("he Task scan was Ended in failure, The task will be retry");
                         // The retry branch reports nothing to the server now. RetryScanCommand
                         // sends only when the time frame is over.
@@ -763,7 +763,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement
             PatchManagementScanObjectCommand pScanCommand = null;
             patchScanResults pDifScanResults = null;
             bool bSuseecd = false;
-            eScanResult eResult = eScanResult.eSucceeded;
+            eScanResult eResult = eScanResult.eScanCompletedSuccessfully;
             Error ScanOpError = null;
             bool bIsLandetroAgentSetToProxy = false;
             string szLandetroProxyAddress = null;
@@ -783,7 +783,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement
                 if (!err.Success) {
 
                     Log4cplus.ERROR_LogMessage("Failed to get landetro proxy address and port");
-                    eResult = eScanResult.eFailed;
+                    eResult = eScanResult.eScanFailed;
                 }
                 else
                 {
@@ -793,7 +793,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement
                         // RunPachesScan always creates a new results object first, so the
                         // description can be read here.
                         Log4cplus.ERROR_LogMessage(String.Format("Failed to scan for missing patches, Error description: {0}", pDifScanResults.commandErrorDescription));
-                        eResult = eScanResult.eFailed;
+                        eResult = eScanResult.eScanFailed;
                     }
 
                     // Success needs both the call result and the scan's own error to succeed.
@@ -811,24 +811,24 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement
                     if (bSuseecd)
                     {
                         Log4cplus.INFO_LogMessage("Scan was Succeeded, Submit result to the server");
-                        eResult = eScanResult.eSucceeded;
+                        eResult = eScanResult.eScanCompletedSuccessfully;
                     }
                     else if (bSuseecd == false && bIsLandetroAgentSetToProxy == false)
                     {
                         Log4cplus.INFO_LogMessage("Scan was failed using  LANDETRO Cloud Server, Submit result to the server");
-                        eResult = eScanResult.eFailed;
+                        eResult = eScanResult.eScanFailed;
                     }
                     else if (pScanCommand.RetryLeftCount > 0)
                     {
                         err.SetError(0, String.Format("Scan was failed using  LANDETRO proxy server, Need To Retry. {0} tries left", pScanCommand.RetryLeftCount));
                         Log4cplus.ERROR_LogMessage(err.BuildErrorReport());
-                        eResult = eScanResult.eRetry;
+                        eResult = eScanResult.eScanNeedRetry;
                     }
                     else if (bDownloadPatchFromInternet == false)
                     {
                         err.SetError(0, String.Format("Failed to scan for missing patches using Patch Management relay server.\nBut since the agent not authorized to access internet resources, The agent can not failure over to LANDETRO cloud server.\nSubmit result to the server"));
                         Log4cplus.ERROR_LogMessage(err.BuildErrorReport());
-                        eResult = eScanResult.eFailed;
+                        eResult = eScanResult.eScanFailed;
                     }
                     else
                     {
@@ -843,19 +843,19 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement
                         if (!err.Success)
                         {
                             Log4cplus.ERROR_LogMessage(String.Format("Failed to scan for missing patches, Error description: {0}", pDifScanResults.commandErrorDescription));
-                            eResult = eScanResult.eFailed;
+                            eResult = eScanResult.eScanFailed;
                         }
                         // Only the fallback scan's ScanOpError decides the outcome here.
                         // RunPachesScan replaces that error object at its start.
                         if (ScanOpError.Success)
                         {
                             Log4cplus.INFO_LogMessage("Scan was Succeeded using landetro cloud server, Submit result to the server");
-                            eResult = eScanResult.eSucceeded;
+                            eResult = eScanResult.eScanCompletedSuccessfully;
                         }
                         else
                         {
                             Log4cplus.ERROR_LogMessage("Failed to scan for missing patches using landetro cloud server, Submit result to the server");
-                            eResult = eScanResult.eFailed;
+                            eResult = eScanResult.eScanFailed;
                         }
 
                     }
@@ -1222,7 +1222,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement
 
                     // The posted data is handed to the owning handler. This class does not wait
                     // for a server response, since GetServerResp is false.
-                    m_pSourceHandle.Notify(eSAHWEventID.EVT_SERVER_POST_DATA, ref pHandlerInformation);
+                    m_pSourceHandle.Notify(eSAHWEventID.SAHW_PATCH_MANAGEMENT_SCAN_REPORT, ref pHandlerInformation);
                 }
             }
             catch (System.Exception e)

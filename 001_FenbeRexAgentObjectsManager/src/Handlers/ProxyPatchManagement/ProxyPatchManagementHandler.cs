@@ -329,7 +329,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.ProxyPatchManagement
             Log4cplus.DEBUG_LogMessage("Enter");
             
             Error result = new Error();
-            ePeriodicSendStatusNames eDataType = ePeriodicSendStatusNames.SendStatusDataToServerImmediatelyOneTime;
+            ePeriodicSendStatusNames eDataType = ePeriodicSendStatusNames.SEND_STATUS_QUERY_PATCH_MANAGEMENT_RELAY_SETTING;
             object pObjectStatsDataToSend = null;
 
             try
@@ -338,7 +338,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.ProxyPatchManagement
                 m_pPatchManagementProxyServerThread.FirstUpdateTime = true;
 
                 pObjectStatsDataToSend = eDataType;
-                Notify(eSAHWEventID.STARTUP_AGENT_RELAY_PERIODIC_ENTRY, ref pObjectStatsDataToSend);
+                Notify(eSAHWEventID.SAHW_ENABLE_STATUS_CODE, ref pObjectStatsDataToSend);
 
                 Log4cplus.INFO_LogMessage("Successfully restarting patch management relay send status");
             }
@@ -396,7 +396,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.ProxyPatchManagement
             Log4cplus.DEBUG_LogMessage("Enter");
 
             Error result = new Error();
-            eSAEnumerationsError handlerError = eSAEnumerationsError.SA_NO_ERROR;
+            eSAEnumerationsError handlerError = eSAEnumerationsError.SAHW_NO_ERR;
             AgentConfig pCurrentAgentConfig = CSingleton<AgentConfig>.CreateInstance();
             HandlerConfig pCurrentHandlerConfig = null;
 
@@ -404,7 +404,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.ProxyPatchManagement
             if (m_bIsInstall == true)
             {
                 Log4cplus.DEBUG_LogMessage("Handler already initialized");
-                handlerError = eSAEnumerationsError.SA_Error_HANDLER_ALREADY_INSTALLED;
+                handlerError = eSAEnumerationsError.SAHW_ERR_ALREADY_INITIALIZED;
             }
             else
             {
@@ -415,7 +415,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.ProxyPatchManagement
                 {
                     result.SetError((int)SAAgentHelperGeneralError.SA_HELPER_GENERAL_ERROR_UNEXPECTED, string.Format("Missing handler from config file :{0}", "ProxyPatchManagementHandler"));
                     Log4cplus.ERROR_LogMessage(result.BuildErrorReport());
-                    handlerError = eSAEnumerationsError.SA_Error_HANDLER_INIT_SECTION_MISSING_FROM_CONFIG_FILE;
+                    handlerError = eSAEnumerationsError.SAHW_ERR_MISSING_SETTINGS;
                 }
                 else
                 {
@@ -425,7 +425,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.ProxyPatchManagement
                     if (result.Success != true)
                     {
                         Log4cplus.ERROR_LogMessage("Failed to read handler properties");
-                        handlerError = eSAEnumerationsError.SA_Error_HANDLER_INIT_FAILED;
+                        handlerError = eSAEnumerationsError.SAHW_ERR_PATCH_MANAGEMENT_INIT_RELAY_SERVER;
                     }
                     else
                     {
@@ -448,12 +448,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.ProxyPatchManagement
         {
             Log4cplus.DEBUG_LogMessage("Enter");
 
-            eSAEnumerationsError eHandlerError = eSAEnumerationsError.SA_NO_ERROR;
+            eSAEnumerationsError eHandlerError = eSAEnumerationsError.SAHW_NO_ERR;
             
             // Check if handler is install
             if (m_bIsInstall != true)
             {
-                eHandlerError = eSAEnumerationsError.SA_Error_HANDLER_NOT_INSTALLED;
+                eHandlerError = eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_INSTALL;
             }
 
             Log4cplus.DEBUG_LogMessage("Leave");
@@ -529,7 +529,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.ProxyPatchManagement
             Log4cplus.DEBUG_LogMessage("Enter");
 
             Error result = new Error();
-            eSAEnumerationsError eHandlerError = eSAEnumerationsError.SA_NO_ERROR;
+            eSAEnumerationsError eHandlerError = eSAEnumerationsError.SAHW_NO_ERR;
             DateTime dtBeforeTime = DateTime.Now;
             pmRelaySettings pPmRelaySettingsCopy = null;
             string szLogMesageTemp = string.Empty;
@@ -539,7 +539,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.ProxyPatchManagement
                 // Check if handler is install
                 if (m_bIsInstall != true)
                 {
-                    eHandlerError = eSAEnumerationsError.SA_Error_HANDLER_NOT_INSTALLED;
+                    eHandlerError = eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_INSTALL;
                     result.SetError((int)SAAgentHelperGeneralError.SA_HELPER_GENERAL_ERROR_UNEXPECTED, string.Format("The handler {0} not install", "ProxyPatchManagementHandler"));
                     Log4cplus.ERROR_LogMessage(result.BuildErrorReport());
                     return eHandlerError;
@@ -548,7 +548,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.ProxyPatchManagement
                 // Parses commands
                 switch (iOpcode)
                 {
-                    case eSAHWEventID.SAFetchSchemaDefinitionPARAM:
+                    case eSAHWEventID.SAHW_PATCH_MANAGEMENT_RELAY_UPDATE_SETTING_COMMAND:
                         // pData must be a pmRelaySettings, otherwise the cast throws into the
                         // catch. The original is stored, and a serialized copy is queued so later
                         // changes to pData do not reach the thread.
@@ -560,7 +560,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.ProxyPatchManagement
                         if (result.Success != true)
                         {
                             Log4cplus.ERROR_LogMessage("Failed to duplicate object using serialize");
-                            eHandlerError = eSAEnumerationsError.SA_ERROR_HANDLER_ARTIFICIAL_SITUATION_OCCURRED;
+                            eHandlerError = eSAEnumerationsError.SAHW_ERR_INTERNAL;
                             return eHandlerError;
                         }
 
@@ -569,7 +569,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.ProxyPatchManagement
                         if (result.Success != true)
                         {
                             Log4cplus.WARN_LogMessage("Failed to update patch management relay server");
-                            eHandlerError = eSAEnumerationsError.SA_ERROR_HANDLER_ARTIFICIAL_SITUATION_OCCURRED;
+                            eHandlerError = eSAEnumerationsError.SAHW_ERR_INTERNAL;
                             return eHandlerError;
                         }
                         
@@ -579,29 +579,29 @@ namespace FenbeRex.AgentObjectsManager.Handlers.ProxyPatchManagement
                         if (m_FirstUpdateTime == false)
                         {
                             // Sends immediately to server last update on Relay status
-                            object pObjectStatsDataToSend = ePeriodicSendStatusNames.SendStatusDataToServerImmediatelyOneTime;
-                            Notify(eSAHWEventID.SAChangeTransmitDataStatus, ref pObjectStatsDataToSend);
+                            object pObjectStatsDataToSend = ePeriodicSendStatusNames.SEND_STATUS_QUERY_PATCH_MANAGEMENT_RELAY_SETTING;
+                            Notify(eSAHWEventID.SAHW_ENABLE_STATUS_CODE, ref pObjectStatsDataToSend);
                             m_FirstUpdateTime = false;
                         }
                         
                         break;
-                    case eSAHWEventID.UPDATE_PACKAGES_RELAY_ENABLED_PARAM:
+                    case eSAHWEventID.SAHW_PROXY_PATCH_MANAGEMENT_START:
 
                         result = StartPatchManagementRelayServerEngine();
                         if (result.Success != true)
                         {
                             Log4cplus.ERROR_LogMessage("Failed to start patch management relay server");
-                            eHandlerError = eSAEnumerationsError.SA_ERROR_HANDLER_INVOKE_ACTION_FAILED;
+                            eHandlerError = eSAEnumerationsError.SAHW_ERR_PATCH_MANAGEMENT_INIT_RELAY_SERVER;
                         }
 
                         break;
-                    case eSAHWEventID.UPDATE_PACKAGES_RELAY_DISABLED_PARAM:
+                    case eSAHWEventID.SAHW_PROXY_PATCH_MANAGEMENT_STOP:
 
                         result = StopPatchManagementRelayServerEngine();
                         if (result.Success != true)
                         {
                             Log4cplus.ERROR_LogMessage("Failed to stop patch management relay server");
-                            eHandlerError = eSAEnumerationsError.SA_ERROR_HANDLER_INVOKE_ACTION_FAILED;
+                            eHandlerError = eSAEnumerationsError.SAHW_ERR_PATCH_MANAGEMENT_STOP_RELAY_SERVER;
                         }
 
                         break;
@@ -609,7 +609,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.ProxyPatchManagement
                     default:
                         result.SetError((int)SAAgentHelperGeneralError.SA_HELPER_GENERAL_ERROR_UNEXPECTED, string.Format("Unknown type of  iopcode: {0} in  proxy patch management  handler", Enum.GetName(typeof(eSAHWEventID), iOpcode)));
                         Log4cplus.ERROR_LogMessage(result.BuildErrorReport());
-                        eHandlerError = eSAEnumerationsError.SA_ERROR_COMMAND_NOT_SUPPORTED_FOR_THIS_OBJECT;
+                        eHandlerError = eSAEnumerationsError.SAHW_ERR_UNKNOWN_HW_TYPE;
                         break;
 
                 }

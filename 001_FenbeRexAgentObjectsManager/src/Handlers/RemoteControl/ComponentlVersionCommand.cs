@@ -1,7 +1,6 @@
 using System;
 
 using FenbeRex.ZendaNex;
-using FenbeRex.AgentObjectsManager.Json;
 
 namespace FenbeRex.AgentObjectsManager.Handlers.RemoteControl
 {

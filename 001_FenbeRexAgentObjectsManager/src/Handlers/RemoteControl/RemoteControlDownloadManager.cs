@@ -63,7 +63,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.RemoteControl
             Log4cplus.DEBUG_LogMessage("Enter");
 
             m_SyncObject = new Object();
-            m_eRemoteControlStatus = eRemoteControlStatus.REMOTE_CONTROL_UNKNOWN;
+            m_eRemoteControlStatus = eRemoteControlStatus.eNotFound;
             m_ISystemCall = CSingleton<SystemCallFactory>.CreateInstance().CreateInstance();
 
 
@@ -78,7 +78,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.RemoteControl
         {
             get
             {
-                eRemoteControlStatus eTempRemoteControlStatus = eRemoteControlStatus.REMOTE_CONTROL_UNKNOWN;
+                eRemoteControlStatus eTempRemoteControlStatus = eRemoteControlStatus.eNotFound;
 
                 
                 lock (m_SyncObject)
@@ -222,7 +222,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.RemoteControl
 
             Error Err = new Error();
 
-            eRemoteControlStatus remoteControlStatus = eRemoteControlStatus.REMOTE_CONTROL_UNKNOWN;
+            eRemoteControlStatus remoteControlStatus = eRemoteControlStatus.eNotFound;
 
             String ServiceFileExePath = null;                                                             
 
@@ -254,7 +254,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.RemoteControl
 
                         switch (remoteControlStatus)
                         {
-                            case eRemoteControlStatus.REMOTE_CONTROL_READY:
+                            case eRemoteControlStatus.eReady:
                                 {
                                     Log4cplus.Persistent_LogMessage("The remote control is ready to use");
 
@@ -263,7 +263,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.RemoteControl
                                     break;
                                 }
 
-                            case eRemoteControlStatus.REMOTE_CONTROL_UNKNOWN:
+                            case eRemoteControlStatus.eNotFound:
                                 {
 
                                     Log4cplus.Persistent_LogMessage("The Remote Control is not found");
@@ -271,7 +271,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.RemoteControl
                                     Err = InstallRemoteControl();
                                     break;
                                 }
-                            case eRemoteControlStatus.REMOTE_CONTROL_SERVICE_NOT_FOUND:
+                            case eRemoteControlStatus.eWindowsServiceNotFound:
                                 {
 
                                     Log4cplus.Persistent_LogMessage(String.Format("The Remote Control windows Service is to add to the service manager"));
@@ -304,7 +304,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.RemoteControl
             }
             finally
             {
-                if ((Err.Success) && (this.RemoteControlStatus == eRemoteControlStatus.REMOTE_CONTROL_READY))
+                if ((Err.Success) && (this.RemoteControlStatus == eRemoteControlStatus.eReady))
                 {
                     m_DownloadThread.Enabled = false;
                     m_IsOnLine = false;
@@ -323,7 +323,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.RemoteControl
             Log4cplus.DEBUG_LogMessage("Enter");
             Error Err = new Error();
 
-            eRemoteControlStatus remoteControlStatus = eRemoteControlStatus.REMOTE_CONTROL_UNKNOWN;
+            eRemoteControlStatus remoteControlStatus = eRemoteControlStatus.eNotFound;
 
             String tempPath = null;
 
@@ -334,7 +334,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.RemoteControl
                 if (!m_ISystemCall.DirectoryExists(tempPath))
                 {
                     Log4cplus.INFO_LogMessage("The Remote Control folder is not exists, the remote control will not be available.");
-                    remoteControlStatus = eRemoteControlStatus.REMOTE_CONTROL_UNKNOWN;
+                    remoteControlStatus = eRemoteControlStatus.eNotFound;
                     return Err;
                 }
 
@@ -342,11 +342,11 @@ namespace FenbeRex.AgentObjectsManager.Handlers.RemoteControl
                 {
 
                     Log4cplus.INFO_LogMessage("The remote control service not found on the local machine");
-                    remoteControlStatus = eRemoteControlStatus.REMOTE_CONTROL_SERVICE_NOT_FOUND;
+                    remoteControlStatus = eRemoteControlStatus.eWindowsServiceNotFound;
                     return Err;
                 }
                 
-                remoteControlStatus = eRemoteControlStatus.REMOTE_CONTROL_READY;
+                remoteControlStatus = eRemoteControlStatus.eReady;
 
             }
             catch (Exception e)
@@ -466,7 +466,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.RemoteControl
 
                 };
 
-                m_BaseHandler.Notify(eSAHWEventID.eAOM_GET_COMPONENT_VERSION_COMMAND, ref ComponentVersionCommand);
+                m_BaseHandler.Notify(eSAHWEventID.SAHW_GET_REMOTE_CONTROL_VERSION, ref ComponentVersionCommand);
 
                 Err = SyncOnServerResponse();
 
@@ -633,7 +633,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.RemoteControl
 
             Error Err = new Error();
 
-            eRemoteControlStatus TempeRemoteControlStatus = eRemoteControlStatus.REMOTE_CONTROL_UNKNOWN;
+            eRemoteControlStatus TempeRemoteControlStatus = eRemoteControlStatus.eNotFound;
 
             try
             {
@@ -647,7 +647,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.RemoteControl
                     return Err;
                 }
 
-                if (TempeRemoteControlStatus != eRemoteControlStatus.REMOTE_CONTROL_UNKNOWN)
+                if (TempeRemoteControlStatus != eRemoteControlStatus.eNotFound)
                 {
                     Err.SetError(0, "Failed to remove old version of remote control component");
                     Log4cplus.ERROR_LogMessage(Err.BuildErrorReport());
@@ -714,7 +714,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.RemoteControl
 
                 DeleteRemoteControlFromFileSystem();              
 
-                a_eRemoteControlStatus = eRemoteControlStatus.REMOTE_CONTROL_UNKNOWN;
+                a_eRemoteControlStatus = eRemoteControlStatus.eNotFound;
 
             }
             catch (Exception e)
@@ -787,7 +787,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.RemoteControl
                     return Err;
                 }
 
-                this.m_eRemoteControlStatus = eRemoteControlStatus.REMOTE_CONTROL_READY;
+                this.m_eRemoteControlStatus = eRemoteControlStatus.eReady;
                 Log4cplus.Persistent_LogMessage("The remote control is ready to use");
 
             }
@@ -985,25 +985,25 @@ namespace FenbeRex.AgentObjectsManager.Handlers.RemoteControl
                 AgentConfigInstance = CSingleton<AgentConfig>.CreateInstance();
 
                 TransactionFileCommand = new TransactionFileCommand();
-                TransactionFileCommand.ActionType = TransactionFileCommand.eActionType.DOWNLOAD_FILE;
+                TransactionFileCommand.ActionType = TransactionFileCommand.eActionType.eDownloadEmbeddedServices;
                 TransactionFileCommand.DownloadFileRetries = AgentConfigInstance.m_AgentCommunication.m_oAgentHttpConfig.DownloadFileRetries;
                 TransactionFileCommand.DownloadFileTimeOut = AgentConfigInstance.m_AgentCommunication.m_oAgentHttpConfig.DownloadFileTimeOut;
                 TransactionFileCommand.m_AccountId = AgentConfigInstance.m_AgentCommunication.m_oAgentHttpConfig.Account;
                 TransactionFileCommand.FenbeRexRdsNetworkParameters = AgentConfigInstance.m_AgentCommunication.m_oAgentHttpConfig.FenbeRexRdsNetworkParameters;
                 TransactionFileCommand.FenbeRexServerNetworkParameters = AgentConfigInstance.m_AgentCommunication.m_oAgentHttpConfig.FenbeRexServerNetworkParameters;
                 TransactionFileCommand.UseFlippingMechanism = true;            
-                TransactionFileCommand.EmbeddedServiceInformation = new EmbeddedServiceInformation();
-                TransactionFileCommand.EmbeddedServiceInformation.Name = REMOTE_CONTORL_COMPONENT;
-                TransactionFileCommand.EmbeddedServiceInformation.EmbeddedServiceVersion = a_ComponentVersion;            
+                TransactionFileCommand.m_EmbeddedServiceData = new EmbeddedServiceInformation();
+                TransactionFileCommand.m_EmbeddedServiceData.Name = REMOTE_CONTORL_COMPONENT;
+                TransactionFileCommand.m_EmbeddedServiceData.EmbeddedServiceVersion = a_ComponentVersion;            
                 TransactionFileCommand.TargetPath = a_RemoteControlComponentZipFilePath;               
 
 
                 if (Wow64Utilities.IsRuningIn64OS())
                 {
-                    TransactionFileCommand.EmbeddedServicePlatformType = TransactionFileCommand.eEmbeddedServicePlatformType.EMBEDDEDSERVICE_WIN64;
+                    TransactionFileCommand.EmbeddedServicePlatformType = TransactionFileCommand.eEmbeddedServicePlatformType.win64;
                 }else
                 {
-                    TransactionFileCommand.EmbeddedServicePlatformType = TransactionFileCommand.eEmbeddedServicePlatformType.EMBEDDEDSERVICE_WIN32;
+                    TransactionFileCommand.EmbeddedServicePlatformType = TransactionFileCommand.eEmbeddedServicePlatformType.win32;
                 }
 
                 Err = l_TransactionFileInterface.TransactionFileManager(m_stopEvent, TransactionFileCommand);
@@ -1479,7 +1479,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.RemoteControl
 
             Error Err = new Error();
             String ModularComponentLocation = null;
-            eRemoteControlStatus remoteControlStatus =  eRemoteControlStatus.REMOTE_CONTROL_READY;
+            eRemoteControlStatus remoteControlStatus =  eRemoteControlStatus.eReady;
             ISystemCall l_ISystemCall = null;
             bool Sucseed = true;
 
@@ -1529,7 +1529,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.RemoteControl
                 if (Err.Success)
                 {
 
-                    m_eRemoteControlStatus = eRemoteControlStatus.REMOTE_CONTROL_READY;
+                    m_eRemoteControlStatus = eRemoteControlStatus.eReady;
                 }
                  else
                 {

@@ -37,7 +37,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.SelfDestruct
         #region ProtectedVariables
 
         protected bool m_bIsInstall = false;
-        protected eSAEnumerationsError m_eInitLastError = eSAEnumerationsError.Success;
+        protected eSAEnumerationsError m_eInitLastError = eSAEnumerationsError.SAHW_NO_ERR;
         protected DateTime m_LastOfflineDate = DateTime.MinValue;
         protected eSelfDestructType m_eSelfDestructType;
         protected int m_iOfflineCounter = 0;
@@ -52,7 +52,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.SelfDestruct
         public override eSAEnumerationsError Init()
         {
             Log4cplus.DEBUG_LogMessage("Enter");
-            eSAEnumerationsError iResult = eSAEnumerationsError.Success;
+            eSAEnumerationsError iResult = eSAEnumerationsError.SAHW_NO_ERR;
             m_eInitLastError = iResult;
             try
             {
@@ -61,12 +61,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.SelfDestruct
                 if (m_bIsInstall)
                 {
                     Log4cplus.WARN_LogMessage(string.Format("Warning: The Handler self destruct already initialized"));
-                    iResult = eSAEnumerationsError.Success;
+                    iResult = eSAEnumerationsError.SAHW_NO_ERR;
                 }
                 else
                 {
                     iResult = HandlerInit();
-                    if (iResult != eSAEnumerationsError.Success)
+                    if (iResult != eSAEnumerationsError.SAHW_NO_ERR)
                     {
                         Log4cplus.ERROR_LogMessage(string.Format("Error: Failed to init handler"));
                         goto l_Done;
@@ -93,10 +93,10 @@ namespace FenbeRex.AgentObjectsManager.Handlers.SelfDestruct
         public override eSAEnumerationsError IsInstalled()
         {
             Log4cplus.DEBUG_LogMessage("Enter");
-            eSAEnumerationsError iResult = eSAEnumerationsError.Success;
+            eSAEnumerationsError iResult = eSAEnumerationsError.SAHW_NO_ERR;
             if (!m_bIsInstall)
             {
-                iResult = eSAEnumerationsError.HANDLER_NOT_INSTALL;
+                iResult = eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_INSTALL;
 
             }
             Log4cplus.DEBUG_LogMessage("Leave");
@@ -107,11 +107,11 @@ namespace FenbeRex.AgentObjectsManager.Handlers.SelfDestruct
         {
             Log4cplus.DEBUG_LogMessage("Enter");
             bool bResult = true;
-            eSAEnumerationsError eErr = eSAEnumerationsError.Success;
+            eSAEnumerationsError eErr = eSAEnumerationsError.SAHW_NO_ERR;
             try
             {
                 eErr = StartTimer();
-                if (eErr != eSAEnumerationsError.Success)
+                if (eErr != eSAEnumerationsError.SAHW_NO_ERR)
                 {
                     Log4cplus.ERROR_LogMessage(string.Format("Error: Failed to start the timer, {0}", eErr.ToString()));
                     bResult = false;
@@ -121,7 +121,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.SelfDestruct
             catch (Exception pEx)
             {
                 Log4cplus.ERROR_LogMessage(string.Format("Error: Exception Occurred, System Error {0}, System Description {1}", Marshal.GetLastWin32Error(), pEx.Message));
-                eErr = eSAEnumerationsError.GENERAL_ERROR;
+                eErr = eSAEnumerationsError.SAHW_ERR_INTERNAL;
             }
         Done:;
             Log4cplus.DEBUG_LogMessage("Leave");
@@ -159,10 +159,10 @@ namespace FenbeRex.AgentObjectsManager.Handlers.SelfDestruct
         public override eSAEnumerationsError InvokeAction(eSAHWEventID iOpcode, object pData, ref object pResultData)
         {
              Log4cplus.DEBUG_LogMessage("Enter");
-            eSAEnumerationsError iResult = eSAEnumerationsError.Success;
+            eSAEnumerationsError iResult = eSAEnumerationsError.SAHW_NO_ERR;
             if (!m_bIsInstall)
             {
-                iResult = eSAEnumerationsError.HANDLER_NOT_INSTALL;
+                iResult = eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_INSTALL;
                 Log4cplus.ERROR_LogMessage(string.Format("The handler {0} not install", "HotKeyHandler"));
             }
             else
@@ -171,7 +171,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.SelfDestruct
                 {
                     // The event is only logged. Offline detection is driven entirely by the timer,
                     // not by this event.
-                    case eSAHWEventID.EVENT_ID_NO_COMMUNICATION:
+                    case eSAHWEventID.SAHW_NO_COMMUNICATION_HANDLING:
                         {
                             Log4cplus.DEBUG_LogMessage(string.Format("The no communication event received"));
                             break;
@@ -179,7 +179,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.SelfDestruct
                     default:
                         {
                             Log4cplus.ERROR_LogMessage(string.Format("Unknown type of command id: {0}r", Enum.GetName(typeof(eSAHWEventID), iOpcode)));
-                            iResult = eSAEnumerationsError.INVALID_COMMAND;
+                            iResult = eSAEnumerationsError.SAHW_ERR_UNKNOWN_HW_TYPE;
                             break;
                         }
                 }
@@ -191,12 +191,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.SelfDestruct
         protected eSAEnumerationsError HandlerInit()
         {
             Log4cplus.DEBUG_LogMessage("Enter");
-            eSAEnumerationsError iResult = eSAEnumerationsError.Success;
+            eSAEnumerationsError iResult = eSAEnumerationsError.SAHW_NO_ERR;
             Error pError = new Error();
             try
             {
                 iResult = ReadValuesFromConfiguration();
-                if (iResult != eSAEnumerationsError.Success)
+                if (iResult != eSAEnumerationsError.SAHW_NO_ERR)
                 {
                     Log4cplus.ERROR_LogMessage(string.Format("Failed to read Values From Configuration, {0}",iResult.ToString()));
                     goto Done;
@@ -206,7 +206,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.SelfDestruct
             {
                 pError.SetError(pEx);
                 Log4cplus.ERROR_LogMessage(pError.BuildErrorReport());
-                iResult = eSAEnumerationsError.GENERAL_ERROR;
+                iResult = eSAEnumerationsError.SAHW_ERR_INTERNAL;
             }
         Done:;
             Log4cplus.DEBUG_LogMessage("Leave");
@@ -222,7 +222,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.SelfDestruct
         {
             Log4cplus.DEBUG_LogMessage("Enter");
             Error pError = new Error();
-            eSAEnumerationsError iResult = eSAEnumerationsError.Success;
+            eSAEnumerationsError iResult = eSAEnumerationsError.SAHW_NO_ERR;
             AgentConfig pConfig = null;
             bool bResult = true;
             string strValueHolder = null;
@@ -239,16 +239,16 @@ namespace FenbeRex.AgentObjectsManager.Handlers.SelfDestruct
                 if (!pError.Success)
                 {
                     Log4cplus.WARN_LogMessage(string.Format("Failed to read properties {0} Set the default {1}",
-                        "AutomaticUninstallType", eSelfDestructType.DEACTIVATE_AGENT.ToString()));
-                    strValueHolder = eSelfDestructType.UNINSTALL_AGENT.ToString();
+                        "AutomaticUninstallType", eSelfDestructType.DoNothing.ToString()));
+                    strValueHolder = eSelfDestructType.Uninstall.ToString();
                     bResult = true;
                     bIsNeedToFlash = true;
                 }
                 if (string.IsNullOrEmpty(strValueHolder))
                 {
                     Log4cplus.WARN_LogMessage(string.Format("The properties {0} has no value set the default {1}",
-                        "AutomaticUninstallType", eSelfDestructType.UNINSTALL_AGENT.ToString()));
-                    strValueHolder = eSelfDestructType.UNINSTALL_AGENT.ToString();
+                        "AutomaticUninstallType", eSelfDestructType.Uninstall.ToString()));
+                    strValueHolder = eSelfDestructType.Uninstall.ToString();
                     bIsNeedToFlash = true;
                 }
 
@@ -259,8 +259,8 @@ namespace FenbeRex.AgentObjectsManager.Handlers.SelfDestruct
                 if (!bResult)
                 {
                     Log4cplus.WARN_LogMessage(string.Format("The properties {0} has unsupported value {1}  set the default {2}",
-                      "AutomaticUninstallType", strValueHolder, eSelfDestructType.UNINSTALL_AGENT.ToString()));
-                    strValueHolder = eSelfDestructType.UNINSTALL_AGENT.ToString();
+                      "AutomaticUninstallType", strValueHolder, eSelfDestructType.Uninstall.ToString()));
+                    strValueHolder = eSelfDestructType.Uninstall.ToString();
                     bIsNeedToFlash = true;
 
                 }
@@ -366,7 +366,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.SelfDestruct
             {
                 pError.SetError(pEx);
                 Log4cplus.ERROR_LogMessage(pError.BuildErrorReport());
-                iResult = eSAEnumerationsError.GENERAL_ERROR;
+                iResult = eSAEnumerationsError.SAHW_ERR_INTERNAL;
             }
             Log4cplus.DEBUG_LogMessage("Leave");
             return iResult;
@@ -375,7 +375,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.SelfDestruct
         protected eSAEnumerationsError StartTimer()
         {
             Log4cplus.DEBUG_LogMessage("Enter");
-            eSAEnumerationsError iResult = eSAEnumerationsError.Success;
+            eSAEnumerationsError iResult = eSAEnumerationsError.SAHW_NO_ERR;
             TimeSpan tsDelayDue = TimeSpan.MinValue;
             TimeSpan tsInterval = TimeSpan.MinValue;
             DateTime pTimeForExamination = DateTime.MinValue;
@@ -385,7 +385,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.SelfDestruct
             {
                 // With DEACTIVATE_AGENT no timer is created at all. The counter is then neither
                 // read nor updated at run time, and Stop has nothing to dispose.
-                if (m_eSelfDestructType == eSelfDestructType.DEACTIVATE_AGENT)
+                if (m_eSelfDestructType == eSelfDestructType.DoNothing)
                 {
                     Log4cplus.Persistent_LogMessage(string.Format("The self destruct define to do {0} the timer will not work at all",
                         m_eSelfDestructType.ToString()));
@@ -410,7 +410,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.SelfDestruct
             {
                 pError.SetError(pEx);
                 Log4cplus.ERROR_LogMessage(pError.BuildErrorReport());
-                iResult = eSAEnumerationsError.GENERAL_ERROR;
+                iResult = eSAEnumerationsError.SAHW_ERR_INTERNAL;
             }
         Done:;
             Log4cplus.DEBUG_LogMessage("Leave");
@@ -471,11 +471,11 @@ namespace FenbeRex.AgentObjectsManager.Handlers.SelfDestruct
                 // for it.
                 switch (m_eSelfDestructType)
                 {
-                    case eSelfDestructType.DEACTIVATE_AGENT:
+                    case eSelfDestructType.DoNothing:
                         {
                             break;
                         }
-                    case eSelfDestructType.STOP_AGENT_SERVICE:
+                    case eSelfDestructType.StopService:
                         {
                             if (!InvokeUninstallAgent())
                             {
@@ -483,7 +483,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.SelfDestruct
                             }
                             break;
                         }
-                    case eSelfDestructType.UNINSTALL_AGENT:
+                    case eSelfDestructType.Uninstall:
                         {
                             if (!InvokeStopAgentService())
                             {
@@ -732,7 +732,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.SelfDestruct
                 updateInput.RequiredAgentOperation = new AgentTypes[1];
 
                 updateInput.RequiredAgentOperation[0] = new AgentTypes();
-                updateInput.RequiredAgentOperation[0].SelectFeatureOperation = AgentTypesSelectFeatureOperation.Uninstall;
+                updateInput.RequiredAgentOperation[0].SelectFeatureOperation = AgentTypesSelectFeatureOperation.ForceUninstall;
 
                 pError = FenbeRexHandlers.SchemaHelper.ConvertSchemaToXmlString<AgentUpdateParameters>(updateInput, ref strXmlInput);
                 if (!pError.Success)

@@ -41,13 +41,13 @@ namespace FenbeRex.AgentObjectsManager.Handlers.SendAgentLogs
         public override eSAEnumerationsError Init()
         {
             Log4cplus.DEBUG_LogMessage("Enter");
-            eSAEnumerationsError resultCode = eSAEnumerationsError.ERROR_SA_SUCCESS;
+            eSAEnumerationsError resultCode = eSAEnumerationsError.SAHW_NO_ERR;
             AgentConfig config = CSingleton<AgentConfig>.CreateInstance();
             HandlerConfig handlerconfig;
 
             if (m_bIsInstall)
             {
-                resultCode = eSAEnumerationsError.ERROR_SA_HANDLER_IS_ALREADY_INIT;
+                resultCode = eSAEnumerationsError.SAHW_ERR_ALREADY_INITIALIZED;
                 goto CleanUp;
             }
 
@@ -58,14 +58,14 @@ namespace FenbeRex.AgentObjectsManager.Handlers.SendAgentLogs
             if (null == handlerconfig)
             {
                 Log4cplus.ERROR_LogMessage(string.Format("Missing Handler from config file :{0}", "SendAgentLogFilesHandler"));
-                resultCode = eSAEnumerationsError.ERROR_SA_HANDLER_NOT_FOUND;
+                resultCode = eSAEnumerationsError.SAHW_ERR_CANT_FIND_HANDLER;
                 goto CleanUp;
             }
             // Only Enable equal to zero counts as disabled; any other value enables the handler.
             if (handlerconfig.Enable == 0)
             {
                 Log4cplus.ERROR_LogMessage(string.Format("Handler is not  enable :{0}", "SendAgentLogFilesHandler"));
-                resultCode = eSAEnumerationsError.ERROR_SA_HANDLER_DISABLE;
+                resultCode = eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_ENABLED;
                 goto CleanUp;
             }
 
@@ -88,11 +88,11 @@ namespace FenbeRex.AgentObjectsManager.Handlers.SendAgentLogs
         public override eSAEnumerationsError IsInstalled()
         {
             Log4cplus.DEBUG_LogMessage("Enter");
-            eSAEnumerationsError resultCode = eSAEnumerationsError.ERROR_SA_SUCCESS;
+            eSAEnumerationsError resultCode = eSAEnumerationsError.SAHW_NO_ERR;
 
             if (!m_bIsInstall)
             {
-                resultCode = eSAEnumerationsError.ERROR_SA_HANDLER_NOT_READY;
+                resultCode = eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_INSTALL;
             }
 
             Log4cplus.DEBUG_LogMessage("Leave");
@@ -122,27 +122,27 @@ namespace FenbeRex.AgentObjectsManager.Handlers.SendAgentLogs
         {
             Log4cplus.DEBUG_LogMessage("Enter");
             Error.Error oError = null;
-            eSAEnumerationsError resultCode = eSAEnumerationsError.ERROR_SA_SUCCESS;
+            eSAEnumerationsError resultCode = eSAEnumerationsError.SAHW_NO_ERR;
 
             try
             {
                 oError = new Error.Error();
                 if (!m_bIsInstall)
                 {
-                    resultCode = eSAEnumerationsError.ERROR_SA_HANDLER_NOT_READY;
+                    resultCode = eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_INSTALL;
                     Log4cplus.ERROR_LogMessage(String.Format("Error The handler {0} not install", "SendAgentLogFilesHandler"));
                     goto CleanUp;
                 }
 
                 // Any other opcode is rejected with NOT_IMPLEMENTED.
-                if (iOpcode == eSAHWEventID.eSAHWEventIDSendAgentLogFiles)
+                if (iOpcode == eSAHWEventID.SAHW_SEND_AGENT_LOG_FILES)
                 {
                     m_SendAgentLogFilesManager.EnqueueTask();
                 }
                 else
                 {
                     Log4cplus.ERROR_LogMessage(String.Format("Unknown Type of iOpcode: {0} in \"Send handler logs\"", iOpcode));
-                    resultCode = eSAEnumerationsError.ERROR_SA_NOT_IMPLEMENTED;
+                    resultCode = eSAEnumerationsError.SAHW_ERR_UNKNOWN_HW_TYPE;
                     goto CleanUp;
                 }
 
@@ -155,7 +155,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.SendAgentLogs
                 // oError is created first in the try, so it is set before anything here can throw.
                 oError.SetError(exception);
                 Log4cplus.ERROR_LogMessage(oError.BuildErrorReport());
-                resultCode = eSAEnumerationsError.ERROR_SA_EXCEPTION;
+                resultCode = eSAEnumerationsError.SAHW_ERR_INTERNAL;
             }
 
             Log4cplus.DEBUG_LogMessage("Leave");

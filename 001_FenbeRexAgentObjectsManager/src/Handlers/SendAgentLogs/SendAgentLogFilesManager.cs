@@ -90,7 +90,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.SendAgentLogs
                 buffer = zipFileBuffer;
 
                 // send an event up for the log uploader
-                m_Handler.Notify(eSAHWEventID.eSAHWEventIDSendAgentLogFiles, ref buffer);
+                m_Handler.Notify(eSAHWEventID.SAHW_SEND_AGENT_LOG_FILES, ref buffer);
 
                 ErrorFinally:
                 ;

@@ -149,7 +149,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.TeamViewer
 
                     else if (t_IsLockedSession) 
                     {
-                        t_Error.SetError((int)eSAEnumerationsError.GENERR_ERROR, "The user's machine is currently locked");
+                        t_Error.SetError((int)eSAEnumerationsError.SAHW_ERR_INTERNAL, "The user's machine is currently locked");
                         Log4cplus.ERROR_LogMessage(t_Error.BuildErrorReport());
                     }
 
@@ -267,7 +267,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.TeamViewer
             {
                 
                 t_EmbeddedServicesInformation = new EmbeddedServicesDTO.EmbeddedServiceData();
-                t_EmbeddedServicesInformation.Action = EmbeddedServicesDTO.eEmbeddedServiceAction.EMBEDDED_SERVICE_ACTION_INSTALL_VERSION;
+                t_EmbeddedServicesInformation.Action = EmbeddedServicesDTO.eEmbeddedServiceAction.Deploy;
                 t_EmbeddedServicesInformation.EmbeddedServiceVersion = a_Command.TeamViewerVersion;
                 t_EmbeddedServicesInformation.HasX64Installation = false;
                 t_EmbeddedServicesInformation.Name = "TeamViewerQuickSupport";
@@ -293,14 +293,14 @@ namespace FenbeRex.AgentObjectsManager.Handlers.TeamViewer
 
                     t_AgentConfig = CSingleton<AgentConfig>.CreateInstance();
                     
-                    t_UploadDownloadInformation.ActionType = TransactionFileCommand.eActionType.ACTION_TYPE_DOWNLOAD_FILE;
+                    t_UploadDownloadInformation.ActionType = TransactionFileCommand.eActionType.eDownloadEmbeddedServices;
                     t_UploadDownloadInformation.DownloadFileRetries = t_AgentConfig.m_AgentCommunication.m_oAgentHttpConfig.DownloadFileRetries;
                     t_UploadDownloadInformation.DownloadFileTimeOut = t_AgentConfig.m_AgentCommunication.m_oAgentHttpConfig.DownloadFileTimeOut;
                     t_UploadDownloadInformation.FileName = string.Empty;
                     t_UploadDownloadInformation.m_AccountId = t_AgentConfig.m_AgentCommunication.m_oAgentHttpConfig.Account;
-                    t_UploadDownloadInformation.EmbeddedServiceInformation = new EmbeddedServiceInformation();
-                    t_UploadDownloadInformation.EmbeddedServiceInformation.Name = t_EmbeddedServicesInformation.Name;
-                    t_UploadDownloadInformation.EmbeddedServiceInformation.EmbeddedServiceVersion = t_EmbeddedServicesInformation.EmbeddedServiceVersion;
+                    t_UploadDownloadInformation.m_EmbeddedServiceData = new EmbeddedServiceInformation();
+                    t_UploadDownloadInformation.m_EmbeddedServiceData.Name = t_EmbeddedServicesInformation.Name;
+                    t_UploadDownloadInformation.m_EmbeddedServiceData.EmbeddedServiceVersion = t_EmbeddedServicesInformation.EmbeddedServiceVersion;
                     t_UploadDownloadInformation.ProgressChangedEvent = null;
                     t_UploadDownloadInformation.FenbeRexRdsNetworkParameters = t_AgentConfig.m_AgentCommunication.m_oAgentHttpConfig.FenbeRexRdsNetworkParameters;
                     t_UploadDownloadInformation.FenbeRexServerNetworkParameters = t_AgentConfig.m_AgentCommunication.m_oAgentHttpConfig.FenbeRexServerNetworkParameters;
@@ -381,7 +381,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.TeamViewer
 
                         if (!File.Exists(a_TeamViewerQSFilePath)) 
                         {
-                            t_Error.SetError((int)eSAEnumerationsError.GENERR_ERROR, string.Format("The teamviewer quick support file was not found after the unzip in the path {0}",a_TeamViewerQSFilePath));
+                            t_Error.SetError((int)eSAEnumerationsError.SAHW_ERR_INTERNAL, string.Format("The teamviewer quick support file was not found after the unzip in the path {0}",a_TeamViewerQSFilePath));
                             Log4cplus.ERROR_LogMessage(t_Error.BuildErrorReport());
                         }
                     }
@@ -416,7 +416,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.TeamViewer
 
                 t_ReportSessionInternal = new DeviceManagerReportSessionInternal() { m_DomainName = t_DomainName, m_UserName = t_UserName };
                 
-                t_Error = AgentActionsHelper.InvokeActionOnDevice("ReportSessions", eSAHWEventID.MSG_ID_LIST_SESSIONS, ref t_ReportSessionInternal);
+                t_Error = AgentActionsHelper.InvokeActionOnDevice("ReportSessions", eSAHWEventID.SAHW_QUERY_SESSION_ID, ref t_ReportSessionInternal);
 
                 if (t_Error.Success == false)
                 {
@@ -424,7 +424,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.TeamViewer
                 }
                 else if (t_ReportSessionInternal == null || !(t_ReportSessionInternal is bodyTypeSessionsSession[]))
                 {
-                    t_Error.SetError((int)eSAEnumerationsError.GENERR_ERROR, string.Format("The User {0} is currently not login on the machine.", a_UserName));
+                    t_Error.SetError((int)eSAEnumerationsError.SAHW_ERR_INTERNAL, string.Format("The User {0} is currently not login on the machine.", a_UserName));
                     Log4cplus.ERROR_LogMessage(t_Error.BuildErrorReport());
                 }
                 else 
@@ -433,13 +433,13 @@ namespace FenbeRex.AgentObjectsManager.Handlers.TeamViewer
 
                     if (t_Sessions.Length == 0)
                     {
-                        t_Error.SetError((int)eSAEnumerationsError.GENERR_ERROR, string.Format("The User {0} is currently not login on the machine.", a_UserName));
+                        t_Error.SetError((int)eSAEnumerationsError.SAHW_ERR_INTERNAL, string.Format("The User {0} is currently not login on the machine.", a_UserName));
                         Log4cplus.ERROR_LogMessage(t_Error.BuildErrorReport());
                     }
 
                     else if (t_Sessions[0].sessionstatus.ToLower() != "Active".ToLower())
                     {
-                        t_Error.SetError((int)eSAEnumerationsError.GENERR_ERROR, string.Format("The User {0} is login but not available, {1}", a_UserName, t_Sessions[0].sessionstatus));
+                        t_Error.SetError((int)eSAEnumerationsError.SAHW_ERR_INTERNAL, string.Format("The User {0} is login but not available, {1}", a_UserName, t_Sessions[0].sessionstatus));
                         Log4cplus.ERROR_LogMessage(t_Error.BuildErrorReport());
                     }
 
@@ -497,7 +497,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.TeamViewer
                 t_NotificationImp.AttendedSessionData.TeamViewerQSPath = t_Destination;
                 t_NotificationImp.AttendedSessionData.RequestId = a_Command.RequestId;
                 t_NotificationImp.EnableToastNotifications = false;
-                t_NotificationImp.NotificationType = eNotificationTypes.NOTIFICATION_TYPE_TEAM_VIEWER_ATTENDED_SESSION;
+                t_NotificationImp.NotificationType = eNotificationTypes.eTeamViewerAttendedSession;
                 t_NotificationImp.SuccessCallback += OnSuccess;
                 t_NotificationImp.FailureCallBack += OnFailure;
 
@@ -619,7 +619,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.TeamViewer
                     t_TeamViewerStartAttendedSessionResult.ErrorDescription = a_Error.FenbeRexErrorDescription;
                 }
 
-                if (a_Error.FenbeRexError == eSAEnumerationsError.TEAM_VIEWER_ERROR_ADMIN_PIVILAGES_INVALID)
+                if (a_Error.FenbeRexError == eSAEnumerationsError.SAHW_ERR_TEAM_VIEWER_ATTENDED_INVALID_ADMIN_PRIVILEGES)
                 {
                     t_TeamViewerStartAttendedSessionResult.AdminPrivilegesInvalid = true;
                 }
@@ -628,7 +628,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.TeamViewer
 
                 if (this.m_SendResultCallBack != null)
                 {
-                    this.m_SendResultCallBack.Notify(eSAHWEventID.MSG_ID_ENQUEUE_TABLE_COMMAND_TEAM_VIEWER_START_ATTEDENT_SESSION, ref t_Data);
+                    this.m_SendResultCallBack.Notify(eSAHWEventID.SAHW_TEAM_VIEWER_ATTENDED_SESSION_RESULT, ref t_Data);
                 }
                 
 
@@ -667,7 +667,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.TeamViewer
                 t_NotificationImp.RemoteControlNotification.MessageHeader = "Team viewer attended session confirmation";
                 t_NotificationImp.RemoteControlNotification.ShowMoreButtonValue = "More";
 
-                t_NotificationImp.NotificationType = eNotificationTypes.NOTIFICATION_TYPE_REMOTE_CONTROL;
+                t_NotificationImp.NotificationType = eNotificationTypes.eRemoteControlNotification;
                 t_NotificationImp.EnableToastNotifications = ConfigurationHelper.IsEnableActionCenterNotification(t_AgentConfig);
                 t_NotificationImp.SuccessCallback += OnWinformSuccess;
                 t_NotificationImp.FailureCallBack += OnWinformFailure;
@@ -898,7 +898,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.TeamViewer
                 {
                     if (!m_TeamViewerAttendedSessionDictionary.ContainsKey(a_INotification.NotificationID))
                     {
-                        t_Error.SetError((int)eSAEnumerationsError.GENERR_ERROR, string.Format("Failed to find the matching notificationid  {0} in the  dictionary", a_INotification.NotificationID));
+                        t_Error.SetError((int)eSAEnumerationsError.SAHW_ERR_INTERNAL, string.Format("Failed to find the matching notificationid  {0} in the  dictionary", a_INotification.NotificationID));
                         Log4cplus.ERROR_LogMessage(t_Error.BuildErrorReport());
                         return;
                     }
@@ -913,13 +913,13 @@ namespace FenbeRex.AgentObjectsManager.Handlers.TeamViewer
 
                 if (t_NotificationImp.RemoteControlNotification == null)
                 {
-                    t_Error.SetError((int)eSAEnumerationsError.GENERR_ERROR, string.Format("Failed to show remote control confirmation window"));
+                    t_Error.SetError((int)eSAEnumerationsError.SAHW_ERR_INTERNAL, string.Format("Failed to show remote control confirmation window"));
                     Log4cplus.ERROR_LogMessage(t_Error.BuildErrorReport());
                 }
 
                 else if (t_NotificationImp.RemoteControlNotification.AcceptString.ToLower() != t_NotificationImp.RemoteControlNotification.UserResponded.ToLower())
                 {
-                    t_Error.SetError((int)eSAEnumerationsError.GENERR_ERROR, string.Format("The User {0} has reject the remote control request", t_DownloadTeamViewerQSUnsynchronizedInformation.TeamViewerAttendedSessionData.UserName));
+                    t_Error.SetError((int)eSAEnumerationsError.SAHW_ERR_INTERNAL, string.Format("The User {0} has reject the remote control request", t_DownloadTeamViewerQSUnsynchronizedInformation.TeamViewerAttendedSessionData.UserName));
                     Log4cplus.ERROR_LogMessage(t_Error.BuildErrorReport());
                 }
                 else 
@@ -987,7 +987,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.TeamViewer
                 {
                     if (!m_TeamViewerAttendedSessionDictionary.ContainsKey(a_INotification.NotificationID))
                     {
-                        t_Error.SetError((int)eSAEnumerationsError.GENERR_ERROR, string.Format("Failed to find the matching notificationid  {0} in the  dictionary", a_INotification.NotificationID));
+                        t_Error.SetError((int)eSAEnumerationsError.SAHW_ERR_INTERNAL, string.Format("Failed to find the matching notificationid  {0} in the  dictionary", a_INotification.NotificationID));
                         Log4cplus.ERROR_LogMessage(t_Error.BuildErrorReport());
                         return;
                     }
@@ -998,7 +998,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.TeamViewer
                 }
 
                 t_NotificationImp = (NotificationImp)a_INotification;
-                t_Error.SetError((int)eSAEnumerationsError.GENERR_ERROR, string.Format("Unexpected error occurred when trying to show remote control confirmation window  to user {0}",t_DownloadTeamViewerQSUnsynchronizedInformation.TeamViewerAttendedSessionData.UserName));
+                t_Error.SetError((int)eSAEnumerationsError.SAHW_ERR_INTERNAL, string.Format("Unexpected error occurred when trying to show remote control confirmation window  to user {0}",t_DownloadTeamViewerQSUnsynchronizedInformation.TeamViewerAttendedSessionData.UserName));
                 Log4cplus.ERROR_LogMessage(t_Error.BuildErrorReport());
 
             }
@@ -1048,11 +1048,11 @@ namespace FenbeRex.AgentObjectsManager.Handlers.TeamViewer
                 {
                     if (t_NotificationImp.AttendedSessionData.AdminPrivilegesInvalid)
                     {
-                        t_Error.SetError(eSAEnumerationsError.TEAM_VIEWER_ERROR_ADMIN_PIVILAGES_INVALID, t_NotificationImp.AttendedSessionData.ErrorDescription);
+                        t_Error.SetError(eSAEnumerationsError.SAHW_ERR_TEAM_VIEWER_ATTENDED_INVALID_ADMIN_PRIVILEGES, t_NotificationImp.AttendedSessionData.ErrorDescription);
                     }
                     else 
                     {
-                        t_Error.SetError((int)eSAEnumerationsError.GENERR_ERROR, t_NotificationImp.AttendedSessionData.ErrorDescription);
+                        t_Error.SetError((int)eSAEnumerationsError.SAHW_ERR_INTERNAL, t_NotificationImp.AttendedSessionData.ErrorDescription);
                     }
                 }
 
@@ -1096,7 +1096,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.TeamViewer
 
                 if (t_NotificationImp.AttendedSessionData.TeamViewerQSSucceeded == false)
                 {
-                    t_Error.SetError((int)eSAEnumerationsError.GENERR_ERROR, string.Format("The Agent failed to start team viewer attended session"));
+                    t_Error.SetError((int)eSAEnumerationsError.SAHW_ERR_INTERNAL, string.Format("The Agent failed to start team viewer attended session"));
                 }
 
                 this.SendTaskResultBackToServer(t_NotificationImp.AttendedSessionData.RequestId, t_Error);

@@ -24,7 +24,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.TeamViewer
         {
             Log4cplus.DEBUG_LogMessage("Enter");
             Error error = new Error();
-            eSAEnumerationsError eError = eSAEnumerationsError.ERROR_SUCCESS;
+            eSAEnumerationsError eError = eSAEnumerationsError.SAHW_NO_ERR;
             AgentConfig config = CSingleton<AgentConfig>.CreateInstance();
             HandlerConfig handlerConfig = null;
             try
@@ -33,12 +33,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.TeamViewer
                 // passes both configuration checks.
                 if (m_bIsInstall)
                 {
-                    eError = eSAEnumerationsError.EROR_HANDLER_ALREADY_ISNSTALLED;
+                    eError = eSAEnumerationsError.SAHW_ERR_ALREADY_INITIALIZED;
                 }
                 else if (ConfigurationHelper.GetPropertiesValueAsNumber(config, "EmbeddedServicesHandler", "EnableEmbeddedServices") == 0)
                 {
                     Log4cplus.Persistent_LogMessage("The Embedded Services is disable, To Enable set Property EnableEmbeddedServices value to 1");
-                    eError = eSAEnumerationsError.ERROR_FAILURE;
+                    eError = eSAEnumerationsError.SAHW_ERR_INTERNAL;
                 }
                 else
                 {
@@ -46,12 +46,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.TeamViewer
                     if (handlerConfig == null)
                     {
                         Log4cplus.ERROR_LogMessage(string.Format("Missing Handler from config file :{0}", "TeamViewerHandler"));
-                        eError = eSAEnumerationsError.ERROR_MISSING_DATA;
+                        eError = eSAEnumerationsError.SAHW_ERR_MISSING_SETTINGS;
                     }
                     else if (handlerConfig.Enable == 0)
                     {
                         Log4cplus.Persistent_LogMessage(string.Format("Handler is not enable :{0}", "TeamViewerHandler"));
-                        eError = eSAEnumerationsError.EROR_HANDLER_IS_NOT_ENABLED;
+                        eError = eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_ENABLED;
                     }
                     else
                     {
@@ -65,7 +65,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.TeamViewer
                         if (!error.Success)
                         {
                             Log4cplus.ERROR_LogMessage("Failed to init team viewer attended session manager");
-                            eError = eSAEnumerationsError.ERROR_FAILURE;
+                            eError = eSAEnumerationsError.SAHW_ERR_INTERNAL;
                         }
                         // m_bIsInstall is set even when the attended session manager fails to
                         // initialise, so Init still returns ERROR_FAILURE while the handler counts
@@ -77,7 +77,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.TeamViewer
             }
             catch (Exception ex)
             {
-                eError = eSAEnumerationsError.ERROR_FAILURE;
+                eError = eSAEnumerationsError.SAHW_ERR_INTERNAL;
                 error.SetError(ex);
                 Log4cplus.ERROR_LogMessage(error.BuildErrorReport());
                 // An exception from either manager's Init leaves the handler uninstalled, so a
@@ -94,10 +94,10 @@ namespace FenbeRex.AgentObjectsManager.Handlers.TeamViewer
         public override eSAEnumerationsError IsInstalled()
         {
             Log4cplus.DEBUG_LogMessage("Enter");
-            eSAEnumerationsError eError = eSAEnumerationsError.ERROR_SUCCESS;
+            eSAEnumerationsError eError = eSAEnumerationsError.SAHW_NO_ERR;
             if (!m_bIsInstall)
             {
-                eError = eSAEnumerationsError.ERROR_SUCCESS_FALSE;
+                eError = eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_INSTALL;
             }
             Log4cplus.DEBUG_LogMessage("Leave");
             return eError;
@@ -155,14 +155,14 @@ namespace FenbeRex.AgentObjectsManager.Handlers.TeamViewer
                 // rather than reaching a null manager.
                 if (!m_bIsInstall)
                 {
-                    error.SetError(eSAEnumerationsError.EROR_HANDLER_NOT_INSTALL, string.Format("The handler {0} not install", "EmbeddedServicesHandler"));
+                    error.SetError(eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_INSTALL, string.Format("The handler {0} not install", "EmbeddedServicesHandler"));
                     Log4cplus.ERROR_LogMessage(error.BuildErrorReport());
                 }
                 else
                 {
                     switch (iOpcode)
                     {
-                        case eSAHWEventID.ACTION_TEAM_VIEWER_SESSION_REQUEST:
+                        case eSAHWEventID.SAHW_TEAM_VIEWER_START_SESSION:
                             // pData must match the opcode's DTO type. A wrong type raises
                             // InvalidCastException, which the catch below turns into an error
                             // code.
@@ -173,14 +173,14 @@ namespace FenbeRex.AgentObjectsManager.Handlers.TeamViewer
                                 Log4cplus.ERROR_LogMessage("Failed to start new team viewer session");
                             }
                             break;
-                        case eSAHWEventID.ACTION_TEAM_VIEWER_SESSION_START_ATTENDED:
+                        case eSAHWEventID.SAHW_TEAM_VIEWER_START_ATTENDED_SESSION:
                             TeamViewerStartAttendedSessionDTO attendedSessionStartRequest = (TeamViewerStartAttendedSessionDTO)pData;
                             // Attended starts are only queued, so success here means the command
                             // was accepted, not that a session started.
                             m_TeamViewerAttendedSessionManager.EnqueueCommand(attendedSessionStartRequest);
                             break;
                         default:
-                            error.SetError(eSAEnumerationsError.ERROR_INVALID_PARAMETER, string.Format("Unknown Type of  iOpcode: {0} in  Credential Providers", Enum.GetName(typeof(eSAHWEventID), iOpcode)));
+                            error.SetError(eSAEnumerationsError.SAHW_ERR_BAD_PARAMS, string.Format("Unknown Type of  iOpcode: {0} in  Credential Providers", Enum.GetName(typeof(eSAHWEventID), iOpcode)));
                             Log4cplus.ERROR_LogMessage(error.BuildErrorReport());
                             break;
                     }

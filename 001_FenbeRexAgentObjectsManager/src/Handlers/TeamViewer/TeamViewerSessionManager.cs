@@ -87,8 +87,8 @@ namespace FenbeRex.AgentObjectsManager.Handlers.TeamViewer
                 else
                 {
                     m_EmbeddedServiceData = new EmbeddedServiceData();
-                    m_EmbeddedServiceData.Action = eEmbeddedServiceAction.Install;
-                    m_EmbeddedServiceData.Name = EmbeddedServicesFactory.eEmbeddedServiceNames.TeamViewer.ToString();
+                    m_EmbeddedServiceData.Action = eEmbeddedServiceAction.Deploy;
+                    m_EmbeddedServiceData.Name = EmbeddedServicesFactory.eEmbeddedServiceNames.TeamViewerEmbedded.ToString();
 
                     m_StopTeamViewerTimer = new System.Timers.Timer();
                     m_StopTeamViewerTimer.AutoReset = true;
@@ -304,7 +304,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.TeamViewer
 
         /// <summary>
         /// Reads the Installed_By_FenbeRex value under HKLM. A missing key, or a value other than
-        /// eInstalledbyFenbeRex.True, gives false. A caught exception falls through to the final
+        /// eInstalledbyFenbeRex.installed, gives false. A caught exception falls through to the final
         /// return.
         /// </summary>
         private bool IsInstalledByFenberex()
@@ -330,7 +330,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.TeamViewer
                 installedByFenbeRex = (string)systenCall.RegistryGetValue(teamViewerFenberexKey, "Installed_By_FenbeRex", "unknown");
                 Log4cplus.INFO_LogMessage(string.Format("The value in registry {0} is {1}", "Installed_By_FenbeRex", installedByFenbeRex));
                 if (string.IsNullOrEmpty(installedByFenbeRex) ||
-                    installedByFenbeRex != SharedMemoryForEmbeddedServices.eInstalledbyFenbeRex.True.ToString())
+                    installedByFenbeRex != SharedMemoryForEmbeddedServices.eInstalledbyFenbeRex.installed.ToString())
                 {
                     Log4cplus.Persistent_LogMessage(string.Format("The TeamViewer is not installed by FenbeRex"));
                     return false;
@@ -732,7 +732,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.TeamViewer
 
                 // A fresh engine is created here only to check its concrete type. The V13 engine
                 // skips the COM wrapper and the password step.
-                IEmbeddedServicesEngine m_TeamViewerServicesEngineV13 = EmbeddedServicesFactory.GenerateEmbeddedServiceEngine(EmbeddedServicesFactory.eEmbeddedServiceNames.TeamViewer.ToString());
+                IEmbeddedServicesEngine m_TeamViewerServicesEngineV13 = EmbeddedServicesFactory.GenerateEmbeddedServiceEngine(EmbeddedServicesFactory.eEmbeddedServiceNames.TeamViewerEmbedded.ToString());
 
                 error = StartTeamViewerService(teamViewerStartSessionResultDTO);
                 if (error.Success == false)
@@ -826,7 +826,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.TeamViewer
             try
             {
                 results = a_TeamViewerStartSessionResultDTO;
-                m_SendResultCallBack.Notify(eSAHWEventID.SAHWEventTeamViewerSessionStartResultEvent, ref results);
+                m_SendResultCallBack.Notify(eSAHWEventID.SAHW_TEAM_VIEWER_START_SESSION_RESULT, ref results);
             }
             catch (Exception e)
             {

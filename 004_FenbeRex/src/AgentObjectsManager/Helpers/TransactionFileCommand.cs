@@ -3,11 +3,12 @@ using System.Linq;
 using System.Text;
 using FenbeRex.ZendaNex.AgentConfiguration;
 using FenbeRex.ZendaNex.UnmanagedInterface;
-using FenbeRex.ZendaNex.Helpers;
 using FenbeRex.ZendaNex.Error;
 
-namespace FenbeRex.AgentObjectsManager.Helpers
+namespace FenbeRex.ZendaNex.TransactionFileHelper
 {
+    using Error = FenbeRex.ZendaNex.Error.Error;
+
     /// <summary>
 	/// This struct contains setup parameters for transaction file 
 	/// </summary>
@@ -24,6 +25,8 @@ namespace FenbeRex.AgentObjectsManager.Helpers
 		{
 			win32 = 0,
 			win64 = 1,
+			EMBEDDED_SERVICE_PLATFORM_TYPE_UNKNOWN = 2,
+			eVIDEO_ENCODER = 3,
 		}
 
 		#region Field Declaration
@@ -37,7 +40,7 @@ namespace FenbeRex.AgentObjectsManager.Helpers
 		public NetworkParameters FenbeRexRdsNetworkParameters;	//Will hold the communication parameters with the external Rds server
 		public UploadProgressDelegate ProgressChangedEvent;		//Report upload progress method pointer
 		public string UploadUrlParameters;	//This will hold the upload url path  to be used instead of the default one
-		public FenbeRex.ZendaNex.EmbeddedServices.EmbeddedServicesDTO.EmbeddedServiceData m_EmbeddedServiceData;
+		public EmbeddedServiceInformation m_EmbeddedServiceData;
 		public string m_AccountId;
 		public eEmbeddedServicePlatformType EmbeddedServicePlatformType;
 		#endregion
@@ -211,4 +214,12 @@ namespace FenbeRex.AgentObjectsManager.Helpers
 		}
 	}
 
+    /// <summary>
+    /// The embedded service an eDownloadEmbeddedServices transaction asks the server for.
+    /// </summary>
+    public class EmbeddedServiceInformation
+    {
+        public string Name;
+        public string EmbeddedServiceVersion;
+    }
 }

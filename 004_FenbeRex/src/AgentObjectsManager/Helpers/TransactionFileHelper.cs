@@ -11,12 +11,12 @@ using System.Security.Cryptography.X509Certificates;
 using FenbeRex.ZendaNex.AgentConfiguration;
 using FenbeRex.ZendaNex.Error;
 using FenbeRex.BelveRex;
-using FenbeRex.ZendaNex.Common;
-using FenbeRex.ZendaNex.EmbeddedServices.EmbeddedServicesDTO;
 
-namespace FenbeRex.AgentObjectsManager.Helpers
+namespace FenbeRex.ZendaNex.TransactionFileHelper
 {
-    public  class TransactionFileHelper
+    using Error = FenbeRex.ZendaNex.Error.Error;
+
+    public  class TransactionFileHelper : ITransactionFileInterface
     {
        
 

@@ -11,8 +11,6 @@ using FenbeRex.BelveRex;
 using FenbeRex.BelveRex.Communication;
 using FenbeRex.ZendaNex.AgentConfiguration;
 using FenbeRex.ZendaNex.TransactionFileHelper;
-using FenbeRex.BelveRex.POCO;
-using FenbeRex.ZendaNex.AgentCommon.Consts;
 using System.Collections.Concurrent;
 using FenbeRex.ZendaNex.UnmanagedInterface;
 

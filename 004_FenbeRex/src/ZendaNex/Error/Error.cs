@@ -49,6 +49,14 @@ namespace FenbeRex.ZendaNex.Error
         public const int NO_ERROR = 0;
 
         /// <summary>
+        /// Generic codes set as the system error code.
+        /// </summary>
+        public enum ErrorCodes
+        {
+            SA_ERROR_FAILURE = 1,
+        }
+
+        /// <summary>
         /// Gets the Operating system error code.
         /// </summary>
         public int SystemErrorCode

@@ -78,7 +78,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.DynamicConfiguration.AgentSettin
                 // any earlier values in place.
                 if (bRet == false)
                 {
-                    m_LastError = eSAEnumerationsError.E_SA_ENUM_STRUCTS_ERROR_INITIALIZE_ADAPTIVE_SETTING_TASK;
+                    m_LastError = eSAEnumerationsError.SAHW_ERR_DYMANIC_CONFIGURATION_CHANGE_LOG_LEVE_INIT;
                     m_szErrorDescription = szError;
                 }
             }
@@ -159,7 +159,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.DynamicConfiguration.AgentSettin
             {
                 if (bRet == false)
                 {
-                    m_LastError = eSAEnumerationsError.E_SA_ENUM_STRUCTS_ERROR_VALIDATING_ADAPTIVE_SETTING_TASK;
+                    m_LastError = eSAEnumerationsError.SAHW_ERR_DYMANIC_CONFIGURATION_CHANGE_LOG_LEVE_VERIFY;
                     m_szErrorDescription = szError;
                 }
             }
@@ -219,7 +219,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.DynamicConfiguration.AgentSettin
             {
                 if (bRet == false)
                 {
-                    m_LastError = eSAEnumerationsError.E_SA_ENUM_STRUCTS_ERROR_APPLYING_ADAPTIVE_SETTING_TASK;
+                    m_LastError = eSAEnumerationsError.SAHW_ERR_DYMANIC_CONFIGURATION_CHANGE_LOG_LEVE_APPLY;
                     m_szErrorDescription = szError;
                 }
             }

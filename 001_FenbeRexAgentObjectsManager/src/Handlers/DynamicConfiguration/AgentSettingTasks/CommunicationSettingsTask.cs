@@ -147,7 +147,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.DynamicConfiguration.AgentSettin
             {
                 if (!bRetVal)
                 {
-                    m_LastError = eSAEnumerationsError.INIT_SETTINGS_TASK_FAILED_ERROR;
+                    m_LastError = eSAEnumerationsError.SAHW_ERR_DYMANIC_CONFIGURATION_COMMUNICATION_INIT;
                     m_szErrorDescription = szError;                    
                 }
             }
@@ -221,7 +221,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.DynamicConfiguration.AgentSettin
             {
                 if (!pError.Success)
                 {
-                    m_LastError = eSAEnumerationsError.VERIFY_SETTINGS_TASK_FAILED_ERROR;
+                    m_LastError = eSAEnumerationsError.SAHW_ERR_DYMANIC_CONFIGURATION_COMMUNICATION_VERIFY;
                     m_szErrorDescription = pError.FenbeRexErrorDescription;
                 }
             }
@@ -273,18 +273,18 @@ namespace FenbeRex.AgentObjectsManager.Handlers.DynamicConfiguration.AgentSettin
                 //Since we need to send agent settings we need to update the FirstTime flag
                 a_pAgentConfig.m_AgentCommunication.m_oAgentSettingsConfig.FirstTime = "Y";
                 //Tell the communication handler to restart (so it will reload the configuration)
-                a_pCallingHandler.Notify(eSAHWEventID.RESTART_IMMEDIATELY, ref pValue);
+                a_pCallingHandler.Notify(eSAHWEventID.eHWResendAgentCommParam, ref pValue);
                 //Sent SAF 
-                pValue = ePeriodicSendStatusNames.AGENT_SAF;
+                pValue = ePeriodicSendStatusNames.SEND_STATUS_REQUEST_INVENTORY;
                 // Each status type needs its own notification. pValue is reused as the in/out
                 // argument for every call.
-                a_pCallingHandler.Notify(eSAHWEventID.START_PERIODIC_SEND_STATUS, ref pValue);
+                a_pCallingHandler.Notify(eSAHWEventID.SAHW_ENABLE_STATUS_CODE, ref pValue);
 
-                pValue = ePeriodicSendStatusNames.AGENT_SR;
-                a_pCallingHandler.Notify(eSAHWEventID.START_PERIODIC_SEND_STATUS, ref pValue);
+                pValue = ePeriodicSendStatusNames.SEND_STATUS_REQUEST_REPORT_SESSIONS;
+                a_pCallingHandler.Notify(eSAHWEventID.SAHW_ENABLE_STATUS_CODE, ref pValue);
                 //Send SR to notify the server that the agent has changed account and serial 
-                pValue = ePeriodicSendStatusNames.AGENT_SETTINGS;
-                a_pCallingHandler.Notify(eSAHWEventID.START_PERIODIC_SEND_STATUS, ref pValue);
+                pValue = ePeriodicSendStatusNames.SEND_STATUS_REPORT_SETTINGS_ID;
+                a_pCallingHandler.Notify(eSAHWEventID.SAHW_ENABLE_STATUS_CODE, ref pValue);
 
                 Log4cplus.INFO_LogMessage(String.Format("Info: The new communication setting as been apply"));
                
@@ -299,7 +299,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.DynamicConfiguration.AgentSettin
             {
                 if (!bRetVal)
                 {
-                    m_LastError = eSAEnumerationsError.APPLY_SETTINGS_TASK_FAILED_ERROR;
+                    m_LastError = eSAEnumerationsError.SAHW_ERR_DYMANIC_CONFIGURATION_COMMUNICATION_APPLY;
                     m_szErrorDescription = szError;
                 }
             }
@@ -591,7 +591,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.DynamicConfiguration.AgentSettin
             {
                 if (!bRetVal)
                 {
-                    m_LastError = eSAEnumerationsError.IS_ADDRESSES_IDENTICAL_TASK_FAILED_ERROR;
+                    m_LastError = eSAEnumerationsError.SAHW_ERR_DYMANIC_CONFIGURATION_COMMUNICATION_ADDRESSES_IDENTICAL;
                     m_szErrorDescription = szError;
                 }
             }

@@ -72,7 +72,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.DynamicConfiguration.AgentSettin
             {
                 if (!bRetVal)
                 {
-                    m_LastError = eSAEnumerationsError.INIT_CREDENTIAL_PROVIDER_SETTINGS_TASK_FAILED_ERROR;
+                    m_LastError = eSAEnumerationsError.SAHW_ERR_DYMANIC_CONFIGURATION_CREDENTIAL_PROVIDER_INIT;
                     m_szErrorDescription = szError;
                 }
             }
@@ -107,7 +107,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.DynamicConfiguration.AgentSettin
             {
                 if (!bRetVal)
                 {
-                    m_LastError = eSAEnumerationsError.VERIFY_CREDENTIAL_PROVIDER_SETTINGS_TASK_FAILED_ERROR;
+                    m_LastError = eSAEnumerationsError.SAHW_ERR_DYMANIC_CONFIGURATION_CREDENTIAL_PROVIDER_VERIFY;
                     m_szErrorDescription = szError;
                 }
             }
@@ -162,10 +162,10 @@ namespace FenbeRex.AgentObjectsManager.Handlers.DynamicConfiguration.AgentSettin
                 // the configuration.
                 if (m_bEnableCredentialProvider)
                 {
-                    pRetError = AgentActionsHelper.InvokeActionOnDevice("CredentialProviders", (eSAHWEventID)eSACredentialProviderEventId.COLDECTION_HARDWARE_INVENTORY, ref pParam);
+                    pRetError = AgentActionsHelper.InvokeActionOnDevice("CredentialProviders", eSAHWEventID.SAWH_FORCE_APPLY_CREDENTIAL_PROVIDERS, ref pParam);
                     if (!pRetError.Success)
                     {
-                        szError = String.Format("Error: Failed to invoke action {1} action on Device {0}", "CredentialProviders", ((eSAHWEventID)eSACredentialProviderEventId.COLDECTION_HARDWARE_INVENTORY).ToString());
+                        szError = String.Format("Error: Failed to invoke action {1} action on Device {0}", "CredentialProviders", (eSAHWEventID.SAWH_FORCE_APPLY_CREDENTIAL_PROVIDERS).ToString());
                         Log4cplus.ERROR_LogMessage(szError);
                         bRetVal = false;
                         goto finish;
@@ -183,7 +183,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.DynamicConfiguration.AgentSettin
             {
                 if (!bRetVal)
                 {
-                    m_LastError = eSAEnumerationsError.APPLY_CREDENTIAL_PROVIDER_SETTINGS_TASK_FAILED_ERROR;
+                    m_LastError = eSAEnumerationsError.SAHW_ERR_DYMANIC_CONFIGURATION_CREDENTIAL_PROVIDER_APPLY;
                     m_szErrorDescription = szError;
                 }
             }

@@ -66,7 +66,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.DynamicConfiguration.AgentSettin
             {
                 if (!pError.Success)
                 {
-                    m_LastError = eSAEnumerationsError.ENABLE_ACTION_CENTER_NOTIFICATION_TASK_FAILED_ERROR;
+                    m_LastError = eSAEnumerationsError.SAHW_ERR_DYMANIC_CONFIGURATION_CHANGE_ENABLE_ACTION_CENTER_NOTIFICATION;
                     m_szErrorDescription = pError.FenbeRexErrorDescription;
                 }
             }
@@ -115,7 +115,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.DynamicConfiguration.AgentSettin
             {
                 if (!pError.Success)
                 {
-                    m_LastError = eSAEnumerationsError.ENABLE_ACTION_CENTER_NOTIFICATION_TASK_FAILED_ERROR;
+                    m_LastError = eSAEnumerationsError.SAHW_ERR_DYMANIC_CONFIGURATION_CHANGE_ENABLE_ACTION_CENTER_NOTIFICATION;
                     m_szErrorDescription = pError.FenbeRexErrorDescription;
                 }
             }

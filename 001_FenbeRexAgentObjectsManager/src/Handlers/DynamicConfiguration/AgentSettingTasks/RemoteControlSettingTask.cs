@@ -156,7 +156,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.DynamicConfiguration.AgentSettin
                 // through finally.
                 if (bRetValue == false)
                 {
-                    m_LastError = eSAEnumerationsError.REMOTE_CONTROL_INIT_SETTING_ERROR;
+                    m_LastError = eSAEnumerationsError.SAHW_ERR_DYMANIC_CONFIGURATION_REMOTE_CONTROL_INIT;
                     m_szErrorDescription = szMessage;
                 }
             }
@@ -226,7 +226,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.DynamicConfiguration.AgentSettin
                 // returns.
                 if (oError.Success == false)
                 {
-                    m_LastError = FenbeRex.BelveRex.eSAEnumerationsError.REMOTE_CONTROL_VERIFY_SETTING_ERROR;
+                    m_LastError = FenbeRex.BelveRex.eSAEnumerationsError.SAHW_ERR_DYMANIC_CONFIGURATION_REMOTE_CONTROL_VERIFY;
                     m_szErrorDescription = oError.FenbeRexErrorDescription;
                 }
             }
@@ -420,7 +420,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.DynamicConfiguration.AgentSettin
                 // rolled back.
                 if (bRetValue == false)
                 {
-                    m_LastError = FenbeRex.BelveRex.eSAEnumerationsError.REMOTE_CONTROL_APPLY_SETTING_ERROR;
+                    m_LastError = FenbeRex.BelveRex.eSAEnumerationsError.SAHW_ERR_DYMANIC_CONFIGURATION_REMOTE_CONTROL_APPLY;
                     m_szErrorDescription = szMessage;
                 }
             }
@@ -457,7 +457,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.DynamicConfiguration.AgentSettin
                 {
                     // The error is set with the ERROR_SUCCESS code, so the only sign of failure is
                     // whatever Success reports after SetError.
-                    oError.SetError(eSAEnumerationsError.ERROR_SUCCESS, string.Format("Failed to check is string include control chars: {0}", a_szString));
+                    oError.SetError(eSAEnumerationsError.SAHW_NO_ERR, string.Format("Failed to check is string include control chars: {0}", a_szString));
 
                     UnmanagedInterface.Log4cplus.ERROR_LogMessage(oError.BuildErrorReport());
                     goto Cleaup;
@@ -465,7 +465,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.DynamicConfiguration.AgentSettin
 
                 if (bIsIncludeControlChar == true)
                 {
-                    oError.SetError(eSAEnumerationsError.ERROR_SUCCESS, string.Format("The string {0} is corrupt", a_szString));
+                    oError.SetError(eSAEnumerationsError.SAHW_NO_ERR, string.Format("The string {0} is corrupt", a_szString));
 
                     UnmanagedInterface.Log4cplus.ERROR_LogMessage(oError.BuildErrorReport());
                     goto Cleaup;

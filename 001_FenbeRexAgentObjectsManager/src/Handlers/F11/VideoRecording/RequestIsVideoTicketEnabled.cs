@@ -1,7 +1,6 @@
 using System;
 using FenbeRex.BelveRex;
 using FenbeRex.ZendaNex.Error;
-using FenbeRex.ZendaNex.XML.XMLPostBodyGenerator;
 using FenbeRex.ZendaNex;
 
 

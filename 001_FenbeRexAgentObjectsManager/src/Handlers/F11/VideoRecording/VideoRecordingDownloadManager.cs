@@ -191,11 +191,11 @@ namespace FenbeRex.AgentObjectsManager.Handlers.F11.VideoRecording
                 l_TransactionFileCommand.DownloadFileTimeOut = l_AgentConfig.m_AgentCommunication.m_oAgentHttpConfig.DownloadFileTimeOut;
                 l_TransactionFileCommand.FenbeRexServerNetworkParameters = l_AgentConfig.m_AgentCommunication.m_oAgentHttpConfig.FenbeRexServerNetworkParameters;
                 l_TransactionFileCommand.FenbeRexRdsNetworkParameters = l_AgentConfig.m_AgentCommunication.m_oAgentHttpConfig.FenbeRexRdsNetworkParameters;
-                l_TransactionFileCommand.ActionType = TransactionFileCommand.eActionType.eDOWNLOAD_FILE;
+                l_TransactionFileCommand.ActionType = TransactionFileCommand.eActionType.DownloadFile;
                 l_TransactionFileCommand.ProgressChangedEvent = null;
                 l_TransactionFileCommand.UploadUrlParameters = null;
                 l_TransactionFileCommand.m_AccountId = null;
-                l_TransactionFileCommand.EmbeddedServiceInformation = null;
+                l_TransactionFileCommand.m_EmbeddedServiceData = null;
                 l_TransactionFileCommand.EmbeddedServicePlatformType = TransactionFileCommand.eEmbeddedServicePlatformType.eVIDEO_ENCODER;
 
                 // The stop event is passed in so that Stop can interrupt a download in progress.
@@ -205,7 +205,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.F11.VideoRecording
                     Log4cplus.ERROR_LogMessage("Failed to Download the video encoder file");
                     // A checksum failure gets its own activity message naming the zip. Other
                     // failures use the error description from the download.
-                    if (l_Error.FenbeRexError == eSAEnumerationsError.EEC_CheckSumVerificationFailed)
+                    if (l_Error.FenbeRexError == eSAEnumerationsError.SAHW_ERR_SHA256)
                     {
                         l_ActivityLogMessage = string.Format("{0} failed - {1} failed SHA256 checksum test - file deleted.", VIDEO_TICKET__ACTIVITY_LOG_DEPLOYMENT_MSG, "VideoEncoder.zip");
                     }

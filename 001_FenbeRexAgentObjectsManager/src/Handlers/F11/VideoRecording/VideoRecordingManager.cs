@@ -120,7 +120,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.F11.VideoRecording
                     // callbacks decide what happens when the prompt closes.
                     l_NotificationImp.EnableToastNotifications = false;
                     l_NotificationImp.HotKeyEventData = l_HotKeyEventNotificationData;
-                    l_NotificationImp.NotificationType = eNotificationTypes.eNT_HOT_KEY;
+                    l_NotificationImp.NotificationType = eNotificationTypes.eHotKeyNotification;
                     l_NotificationImp.FailureCallBack += new OnFinish(VideoRecordingFailureCallBack);
                     l_NotificationImp.SuccessCallback += new OnFinish(VideoRecordingSuccessCallBack);
 
@@ -247,13 +247,13 @@ namespace FenbeRex.AgentObjectsManager.Handlers.F11.VideoRecording
 
                 switch (l_HotKeyEventNotificationData.HotKeyAction)
                 {
-                    case eHotKeyAction.eHKA_SHOW_DETAILS:
+                    case eHotKeyAction.eSubmitImage:
                         m_SubmitScreenshotManager.InvokeSubmitScreenshot(l_HotKeyEventNotificationData.SessionID);
                         break;
-                    case eHotKeyAction.eHKA_START_VIDEO_RECORDING:
+                    case eHotKeyAction.eSubmitVideo:
                         m_SubmitScreenshotManager.InvokeSubmitScreenshot(l_HotKeyEventNotificationData.SessionID);
                         break;
-                    case eHotKeyAction.eHKA_CANCEL:
+                    case eHotKeyAction.eCancel:
                         Log4cplus.INFO_LogMessage("The Video ticket have been cancel");
                         m_HotKeyEventManager.UnRegistrationTask(l_HotKeyEventNotificationData.SessionID);
                         break;

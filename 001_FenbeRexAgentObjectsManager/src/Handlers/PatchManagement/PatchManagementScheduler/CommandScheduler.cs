@@ -53,8 +53,8 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
 				m_ReoccurPattern = false;
 				switch (a_eOperationType)
 				{
-				case ePatchMgmtOperationType.ePatchMgmtOperationTypeScan:
-				case ePatchMgmtOperationType.ePatchMgmtOperationType_Deploy:
+				case ePatchMgmtOperationType.PATCH_MGMT_SCAN_OPERATION:
+				case ePatchMgmtOperationType.PATCH_MGMT_REMEDIATE_OPERATION:
 					// The cast throws if the object is not the type matching a_eOperationType.
 					// That exception is caught below and returned as an error, and TotalDueDate is
 					// then left unset.
@@ -69,14 +69,14 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
 					m_ePackTimerPackType = (ePatchMgmtOperationType)m_pPatchCommandScheduleObj.patchCommand;
 					break;
 
-				case ePatchMgmtOperationType.eSetPatchSetting_EnforceReboot:
+				case ePatchMgmtOperationType.PATCH_MGMT_REBOOT_OPERATION:
 					m_pSetPatchRebootSetting = (setPatchRebootSetting)a_pScheduledSchemaObj;
-					m_ePackTimerPackType = ePatchMgmtOperationType.eSetPatchSetting_EnforceReboot;
+					m_ePackTimerPackType = ePatchMgmtOperationType.PATCH_MGMT_REBOOT_OPERATION;
 					break;
 
-				case ePatchMgmtOperationType.eSetPatchSetting_ExclusionDate:
+				case ePatchMgmtOperationType.PATCH_MGMT_REBOOT_NOTIFICATION:
 					m_pSetPatchRebootSetting = (setPatchRebootSetting)a_pScheduledSchemaObj;
-					m_ePackTimerPackType = ePatchMgmtOperationType.eSetPatchSetting_ExclusionDate;
+					m_ePackTimerPackType = ePatchMgmtOperationType.PATCH_MGMT_REBOOT_NOTIFICATION;
 					break;
 
 				// Unknown operation types are reported through the returned Error, but

@@ -294,7 +294,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
                 AgentConfig agentConfig = CSingleton<AgentConfig>.CreateInstance();
                 ConfigurationHelper confighelper = new ConfigurationHelper();
                 string szStringMessageHeader = string.Empty;
-                m_bRetValue = confighelper.GetPropertiesValue(agentConfig, "PatchManagementHandler", REBOOT_NOTIFICATION_MESSAGE_HEADER, ref szStringMessageHeader);
+                m_bRetValue = ConfigurationHelper.GetPropertiesValue(agentConfig, "PatchManagementHandler", REBOOT_NOTIFICATION_MESSAGE_HEADER, ref szStringMessageHeader).Success;
 
                 if (!m_bRetValue)
                 {
@@ -339,7 +339,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
                 AgentConfig agentConfig = CSingleton<AgentConfig>.CreateInstance();
                 ConfigurationHelper confighelper = new ConfigurationHelper();
 		        string szStringMessageHeader = string.Empty;
-                m_bRetValue = confighelper.GetPropertiesValue(agentConfig, "PatchManagementHandler", REBOOT_SETTING_MESSAGE_HEADER, ref szStringMessageHeader);
+                m_bRetValue = ConfigurationHelper.GetPropertiesValue(agentConfig, "PatchManagementHandler", REBOOT_SETTING_MESSAGE_HEADER, ref szStringMessageHeader).Success;
                 if (!m_bRetValue)
                 {
                     szMsg = string.Format("Error: Patch management, Failed to get last scan date in config file");
@@ -485,14 +485,14 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
                 {
                     case 0:
                         {
-                            this.m_eSessionManagementCommands = eSessionManagementCommands.Exit_Session_Utilities;
+                            this.m_eSessionManagementCommands = eSessionManagementCommands.eSendExitCommmandToSessionUtilities;
                             szInfoMessage = string.Format("Info: Stop event occurred");
                             Log4cplus.INFO_LogMessage(szInfoMessage);
                             break;
                         }
                     case 1:
                         {
-                            this.m_eSessionManagementCommands = eSessionManagementCommands.Query_Status;
+                            this.m_eSessionManagementCommands = eSessionManagementCommands.eReceivedExitCommmandFromSessionUtilities;
                             szInfoMessage = string.Format("Info: The Session utilities process need to be exit");
                             Log4cplus.INFO_LogMessage(szInfoMessage);
                             break;
@@ -501,7 +501,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
                         {
                             szInfoMessage = string.Format("Info: The reboot from need to be close not reply end user");
                             Log4cplus.INFO_LogMessage(szInfoMessage);
-                            this.m_eSessionManagementCommands = eSessionManagementCommands.Exit_Session_Utilities;
+                            this.m_eSessionManagementCommands = eSessionManagementCommands.eSendExitCommmandToSessionUtilities;
                             break;
                         }
                 }
@@ -510,7 +510,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
                 // exit fails.
                 switch (this.m_eSessionManagementCommands)
                 {
-                    case eSessionManagementCommands.Query_Status:
+                    case eSessionManagementCommands.eReceivedExitCommmandFromSessionUtilities:
                         {
                             m_bRetValue = HandleSessionUtilitiesExit(ref m_bKillRebootFormPopup);
                             if (!m_bRetValue)
@@ -521,7 +521,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
                             }
                             break;
                         }
-                    case eSessionManagementCommands.Exit_Session_Utilities:
+                    case eSessionManagementCommands.eSendExitCommmandToSessionUtilities:
                         {
                             m_bRetValue = HandleStopEvent(ref m_bKillRebootFormPopup);
                             if (!m_bRetValue)
@@ -795,7 +795,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
         public void Notify(long DeviceId, eSAHWEventID iOpcode, ref object pData)
         {
             Log4cplus.DEBUG_LogMessage("Enter");
-            this.m_eSessionManagementCommands = eSessionManagementCommands.Query_Status;
+            this.m_eSessionManagementCommands = eSessionManagementCommands.eReceivedExitCommmandFromSessionUtilities;
             this.m_oQueryRebootFormEvent.Set();
             Log4cplus.DEBUG_LogMessage("Leave");
         }

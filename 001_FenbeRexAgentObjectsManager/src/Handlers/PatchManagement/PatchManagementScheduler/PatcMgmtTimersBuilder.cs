@@ -50,7 +50,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
                     PatchMgmtTimerManger oTimerManger = CSingleton<PatchMgmtTimerManger>.CreateInstance();
                     switch ( ePackTimerPackType )
                     {
-                        case ePatchMgmtOperationType.PATCH_MGMT_SCAN:
+                        case ePatchMgmtOperationType.PATCH_MGMT_SCAN_OPERATION:
                         {
 
                             Log4cplus.INFO_LogMessage( "Generate scan Timer" );
@@ -67,7 +67,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
 
                             break;
                         }
-                        case ePatchMgmtOperationType.PATCH_MGMT_REMEDIATE:
+                        case ePatchMgmtOperationType.PATCH_MGMT_REMEDIATE_OPERATION:
                         {
                             Log4cplus.INFO_LogMessage( "Generate remediate Timer" );
                             ((PatcMgmtTimerSpecificInfo)pTimerSpecificInfo).PatchMgmtTimer =
@@ -82,7 +82,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
 
                             break;
                         }
-                        case ePatchMgmtOperationType.PATCH_MGMT_REBOOT:
+                        case ePatchMgmtOperationType.PATCH_MGMT_REBOOT_OPERATION:
                         {
                             Log4cplus.INFO_LogMessage( "Generate reboot Timer" );
                             ((PatcMgmtTimerSpecificInfo)pTimerSpecificInfo).PatchMgmtTimer =
@@ -278,7 +278,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
                     {
                         // Reboot and reboot-notification timers are one-shot. After they fire they
                         // are left idle and never rescheduled.
-                        if ( ePatchMgmtOperationType.PATCH_MGMT_REBOOT == pTimerContainigInformation.PackTimerPackType ||
+                        if ( ePatchMgmtOperationType.PATCH_MGMT_REBOOT_OPERATION == pTimerContainigInformation.PackTimerPackType ||
                              ePatchMgmtOperationType.PATCH_MGMT_REBOOT_NOTIFICATION == pTimerContainigInformation.PackTimerPackType )
                         {
                             Log4cplus.INFO_LogMessage( string.Format( "No need for rescheduling command type {0}", pTimerContainigInformation.PackTimerPackType ) );
@@ -342,8 +342,8 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
                     if ( pTimerContainigInformation.ReccuranceCalculation == true )
                     {
                         PatchMgmtTimerManger        oTimerManger            = CSingleton<PatchMgmtTimerManger>.CreateInstance();
-                        if ( PatchCommandScheduleObj.recurrencePattern == (int)ePAtchMgmtTimeResolution.ePatchMgmtErnTimeResolution_Monthly ||
-                             PatchCommandScheduleObj.recurrencePattern == (int)ePAtchMgmtTimeResolution.ePatchMgmtErnTimeResolution_Monthly )
+                        if ( PatchCommandScheduleObj.recurrencePattern == (int)ePAtchMgmtTimeResolution.PM_MONTHLY_TIMERS_BY_DAY_TIME ||
+                             PatchCommandScheduleObj.recurrencePattern == (int)ePAtchMgmtTimeResolution.PM_MONTHLY_TIMERS_BY_DAY_NAME )
                         {
                             patchCommandScheduleMonthlySchedule monthlySchedule = pTimerContainigInformation.PatchCommandScheduleObj.monthlySchedule;
                             if ( monthlySchedule.byDayNumber != null )
@@ -364,11 +364,11 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
                             }
                             else
                             {
-                                oError.SetError( 0, string.Format( "Illegal option was received for {0}", ePAtchMgmtTimeResolution.ePatchMgmtErnTimeResolution_Monthly.ToString() ) );
+                                oError.SetError( 0, string.Format( "Illegal option was received for {0}", ePAtchMgmtTimeResolution.PM_MONTHLY_TIMERS_BY_DAY_TIME.ToString() ) );
                                 Log4cplus.ERROR_LogMessage( oError.BuildErrorReport() );
                             }
                         }
-                        else if ( PatchCommandScheduleObj.recurrencePattern == (int)ePAtchMgmtTimeResolution.ePatchMgmtErnTimeResolution_Weekly )
+                        else if ( PatchCommandScheduleObj.recurrencePattern == (int)ePAtchMgmtTimeResolution.PM_WEEKLY_TIMERS )
                         {
                             oError = this.RelaunchWeeklyTimerUsingDueDate( pTimerContainigInformation );
                             if ( oError.Success == false )
@@ -376,7 +376,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
                                 Log4cplus.ERROR_LogMessage( "Failed to relaunch weekly timer using duedate" );
                             }
                         }
-                        else if ( PatchCommandScheduleObj.recurrencePattern == (int)ePAtchMgmtTimeResolution.ePatchMgmtErnTimeResolution_Daily )
+                        else if ( PatchCommandScheduleObj.recurrencePattern == (int)ePAtchMgmtTimeResolution.PM_DAILY_TIMERS )
                         {
                             oError = this.RelaunchDailyTimerUsingDueDate( pTimerContainigInformation );
                             if ( oError.Success == false )

@@ -76,7 +76,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
                 // Creation order sets which pack failure is reported. Nothing created before a
                 // failure is released.
                 m_PM_ScanPack = new PatcMgmtTimerPacks();
-                error = m_PM_ScanPack.Init(ePatchMgmtOperationType.SCAN, m_MaxScanRemediateTimers);
+                error = m_PM_ScanPack.Init(ePatchMgmtOperationType.PATCH_MGMT_SCAN_OPERATION, m_MaxScanRemediateTimers);
                 if (!error.Success)
                 {
                     Log4cplus.ERROR_LogMessage("Failed to init scan timer pack");
@@ -84,7 +84,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
                 }
 
                 m_PM_RemediatePack = new PatcMgmtTimerPacks();
-                error = m_PM_RemediatePack.Init(ePatchMgmtOperationType.REMEDIATE, m_MaxScanRemediateTimers);
+                error = m_PM_RemediatePack.Init(ePatchMgmtOperationType.PATCH_MGMT_REMEDIATE_OPERATION, m_MaxScanRemediateTimers);
                 if (!error.Success)
                 {
                     Log4cplus.ERROR_LogMessage("Failed to init remediate timer pack");
@@ -92,7 +92,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
                 }
 
                 m_PM_RebootPack = new PatcMgmtTimerPacks();
-                error = m_PM_RebootPack.Init(ePatchMgmtOperationType.REBOOT, m_MaxRebootTimers);
+                error = m_PM_RebootPack.Init(ePatchMgmtOperationType.PATCH_MGMT_REBOOT_OPERATION, m_MaxRebootTimers);
                 if (!error.Success)
                 {
                     Log4cplus.ERROR_LogMessage("Failed to init reboot timer pack");
@@ -100,7 +100,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
                 }
 
                 m_PM_RebootNotificationPack = new PatcMgmtTimerPacks();
-                error = m_PM_RebootNotificationPack.Init(ePatchMgmtOperationType.REBOOT_NOTIFICATION, m_MaxRebootTimers);
+                error = m_PM_RebootNotificationPack.Init(ePatchMgmtOperationType.PATCH_MGMT_REBOOT_NOTIFICATION, m_MaxRebootTimers);
                 if (!error.Success)
                 {
                     Log4cplus.ERROR_LogMessage("Failed to init Reboot notification pack");
@@ -882,7 +882,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
                 // timer is created.
                 if (bRequiresNotificationObj)
                 {
-                    ePatchMgmtOperationType eOpertionTypeObj = ePatchMgmtOperationType.REBOOT_NOTIFICATION;
+                    ePatchMgmtOperationType eOpertionTypeObj = ePatchMgmtOperationType.PATCH_MGMT_REBOOT_NOTIFICATION;
 
                     TsTimeUntilJobWillArrive = pCalculatedNotificationTimeObj - pPolicyCreationTime;
                     error = ApplyInTimerObject(eOpertionTypeObj, pPolicyCreationTime, TsTimeUntilJobWillArrive, DisablePeriodic, pSetPatchRebootSetting, 
@@ -899,7 +899,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
                 // Create and apply and call the event that will create the reboot event!!!!
                 PatcMgmtTimerSpecificInfo Specificationobject2 = new PatcMgmtTimerSpecificInfo();
 
-                ePatchMgmtOperationType eOpertionType = ePatchMgmtOperationType.REBOOT;
+                ePatchMgmtOperationType eOpertionType = ePatchMgmtOperationType.PATCH_MGMT_REBOOT_OPERATION;
                 // For an immediate reboot this equals the notice length. Otherwise it is the wait
                 // until the window start plus the notice.
                 TsTimeUntilJobWillArrive = pCalculatedStartTimeObj - pPolicyCreationTime;
@@ -1174,7 +1174,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
                 // through the catch.
                 switch (eOperationType)
                 {
-                    case ePatchMgmtOperationType.SCAN:
+                    case ePatchMgmtOperationType.PATCH_MGMT_SCAN_OPERATION:
 
                         error = PM_ScanPack.RemoveAllTimer();
                         if (!error.Success)
@@ -1182,7 +1182,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
                             Log4cplus.ERROR_LogMessage("Failed to remove all scan timers");
                         }
                         break;
-                    case ePatchMgmtOperationType.REMEDIATE:
+                    case ePatchMgmtOperationType.PATCH_MGMT_REMEDIATE_OPERATION:
 
                         error = PM_RemediatePack.RemoveAllTimer();
                         if (!error.Success)
@@ -1190,14 +1190,14 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
                             Log4cplus.ERROR_LogMessage("Failed to remove all remediate timers");
                         }
                         break;
-                    case ePatchMgmtOperationType.REBOOT:
+                    case ePatchMgmtOperationType.PATCH_MGMT_REBOOT_OPERATION:
                         error = PM_RebootPackPack.RemoveAllTimer();
                         if (!error.Success)
                         {
                             Log4cplus.ERROR_LogMessage("Failed to remove all reboot timers");
                         }
                         break;
-                    case ePatchMgmtOperationType.REBOOT_NOTIFICATION:
+                    case ePatchMgmtOperationType.PATCH_MGMT_REBOOT_NOTIFICATION:
                         error = PM_RebootNotificationPack.RemoveAllTimer();
                         if (!error.Success)
                         {
@@ -1247,19 +1247,19 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
             // last step.
             try
             {
-                error = RemoveAllTimerInPack(ePatchMgmtOperationType.SCAN);
+                error = RemoveAllTimerInPack(ePatchMgmtOperationType.PATCH_MGMT_SCAN_OPERATION);
                 if (!error.Success)
                 {
                     Log4cplus.ERROR_LogMessage("Failed to remove all scan timers");
                 }
 
-                error = RemoveAllTimerInPack(ePatchMgmtOperationType.REMEDIATE);
+                error = RemoveAllTimerInPack(ePatchMgmtOperationType.PATCH_MGMT_REMEDIATE_OPERATION);
                 if (!error.Success)
                 {
                     Log4cplus.ERROR_LogMessage("Failed to remove all remediate timers");
                 }
 
-                error = RemoveAllTimerInPack(ePatchMgmtOperationType.REBOOT);
+                error = RemoveAllTimerInPack(ePatchMgmtOperationType.PATCH_MGMT_REBOOT_OPERATION);
                 if (!error.Success)
                 {
                     Log4cplus.ERROR_LogMessage("Failed to remove all reboot timers");
@@ -1371,10 +1371,10 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
 
             try
             {
-                if (eOperationType != ePatchMgmtOperationType.SCAN &&
-                    eOperationType != ePatchMgmtOperationType.REMEDIATE &&
-                    eOperationType != ePatchMgmtOperationType.REBOOT &&
-                    eOperationType != ePatchMgmtOperationType.REBOOT_NOTIFICATION)
+                if (eOperationType != ePatchMgmtOperationType.PATCH_MGMT_SCAN_OPERATION &&
+                    eOperationType != ePatchMgmtOperationType.PATCH_MGMT_REMEDIATE_OPERATION &&
+                    eOperationType != ePatchMgmtOperationType.PATCH_MGMT_REBOOT_OPERATION &&
+                    eOperationType != ePatchMgmtOperationType.PATCH_MGMT_REBOOT_NOTIFICATION)
 
                 {
                     error.SetError(0, String.Format("Illegal timer operation was requested", eOperationType.ToString()));
@@ -1391,8 +1391,8 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
                 int iEndHour = 0;
 
                 ///TimeSpans of reboot operation!
-                if (ePatchMgmtOperationType.REBOOT == eOperationType ||
-                    ePatchMgmtOperationType.REBOOT_NOTIFICATION == eOperationType)
+                if (ePatchMgmtOperationType.PATCH_MGMT_REBOOT_OPERATION == eOperationType ||
+                    ePatchMgmtOperationType.PATCH_MGMT_REBOOT_NOTIFICATION == eOperationType)
                 {
                     iStartHour = pTimerContainingInformation.SetPatchRebootSetting.patchRebootStartTime;
                     iEndHour = pTimerContainingInformation.SetPatchRebootSetting.patchRebootEndTime;
@@ -1426,7 +1426,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
                 }
 
 
-                if (ePatchMgmtOperationType.REBOOT_NOTIFICATION == eOperationType)
+                if (ePatchMgmtOperationType.PATCH_MGMT_REBOOT_NOTIFICATION == eOperationType)
                 {
 
                     if (pTimerContainingInformation.SetPatchRebootSetting.notificationBeforeReboot == false)
@@ -1850,7 +1850,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
                 // Only SCAN and REMEDIATE can turn on catch-up after wake-up. Every other type
                 // returns false with an unchanged configuration name.
                 bShouldContinue = false;
-                if (ePatchMgmtOperationType.REMEDIATE == eOperationType)
+                if (ePatchMgmtOperationType.PATCH_MGMT_REMEDIATE_OPERATION == eOperationType)
                 {
                     l_szRequiredConfigurationName = "LastScheduleRemediateTime";
                     // applyCommandAfterMachineWakeup is the only switch; when it is off, missed
@@ -1867,7 +1867,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
                             , eOperationType));
                     }
                 }
-                else if (ePatchMgmtOperationType.SCAN == eOperationType)
+                else if (ePatchMgmtOperationType.PATCH_MGMT_SCAN_OPERATION == eOperationType)
                 {
                     l_szRequiredConfigurationName = "LastScheduleScanTime";
 

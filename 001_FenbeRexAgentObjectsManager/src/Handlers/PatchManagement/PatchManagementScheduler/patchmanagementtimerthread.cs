@@ -334,7 +334,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
             {
                 switch (pPatcMgmtTimerSpecificInfo.PackTimerPackType)
                 {
-                    case ePatchMgmtOperationType.PatchMgmtOperationScan:
+                    case ePatchMgmtOperationType.PATCH_MGMT_SCAN_OPERATION:
                         #region delgate = scan
                         {
                             patchCommandSchedule lcPatchCommandSchedule = pPatcMgmtTimerSpecificInfo.PatchCommandScheduleObj;
@@ -391,7 +391,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
                         #endregion delgate = scan
                         break;
 
-                        case ePatchMgmtOperationType.PatchMgmtOperationRemidiate:
+                        case ePatchMgmtOperationType.PATCH_MGMT_REMEDIATE_OPERATION:
                         #region delgate = remediate
                         {
                             patchCommandSchedule lcPatchCommandSchedule = pPatcMgmtTimerSpecificInfo.PatchCommandScheduleObj;
@@ -434,7 +434,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
                         #endregion delgate = remediate
                         break;
 
-                    case ePatchMgmtOperationType.PatchMgmtOperationReboot:
+                    case ePatchMgmtOperationType.PATCH_MGMT_REBOOT_OPERATION:
                         #region delgate = Reboot
                         {
                             // Current design reboot occur after remediate of patches 
@@ -449,7 +449,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
                         #endregion delgate = Reboot
                         break;
 
-                    case ePatchMgmtOperationType.PatchMgmtOperationRebootNotification:
+                    case ePatchMgmtOperationType.PATCH_MGMT_REBOOT_NOTIFICATION:
                         #region delgate = rebootNotify
                         {
                             // Current design reboot occur after remediate of patches 

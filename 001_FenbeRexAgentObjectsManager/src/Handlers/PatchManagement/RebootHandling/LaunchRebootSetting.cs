@@ -102,7 +102,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.RebootHandling
 
                 // Any reboot dialog still open in a user session is closed before the timers are
                 // disabled, so no choice arrives after stopping.
-                CSingleton<SessionsManager>.CreateInstance().CloseNotificationByType(eNotificationTypes.NOTIFICATION_REBOOT);
+                CSingleton<SessionsManager>.CreateInstance().CloseNotificationByType(eNotificationTypes.eRebootSettingsNotification);
                 if (m_pReLaunchPopUpTimer != null)
                 {
                     m_pReLaunchPopUpTimer.Change(m_DisableDueDate, m_DisablePeriodic);
@@ -542,7 +542,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.RebootHandling
                 
 
                 
-                pRebootSettingNotification.NotificationType = eNotificationTypes.NOTIFICATION_REBOOT;
+                pRebootSettingNotification.NotificationType = eNotificationTypes.eRebootSettingsNotification;
                 pRebootSettingNotification.SuccessCallback += new FenbeRex.ZendaNex.NotificationData.OnFinish(this.SuccessCallback);
                 pRebootSettingNotification.FailureCallBack += new FenbeRex.ZendaNex.NotificationData.OnFinish(this.FailureCallBack);
                 // Whether toast notifications are used comes from the agent configuration on every

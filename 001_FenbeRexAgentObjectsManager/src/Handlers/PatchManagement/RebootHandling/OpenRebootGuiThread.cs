@@ -127,14 +127,14 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.RebootHandling
 
             if (m_oCreateProcessInSessionUtility == null)
             {
-                eInitResult = eSAEnumerationsError.CREATE_PROCESS_AS_USER_INTERFACE_NOT_INIT;
+                eInitResult = eSAEnumerationsError.SAHW_ERR_INIT_CREATE_PROCESS_AS_USER_LIBRARY;
                 string szErrorLog = string.Format("Error Create Process In Session Interface can not Initialize Error={0}", eInitResult);
                 Log4cplus.ERROR_LogMessage(szErrorLog);
             }
 
             else if (m_oCreateProcessInSessionUtility.Init() == false)
             {
-                eInitResult = eSAEnumerationsError.CREATE_PROCESS_AS_USER_INTERFACE_NOT_INIT;
+                eInitResult = eSAEnumerationsError.SAHW_ERR_INIT_CREATE_PROCESS_AS_USER_LIBRARY;
                 Log4cplus.ERROR_LogMessage("Error in  Init Create Process As User Interface");
                 // After a failed Init the utility is dropped, so a later Init call reports it as
                 // not initialized.
@@ -224,7 +224,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.RebootHandling
                 // Registration has to come before the form is launched so that Notify calls from
                 // PopUpManager reach this instance while the pipe exchange runs. The finally block
                 // always removes the registration, whether the exchange succeeds or fails.
-                pUiNotficationInstance.Register(this, eSAHWEventID.PATCH_MGMT_UI_USER_INTERFACE);  // Because of the timer callback
+                pUiNotficationInstance.Register(this, eSAHWEventID.SAHW_POP_UP_EXIT_EVENT);  // Because of the timer callback
 
                 // The double wait time is truncated toward zero on the cast. For example, 4.9
                 // becomes 4.
@@ -299,7 +299,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.RebootHandling
                     pUiNotficationInstance = CSingleton<PopUpManager>.CreateInstance();
                     if (pUiNotficationInstance != null)
                     {
-                        pUiNotficationInstance.DeRegister(this, eSAHWEventID.PATCH_MGMT_UI_USER_INTERFACE);  // Because of the timer callback
+                        pUiNotficationInstance.DeRegister(this, eSAHWEventID.SAHW_POP_UP_EXIT_EVENT);  // Because of the timer callback
                     }
                 }
 
@@ -557,7 +557,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.RebootHandling
 
                     // The worker's finally block may not have run yet, so the registration is
                     // removed here as well.
-                    pUiNotficationInstance.DeRegister(this, eSAHWEventID.PATCH_MGMT_UI_USER_INTERFACE);
+                    pUiNotficationInstance.DeRegister(this, eSAHWEventID.SAHW_POP_UP_EXIT_EVENT);
                     if (m_oWorkingThread != null && m_oWorkingThread.IsAlive == true)
                     {
                         szErrLog = string.Format("Error: Patch Management, abort thread since timeout has been occurred");

@@ -129,7 +129,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.RebootHandling
 
 			// The command comes straight from the server as an int. Values outside the enum fall
 			// to the default branch, which only logs, and the method still returns success.
-			PatchManagementRebootCommands eRebootMethod = PatchManagementRebootCommands.DONT_RESTART;
+			PatchManagementRebootCommands eRebootMethod = PatchManagementRebootCommands.eDontReboot;
 
 			try
 			{
@@ -159,7 +159,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.RebootHandling
 
 				switch( eRebootMethod )
 				{
-					case PatchManagementRebootCommands.DONT_RESTART:
+					case PatchManagementRebootCommands.eDontReboot:
 					{
 						Log4cplus.Persistent_LogMessage(string.Format("Don't Reboot command was accepted"));
 
@@ -171,7 +171,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.RebootHandling
 						break;
 					}
 
-					case PatchManagementRebootCommands.RESTART:
+					case PatchManagementRebootCommands.eRebootImmediatelyAfterPatch:
 					{
 						pError = RebootImmediatelyAfterPatch(a_SetPatchRebootSetting);
 
@@ -183,7 +183,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.RebootHandling
 						break;
 					}
 
-					case PatchManagementRebootCommands.SCHEDULE_RESTART:
+					case PatchManagementRebootCommands.eBetweenHours:
 					{
 						pError = ScheduleRebootTimeBetweenHours(a_SetPatchRebootSetting);
 
@@ -195,7 +195,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.RebootHandling
 						break;
 					}
 
-					case PatchManagementRebootCommands.USER_DECIDE:
+					case PatchManagementRebootCommands.eLetUserDecide:
 					{
 						pError = RebootLetUserDecide(a_SetPatchRebootSetting);
 
@@ -382,7 +382,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.RebootHandling
 
 			try
 			{
-				ePatchMgmtOperationType ePackTimerPackType = ePatchMgmtOperationType.PATCH_MGMT_RESUME_REBOOT_TIMERS_TIME_LIST;
+				ePatchMgmtOperationType ePackTimerPackType = ePatchMgmtOperationType.PATCH_MGMT_REBOOT_OPERATION;
 
 				pError = m_pPatchMgmtTimerMangerInfc.RemoveAllTimerInPack(ePackTimerPackType);
 		
@@ -393,7 +393,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.RebootHandling
 					return pError;
 				}
 						
-				ePackTimerPackType =  ePatchMgmtOperationType.PATCH_MGMT_LAUNCH_REBOOT_NOTIFICATION;
+				ePackTimerPackType =  ePatchMgmtOperationType.PATCH_MGMT_REBOOT_NOTIFICATION;
 				pError = m_pPatchMgmtTimerMangerInfc.RemoveAllTimerInPack(ePackTimerPackType);
 		
 				if ( !pError.Success )
@@ -447,7 +447,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.RebootHandling
 				// A notification timer shows the warning only when the policy still asks for one
 				// with a positive lead time. If the popup fails, the method returns before the
 				// reboot check below.
-				if ( ePatchMgmtOperationType.PATCH_MGMT_LAUNCH_REBOOT_NOTIFICATION == pPatcMgmtTimerSpecificInfo.PackTimerPackType && pPatcMgmtTimerSpecificInfo.SetPatchRebootSetting.notificationBeforeReboot && pPatcMgmtTimerSpecificInfo.SetPatchRebootSetting.notificationBeforeRebootMinutes > 0)
+				if ( ePatchMgmtOperationType.PATCH_MGMT_REBOOT_NOTIFICATION == pPatcMgmtTimerSpecificInfo.PackTimerPackType && pPatcMgmtTimerSpecificInfo.SetPatchRebootSetting.notificationBeforeReboot && pPatcMgmtTimerSpecificInfo.SetPatchRebootSetting.notificationBeforeRebootMinutes > 0)
 				{
 					Log4cplus.INFO_LogMessage(string.Format("Patch Management, Launch notification before reboot"));
 					
@@ -464,7 +464,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.RebootHandling
 			
 				// Only a reboot timer restarts the machine. A notification timer that reaches this
 				// point does nothing more.
-				if ( ePatchMgmtOperationType.PATCH_MGMT_RESUME_REBOOT_TIMERS_TIME_LIST == pPatcMgmtTimerSpecificInfo.PackTimerPackType)
+				if ( ePatchMgmtOperationType.PATCH_MGMT_REBOOT_OPERATION == pPatcMgmtTimerSpecificInfo.PackTimerPackType)
 				{
 					Log4cplus.Persistent_LogMessage("Machine will reboot immediately!");
 					
@@ -572,7 +572,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.RebootHandling
 			try
 			{
 				// Launch notification
-				if ( (int)PatchManagementRebootCommands.USER_DECIDE == a_pSetPatchRebootSetting.rebootMethod )
+				if ( (int)PatchManagementRebootCommands.eLetUserDecide == a_pSetPatchRebootSetting.rebootMethod )
 				{
 					Log4cplus.INFO_LogMessage(string.Format("Reboot method, Let user decide dialog box was choose"));
 					eInitLayout = RebootFormLayout.RebootLayout.USERDECIDE;

@@ -427,7 +427,7 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Embedd
                 {
                     // Steps run in order and the first failure stops the rest, so a missing name
                     // leaves system, communication and log settings unwritten.
-                    error = SetPropertyValueInConfigurationFile(a_AgentIniFilePath, "GLOBAL", "name", eAtomicAgentSettingsKeys.Name);
+                    error = SetPropertyValueInConfigurationFile(a_AgentIniFilePath, "GLOBAL", "name", eAtomicAgentSettingsKeys.automicLogicName);
                     if (!error.Success)
                     {
                         Log4cplus.ERROR_LogMessage("Failed to set property value in configuration file" );
@@ -437,8 +437,8 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Embedd
                     // LogicalName is taken from the same Name setting just written to GLOBAL\name;
                     // its result is not checked because that setting was already read successfully
                     // above.
-                    GetPropertyValue(eAtomicAgentSettingsKeys.Name, ref m_LogicalName );
-                    error = SetPropertyValueInConfigurationFile(a_AgentIniFilePath, "GLOBAL", "system", eAtomicAgentSettingsKeys.System);
+                    GetPropertyValue(eAtomicAgentSettingsKeys.automicLogicName, ref m_LogicalName );
+                    error = SetPropertyValueInConfigurationFile(a_AgentIniFilePath, "GLOBAL", "system", eAtomicAgentSettingsKeys.automicServerName);
                     if (!error.Success)
                     {
                         Log4cplus.ERROR_LogMessage("Failed to set property value in configuration file" );
@@ -488,14 +488,14 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Embedd
                 do
                 {
                     // The lookup key is the enum member name, so the extra data must use exactly
-                    // those names, for example "ServerIp".
+                    // those names, for example "automicServerAddress".
                     key = Enum.GetName(typeof(eAtomicAgentSettingsKeys), a_PropertyType );
                     // A key that is absent and a key that is present but empty give different
                     // error codes; SetProxyCommunicationValueInConfigurationFile treats both as
                     // "not provided".
                     if (!m_ExtraData.ContainsKey(key))
                     {
-                        error.SetError(eSAEnumerationsError.AtomicAgentRequiredPropertyNotFound, string.Format("The atomic propert {0} has not provided", key ) );
+                        error.SetError(eSAEnumerationsError.SAHW_WARNING_AUTOMIC_PROPERTY_NOT_FOUND, string.Format("The atomic propert {0} has not provided", key ) );
                         Log4cplus.WARN_LogMessage(error.BuildErrorReport() );
                         break;
                     }
@@ -503,7 +503,7 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Embedd
                     a_PropertyValue = m_ExtraData[key];
                     if (String.IsNullOrEmpty(a_PropertyValue))
                     {
-                        error.SetError(eSAEnumerationsError.AtomicAgentRequiredPropertyValueNotFound, string.Format("The atomic propert {0} has not have value", key ) );
+                        error.SetError(eSAEnumerationsError.SAHW_WARNING_AUTOMIC_PROPERTY_NOT_HAVE_VALUE, string.Format("The atomic propert {0} has not have value", key ) );
                         Log4cplus.WARN_LogMessage(error.BuildErrorReport() );
                         break;
                     }
@@ -698,17 +698,17 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Embedd
                         break;
                     }
 
-                    error = GetPropertyValue(eAtomicAgentSettingsKeys.ServerIp, ref atomicIp );
+                    error = GetPropertyValue(eAtomicAgentSettingsKeys.automicServerAddress, ref atomicIp );
                     if (!error.Success)
                     {
-                        Log4cplus.ERROR_LogMessage(string.Format("Failed to get value of the property {0}", eAtomicAgentSettingsKeys.ServerIp.ToString() ) );
+                        Log4cplus.ERROR_LogMessage(string.Format("Failed to get value of the property {0}", eAtomicAgentSettingsKeys.automicServerAddress.ToString() ) );
                         break;
                     }
 
-                    error = GetPropertyValue(eAtomicAgentSettingsKeys.ServerPort, ref atomicPort );
+                    error = GetPropertyValue(eAtomicAgentSettingsKeys.automicServerPort, ref atomicPort );
                     if (!error.Success)
                     {
-                        Log4cplus.ERROR_LogMessage(string.Format("Failed to get value of the property {0}", eAtomicAgentSettingsKeys.ServerPort.ToString() ) );
+                        Log4cplus.ERROR_LogMessage(string.Format("Failed to get value of the property {0}", eAtomicAgentSettingsKeys.automicServerPort.ToString() ) );
                         break;
                     }
 
@@ -766,35 +766,35 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Embedd
                 do
                 {
                     a_ProxyProvided = false;
-                    error = GetPropertyValue(eAtomicAgentSettingsKeys.ProxyIp, ref proxyIp );
+                    error = GetPropertyValue(eAtomicAgentSettingsKeys.automicProxyAddress, ref proxyIp );
                     if (!error.Success)
                     {
                         // A missing or empty proxy setting is not a failure; the error is reset so
                         // the server settings are used. Any other error still fails the whole
                         // communication step.
-                        if (error.FenbeRexError == eSAEnumerationsError.AtomicAgentRequiredPropertyNotFound || error.FenbeRexError == eSAEnumerationsError.AtomicAgentRequiredPropertyValueNotFound)
+                        if (error.FenbeRexError == eSAEnumerationsError.SAHW_WARNING_AUTOMIC_PROPERTY_NOT_FOUND || error.FenbeRexError == eSAEnumerationsError.SAHW_WARNING_AUTOMIC_PROPERTY_NOT_HAVE_VALUE)
                         {
-                            Log4cplus.INFO_LogMessage(string.Format("The Proxy setting {0} was not provided", eAtomicAgentSettingsKeys.ProxyIp.ToString() ) );
+                            Log4cplus.INFO_LogMessage(string.Format("The Proxy setting {0} was not provided", eAtomicAgentSettingsKeys.automicProxyAddress.ToString() ) );
                             error.Reset();
                         }
                         else
                         {
-                            Log4cplus.ERROR_LogMessage(string.Format("Failed to get value of the property {0}", eAtomicAgentSettingsKeys.ProxyIp.ToString() ) );
+                            Log4cplus.ERROR_LogMessage(string.Format("Failed to get value of the property {0}", eAtomicAgentSettingsKeys.automicProxyAddress.ToString() ) );
                             break;
                         }
                     }
 
-                    error = GetPropertyValue(eAtomicAgentSettingsKeys.ProxyPort, ref proxyPort );
+                    error = GetPropertyValue(eAtomicAgentSettingsKeys.automicProxyPort, ref proxyPort );
                     if (!error.Success)
                     {
-                        if (error.FenbeRexError == eSAEnumerationsError.AtomicAgentRequiredPropertyNotFound || error.FenbeRexError == eSAEnumerationsError.AtomicAgentRequiredPropertyValueNotFound)
+                        if (error.FenbeRexError == eSAEnumerationsError.SAHW_WARNING_AUTOMIC_PROPERTY_NOT_FOUND || error.FenbeRexError == eSAEnumerationsError.SAHW_WARNING_AUTOMIC_PROPERTY_NOT_HAVE_VALUE)
                         {
-                            Log4cplus.INFO_LogMessage(string.Format("The Proxy setting {0} was not provided", eAtomicAgentSettingsKeys.ProxyPort.ToString() ) );
+                            Log4cplus.INFO_LogMessage(string.Format("The Proxy setting {0} was not provided", eAtomicAgentSettingsKeys.automicProxyPort.ToString() ) );
                             error.Reset();
                         }
                         else
                         {
-                            Log4cplus.ERROR_LogMessage(string.Format("Failed to get value of the property {0}", eAtomicAgentSettingsKeys.ProxyPort.ToString() ) );
+                            Log4cplus.ERROR_LogMessage(string.Format("Failed to get value of the property {0}", eAtomicAgentSettingsKeys.automicProxyPort.ToString() ) );
                             break;
                         }
                     }
@@ -895,7 +895,7 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Embedd
                 {
                     a_EmbeddedServicesResult.State = EmbeddedServicesState.InstalledFailed;
                 }
-                else if (a_EmbeddedServiceData.Action == eEmbeddedServiceAction.Remove)
+                else if (a_EmbeddedServiceData.Action == eEmbeddedServiceAction.Undeploy)
                 {
                     a_EmbeddedServicesResult.State = EmbeddedServicesState.UninstallFailed;
                 }

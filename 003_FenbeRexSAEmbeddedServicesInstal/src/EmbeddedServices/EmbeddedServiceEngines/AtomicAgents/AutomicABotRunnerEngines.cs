@@ -51,7 +51,7 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Embedd
             catch (Exception exception)
             {
                 Error error = new Error();
-                error.SetError(eSAEnumerationsError.INIT_ERROR, string.Format("Failed to read the version of {0} agent from file {1}, using default value {2} ", a_EmbeddedServiceData.Name, embeddedAgentVersionFilePath, "1.0.0.0"), exception);
+                error.SetError(eSAEnumerationsError.SAHW_ERR_FAILED_READ_FILE, string.Format("Failed to read the version of {0} agent from file {1}, using default value {2} ", a_EmbeddedServiceData.Name, embeddedAgentVersionFilePath, "1.0.0.0"), exception);
                 Log4cplus.ERROR_LogMessage(error.BuildErrorReport());
                 currentVersion = "1.0.0.0";
             }

@@ -186,7 +186,7 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Embedd
             registerCreatePrefixPosition = a_RegisterAgentsLine.IndexOf("CREATE");
             if (registerCreatePrefixPosition == -1)
             {
-                error.SetError(eSAEnumerationsError.Atomic_Agent_Registers_File_Wrong_Format, string.Format("The file Register line {0} is not in the current format", a_RegisterAgentsLine));
+                error.SetError(eSAEnumerationsError.SAHW_ERR_FAILED_READ_FILE, string.Format("The file Register line {0} is not in the current format", a_RegisterAgentsLine));
                 error.BuildErrorReport();
                 return error;
             }
@@ -209,7 +209,7 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Embedd
             }
             foreach (KeyValuePair<String, String> extraData in a_AtomicAgentEmbeddedServiceData.ExtData)
             {
-                if (extraData.Key == (eAtomicAgentSettingsKeys.AgentLogicalName.ToString()))
+                if (extraData.Key == (eAtomicAgentSettingsKeys.automicLogicName.ToString()))
                 {
                     extractedAgentLogicalName = extraData.Value;
                     break;

@@ -122,7 +122,7 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Embedd
 
                 if (!CSingleton<SystemCallFactory>.CreateInstance().CreateInstance().FileExists(automicAgentSettingsPath))
                 {
-                    error.SetError(eSAEnumerationsError.NOT_FOUND, string.Format("The atomic agent ini file not found {0}", automicAgentSettingsPath));
+                    error.SetError(eSAEnumerationsError.SAHW_ERR_FILE_NOT_FOUND, string.Format("The atomic agent ini file not found {0}", automicAgentSettingsPath));
                     Log4cplus.ERROR_LogMessage(error.BuildErrorReport());
                 }
                 else

@@ -43,7 +43,7 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Embedd
 
                     // A missing or empty JavaCmdLineArguments setting is not an error: the
                     // argument slot is left empty and the reset error lets deployment go on.
-                    error = GetPropertyValue(eAtomicAgentSettingsKeys.JavaCmdLineArguments, out JavacmdLineArugments);
+                    error = GetPropertyValue(eAtomicAgentSettingsKeys.automicJavaCommandArguments, out JavacmdLineArugments);
                     if (!error.Success || String.IsNullOrEmpty(JavacmdLineArugments))
                     {
                         Log4cplus.WARN_LogMessage("The Java commands arguments not provide, using jdk default");
@@ -103,7 +103,7 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Embedd
 
                     // WindowsAuthentication in the SQL section is the only setting specific to
                     // this engine, and any failure writing it is returned to the caller.
-                    error = SetPropertyValueInConfigurationFile(AtomicAgetConfigurationFilePath, "SQL", "WindowsAuthentication", eAtomicAgentSettingsKeys.WindowsAuthintication);
+                    error = SetPropertyValueInConfigurationFile(AtomicAgetConfigurationFilePath, "SQL", "WindowsAuthentication", eAtomicAgentSettingsKeys.automicMsSQLUseWindowsAuthentication);
                     if (!error.Success)
                     {
                         Log4cplus.ERROR_LogMessage(String.Format("Failed to set {0} value in configuration file", "WindowsAuthentication"));

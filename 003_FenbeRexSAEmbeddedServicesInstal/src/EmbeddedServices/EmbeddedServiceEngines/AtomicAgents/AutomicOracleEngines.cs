@@ -46,7 +46,7 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Embedd
 
                     // Missing or empty Java arguments fall back to an empty string, and the error
                     // is reset so this case never fails deployment.
-                    error = GetPropertyValue(eAtomicAgentSettingsKeys.JavaCmdLineArguments, out JavacmdLineArugments);
+                    error = GetPropertyValue(eAtomicAgentSettingsKeys.automicJavaCommandArguments, out JavacmdLineArugments);
                     if (!error.Success || String.IsNullOrEmpty(JavacmdLineArugments))
                     {
                         Log4cplus.WARN_LogMessage("The Java commands arguments not provide, using jdk default");
@@ -108,14 +108,14 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Embedd
                     }
                     // useOraClient lives in the SQL section, not ORACLE, and a failure here is
                     // fatal.
-                    error = SetPropertyValueInConfigurationFile(AtomicAgetConfigurationFilePath, "SQL", "useOraClient", eAtomicAgentSettingsKeys.UseOraClient);
+                    error = SetPropertyValueInConfigurationFile(AtomicAgetConfigurationFilePath, "SQL", "useOraClient", eAtomicAgentSettingsKeys.automicUseOraClient);
                     if (!error.Success)
                     {
                         Log4cplus.ERROR_LogMessage(String.Format("Failed to set {0} value in configuration file", "useOraClient"));
                         break;
                     }
                     // enable_Output is required; any failure stops the sequence.
-                    error = SetPropertyValueInConfigurationFile(AtomicAgetConfigurationFilePath, "ORACLE", "enable_Output", eAtomicAgentSettingsKeys.EnableOutput);
+                    error = SetPropertyValueInConfigurationFile(AtomicAgetConfigurationFilePath, "ORACLE", "enable_Output", eAtomicAgentSettingsKeys.automicOracleEnableOutput);
                     if (!error.Success)
                     {
                         Log4cplus.ERROR_LogMessage(String.Format("Failed to set {0} value in configuration file", "enable_Output"));
@@ -123,8 +123,8 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Embedd
                     }
                     // vsession_Machine is optional: a missing or invalid default value is accepted
                     // and the error is cleared.
-                    error = SetPropertyValueInConfigurationFile(AtomicAgetConfigurationFilePath, "ORACLE", "vsession_Machine", eAtomicAgentSettingsKeys.OracleVsessionMachine);
-                    if (!error.Success && (eSAEnumerationsError)error.FenbeRexError != eSAEnumerationsError.ErrorNotValidDefaultValue && (eSAEnumerationsError)error.FenbeRexError != eSAEnumerationsError.ErrorNotFoundDefaultValue)
+                    error = SetPropertyValueInConfigurationFile(AtomicAgetConfigurationFilePath, "ORACLE", "vsession_Machine", eAtomicAgentSettingsKeys.automicOracleVsessionMachine);
+                    if (!error.Success && (eSAEnumerationsError)error.FenbeRexError != eSAEnumerationsError.SAHW_WARNING_AUTOMIC_PROPERTY_NOT_HAVE_VALUE && (eSAEnumerationsError)error.FenbeRexError != eSAEnumerationsError.SAHW_WARNING_AUTOMIC_PROPERTY_NOT_FOUND)
                     {
                         Log4cplus.ERROR_LogMessage(String.Format("Failed to set {0} value in configuration file", "vsession_Machine"));
                         break;

@@ -130,11 +130,11 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Embedd
                     }
                     // The port is written as an integer in the TCP/IP section; a missing or
                     // invalid default value counts as success, and any other failure is returned.
-                    error = SetPropertyValueInConfigurationFileAsInteger(AtomicAgetConfigurationFilePath, "TCP/IP", "port", eAtomicAgentSettingsKeys.WindowsAgentPort);
+                    error = SetPropertyValueInConfigurationFileAsInteger(AtomicAgetConfigurationFilePath, "TCP/IP", "port", eAtomicAgentSettingsKeys.automicAgentToAgentPort);
                     if (!error.Success)
                     {
-                        if ((eSAEnumerationsError)error.FenbeRexError == eSAEnumerationsError.ErrorNotFoundDefaultValue ||
-                            (eSAEnumerationsError)error.FenbeRexError == eSAEnumerationsError.ErrorNotValidDefaultValue)
+                        if ((eSAEnumerationsError)error.FenbeRexError == eSAEnumerationsError.SAHW_WARNING_AUTOMIC_PROPERTY_NOT_FOUND ||
+                            (eSAEnumerationsError)error.FenbeRexError == eSAEnumerationsError.SAHW_WARNING_AUTOMIC_PROPERTY_NOT_HAVE_VALUE)
                         {
                             error.Reset();
                         }

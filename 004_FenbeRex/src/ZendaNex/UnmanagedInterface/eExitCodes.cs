@@ -1,0 +1,12 @@
+namespace FenbeRex.ZendaNex.UnmanagedInterface
+{
+    /// <summary>
+    /// Exit codes of the session utilities process (FenbeRexSessionUtilities.exe).
+    /// </summary>
+    public enum eExitCodes
+    {
+        eNoError = 0,
+        eNamePipeNotSupplied = 1,
+        eErrorinGetAzureUserInfo = 2,
+    }
+}
