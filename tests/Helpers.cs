@@ -6,6 +6,9 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 
+// The agent keeps its state in process-wide singletons (configuration, logger, queues): one test at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace FenbeRex.Tests
 {
     /// <summary>A local HTTP listener on 127.0.0.1 for the tests; records each request line and body.</summary>

@@ -651,4 +651,53 @@ public partial class setPatchRebootSetting {
     }
 }
 
+
+/// <remarks/>
+[System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://telvero.com/server/conf/patchManagementPolicySettings")]
+public partial class patchCommandScheduleWeeklySchedule {
+    
+    /// <remarks/>
+    public int weeklyFrequency;
+    
+    /// <remarks/>
+    [System.Xml.Serialization.XmlElementAttribute("weeklyDays")]
+    public int[] weeklyDays;
+}
+
+/// <remarks/>
+[System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://telvero.com/server/conf/patchManagementPolicySettings")]
+public partial class patchCommandScheduleMonthlySchedule {
+    
+    /// <remarks/>
+    public patchCommandScheduleMonthlyScheduleByDayNumber byDayNumber;
+    
+    /// <remarks/>
+    public patchCommandScheduleMonthlyScheduleByDayName byDayName;
+}
+
+/// <remarks/>
+[System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://telvero.com/server/conf/patchManagementPolicySettings")]
+public partial class patchCommandScheduleMonthlyScheduleByDayNumber {
+    
+    /// <remarks/>
+    public int monthlyFrequency;
+    
+    /// <remarks/>
+    public int dayNumber;
+}
+
+/// <remarks/>
+[System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://telvero.com/server/conf/patchManagementPolicySettings")]
+public partial class patchCommandScheduleMonthlyScheduleByDayName {
+    
+    /// <remarks/>
+    public int monthlyFrequency;
+    
+    /// <remarks/>
+    public int weekDayIndex;
+    
+    /// <remarks/>
+    public int weekDayOccurance;
+}
+
 #pragma warning restore 1591

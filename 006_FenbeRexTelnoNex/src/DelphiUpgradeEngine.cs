@@ -12,7 +12,6 @@ using Microsoft.Win32;
 using FenbeRex.BelveRex;
 using FenbeRex.ZendaNex.AgentConfiguration;
 using FenbeRex.ZendaNex.Error;
-using FenbeRex.ZendaNex.SADebugLog;
 using FenbeRex.ZendaNex.UnmanagedInterface;
 
 namespace FenbeRex.TelnoNex

@@ -2062,7 +2062,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
                 ServicePointManager.ServerCertificateValidationCallback += ValidateRemoteCertificate;
 
                 proxyHelper = new ExamineProxyAvailabilityHelper();
-                bRetStatus = proxyHelper.BuildProxyObjectHelper(a_pServerNetworkParameters, ref ExamineAgentProxy);
+                bRetStatus = proxyHelper.BuildProxyObjectHelper(a_pServerNetworkParameters, ref ExamineAgentProxy).Success;
                 if(!bRetStatus)
                 {
                     szLocalstring = string.Format("Error: Failed to build proxy object");

@@ -8,12 +8,9 @@ using System.Net.Security;
 using System.Security;
 using Microsoft.Win32;
 using FenbeRex.ZendaNex.AgentConfiguration;
-using FenbeRex.ZendaNex.Enums;
 using FenbeRex.ZendaNex.UnmanagedInterface;
 using FenbeRex.ZendaNex.Error;
-using FenbeRex.ZendaNex.Logger;
 using FenbeRex.BelveRex;
-using FenbeRex.ZendaNex.Utilities;
 
 
 namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers

@@ -1,5 +1,4 @@
 using FenbeRex.AgentObjectsManager.NamePipeCommunication;
-using FenbeRex.AgentObjectsManager.NamePipeManager;
 using FenbeRex.AgentObjectsManager.FenbeRexHandlers;
 using FenbeRex.BelveRex;
 using FenbeRex.BelveRex.UnmanagedInterface;

@@ -11,6 +11,7 @@ using FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.EmbeddedSe
 using Newtonsoft.Json;
 using FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.EmbeddedServices;
 using FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.EmbeddedServices.EmbeddedServiceEngines.AtomicAgents;
+using FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.EmbeddedServices.EmbeddedServiceEngines;
 using FenbeRex.BelveRex;
 
 namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.AtomicAgents
@@ -52,7 +53,7 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Atomic
             ConfigurationHelper.GetPropertiesValue(CSingleton<AgentConfig>.CreateInstance(),
                                                     "EmbeddedServicesHandler",
                                                     "AutomicRootFolder",
-                                                    out m_AtomicRootFolder);
+                                                    ref m_AtomicRootFolder);
 
             Log4cplus.DEBUG_LogMessage("Leave");
         }
@@ -72,7 +73,7 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Atomic
 
             try
             {
-                installed = CSingleton<SystemCallFactory.SystemCallFactory>.CreateInstance().
+                installed = CSingleton<SystemCallFactory>.CreateInstance().
                                                                             CreateInstance().
                                                                             IsWindowsServiceinstalled("UC4.ServiceManager");
 
@@ -135,7 +136,7 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Atomic
 
                     // The ServiceManager folder of the setup is copied over the target with
                     // overwrite enabled, so an existing installation is replaced file by file.
-                    CSingleton<SystemCallFactory.SystemCallFactory>.CreateInstance().
+                    CSingleton<SystemCallFactory>.CreateInstance().
                                                                     CreateInstance().
                                                                     CopyDirectory(Path.Combine(a_SeupFolderPath, "ServiceManager"),
                                                                                    m_AutomicServicesManagerPath, true);
@@ -217,7 +218,7 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Atomic
                                 }
                                 else
                                 {
-                                    error = CSingleton<SystemCallFactory.SystemCallFactory>.CreateInstance().
+                                    error = CSingleton<SystemCallFactory>.CreateInstance().
                                                                                             CreateInstance().
                                                                                             StartWindowsService("UC4.ServiceManager");
 
@@ -260,7 +261,7 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Atomic
             {
                 // I am using the executable here, in the registry I could not found the version of automic services manager.
                 automicWindowsServiceManager = AtutomicServicesManagerExecutablePath;
-                fileVersion = CSingleton<SystemCallFactory.SystemCallFactory>.CreateInstance().
+                fileVersion = CSingleton<SystemCallFactory>.CreateInstance().
                                                                               CreateInstance().
                                                                               GetVersionInfo(automicWindowsServiceManager);
 
@@ -357,7 +358,7 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Atomic
                 {
                     // The whole root folder is deleted, which includes every agent installed under
                     // it as well as the services manager.
-                    CSingleton<SystemCallFactory.SystemCallFactory>.CreateInstance().CreateInstance().DirectoryDelete(m_AtomicRootFolder, true);
+                    CSingleton<SystemCallFactory>.CreateInstance().CreateInstance().DirectoryDelete(m_AtomicRootFolder, true);
                 }
             }
             catch (Exception ex)
@@ -567,7 +568,7 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Atomic
                                                                                  atutomiAgentEmbeddedServiceData,
                                                                                  0,
                                                                                  m_SenderID,
-                                                                                 out automicAgentsResult);
+                                                                                 ref automicAgentsResult);
 
             if (!error.Success)
             {
@@ -627,7 +628,7 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Atomic
 
             try
             {
-                systemCallFactoryInstance = CSingleton<SystemCallFactory.SystemCallFactory>.CreateInstance().CreateInstance();
+                systemCallFactoryInstance = CSingleton<SystemCallFactory>.CreateInstance().CreateInstance();
                 processStartInfo = new ProcessStartInfo(AtutomicServicesManagerExecutablePath);
 
                 processStartInfo.Arguments = a_CommandLineArgument;
@@ -670,7 +671,7 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Atomic
 
             try
             {
-                systemCallInstance = CSingleton<SystemCallFactory.SystemCallFactory>.CreateInstance().CreateInstance();
+                systemCallInstance = CSingleton<SystemCallFactory>.CreateInstance().CreateInstance();
                 inifilePath = Path.Combine(m_AutomicServicesManagerPath, "bin\\ucybsmgr.ini");
                 logFilePath = Path.Combine(AbstractAtomicAgent.GetLogRootPath(), a_EmbeddedServiceData.Name);
                 // The log file name keeps a "##" placeholder for the services manager to expand,
@@ -762,7 +763,7 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Atomic
                                                                                              embeddedServiceData,
                                                                                              0,
                                                                                              m_SenderID,
-                                                                                             out a_EmbeddedServicesResult);
+                                                                                             ref a_EmbeddedServicesResult);
 
                         if (!error.Success)
                         {
@@ -1037,7 +1038,7 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Atomic
 
                 tempPath = Path.Combine(m_AtomicRootFolder, "ServiceManager");
 
-                CSingleton<SystemCallFactory.SystemCallFactory>.CreateInstance().CreateInstance().DirectoryDelete(tempPath, true);
+                CSingleton<SystemCallFactory>.CreateInstance().CreateInstance().DirectoryDelete(tempPath, true);
             }
             catch (Exception ex)
             {

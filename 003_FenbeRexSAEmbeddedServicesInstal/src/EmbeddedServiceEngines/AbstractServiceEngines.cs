@@ -1,10 +1,7 @@
 using FenbeRex.BelveRex;
 using FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.EmbeddedServicesDTO;
 using FenbeRex.ZendaNex.Configuration;
-using FenbeRex.ZendaNex.CSingleton;
 using FenbeRex.ZendaNex.Error;
-using FenbeRex.ZendaNex.IniAccess;
-using FenbeRex.ZendaNex.Logger;
 using FenbeRex.ZendaNex.SystemCallFactory;
 using FenbeRex.ZendaNex.UnmanagedInterface;
 using System;

@@ -199,7 +199,7 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Embedd
             {
                 // Server extra data must parse first. CheckAndSetSettingsPassword reads
                 // m_ExtraDataFromServer later and would fail with a null dictionary.
-                l_BuildErrorReport = ConvertExtraDataToDictionary(a_EmbeddedServiceData.ExtData, ref m_ExtraDataFromServer);
+                l_BuildErrorReport = ConvertExtraDataToDictionary(a_EmbeddedServiceData.ExtData, out m_ExtraDataFromServer);
                 if (!l_BuildErrorReport.Success)
                 {
                     Log4cplus.ERROR_LogMessage("Failed to convert extra data to dictionary object");

@@ -1,6 +1,7 @@
 using System.Management;
 using System.IO;
 using FenbeRex.ZendaNex.UnmanagedInterface;
+using UnmanagedInterface = FenbeRex.ZendaNex.UnmanagedInterface;
 using System;
 using Microsoft.Win32;
 using FenbeRex.ZendaNex.Error;

@@ -14,7 +14,6 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.HotKey
     using Error = FenbeRex.ZendaNex.Error;
     using FenbeRex.ZendaNex.NotificationData;
     using FenbeRex.ZendaNex.UnmanagedInterface;
-    using AgentObjectsManager.UserInterfaceManager;
     using AgentObjectsManager.Handlers.F11;
     using AgentObjectsManager.Handlers.F11.VideoRecording;
     /// <summary>

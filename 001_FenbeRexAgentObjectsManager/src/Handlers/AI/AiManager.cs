@@ -11,7 +11,6 @@ using FenbeRex.BelveRex;
 using FenbeRex.ZendaNex;
 using FenbeRex.ZendaNex.Error;
 using FenbeRex.ZendaNex.UnmanagedInterface;
-using FenbeRex.ZendaNex.FileIoHelper;
 using FenbeRex.AgentObjectsManager.FenbeRexHandlers;
 using FenbeRex.AgentObjectsManager.Helpers;
 using FenbeRex.AgentObjectsManager.Helpers.GenerateArchive;

@@ -9,7 +9,6 @@ using FenbeRex.ZendaNex.NotificationData;
 using FenbeRex.ZendaNex.AgentConfiguration;
 using FenbeRex.ZendaNex.UnmanagedInterface;
 using FenbeRex.ZendaNex.Error;
-using FenbeRex.AgentObjectsManager.UserInterfaceManager;
 using FenbeRex.AgentObjectsManager.Handlers;
 using FenbeRex.AgentObjectsManager.FenbeRexHandlers;
 using System.Diagnostics;

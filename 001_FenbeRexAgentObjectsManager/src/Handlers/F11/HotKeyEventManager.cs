@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using FenbeRex.ZendaNex.NotificationData;
 using FenbeRex.ZendaNex.Error;
 using FenbeRex.ZendaNex.UnmanagedInterface;
-using FenbeRex.AgentObjectsManager.UserInterfaceManager;
 using FenbeRex.BelveRex;
 using FenbeRex.AgentObjectsManager.FenbeRexHandler;
 using FenbeRex.ZendaNex.AgentConfiguration;
-using FenbeRex.ZendaNex.UnmanagedInterface.WinSessionManager;
 using FenbeRex.AgentObjectsManager.Handlers.F11.VideoRecording;
 
 

@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Xml.Serialization;
 
-using FenbeRex.AgentObjectsManager.UserInterfaceManager;
 using FenbeRex.BelveRex;
 using FenbeRex.ZendaNex;
 using FenbeRex.ZendaNex.AgentConfiguration;

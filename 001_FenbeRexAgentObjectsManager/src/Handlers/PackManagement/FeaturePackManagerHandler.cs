@@ -1,14 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using FenbeRex.SAMobileComponentInfraStructure.SystemInformation;
 using FenbeRex.BelveRex;
-using FenbeRex.SAAgentPlatform.Handlers;
 using FenbeRex.ZendaNex.AgentConfiguration;
 using System.Threading;
 using FenbeRex.ZendaNex.Error;
-using FenbeRex.ZendaNex.AgentInformation;
-using FenbeRex.ZendaNex.AgentCommands;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using FenbeRex.ZendaNex.UnmanagedInterface;

@@ -1,18 +1,13 @@
 using System;
-using FenbeRexRunTime;
 using System.Runtime.InteropServices;
 using System.Security;
 using FenbeRex.ZendaNex.AgentConfiguration;
-using FenbeRex.ZendaNex.DataObjects;
-using FenbeRex.ZendaNex.DataSerializadion;
 using FenbeRex.ZendaNex.Error;
-using FenbeRex.ZendaNex.SAConfigPropertyReader.cs;
 using FenbeRex.ZendaNex.UnmanagedInterface;
 using FenbeRex.BelveRex;
 using FenbeRex.AgentObjectsManager.ObjectManagerHelper;
 using FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementScheduler;
 using FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementInstallation;
-using FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementScheduler.CronDateTime;
 using FenbeRex.AgentObjectsManager.Handlers.PatchManagement.RebootHandling;
 using FenbeRex.AgentObjectsManager.Helpers;
 

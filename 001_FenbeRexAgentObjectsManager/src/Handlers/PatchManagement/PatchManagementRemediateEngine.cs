@@ -10,7 +10,6 @@ using System.Xml.Serialization;
 using FenbeRex.ZendaNex.AgentConfiguration;
 using FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementInstallation;
 using FenbeRex.AgentObjectsManager.ObjectManagerHelper;
-using FenbeRex.AgentObjectsManager.SAWMI;
 using FenbeRex.BelveRex;
 using FenbeRex.AgentObjectsManager.FenbeRexHandlers;
 using FenbeRex.AgentObjectsManager.Handlers.PatchManagement.RebootHandling;
@@ -20,7 +19,6 @@ using System.Runtime.InteropServices;
 using FenbeRex.AgentObjectsManager.MachineID;
 using FenbeRex.BelveRex.UnmanagedInterface;
 using System.Xml;
-using FenbeRex.BelveRex.Runtime;
 using FenbeRex.ZendaNex.Heplers;
 using FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementScheduler;
 namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement

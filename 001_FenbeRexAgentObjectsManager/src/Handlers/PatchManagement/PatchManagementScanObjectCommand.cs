@@ -1,5 +1,4 @@
 using System;
-using FenbeRex.ZendaNex.AITEmbeddedAgent.ObjectsManager;
 using System.Threading;
 using FenbeRex.ZendaNex.Error;
 using Newtonsoft.Json.Linq;

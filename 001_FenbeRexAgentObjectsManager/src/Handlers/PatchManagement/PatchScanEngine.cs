@@ -18,7 +18,6 @@ using FenbeRex.AgentObjectsManager.Helpers;
 using Microsoft.Win32;
 using System.Management;
 using FenbeRex.ZendaNex;
-using FenbeRex.ZendaNex.FirewallConfiguration;
 using FenbeRex.ZendaNex.UnmanagedInterface;
 
 

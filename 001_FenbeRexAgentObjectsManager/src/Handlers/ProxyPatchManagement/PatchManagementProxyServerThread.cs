@@ -12,7 +12,6 @@ using FenbeRex.BelveRex.UnmanagedInterface;
 using FenbeRex.ZendaNex.AgentConfiguration;
 using FenbeRex.ZendaNex.Error;
 using FenbeRex.ZendaNex.UnmanagedInterface;
-using FenbeRex.ZendaNex.Utils;
 using System.Collections.Generic;
 
 namespace FenbeRex.AgentObjectsManager.Handlers.ProxyPatchManagement

@@ -8,12 +8,10 @@ using System.ServiceProcess;
 using System.Runtime.InteropServices;
 using FenbeRex.BelveRex;
 using FenbeRex.ZendaNex.Error;
-using FenbeRex.AgentObjectsManager.Interface;
 using FenbeRex.AgentObjectsManager.Helpers;
 using FenbeRex.AgentObjectsManager.FenbeRexHandlers;
 using FenbeRex.ZendaNex.UnmanagedInterface;
 using FenbeRex.ZendaNex.AgentConfiguration;
-using FenbeRex.ZendaNex.EventLogManagement;
 
 
 namespace FenbeRex.AgentObjectsManager.Handlers.ProxyPatchManagement

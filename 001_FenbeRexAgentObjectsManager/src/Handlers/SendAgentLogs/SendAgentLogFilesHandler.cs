@@ -1,11 +1,8 @@
 using System;
 using System.Linq;
-using ATAIClass;
-using FenbeRex.AgentObjectsManager.Handlers.ServicesMonitorHandler;
 using FenbeRex.AgentObjectsManager.FenbeRexHandlers;
 using FenbeRex.AgentObjectsManager.Helpers.GenerateArchive;
 using FenbeRex.AgentObjectsManager.Helpers;
-using FenbeRex.AgentObjectsManager.Handlers.PatchManagementHandler.Server;
 using FenbeRex.BelveRex;
 using FenbeRex.ZendaNex.UnmanagedInterface;
 using FenbeRex.ZendaNex.Error;

@@ -9,7 +9,6 @@ using FenbeRex.AgentObjectsManager.Configuration.XSD.TeamViewer;
 using FenbeRex.AgentObjectsManager.MachineID;
 using FenbeRex.AgentObjectsManager.FenbeRexHandler;
 using FenbeRex.AgentObjectsManager.FenbeRexHandlers;
-using FenbeRex.AgentObjectsManager.UserInterfaceManager;
 using FenbeRex.BelveRex;
 using FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices;
 using FenbeRex.ZendaNex;

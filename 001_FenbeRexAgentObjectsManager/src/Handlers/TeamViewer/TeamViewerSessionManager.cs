@@ -11,10 +11,8 @@ using FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.EmbeddedSe
 using FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices;
 using System.Diagnostics;
 using FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.EmbeddedServiceEngines;
-using FenbeRex.ZendaNex.GenericCallFactory;
 using System.Windows.Forms;
 using System.Timers;
-using FenbeRex.ZendaNex.UnmanagedInterface.WindowsVersions;
 using System.Collections.Generic;
 
 namespace FenbeRex.AgentObjectsManager.Handlers.TeamViewer

@@ -8,7 +8,6 @@ using FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.EmbeddedSe
 using FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.EmbeddedServicesDTO;
 using FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.EmbeddedServices.EmbeddedServiceEngines.AtomicAgents;
 using FenbeRex.ZendaNex.Error;
-using FenbeRex.ZendaNex.SAApplicationOperations.DTO;
 using FenbeRex.ZendaNex.SystemCallFactory;
 using FenbeRex.ZendaNex.UnmanagedInterface;
 

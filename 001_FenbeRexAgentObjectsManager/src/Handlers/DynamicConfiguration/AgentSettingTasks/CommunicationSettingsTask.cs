@@ -5,7 +5,6 @@ using FenbeRex.ZendaNex;
 using FenbeRex.AgentObjectsManager.Configuration;
 using FenbeRex.ZendaNex.AgentConfiguration;
 using FenbeRex.ZendaNex.UnmanagedInterface;
-using FenbeRex.AgentObjectsManager.Device;
 using FenbeRex.ZendaNex.Error;
 using System.Net;
 using System.Net.Sockets;

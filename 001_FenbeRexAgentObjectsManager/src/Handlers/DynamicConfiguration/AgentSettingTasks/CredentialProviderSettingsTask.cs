@@ -6,7 +6,7 @@ using FenbeRex.ZendaNex;
 using FenbeRex.ZendaNex.AgentConfiguration;
 using FenbeRex.ZendaNex.UnmanagedInterface;
 using FenbeRex.ZendaNex.Error;
-using FenbeRex.AgentObjectsManager.Device;
+using FenbeRex.AgentObjectsManager.Devices;
 
 namespace FenbeRex.AgentObjectsManager.Handlers.DynamicConfiguration.AgentSettingTasks
 {

@@ -4,9 +4,7 @@ using FenbeRex.ZendaNex.AgentConfiguration;
 using FenbeRex.BelveRex;
 using FenbeRex.ZendaNex.UnmanagedInterface;
 using FenbeRex.ZendaNex.Error;
-using FenbeRex.ZendaNex.CommonDataTypes;
 using FenbeRex.AgentObjectsManager.FenbeRexHandlers;
-using FenbeRex.ZendaNex.Win32Helper;
 using UnmanagedInterface = FenbeRex.ZendaNex.UnmanagedInterface;
 using AgentConfiguration = FenbeRex.ZendaNex.AgentConfiguration;
 

@@ -10,7 +10,6 @@ using FenbeRex.ZendaNex.UnmanagedInterface;
 using FenbeRex.ZendaNex.NotificationData;
 using FenbeRex.ZendaNex.PasswordServicesWizard.Communication;
 using FenbeRex.ZendaNex.AgentConfiguration;
-using FenbeRex.AgentObjectsManager.UserInterfaceManager;
 
 namespace FenbeRex.AgentObjectsManager.Handlers.F11.VideoRecording
 {

@@ -5,8 +5,6 @@ using System.Threading;
 
 using FenbeRex.ZendaNex.UnmanagedInterface;
 using FenbeRex.ZendaNex.Error;
-using FenbeRex.ZendaNex.Serialization;
-using FenbeRex.ZendaNex.Utils;
 using FenbeRex.BelveRex;
 
 namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementScheduler

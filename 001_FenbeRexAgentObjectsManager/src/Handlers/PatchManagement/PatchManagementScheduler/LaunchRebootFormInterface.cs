@@ -7,7 +7,6 @@ using System.Runtime.InteropServices;
 
 using FenbeRex.ZendaNex.UnmanagedInterface;
 using FenbeRex.ZendaNex.AgentConfiguration;
-using FenbeRex.ZendaNex.RPC;
 
 using FenbeRex.BelveRex;
 using FenbeRex.AgentObjectsManager.FenbeRexHandlers;

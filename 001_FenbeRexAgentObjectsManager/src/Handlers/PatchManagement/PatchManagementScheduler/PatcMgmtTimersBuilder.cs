@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Threading;
 using FenbeRex.ZendaNex.Error;
-using FenbeRex.ZendaNex.XsdNamespace.PatchStrutures;
 using FenbeRex.BelveRex;
 using FenbeRex.ZendaNex.UnmanagedInterface;
 using FenbeRex.ZendaNex.AgentConfiguration;

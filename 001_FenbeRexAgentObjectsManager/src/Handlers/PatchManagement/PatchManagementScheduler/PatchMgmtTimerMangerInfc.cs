@@ -1,7 +1,6 @@
 using FenbeRex.ZendaNex.Error;
 using FenbeRex.BelveRex;
 using System;
-using FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementScheduler.Interface;
 
 namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementScheduler
 {

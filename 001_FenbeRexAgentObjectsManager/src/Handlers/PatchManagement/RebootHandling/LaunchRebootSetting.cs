@@ -5,7 +5,6 @@ using FenbeRex.ZendaNex.UnmanagedInterface;
 using System.Management;
 using System.Threading;
 
-using FenbeRex.AgentObjectsManager.UserInterfaceManager;
 using FenbeRex.ZendaNex.Heplers;
 using FenbeRex.BelveRex;
 using FenbeRex.ZendaNex.NotificationData;

@@ -26,7 +26,6 @@ using FenbeRex.AgentObjectsManager.ObjectManagerHelper;
 namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.RebootHandling
 {
     using FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementScheduler;
-    using FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementScheduler.RebootHandler;
 
     public class OpenRebootGuiThread : IObserver,IDisposable
     {

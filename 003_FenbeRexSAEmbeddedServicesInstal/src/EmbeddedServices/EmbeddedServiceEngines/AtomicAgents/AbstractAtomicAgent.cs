@@ -136,7 +136,7 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Embedd
                     // The extra data is parsed into m_ExtraData before any files are touched;
                     // GetPropertyValue and the configuration writers read their settings from it
                     // later.
-                    error = ConvertExtraDataToDictionary(a_EmbeddedServiceData.ExtData, ref m_ExtraData );
+                    error = ConvertExtraDataToDictionary(a_EmbeddedServiceData.ExtData, out m_ExtraData );
                     if (!error.Success)
                     {
                         Log4cplus.ERROR_LogMessage("Failed to convert extra data to dictionary object");
@@ -261,7 +261,7 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Embedd
                 {
                     // The extra data must parse even for a removal, and a parse failure stops
                     // before the agent folder is deleted.
-                    error = ConvertExtraDataToDictionary(a_EmbeddedServiceData.ExtData, ref m_ExtraData );
+                    error = ConvertExtraDataToDictionary(a_EmbeddedServiceData.ExtData, out m_ExtraData );
                     if (!error.Success)
                     {
                         Log4cplus.ERROR_LogMessage("Failed to convert extra data to dictionary object");

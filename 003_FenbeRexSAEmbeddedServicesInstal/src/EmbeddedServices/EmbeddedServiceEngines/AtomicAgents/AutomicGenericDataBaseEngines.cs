@@ -58,7 +58,7 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Embedd
                 {
                     // m_ExtraData must be filled first, because GetPropertyValue reads the
                     // debugging flags from it.
-                    error = ConvertExtraDataToDictionary(a_EmbeddedServiceData.ExtData, ref m_ExtraData);
+                    error = ConvertExtraDataToDictionary(a_EmbeddedServiceData.ExtData, out m_ExtraData);
                     if (!error.Success)
                     {
                         Log4cplus.ERROR_LogMessage("Failed to convert extra data to dictionary object");

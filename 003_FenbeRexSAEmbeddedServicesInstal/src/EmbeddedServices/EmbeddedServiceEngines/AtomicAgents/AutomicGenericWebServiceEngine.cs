@@ -25,7 +25,7 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Embedd
             {
                 if (a_EmbeddedServiceData.Action == eEmbeddedServiceAction.Deploy)
                 {
-                    error = ConvertExtraDataToDictionary(a_EmbeddedServiceData.ExtData, ref m_ExtraData);
+                    error = ConvertExtraDataToDictionary(a_EmbeddedServiceData.ExtData, out m_ExtraData);
                     if (!error.Success)
                     {
                         Log4cplus.ERROR_LogMessage("Failed to convert extra data to dictionary object");

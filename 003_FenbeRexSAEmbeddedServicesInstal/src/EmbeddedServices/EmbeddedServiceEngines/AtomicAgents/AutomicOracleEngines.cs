@@ -1,8 +1,6 @@
 using FenbeRex.BelveRex;
-using FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.EmbeddedServices.EmbeddedServicesDalInterface;
 using FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.EmbeddedServicesDTO;
 using FenbeRex.ZendaNex.Error;
-using FenbeRex.ZendaNex.IniAccess;
 using FenbeRex.ZendaNex.SystemCallFactory;
 using FenbeRex.ZendaNex.UnmanagedInterface;
 using System;
@@ -46,7 +44,7 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Embedd
 
                     // Missing or empty Java arguments fall back to an empty string, and the error
                     // is reset so this case never fails deployment.
-                    error = GetPropertyValue(eAtomicAgentSettingsKeys.automicJavaCommandArguments, out JavacmdLineArugments);
+                    error = GetPropertyValue(eAtomicAgentSettingsKeys.automicJavaCommandArguments, ref JavacmdLineArugments);
                     if (!error.Success || String.IsNullOrEmpty(JavacmdLineArugments))
                     {
                         Log4cplus.WARN_LogMessage("The Java commands arguments not provide, using jdk default");
@@ -161,7 +159,7 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Embedd
             try
             {
                 pathToJarFile = Path.Combine(BuildAtomicAgentPath(a_EmbeddedServiceData.Name), @"bin\ucxjsqlx.jar");
-                error = GetVersionFromJar(pathToJarFile, out version);
+                error = GetVersionFromJar(pathToJarFile, ref version);
                 if (!error.Success)
                 {
                     Log4cplus.ERROR_LogMessage(String.Format("Failed to get version of a jar {0}", pathToJarFile));

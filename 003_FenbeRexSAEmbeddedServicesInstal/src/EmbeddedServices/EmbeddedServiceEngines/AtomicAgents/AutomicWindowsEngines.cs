@@ -1,8 +1,6 @@
 using FenbeRex.BelveRex;
-using FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.EmbeddedServices.EmbeddedServicesDalInterface;
 using FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.EmbeddedServicesDTO;
 using FenbeRex.ZendaNex.Error;
-using FenbeRex.ZendaNex.IniAccess;
 using FenbeRex.ZendaNex.SystemCallFactory;
 using FenbeRex.ZendaNex.UnmanagedInterface;
 using System;

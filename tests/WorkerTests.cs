@@ -1,0 +1,149 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using FenbeRex.AgentWorker;
+using FenbeRex.BelveRex;
+using FenbeRex.ZendaNex.AgentConfiguration;
+using Xunit;
+
+namespace FenbeRex.Tests
+{
+    /// <summary>
+    /// The worker started as ApplicationAgent.Main starts it, against a local server that answers
+    /// the poll with queued requests.
+    /// </summary>
+    public sealed class WorkerFixture : IDisposable
+    {
+        public readonly ConcurrentQueue<string> QueuedRequests = new ConcurrentQueue<string>();
+        public readonly LocalHttpServer Server;
+        public readonly AppWorkerLauncher Launcher;
+
+        public WorkerFixture()
+        {
+            Server = new LocalHttpServer(oContext =>
+            {
+                string szPath = oContext.Request.Url.AbsolutePath;
+                string szRequest;
+                if (szPath.EndsWith("/getmsg")) return QueuedRequests.TryDequeue(out szRequest) ? szRequest : "";
+                if (szPath.EndsWith("/getGenerateAssetId")) return "TESTASSET01";
+                return "";
+            });
+            string szConfigPath = AgentConfig.GetFilePath();
+            Directory.CreateDirectory(Path.GetDirectoryName(szConfigPath));
+            File.WriteAllText(szConfigPath, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AgentConfigurationFile.xml"))
+                .Replace("http://127.0.0.1:8080", Server.Url.TrimEnd('/'))
+                .Replace("<PollingTime>10000</PollingTime>", "<PollingTime>500</PollingTime>"));
+
+            Launcher = CSingleton<AppWorkerLauncher>.CreateInstance();
+            Assert.True(Launcher.Init());
+            Assert.True(Launcher.Start());
+        }
+
+        public void Dispose()
+        {
+            Launcher.Stop();
+            Server.Dispose();
+        }
+    }
+
+    public class WorkerTests : IClassFixture<WorkerFixture>
+    {
+        private readonly WorkerFixture m_Worker;
+
+        public WorkerTests(WorkerFixture a_Worker)
+        {
+            m_Worker = a_Worker;
+        }
+
+        private static string DisableAgent
+        {
+            get { return CSingleton<AgentConfig>.CreateInstance().m_AgentCommunication.m_oAgentSettingsConfig.DisableAgent; }
+        }
+
+        private static bool WaitFor(Func<bool> a_Condition, int a_iMilliseconds)
+        {
+            DateTime oEnd = DateTime.Now.AddMilliseconds(a_iMilliseconds);
+            while (!a_Condition())
+            {
+                if (DateTime.Now > oEnd) return false;
+                Thread.Sleep(100);
+            }
+            return true;
+        }
+
+        private static void Enqueue(string a_szServerText)
+        {
+            object oText = a_szServerText;
+            KeyValueConnSource oItem = new KeyValueConnSource(IncomingMessageMethod.POLLING_SERVER_HTTP, ref oText, false);
+            Assert.True(CSingleton<HandleAgentMsgQMgr>.CreateInstance().Enqueue(ref oItem));
+        }
+
+        [Fact]
+        public void AQueuedRequestGoesFromThePollThroughItsDeviceToItsHandler()
+        {
+            Assert.Equal("N", DisableAgent);
+            m_Worker.QueuedRequests.Enqueue("DisableAsset");
+
+            Assert.True(WaitFor(() => DisableAgent == "Y", 30000));
+            lock (m_Worker.Server.Requests)
+            {
+                Assert.Contains(m_Worker.Server.Requests, r => r.StartsWith("GET /getmsg?accountID=1234&compID=TESTASSET01"));
+                Assert.Contains(m_Worker.Server.Requests, r => r.StartsWith("POST /agententry?deflate=1"));
+            }
+            Assert.Contains("<DisableAgent>Y</DisableAgent>", File.ReadAllText(AgentConfig.GetFilePath()));
+
+            Enqueue("EnableAsset");
+            Assert.True(WaitFor(() => DisableAgent == "N", 10000));
+        }
+
+        [Fact]
+        public void OnlyRequestsWithAVisitorAreRun()
+        {
+            HandleAgentMsgQMgr oManager = CSingleton<HandleAgentMsgQMgr>.CreateInstance();
+            DictionaryGuard<string, string> oUnknown = new DictionaryGuard<string, string>();
+            oUnknown.Add("noSuchRequest", "");
+            Assert.False(oManager.HandleHttpCompilerCommandMsgQ(ref oUnknown, false));
+
+            DictionaryGuard<string, string> oKnown = new DictionaryGuard<string, string>();
+            oKnown.Add("forceFlip", "");
+            Assert.True(oManager.HandleHttpCompilerCommandMsgQ(ref oKnown, false));
+            lock (CSingleton<HttpGetReqHandler>.CreateInstance().SyncForceFlipToFenbeRexServer)
+            {
+                Assert.True(CSingleton<HttpGetReqHandler>.CreateInstance().ForceFlipToFenbeRexServer);
+            }
+        }
+
+        [Fact]
+        public void RequestsWaitWhileExecutionIsBlocked()
+        {
+            HandleAgentMsgQMgr oManager = CSingleton<HandleAgentMsgQMgr>.CreateInstance();
+            Assert.Equal("N", DisableAgent);
+            oManager.SetMessagesBlockingExecuteFlag(true);
+            try
+            {
+                Enqueue("DisableAsset");
+                Thread.Sleep(2000);
+                Assert.Equal("N", DisableAgent);
+            }
+            finally
+            {
+                oManager.SetMessagesBlockingExecuteFlag(false);
+            }
+            Assert.True(WaitFor(() => DisableAgent == "Y", 10000));
+            Enqueue("EnableAsset");
+            Assert.True(WaitFor(() => DisableAgent == "N", 10000));
+        }
+
+        [Fact]
+        public void TheResetWorkerEventEndsRun()
+        {
+            Thread oRun = new Thread(() => m_Worker.Launcher.Run());
+            oRun.Start();
+            object oData = null;
+            Assert.True(CSingleton<GlobalListener>.CreateInstance().Invoke(new object[] { 0L, eSAHWEventID.SAHW_RESET_AGENT_WORKER_EVENT, oData }));
+            Assert.True(oRun.Join(10000));
+        }
+    }
+}
