@@ -54,7 +54,7 @@ namespace FenbeRex.AgentObjectsManager
         /// <summary>
         /// Every registered observer gets the event once, whatever opcode it registered for: the
         /// observers register under one opcode and are sent others (PopUpManager sends
-        /// eSASendPopUpExitsNotify to threads registered under their own ids). Exceptions of an
+        /// SAHW_POP_UP_EXIT_EVENT to threads registered under their own ids). Exceptions of an
         /// observer reach the caller.
         /// </summary>
         public virtual void Notify(eSAHWEventID iMsg, ref object pData)

@@ -57,6 +57,7 @@ class Program
         string szPath = oRequest.Url.AbsolutePath;
         string[] aSegments = szPath.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
         string szLast = aSegments.Length > 0 ? Uri.UnescapeDataString(aSegments[aSegments.Length - 1]) : "";
+        if (szLast.StartsWith("rds")) szLast = szLast.Substring(3); // through an RDS: {rds}/rds{servlet}
         bool bDeflate = oRequest.QueryString["deflate"] == "1";
 
         byte[] aBody;
