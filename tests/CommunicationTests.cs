@@ -57,6 +57,37 @@ namespace FenbeRex.Tests
         }
 
         [Fact]
+        public void ADisabledAgentSendsOnlyTheMessagesMarkedToBeSent()
+        {
+            using (LocalHttpServer oServer = new LocalHttpServer(oContext => ""))
+            {
+                AgentConfig oConfig = CSingleton<AgentConfig>.CreateInstance();
+                oConfig.m_AgentCommunication.m_oAgentHttpConfig.FenbeRexServerNetworkParameters = new NetworkParameters { URL = oServer.Url.TrimEnd('/') };
+                oConfig.m_AgentCommunication.m_oAgentSettingsConfig.DisableAgent = "yes";
+                ManualResetEvent oForcedSent = new ManualResetEvent(false);
+                PostToServerMsgQ oQueue = new PostToServerMsgQ();
+                try
+                {
+                    Assert.True(oQueue.Init());
+                    Assert.True(oQueue.Start());
+                    HwImplPostStructure oDropped = new HwImplPostStructure { m_ServletName = "dropped", m_bPost = false };
+                    oDropped.PostFinalizeOperationDelegate = (oData, bOk, oSender) => true;
+                    HwImplPostStructure oForced = new HwImplPostStructure { m_ServletName = "forced", m_bPost = false, m_bForceSendRequestInDisableAgentState = true };
+                    oForced.PostFinalizeOperationDelegate = (oData, bOk, oSender) => { oForcedSent.Set(); return true; };
+                    Assert.True(oQueue.Enqueue(oDropped));
+                    Assert.True(oQueue.Enqueue(oForced));
+                    Assert.True(oForcedSent.WaitOne(30000));
+                }
+                finally
+                {
+                    oQueue.Stop();
+                    oConfig.m_AgentCommunication.m_oAgentSettingsConfig.DisableAgent = "N";
+                }
+                Assert.Equal(new[] { "GET /forced" }, oServer.Requests.ToArray());
+            }
+        }
+
+        [Fact]
         public async Task TransactionFileDownloadLandsInItsTargetAndAMissingFileFails()
         {
             const string CONTENT = "package bytes";

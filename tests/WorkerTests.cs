@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.IO;
 using System.Reflection;
 using System.Threading;
+using FenbeRex.AgentObjectsManager;
 using FenbeRex.AgentWorker;
 using FenbeRex.BelveRex;
 using FenbeRex.ZendaNex.AgentConfiguration;
@@ -134,6 +135,18 @@ namespace FenbeRex.Tests
             Assert.True(WaitFor(() => DisableAgent == "Y", 10000));
             Enqueue("EnableAsset");
             Assert.True(WaitFor(() => DisableAgent == "N", 10000));
+        }
+
+        [Fact]
+        public void OnlyEnabledDevicesAreFound()
+        {
+            DeviceManager oDevices = CSingleton<DeviceManager>.CreateInstance();
+            DeviceInfoClass oInfo;
+            Assert.Equal(eSAEnumerationsError.SAHW_NO_ERR, oDevices.FindDeviceInfo("disableagent", out oInfo));
+            Assert.NotNull(oInfo.m_pDevice);
+            Assert.Equal(eSAEnumerationsError.SAHW_ERR_CANT_FIND_DEVICE, oDevices.FindDeviceInfo("ProxyPatchManagement", out oInfo));
+            Assert.Null(oInfo);
+            Assert.Equal(eSAEnumerationsError.SAHW_ERR_CANT_FIND_DEVICE, oDevices.FindDeviceInfo("NoSuchDevice", out oInfo));
         }
 
         [Fact]
