@@ -18,6 +18,9 @@ namespace FenbeRex.Tests
     public sealed class WorkerFixture : IDisposable
     {
         public readonly ConcurrentQueue<string> QueuedRequests = new ConcurrentQueue<string>();
+        /// <summary>Answers by the path's last part; an answer that writes the response itself returns null.</summary>
+        public readonly ConcurrentDictionary<string, Func<System.Net.HttpListenerContext, string>> Answers =
+            new ConcurrentDictionary<string, Func<System.Net.HttpListenerContext, string>>();
         public readonly LocalHttpServer Server;
         public readonly AppWorkerLauncher Launcher;
 
@@ -27,6 +30,8 @@ namespace FenbeRex.Tests
             {
                 string szPath = oContext.Request.Url.AbsolutePath;
                 string szRequest;
+                Func<System.Net.HttpListenerContext, string> oAnswer;
+                if (Answers.TryGetValue(szPath.Substring(szPath.LastIndexOf('/') + 1), out oAnswer)) return oAnswer(oContext);
                 if (szPath.EndsWith("/getmsg")) return QueuedRequests.TryDequeue(out szRequest) ? szRequest : "";
                 if (szPath.EndsWith("/getGenerateAssetId")) return "TESTASSET01";
                 return "";
@@ -42,6 +47,24 @@ namespace FenbeRex.Tests
             Assert.True(Launcher.Start());
         }
 
+        public static bool WaitFor(Func<bool> a_Condition, int a_iMilliseconds)
+        {
+            DateTime oEnd = DateTime.Now.AddMilliseconds(a_iMilliseconds);
+            while (!a_Condition())
+            {
+                if (DateTime.Now > oEnd) return false;
+                Thread.Sleep(100);
+            }
+            return true;
+        }
+
+        public static void Enqueue(string a_szServerText)
+        {
+            object oText = a_szServerText;
+            KeyValueConnSource oItem = new KeyValueConnSource(IncomingMessageMethod.POLLING_SERVER_HTTP, ref oText, false);
+            Assert.True(CSingleton<HandleAgentMsgQMgr>.CreateInstance().Enqueue(ref oItem));
+        }
+
         public void Dispose()
         {
             Launcher.Stop();
@@ -49,7 +72,14 @@ namespace FenbeRex.Tests
         }
     }
 
-    public class WorkerTests : IClassFixture<WorkerFixture>
+    /// <summary>One worker for every test class that needs it: its state is process-wide.</summary>
+    [CollectionDefinition("Worker")]
+    public class WorkerCollection : ICollectionFixture<WorkerFixture>
+    {
+    }
+
+    [Collection("Worker")]
+    public class WorkerTests
     {
         private readonly WorkerFixture m_Worker;
 
@@ -63,31 +93,13 @@ namespace FenbeRex.Tests
             get { return CSingleton<AgentConfig>.CreateInstance().m_AgentCommunication.m_oAgentSettingsConfig.DisableAgent; }
         }
 
-        private static bool WaitFor(Func<bool> a_Condition, int a_iMilliseconds)
-        {
-            DateTime oEnd = DateTime.Now.AddMilliseconds(a_iMilliseconds);
-            while (!a_Condition())
-            {
-                if (DateTime.Now > oEnd) return false;
-                Thread.Sleep(100);
-            }
-            return true;
-        }
-
-        private static void Enqueue(string a_szServerText)
-        {
-            object oText = a_szServerText;
-            KeyValueConnSource oItem = new KeyValueConnSource(IncomingMessageMethod.POLLING_SERVER_HTTP, ref oText, false);
-            Assert.True(CSingleton<HandleAgentMsgQMgr>.CreateInstance().Enqueue(ref oItem));
-        }
-
         [Fact]
         public void AQueuedRequestGoesFromThePollThroughItsDeviceToItsHandler()
         {
             Assert.Equal("N", DisableAgent);
             m_Worker.QueuedRequests.Enqueue("DisableAsset");
 
-            Assert.True(WaitFor(() => DisableAgent == "Y", 30000));
+            Assert.True(WorkerFixture.WaitFor(() => DisableAgent == "Y", 30000));
             lock (m_Worker.Server.Requests)
             {
                 Assert.Contains(m_Worker.Server.Requests, r => r.StartsWith("GET /getmsg?accountID=1234&compID=TESTASSET01"));
@@ -95,8 +107,8 @@ namespace FenbeRex.Tests
             }
             Assert.Contains("<DisableAgent>Y</DisableAgent>", File.ReadAllText(AgentConfig.GetFilePath()));
 
-            Enqueue("EnableAsset");
-            Assert.True(WaitFor(() => DisableAgent == "N", 10000));
+            WorkerFixture.Enqueue("EnableAsset");
+            Assert.True(WorkerFixture.WaitFor(() => DisableAgent == "N", 10000));
         }
 
         [Fact]
@@ -124,7 +136,7 @@ namespace FenbeRex.Tests
             oManager.SetMessagesBlockingExecuteFlag(true);
             try
             {
-                Enqueue("DisableAsset");
+                WorkerFixture.Enqueue("DisableAsset");
                 Thread.Sleep(2000);
                 Assert.Equal("N", DisableAgent);
             }
@@ -132,9 +144,9 @@ namespace FenbeRex.Tests
             {
                 oManager.SetMessagesBlockingExecuteFlag(false);
             }
-            Assert.True(WaitFor(() => DisableAgent == "Y", 10000));
-            Enqueue("EnableAsset");
-            Assert.True(WaitFor(() => DisableAgent == "N", 10000));
+            Assert.True(WorkerFixture.WaitFor(() => DisableAgent == "Y", 10000));
+            WorkerFixture.Enqueue("EnableAsset");
+            Assert.True(WorkerFixture.WaitFor(() => DisableAgent == "N", 10000));
         }
 
         [Fact]

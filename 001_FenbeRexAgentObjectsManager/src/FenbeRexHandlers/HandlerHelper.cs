@@ -2165,7 +2165,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
 
         /// <summary>
         /// Builds an activity-log entry that carries this machine's id, the configured account, the
-        /// given type and body, and protocol version 1. The entry is sent as a SAHW_SEND_TO_ACTIVITY_LOG
+        /// given type and body, and protocol version 1. The entry, with no finalize callback, is sent as a SAHW_SEND_TO_ACTIVITY_LOG
         /// notification through the given handler.
         /// </summary>
         public static bool SendActivityLog(Handler a_BaseHandler, string a_MessageType, string a_MessageBody)
@@ -2189,7 +2189,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
                 ActivityLog.Description = a_MessageBody;
                 ActivityLog.ProtocolVersion = 1;
                 ActivityLog.Type = a_MessageType;
-                pData = ActivityLog;
+                pData = new object[] { ActivityLog, null };
 
                 a_BaseHandler.Notify(eSAHWEventID.SAHW_SEND_TO_ACTIVITY_LOG, ref pData);
             }
