@@ -1,3 +1,5 @@
+// Stand-in for the native component that drove the third-party LANDETRO patch agent (a host not
+// rebuilt here), in the namespace its callers use; see the class comment.
 using System;
 using System.Diagnostics;
 using System.IO;
