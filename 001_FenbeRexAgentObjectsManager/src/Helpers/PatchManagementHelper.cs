@@ -497,7 +497,7 @@ namespace FenbeRex.AgentObjectsManager.Helpers
                     Log4cplus.ERROR_LogMessage(string.Format("Failed to download patch management upgrade package {0}", szBuildPackageName));
                     // A checksum failure gets its own activity message, so the server sees that
                     // the file was rejected and deleted.
-                    if (oError.FenbeRexError == (eSAEnumerationsError)SAERROR_CODES.SA_AGENT_COMMUNICATION_SHA256_CHECKSUM_FAILURE)
+                    if (oError.FenbeRexError == eSAEnumerationsError.SAHW_ERR_SHA256)
                     {
                         szActitvityLog = 
                             string.Format
@@ -761,7 +761,7 @@ namespace FenbeRex.AgentObjectsManager.Helpers
                 iRandomValue = random.Next();
 
                 /* build name pipe communication */
-                szNamePipeName = string.Format("\\\\.\\pipe\\{1}_{1}_{2}", "PatchManagementOperation", dwSessionId, iRandomValue);
+                szNamePipeName = string.Format("\\\\.\\pipe\\{0}_{1}_{2}", "PatchManagementOperation", dwSessionId, iRandomValue);
 
                 /* init name pipe data object*/
                 pPatchManagementNamePipeDataObject = new PatchManagementNamePipeDataObject();
@@ -842,7 +842,7 @@ namespace FenbeRex.AgentObjectsManager.Helpers
                                     /* check if the name pipewas finish and the result details exist*/
                                     if (pPatchManagementNamePipeDataObject.ResultData == null)
                                     {
-                                        oError.SetError(SAERROR_CODES.SA_AGENT_GENERAL_ERROR_PATCH_MANAGEMENT_COMMUNICATION_THREAD_NO_RESULT, "The name pipe communication did not return result data");
+                                        oError.SetError(eSAEnumerationsError.SAHW_ERR_PATCH_MANAGEMENT_SCAN_INIT, "The name pipe communication did not return result data");
                                         Log4cplus.ERROR_LogMessage(oError.BuildErrorReport());
                                     }
                                     else
@@ -861,11 +861,11 @@ namespace FenbeRex.AgentObjectsManager.Helpers
                                         {
                                             if (!string.IsNullOrEmpty(pPatchManagementNamePipeResultData.ErrorDescription))
                                             {
-                                                oError.SetError(SAERROR_CODES.SA_AGENT_GENERAL_ERROR_PATCH_MANAGEMENT_COMMUNICATION_THREAD_NO_RESULT, string.Format("The scan pach has been completed with error {0}", pPatchManagementNamePipeResultData.ErrorDescription));
+                                                oError.SetError(eSAEnumerationsError.SAHW_ERR_PATCH_MANAGEMENT_SCAN_INIT, string.Format("The scan pach has been completed with error {0}", pPatchManagementNamePipeResultData.ErrorDescription));
                                             }
                                             else
                                             {
-                                                oError.SetError(SAERROR_CODES.SA_AGENT_GENERAL_ERROR_PATCH_MANAGEMENT_COMMUNICATION_THREAD_NO_RESULT, "The scan pach has been completed with error");
+                                                oError.SetError(eSAEnumerationsError.SAHW_ERR_PATCH_MANAGEMENT_SCAN_INIT, "The scan pach has been completed with error");
                                             }
 
                                             Log4cplus.ERROR_LogMessage(oError.BuildErrorReport());

@@ -411,7 +411,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.ProxyPatchManagement
                 pCurrentHandlerConfig = ConfigurationHelper.FindHandler("ProxyPatchManagementHandler", pCurrentAgentConfig);
                 if (pCurrentHandlerConfig == null)
                 {
-                    result.SetError((int)SAAgentHelperGeneralError.SA_HELPER_GENERAL_ERROR_UNEXPECTED, string.Format("Missing handler from config file :{0}", "ProxyPatchManagementHandler"));
+                    result.SetError((int)eSAEnumerationsError.SAHW_ERR_INTERNAL, string.Format("Missing handler from config file :{0}", "ProxyPatchManagementHandler"));
                     Log4cplus.ERROR_LogMessage(result.BuildErrorReport());
                     handlerError = eSAEnumerationsError.SAHW_ERR_MISSING_SETTINGS;
                 }
@@ -471,7 +471,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.ProxyPatchManagement
             {
                 if (m_pPatchManagementProxyServerThread == null)
                 {
-                    result.SetError((int)SAAgentHelperGeneralError.SA_HELPER_GENERAL_ERROR_UNEXPECTED, "proxy server thread  was not initialized");
+                    result.SetError((int)eSAEnumerationsError.SAHW_ERR_INTERNAL, "proxy server thread  was not initialized");
                     Log4cplus.ERROR_LogMessage(result.BuildErrorReport());
                     return result.Success;
                 }
@@ -538,7 +538,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.ProxyPatchManagement
                 if (m_bIsInstall != true)
                 {
                     eHandlerError = eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_INSTALL;
-                    result.SetError((int)SAAgentHelperGeneralError.SA_HELPER_GENERAL_ERROR_UNEXPECTED, string.Format("The handler {0} not install", "ProxyPatchManagementHandler"));
+                    result.SetError((int)eSAEnumerationsError.SAHW_ERR_INTERNAL, string.Format("The handler {0} not install", "ProxyPatchManagementHandler"));
                     Log4cplus.ERROR_LogMessage(result.BuildErrorReport());
                     return eHandlerError;
                 }
@@ -605,7 +605,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.ProxyPatchManagement
                         break;
 
                     default:
-                        result.SetError((int)SAAgentHelperGeneralError.SA_HELPER_GENERAL_ERROR_UNEXPECTED, string.Format("Unknown type of  iopcode: {0} in  proxy patch management  handler", Enum.GetName(typeof(eSAHWEventID), iOpcode)));
+                        result.SetError((int)eSAEnumerationsError.SAHW_ERR_INTERNAL, string.Format("Unknown type of  iopcode: {0} in  proxy patch management  handler", Enum.GetName(typeof(eSAHWEventID), iOpcode)));
                         Log4cplus.ERROR_LogMessage(result.BuildErrorReport());
                         eHandlerError = eSAEnumerationsError.SAHW_ERR_UNKNOWN_HW_TYPE;
                         break;

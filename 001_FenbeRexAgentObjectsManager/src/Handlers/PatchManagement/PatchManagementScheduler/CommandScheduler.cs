@@ -57,10 +57,9 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
 					// That exception is caught below and returned as an error, and TotalDueDate is
 					// then left unset.
 					m_pPatchCommandScheduleObj = (patchCommandSchedule)a_pScheduledSchemaObj;
-					// A recurrence pattern counts as repeating only from the 2-day value upward.
-					// This depends on the enum values being ordered, so reordering
-					// AgentPatchMgmtRecurrencePattern changes the result.
-					m_ReoccurPattern = (m_pPatchCommandScheduleObj.recurrencePattern >= AgentPatchMgmtRecurrencePattern.eAgentPatchMgmtRecurrencePattern_2Days);
+					// A recurrence pattern counts as repeating from the daily value upward (daily,
+					// weekly, monthly). This depends on the PatchPattern values being ordered.
+					m_ReoccurPattern = (m_pPatchCommandScheduleObj.recurrencePattern >= (int)PatchPattern.eDaily);
 					// For scan and deploy, the timer type comes from the command inside the
 					// schedule object, not from a_eOperationType. The cast assumes patchCommand
 					// values line up with ePatchMgmtOperationType.

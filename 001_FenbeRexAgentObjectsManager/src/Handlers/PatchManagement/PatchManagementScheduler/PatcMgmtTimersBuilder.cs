@@ -337,7 +337,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
                 {
                     // Our time limit we have to manualy recalculate
                     //What is recurrance type
-                    patchCommandScheduleType    PatchCommandScheduleObj = pTimerContainigInformation.PatchCommandScheduleObj;
+                    patchCommandSchedule        PatchCommandScheduleObj = pTimerContainigInformation.PatchCommandScheduleObj;
                     if ( pTimerContainigInformation.ReccuranceCalculation == true )
                     {
                         PatchMgmtTimerManger        oTimerManger            = CSingleton<PatchMgmtTimerManger>.CreateInstance();

@@ -10,6 +10,7 @@ using FenbeRex.BelveRex;
 using FenbeRex.ZendaNex.NotificationData;
 using System.Reflection;
 using FenbeRex.AgentObjectsManager.FenbeRexHandler;
+using FenbeRex.AgentObjectsManager.UserInterfaceManager;
 using FenbeRex.ZendaNex.AgentConfiguration;
 
 namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.RebootHandling
