@@ -40,7 +40,9 @@ namespace FenbeRex.Tests
             Directory.CreateDirectory(Path.GetDirectoryName(szConfigPath));
             File.WriteAllText(szConfigPath, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AgentConfigurationFile.xml"))
                 .Replace("http://127.0.0.1:8080", Server.Url.TrimEnd('/'))
-                .Replace("<PollingTime>10000</PollingTime>", "<PollingTime>500</PollingTime>"));
+                .Replace("<PollingTime>10000</PollingTime>", "<PollingTime>500</PollingTime>")
+                .Replace("\"EnableEmbeddedServices\" value=\"0\"", "\"EnableEmbeddedServices\" value=\"1\"")
+                .Replace("\"EnableTeamViewer\" value=\"0\"", "\"EnableTeamViewer\" value=\"1\""));
 
             Launcher = CSingleton<AppWorkerLauncher>.CreateInstance();
             Assert.True(Launcher.Init());

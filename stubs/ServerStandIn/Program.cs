@@ -71,9 +71,16 @@ class Program
         int iStatus = 200;
         byte[] aAnswer = new byte[0];
         string szNote = "";
-        if (oRequest.HttpMethod == "GET" && aSegments.Length >= 2 && aSegments[aSegments.Length - 2] == "download")
+        // A file from the download folder: /download/<file>, or an embedded service's install zip
+        // (getEmbeddedServicesInstallation) as download/<type>_<version>_<os>.zip.
+        string szDownload = null;
+        if (oRequest.HttpMethod == "GET" && aSegments.Length >= 2 && aSegments[aSegments.Length - 2] == "download") szDownload = szLast;
+        else if (oRequest.HttpMethod == "GET" && szLast == "getEmbeddedServicesInstallation")
+            szDownload = string.Format("{0}_{1}_{2}.zip", oRequest.QueryString["embeddedServiceType"],
+                                       oRequest.QueryString["embeddedServiceVersion"], oRequest.QueryString["embeddedServiceOs"]);
+        if (szDownload != null)
         {
-            string szFile = Path.Combine(s_szFolder, "download", Path.GetFileName(szLast));
+            string szFile = Path.Combine(s_szFolder, "download", Path.GetFileName(szDownload));
             if (File.Exists(szFile)) { aAnswer = File.ReadAllBytes(szFile); szNote = "served " + szFile; }
             else { iStatus = 404; szNote = "missing " + szFile; }
         }

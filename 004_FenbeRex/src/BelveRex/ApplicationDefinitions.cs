@@ -724,7 +724,8 @@ namespace FenbeRex.BelveRex
 
         public const string AUTOMIC_PROPERTY_ROOT_FOLDER = @"AutomicRootFolder";
         //This should not be set to a folder other than the default, but it was in the original PS script, and it will make life much easier :)
-        public static string AUTOMIC_DEFAULT_ROOT_FOLDER = Path.Combine(Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.System)), "Automic");
+        // The root of the system folder's drive; the separator keeps GetPathRoot defined where the host has no system folder.
+        public static string AUTOMIC_DEFAULT_ROOT_FOLDER = Path.Combine(Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.System) + Path.DirectorySeparatorChar), "Automic");
         public const String AUTOMIC_LOGS_FOLDER_NAME = @"AutomicLogs";
 
         public const String AUTOMIC_SERVICE_NAME = @"UC4.ServiceManager";

@@ -8,6 +8,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.EmbeddedServices
     using FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.EmbeddedServiceEngines;
     using FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.EmbeddedServices;
     using FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.EmbeddedServicesDTO;
+    using EmbeddedServicesDTO = FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.EmbeddedServicesDTO;
     using FenbeRex.ZendaNex;
     using FenbeRex.ZendaNex.Error;
     using FenbeRex.ZendaNex.UnmanagedInterface;
