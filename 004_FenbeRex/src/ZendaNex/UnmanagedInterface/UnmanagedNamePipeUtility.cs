@@ -12,7 +12,7 @@ namespace FenbeRex.ZendaNex.UnmanagedInterface
     /// Named pipes between the agent and its helper processes, over System.IO.Pipes. The IntPtr a
     /// caller holds is an id in this object's table of pipe objects, not an OS handle. A message
     /// travels as a 4-byte little-endian length and then its bytes, so a reader always gets one
-    /// whole message (byte mode, which every platform has). ReadFromPipe reads raw bytes.
+    /// whole message (byte mode, which every platform has). ReadFromPipe and WriteToPipe move raw bytes.
     /// </summary>
     public class UnmanagedNamePipeUtility : IDisposable
     {
@@ -110,6 +110,21 @@ namespace FenbeRex.ZendaNex.UnmanagedInterface
             return Run(a_pPipeObject, "ReadFromPipe", delegate (NamePipeObject a_pObject)
             {
                 Marshal.Copy(ReadBytes(a_pObject.m_pStream, a_iSize), 0, a_pBuffer, a_iSize);
+            });
+        }
+
+        /// <summary>
+        /// Writes a_iSize raw bytes from the unmanaged buffer a_pBuffer (the peer reads them with
+        /// ReadFromPipe).
+        /// </summary>
+        public Error WriteToPipe(IntPtr a_pPipeObject, IntPtr a_pBuffer, int a_iSize)
+        {
+            return Run(a_pPipeObject, "WriteToPipe", delegate (NamePipeObject a_pObject)
+            {
+                byte[] l_pData = new byte[a_iSize];
+                Marshal.Copy(a_pBuffer, l_pData, 0, a_iSize);
+                a_pObject.m_pStream.Write(l_pData, 0, a_iSize);
+                a_pObject.m_pStream.Flush();
             });
         }
 

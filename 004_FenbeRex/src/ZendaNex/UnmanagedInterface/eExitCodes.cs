@@ -8,5 +8,11 @@ namespace FenbeRex.ZendaNex.UnmanagedInterface
         eNoError = 0,
         eNamePipeNotSupplied = 1,
         eErrorinGetAzureUserInfo = 2,
+        eCommandNotSupplied = 3,
+        eUnknownCommand = 4,
+        eErrorinLockWorkstation = 5,
+        eErrorinRunProcess = 6,
+        eErrorinCreateShortcut = 7,
+        eErrorinHotKeyEvent = 8,
     }
 }

@@ -291,7 +291,7 @@ namespace FenbeRex.ZendaNex.UnmanagedInterface.ToastNotificationsEngineUtilities
         /// Marshals every string to CoTaskMem UTF-16, calls the native installer, and then frees
         /// each buffer. Returns false when the native call returns 0 or throws.
         /// </summary>
-        private bool InstallShortcutInStartMenu(string a_szShortcutPath, string a_szIConeFileName, string a_szTargetPath, string a_szWorkingPath,
+        public bool InstallShortcutInStartMenu(string a_szShortcutPath, string a_szIConeFileName, string a_szTargetPath, string a_szWorkingPath,
                                                  string a_szArguments, Int32 a_HotKey, bool a_bRefreshIcons, string a_AppID)
         {
             Log4cplus.DEBUG_LogMessage("Enter");
