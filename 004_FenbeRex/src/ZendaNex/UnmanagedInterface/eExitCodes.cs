@@ -8,5 +8,6 @@ namespace FenbeRex.ZendaNex.UnmanagedInterface
         eNoError = 0,
         eNamePipeNotSupplied = 1,
         eErrorinGetAzureUserInfo = 2,
+        eErrorInShowNotification = 3,
     }
 }
