@@ -8,11 +8,12 @@ namespace FenbeRex.ZendaNex.UnmanagedInterface
         eNoError = 0,
         eNamePipeNotSupplied = 1,
         eErrorinGetAzureUserInfo = 2,
-        eCommandNotSupplied = 3,
-        eUnknownCommand = 4,
-        eErrorinLockWorkstation = 5,
-        eErrorinRunProcess = 6,
-        eErrorinCreateShortcut = 7,
-        eErrorinHotKeyEvent = 8,
+        eErrorInShowNotification = 3,
+        eCommandNotSupplied = 4,
+        eUnknownCommand = 5,
+        eErrorinLockWorkstation = 6,
+        eErrorinRunProcess = 7,
+        eErrorinCreateShortcut = 8,
+        eErrorinHotKeyEvent = 9,
     }
 }
