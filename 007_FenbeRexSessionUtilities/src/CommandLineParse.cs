@@ -57,6 +57,10 @@ namespace FenbeRex.SessionUtilities
                     l_eRetCode = HotKeyEvent.InvokeHotKeyEvent(m_Args);
                     break;
 
+                case "notification":
+                    l_eRetCode = (eExitCodes)new NotificationEngine().Run(m_Args.Length > 1 ? m_Args[1] : null);
+                    break;
+
                 case "patchmanagementoperation":
                     if (m_Args.Length < 2)
                     {

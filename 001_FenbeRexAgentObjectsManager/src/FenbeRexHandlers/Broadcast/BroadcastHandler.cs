@@ -5,6 +5,7 @@ using FenbeRex.BelveRex;
 using FenbeRex.ZendaNex.UnmanagedInterface;
 using FenbeRex.ZendaNex.AgentConfiguration;
 using FenbeRex.ZendaNex.Error;
+using FenbeRex.AgentObjectsManager.UserInterfaceManager;
 using System.Runtime.InteropServices;
 using FenbeRex.ZendaNex.NotificationData;
 using FenbeRex.AgentObjectsManager.Helpers;

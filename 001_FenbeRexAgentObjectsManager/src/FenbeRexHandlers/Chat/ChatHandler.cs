@@ -12,6 +12,7 @@ using FenbeRex.BelveRex;
 using FenbeRex.ZendaNex.NotificationData;
 using FenbeRex.AgentObjectsManager.FenbeRexHandlers.Broadcast;
 
+using FenbeRex.AgentObjectsManager.UserInterfaceManager;
 using FenbeRex.AgentObjectsManager.Helpers;
 using FenbeRex.AgentObjectsManager.FenbeRexHandler;
 
