@@ -48,6 +48,7 @@ namespace FenbeRex.SessionUtilities
             m_pBodyTextBox = new TextBox();
             m_pBodyTextBox.Multiline = true;
             m_pBodyTextBox.ReadOnly = true;
+            m_pBodyTextBox.TabStop = false;
             m_pBodyTextBox.ScrollBars = ScrollBars.Vertical;
             m_pBodyTextBox.Dock = DockStyle.Fill;
             m_pBodyTextBox.Text = a_pNotificationData.MessageBody;
