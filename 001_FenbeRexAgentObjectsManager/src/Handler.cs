@@ -53,9 +53,8 @@ namespace FenbeRex.AgentObjectsManager
 
         /// <summary>
         /// Every registered observer gets the event once, whatever opcode it registered for: the
-        /// observers register under one opcode and are sent others (PopUpManager sends
-        /// SAHW_POP_UP_EXIT_EVENT to threads registered under their own ids). Exceptions of an
-        /// observer reach the caller.
+        /// devices register under one opcode and are sent others (the activity log, for one).
+        /// Exceptions of an observer reach the caller.
         /// </summary>
         public virtual void Notify(eSAHWEventID iMsg, ref object pData)
         {
