@@ -61,6 +61,7 @@ namespace FenbeRex.AgentObjectsManager
             { AgentHandlerName.SA_RT_MONITORING_HANDLER, "FenbeRex.AgentObjectsManager.FenbeRexHandlers.RealTimeMonitoring.RealTimeMonitoringHandler" },
             { AgentHandlerName.SA_PERFORMANCE_MONITORING_HANDLER, "FenbeRex.AgentObjectsManager.FenbeRexHandlers.PerformanceMonitoring.PerformanceMonitoringHandler" },
             { AgentHandlerName.SA_RDS_REDIRECTING_HANDLER, "FenbeRex.AgentObjectsManager.FenbeRexHandlers.Redirecting.RDSRedirectingHandler" },
+            { AgentHandlerName.SA_SERVER_REDIRECTING_HANDLER, "FenbeRex.AgentObjectsManager.FenbeRexHandlers.Redirecting.ServerRedirectingHandler" },
             { AgentHandlerName.SA_CREDENTIALPROVIDER_HANDLER, "FenbeRex.AgentObjectsManager.FenbeRexHandlers.CredentialProviders.CredentialProvidersHandler" },
             { AgentHandlerName.SA_DISABLE_AGENT_HANDLER, "FenbeRex.AgentObjectsManager.FenbeRexHandlers.DisableAgent.DisableAgentHandler" },
             { AgentHandlerName.SA_INVENTORY_HANDLER, "FenbeRex.AgentObjectsManager.FenbeRexHandlers.FenbeRexInventory.InventoryHandler" },

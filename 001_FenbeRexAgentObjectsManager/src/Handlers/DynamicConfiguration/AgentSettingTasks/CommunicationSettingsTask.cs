@@ -175,17 +175,17 @@ namespace FenbeRex.AgentObjectsManager.Handlers.DynamicConfiguration.AgentSettin
                 // evaluated.
                 if (!IsAddressesIdentical(pAgentConfig.m_AgentCommunication.m_oAgentHttpConfig.FenbeRexServerNetworkParameters.URL, m_pServerNetworkParameters.URL, ref bIsAddressesIdentical))
                 {
-                    pError.SetError(AgentInternalErrorCode.ERROR_FAILED, "Failed to check is addresses are identical");
+                    pError.SetError((int)Error.ErrorCodes.SA_ERROR_FAILURE, "Failed to check is addresses are identical");
                     Log4cplus.ERROR_LogMessage(pError.BuildErrorReport());
                 }
                 else if (bIsAddressesIdentical)
                 {
-                    pError.SetError(AgentInternalErrorCode.ERROR_FAILED, "The new server addresses  are the same as the current addresses");
+                    pError.SetError((int)Error.ErrorCodes.SA_ERROR_FAILURE, "The new server addresses  are the same as the current addresses");
                     Log4cplus.ERROR_LogMessage(pError.BuildErrorReport());                
                 }
                 else if (String.IsNullOrEmpty(m_szAccount) || String.IsNullOrEmpty(m_szSerial))
                 {
-                    pError.SetError(AgentInternalErrorCode.ERROR_FAILED, "Failed The server account parameter has not been provided");
+                    pError.SetError((int)Error.ErrorCodes.SA_ERROR_FAILURE, "Failed The server account parameter has not been provided");
                     Log4cplus.ERROR_LogMessage(pError.BuildErrorReport());
                 }
                 else
@@ -199,12 +199,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.DynamicConfiguration.AgentSettin
                     }
                     else if (!String.IsNullOrEmpty(m_pRdsNetworkParameters.URL) && String.IsNullOrEmpty(m_szRdsName))
                     {
-                        pError.SetError(AgentInternalErrorCode.ERROR_FAILED, "RDS parameters was provided but RDS name has not been provided");
+                        pError.SetError((int)Error.ErrorCodes.SA_ERROR_FAILURE, "RDS parameters was provided but RDS name has not been provided");
                         Log4cplus.ERROR_LogMessage(pError.BuildErrorReport());                        
                     }
                     else if (m_iPollingTime <= 0)
                     {
-                        pError.SetError(AgentInternalErrorCode.ERROR_FAILED, String.Format("The polling time has  the invalid value of {0}", m_iPollingTime));
+                        pError.SetError((int)Error.ErrorCodes.SA_ERROR_FAILURE, String.Format("The polling time has  the invalid value of {0}", m_iPollingTime));
                         Log4cplus.ERROR_LogMessage(pError.BuildErrorReport());
                     }
                 }                          

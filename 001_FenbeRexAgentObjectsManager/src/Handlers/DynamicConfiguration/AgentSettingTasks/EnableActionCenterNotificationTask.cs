@@ -35,17 +35,17 @@ namespace FenbeRex.AgentObjectsManager.Handlers.DynamicConfiguration.AgentSettin
                 // block always sets m_LastError on failure.
                 if (Args == null)
                 {
-                    pError.SetError(AgentInternalErrorCode.ERROR_FAILED, "The Settings data has not been provided");
+                    pError.SetError((int)Error.ErrorCodes.SA_ERROR_FAILURE, "The Settings data has not been provided");
                     Log4cplus.ERROR_LogMessage(pError.BuildErrorReport());
                 }
                 else if (Args.Length == 0)
                 {
-                    pError.SetError(AgentInternalErrorCode.ERROR_FAILED, "The settings data is corrupt");
+                    pError.SetError((int)Error.ErrorCodes.SA_ERROR_FAILURE, "The settings data is corrupt");
                     Log4cplus.ERROR_LogMessage(pError.BuildErrorReport());
                 }
                 else if (!ReadValueFromInputArg<bool>(Args, ENABLE_ACTION_CENTER_NOTIFICATION_VALUE_INDEX, ref m_EnableActionCenterNotification))
                 {
-                    pError.SetError(AgentInternalErrorCode.ERROR_FAILED, "Error: Failed to read enable action center notification value");
+                    pError.SetError((int)Error.ErrorCodes.SA_ERROR_FAILURE, "Error: Failed to read enable action center notification value");
                     Log4cplus.ERROR_LogMessage(pError.BuildErrorReport());
                 }
                 else
