@@ -61,8 +61,8 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Redirecting
                 if (!oError.Success)
                 {
                     Log4cplus.ERROR_LogMessage(string.Format("Error: The server {0} is not valid, the agent stays on its server", oParams.serverUrl));
-                    HandlerHelper.SendActivityLog(this, REDIRECTION_ACTIVITY_TYPE,
-                        string.Format("Redirect to {0} was refused: {1}", oParams.serverUrl, oError.FenbeRexErrorDescription));
+                    AgentActionsHelper.SendActivityLog(this, REDIRECTION_ACTIVITY_TYPE,
+                        string.Format("Redirect to {0} was refused: {1}", oParams.serverUrl, oError.FenbeRexErrorDescription), null);
                     eErr = eSAEnumerationsError.SAHW_ERR_REDIRECTING_TARGET_SERVER_OFF_LINE;
                     goto Leave;
                 }
@@ -82,7 +82,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Redirecting
                 }
 
                 Log4cplus.Persistent_LogMessage(string.Format("Info: The agent has been redirected to {0}, account {1}", oParams.serverUrl, oParams.accountId));
-                HandlerHelper.SendActivityLog(this, REDIRECTION_ACTIVITY_TYPE, string.Format("The agent has been redirected to {0}", oParams.serverUrl));
+                AgentActionsHelper.SendActivityLog(this, REDIRECTION_ACTIVITY_TYPE, string.Format("The agent has been redirected to {0}", oParams.serverUrl), null);
 
                 if (!new ShoutDownWorkerHelper().ShutdownWorker(this))
                 {
@@ -136,7 +136,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Redirecting
 
                 Log4cplus.Persistent_LogMessage(string.Format("Info: The account has been changed to {0}", szAccount));
                 Notify(eSAHWEventID.eHWResendAgentCommParam, ref pData);
-                HandlerHelper.SendActivityLog(this, REDIRECTION_ACTIVITY_TYPE, string.Format("The account has been changed to {0}", szAccount));
+                AgentActionsHelper.SendActivityLog(this, REDIRECTION_ACTIVITY_TYPE, string.Format("The account has been changed to {0}", szAccount), null);
             }
             catch (Exception e)
             {
