@@ -62,14 +62,7 @@ namespace FenbeRex.SessionUtilities
                     break;
 
                 case "patchmanagementoperation":
-                    if (m_Args.Length < 2)
-                    {
-                        Log4cplus.ERROR_LogMessage("Error missing Name Pipe in the command line  arguments.");
-                        l_eRetCode = eExitCodes.eNamePipeNotSupplied;
-                        break;
-                    }
-                    Log4cplus.ERROR_LogMessage(string.Format("Error: The command {0} is not built in this session utility", m_Args[0]));
-                    l_eRetCode = eExitCodes.eUnknownCommand;
+                    l_eRetCode = PatchManagementOperation.InvokePatchManagementOperation(m_Args);
                     break;
 
                 default:

@@ -4,6 +4,8 @@ using FenbeRex.ZendaNex.UnmanagedInterface;
 using FenbeRex.ZendaNex.UnmanagedInterface.NamePipeDataObject;
 using FenbeRex.ZendaNex.Error;
 using FenbeRex.AgentObjectsManager.ObjectManagerHelper;
+using FenbeRex.AgentObjectsManager.UserInterfaceManager;
+using FenbeRex.BelveRex;
 using System.IO;
 
 namespace FenbeRex.AgentObjectsManager.NamePipeCommunication
@@ -113,6 +115,9 @@ namespace FenbeRex.AgentObjectsManager.NamePipeCommunication
 
             try
             {
+                // The session utilities signal their exit through PopUpManager's event, which
+                // SessionsManager watches.
+                CSingleton<SessionsManager>.CreateInstance().StartExitSignal();
                 pError = LaunchProcess();
                 if (!pError.Success)
                 {

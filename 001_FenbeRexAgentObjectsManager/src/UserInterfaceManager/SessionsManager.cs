@@ -103,7 +103,7 @@ namespace FenbeRex.AgentObjectsManager.UserInterfaceManager
         /// <summary>
         /// Starts PopUpManager, whose event the session utilities set when they exit, once.
         /// </summary>
-        protected void StartExitSignal()
+        public void StartExitSignal()
         {
             Log4cplus.DEBUG_LogMessage("Enter");
             PopUpManager pPopUpManager = null;

@@ -15,5 +15,6 @@ namespace FenbeRex.ZendaNex.UnmanagedInterface
         eErrorinRunProcess = 7,
         eErrorinCreateShortcut = 8,
         eErrorinHotKeyEvent = 9,
+        eErrorInPatchManagementOperation = 10,
     }
 }
