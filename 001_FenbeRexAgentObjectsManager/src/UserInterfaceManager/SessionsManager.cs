@@ -17,16 +17,9 @@ namespace FenbeRex.AgentObjectsManager.UserInterfaceManager
     /// </summary>
     public class SessionsManager
     {
-        /// <summary>
-        /// Where PopUpManager cannot create its machine-wide event (a host without Windows' global
-        /// named events), the open session utilities are asked for their status this often instead.
-        /// </summary>
-        protected const int SESSION_UTILITIES_STATUS_INTERVAL = 1000;
-
         protected NamePipeCommunicationThreadList m_oNotificationThreads = new NamePipeCommunicationThreadList();
         protected object m_pSynchronizationObject = new object();
         protected bool m_bIsExitSignalStarted;
-        protected Timer m_pStatusTimer;
         protected Random m_oRandom = new Random();
 
         public Error ShowNotification(int a_iSessionID, NotificationImp a_pNotification)
@@ -119,26 +112,11 @@ namespace FenbeRex.AgentObjectsManager.UserInterfaceManager
                     }
                     else
                     {
-                        Log4cplus.WARN_LogMessage(string.Format("Warning: The session utilities exit event is not available, " +
-                            "the open session utilities are asked for their status every {0} ms", SESSION_UTILITIES_STATUS_INTERVAL));
-                        m_pStatusTimer = new Timer(AskSessionUtilitiesStatus, null, SESSION_UTILITIES_STATUS_INTERVAL, SESSION_UTILITIES_STATUS_INTERVAL);
+                        Log4cplus.ERROR_LogMessage("Error: The session utilities exit event is not available");
                     }
                 }
             }
             Log4cplus.DEBUG_LogMessage("Leave");
-        }
-
-        protected void AskSessionUtilitiesStatus(object a_pState)
-        {
-            object pData = null;
-            try
-            {
-                CSingleton<PopUpManager>.CreateInstance().Notify(eSAHWEventID.SAHW_POP_UP_EXIT_EVENT, ref pData);
-            }
-            catch (Exception ex)
-            {
-                Log4cplus.ERROR_LogMessage(string.Format("Exception: Failed to ask the session utilities for their status, System Description {0}", ex.Message));
-            }
         }
     }
 }
