@@ -74,6 +74,7 @@ namespace FenbeRex.AgentObjectsManager
             { AgentHandlerName.SA_AGENT_STARTUP_HANDLER, "FenbeRex.AgentObjectsManager.Handlers.AgentStartup.AgentStartupHandler" },
             { AgentHandlerName.SA_FEATURE_PACK_MANAGER_HANDLER, "FenbeRex.AgentObjectsManager.Handlers.PackManagement.FeaturePackManagerHandler" },
             { AgentHandlerName.SA_SELF_DESCTRUCT_HANDLER, "FenbeRex.AgentObjectsManager.Handlers.SelfDestruct.SelfDestructHandler" },
+            { AgentHandlerName.SA_RUN_EXECUTABLE_COMMAND_HANDLER, "FenbeRex.AgentObjectsManager.Handlers.RunExecutableCommand.RunExecutableCommandHandler" },
         };
 
         protected Dictionary<string, DeviceInfoClass> m_DeviceNamesMap = new Dictionary<string, DeviceInfoClass>(StringComparer.OrdinalIgnoreCase);

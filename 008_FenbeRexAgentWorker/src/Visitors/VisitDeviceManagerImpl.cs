@@ -847,7 +847,12 @@ namespace FenbeRex.AgentWorker.Visitors
                 else
                 {
                     RunExecutableCommandInformation objInfo = new RunExecutableCommandInformation();
-                    SchemaHelper.ConvertStringToObjectSchema<runExecutableCommand>(a_pRunExecutableCommandVisitor.AgentData, ref objExeCommand);
+                    if (!SchemaHelper.ConvertStringToObjectSchema<runExecutableCommand>(a_pRunExecutableCommandVisitor.AgentData, ref objExeCommand).Success)
+                    {
+                        Log4cplus.ERROR_LogMessage("Error: The runCommand request is not a runExecutableCommand document");
+                        Log4cplus.DEBUG_LogMessage("Leave");
+                        return false;
+                    }
                     objInfo.CommandData = objExeCommand;
                     objInfo.SSLCommunication = a_pRunExecutableCommandVisitor.MessagesReachedFromSSL;
                     ServerParameter = objInfo;

@@ -1,10 +1,16 @@
 namespace FenbeRex.AgentObjectsManager.Handlers.RunExecutableCommand
 {
     /// <summary>
-    /// The server's runCommand request document, as the worker deserializes it.
+    /// The server's runCommand request document, as the worker deserializes it:
+    /// &lt;runExecutableCommand&gt;&lt;executable/&gt;&lt;parameters/&gt;&lt;/runExecutableCommand&gt;.
     /// </summary>
     public class runExecutableCommand
     {
+        /// <summary>The path of the executable to run.</summary>
+        public string executable;
+
+        /// <summary>Its command-line parameters, as one string.</summary>
+        public string parameters;
     }
 
     /// <summary>
