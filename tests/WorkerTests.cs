@@ -23,6 +23,8 @@ namespace FenbeRex.Tests
             new ConcurrentDictionary<string, Func<System.Net.HttpListenerContext, string>>();
         public readonly LocalHttpServer Server;
         public readonly AppWorkerLauncher Launcher;
+        /// <summary>The UDP acceleration listener's port.</summary>
+        public readonly int UdpPort;
 
         public WorkerFixture()
         {
@@ -36,11 +38,14 @@ namespace FenbeRex.Tests
                 if (szPath.EndsWith("/getGenerateAssetId")) return "TESTASSET01";
                 return "";
             });
+            using (System.Net.Sockets.UdpClient oProbe = new System.Net.Sockets.UdpClient(0)) UdpPort = ((System.Net.IPEndPoint)oProbe.Client.LocalEndPoint).Port;
             string szConfigPath = AgentConfig.GetFilePath();
             Directory.CreateDirectory(Path.GetDirectoryName(szConfigPath));
             File.WriteAllText(szConfigPath, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AgentConfigurationFile.xml"))
                 .Replace("http://127.0.0.1:8080", Server.Url.TrimEnd('/'))
-                .Replace("<PollingTime>10000</PollingTime>", "<PollingTime>500</PollingTime>"));
+                .Replace("<PollingTime>10000</PollingTime>", "<PollingTime>500</PollingTime>")
+                .Replace("<Handler Name=\"UDPAccelerationHandler\" Enable=\"0\">", "<Handler Name=\"UDPAccelerationHandler\" Enable=\"1\">")
+                .Replace("<Property Name=\"updport\" value=\"0\" />", "<Property Name=\"updport\" value=\"" + UdpPort + "\" />"));
 
             Launcher = CSingleton<AppWorkerLauncher>.CreateInstance();
             Assert.True(Launcher.Init());

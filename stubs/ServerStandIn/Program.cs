@@ -1,6 +1,7 @@
 // Stand-in for the management server (which commands the agents and is not rebuilt here).
 // A plain HTTP server for local runs: it hands out requests an operator queued as files, serves
-// downloads, refuses the licence check, gives out asset ids and logs every request it gets.
+// downloads, refuses the licence check, gives out asset ids, answers a servlet with the file an
+// operator put in answers/<servlet>, and logs every request it gets.
 // Usage: mono ServerStandIn.exe <port> <folder>
 using System;
 using System.IO;
@@ -100,6 +101,11 @@ class Program
         {
             aAnswer = Encoding.UTF8.GetBytes("REFUSED");
             szNote = "licence check refused";
+        }
+        else if (File.Exists(Path.Combine(s_szFolder, "answers", Path.GetFileName(szLast))))
+        {
+            aAnswer = File.ReadAllBytes(Path.Combine(s_szFolder, "answers", Path.GetFileName(szLast)));
+            szNote = "answered from answers/" + Path.GetFileName(szLast);
         }
 
         a_Context.Response.StatusCode = iStatus;
