@@ -2,6 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using System.Threading;
 
+using FenbeRex.AgentObjectsManager.Configuration;
 using FenbeRex.BelveRex;
 using FenbeRex.ZendaNex.AgentConfiguration;
 using FenbeRex.ZendaNex.UnmanagedInterface;
@@ -37,6 +38,10 @@ namespace FenbeRex.AgentWorker
                 else
                 {
                     Log4cplus.SetLogLevel(oAgentConfig.m_AgentCommunication.m_oAgentSettingsConfig.LogLevel);
+                    if (!CSingleton<AgentHashPersistent>.CreateInstance().Init())
+                    {
+                        Log4cplus.ERROR_LogMessage("Error: Failed to load the persistent hashes");
+                    }
                     m_CloseAgentEvent = new EventWaitHandle(false, EventResetMode.AutoReset, ApplicationDefinitions.FENBEREX_CLOSE_AGENT_EVENT_NAME);
                     m_AgentConnectionMgr = new AgentConnectionMgr();
                     bRes = m_AgentConnectionMgr.Init();

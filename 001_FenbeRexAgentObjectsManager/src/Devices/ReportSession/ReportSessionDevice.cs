@@ -65,10 +65,10 @@ namespace FenbeRex.AgentObjectsManager.Devices.ReportSession
                                     (int)eSAHWEventID.SAHW_REPORT_SESSIONS));
                         }
 
-                        // The event is passed on to the base class after the handler call, even
+                        // The event is passed up to the listener after the handler call, even
                         // when that call failed, so pData then holds whatever the handler wrote
                         // into it.
-                        base.StatusChanged(AgentDeviceDefinitions.AGENT_DEVICE_NULL, iOpcode, ref pData);
+                        Notify(0, iOpcode, ref pData);
                         break;
 
                     case eSAHWEventID.SAHW_QUERY_SESSION:

@@ -1,0 +1,96 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Text;
+using FenbeRex.AgentObjectsManager;
+using FenbeRex.AgentObjectsManager.Configuration;
+using FenbeRex.AgentWorker.Visitors;
+using FenbeRex.BelveRex;
+using Xunit;
+
+namespace FenbeRex.Tests
+{
+    /// <summary>Session reports: the request through the ReportSessions device and the hash check.</summary>
+    [Collection("Worker")]
+    public class SessionsTests
+    {
+        private readonly WorkerFixture m_Worker;
+
+        public SessionsTests(WorkerFixture a_Worker)
+        {
+            m_Worker = a_Worker;
+        }
+
+        /// <summary>The bodies of the reportsessions posts so far, inflated.</summary>
+        private string[] ReportSessionsPosts()
+        {
+            lock (m_Worker.Server.Requests)
+            {
+                return Enumerable.Range(0, m_Worker.Server.Requests.Count)
+                    .Where(i => m_Worker.Server.Requests[i].StartsWith("POST /reportsessions?deflate=1&action=reportsessions&accountID=1234&compID=TESTASSET01"))
+                    .Select(i => Inflate(m_Worker.Server.Bodies[i])).ToArray();
+            }
+        }
+
+        private static string Inflate(byte[] a_Body)
+        {
+            using (DeflateStream oInflate = new DeflateStream(new MemoryStream(a_Body, 2, a_Body.Length - 2), CompressionMode.Decompress))
+            {
+                return new StreamReader(oInflate, Encoding.UTF8).ReadToEnd();
+            }
+        }
+
+        private static object Report(string a_szUserName)
+        {
+            messageType oMessage = new messageType { body = new bodyType() };
+            oMessage.body.Item = new bodyTypeSessions
+            {
+                session = new[] { new bodyTypeSessionsSession { sessionid = "1", sessionstatus = "Active", userName = a_szUserName, domain = Environment.MachineName } }
+            };
+            return oMessage;
+        }
+
+        [Fact]
+        public void AQueuedReportSessionsGoesThroughItsDeviceToAReportSessionsPost()
+        {
+            int iBefore = ReportSessionsPosts().Length;
+            WorkerFixture.Enqueue("reportSessions");
+            // The session list is the host's (WTS); where the host has none the device still
+            // passes the handler's result up and the post goes out.
+            Assert.True(WorkerFixture.WaitFor(() => ReportSessionsPosts().Length > iBefore, 10000));
+            Assert.Contains("<message", ReportSessionsPosts().Last());
+        }
+
+        [Fact]
+        public void AnUnchangedReportIsSkippedAndAChangedOneIsSent()
+        {
+            DeviceInfoClass oInfo;
+            Assert.Equal(eSAEnumerationsError.SAHW_NO_ERR, CSingleton<DeviceManager>.CreateInstance().FindDeviceInfo("ReportSessions", out oInfo));
+            IObserver oDevice = (IObserver)oInfo.m_pDevice;
+            // The hashes are kept beside 001's assembly, which the test runner copies elsewhere.
+            Directory.CreateDirectory(Path.Combine(Path.GetDirectoryName(typeof(AgentHashPersistent).Assembly.Location), "Configuration"));
+            string szFirst = "first" + Guid.NewGuid().ToString("N");
+            string szSecond = "second" + Guid.NewGuid().ToString("N");
+            try
+            {
+                // The report as the handler hands it to its device, on its way up to the listener.
+                object oReport = Report(szFirst);
+                oDevice.Notify(0, eSAHWEventID.SAHW_REPORT_SESSIONS, ref oReport);
+                Assert.True(WorkerFixture.WaitFor(() => !SendSessionStatusRequestVisitor.m_bFirstRunSessionData, 10000));
+
+                oReport = Report(szFirst);
+                oDevice.Notify(0, eSAHWEventID.SAHW_REPORT_SESSIONS, ref oReport);
+                oReport = Report(szSecond);
+                oDevice.Notify(0, eSAHWEventID.SAHW_REPORT_SESSIONS, ref oReport);
+
+                Assert.True(WorkerFixture.WaitFor(() => ReportSessionsPosts().Any(p => p.Contains(szSecond)), 10000));
+                Assert.Single(ReportSessionsPosts().Where(p => p.Contains("<userName>" + szFirst + "</userName>")));
+            }
+            finally
+            {
+                SendSessionStatusRequestVisitor.m_bFirstRunSessionData = true;
+            }
+        }
+    }
+}
