@@ -138,6 +138,16 @@ class Program
             if (aText.Length == 0) return string.Format("(deflate=1, {0} bytes inflated to nothing)", a_aBody.Length);
         }
         try { return new UTF8Encoding(false, true).GetString(aText); }
-        catch (ArgumentException) { return string.Format("(binary body, {0} bytes)", aText.Length); }
+        catch (ArgumentException) { return string.Format("(binary body, {0} bytes, saved as {1})", aText.Length, SaveBody(aText)); }
+    }
+
+    // A binary body (a zip, a screenshot) is kept in <folder>/bodies/ so it can be opened.
+    static string SaveBody(byte[] a_aBody)
+    {
+        string szDir = Path.Combine(s_szFolder, "bodies");
+        Directory.CreateDirectory(szDir);
+        string szFile = Path.Combine(szDir, string.Format("{0:yyyyMMdd-HHmmss-fff}-{1}.bin", DateTime.Now, Guid.NewGuid().ToString("N").Substring(0, 6)));
+        File.WriteAllBytes(szFile, a_aBody);
+        return szFile;
     }
 }

@@ -14,6 +14,7 @@ using FenbeRex.ZendaNex.UnmanagedInterface;
 using FenbeRex.AgentObjectsManager.FenbeRexHandlers;
 using FenbeRex.AgentObjectsManager.Helpers;
 using FenbeRex.AgentObjectsManager.Helpers.GenerateArchive;
+using FenbeRex.AgentObjectsManager.Handlers.SendAgentLogs;
 using FenbeRex.ZendaNex.SystemCallFactory;
 
 namespace FenbeRex.AgentObjectsManager.Handlers.AI
@@ -356,7 +357,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.AI
                     Log4cplus.ERROR_LogMessage(" Failed to  gathering logs directory");
 
                     //Notifying GUI
-                    AgentActionsHelper.SendActivityLog(m_Handler, "Retrieve AiAgent logs", string.Format("Failed to send the AiAgent logs file to the server, Description: {0}", l_Error.FenbeRexErrorDescription));
+                    HandlerHelper.SendActivityLog(m_Handler, "Retrieve AiAgent logs", string.Format("Failed to send the AiAgent logs file to the server, Description: {0}", l_Error.FenbeRexErrorDescription));
                     return l_Error;
                 }
                 // FileMode.Create overwrites any existing archive that has the same
@@ -371,13 +372,13 @@ namespace FenbeRex.AgentObjectsManager.Handlers.AI
                         Console.WriteLine("Failed to Zip folders");
 
                         //Notifying GUI
-                        AgentActionsHelper.SendActivityLog(m_Handler, "Retrieve AiAgent logs", string.Format("Failed to send the AiAgent logs file to the server, Description: {0}", l_Error.FenbeRexErrorDescription));
+                        HandlerHelper.SendActivityLog(m_Handler, "Retrieve AiAgent logs", string.Format("Failed to send the AiAgent logs file to the server, Description: {0}", l_Error.FenbeRexErrorDescription));
                         return l_Error;
                     }
                 }
 
                 //Notifying GUI
-                AgentActionsHelper.SendActivityLog(m_Handler, "Retrieve windows event logs", "The windows event logs have been sent to the server");
+                HandlerHelper.SendActivityLog(m_Handler, "Retrieve windows event logs", "The windows event logs have been sent to the server");
             }
             catch (Exception l_Exp)
             {

@@ -21,7 +21,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.SendAgentLogs
         /// buffer is left unchanged, or set to null on an exception. An empty list gives a valid,
         /// empty zip.
         /// </summary>
-        public bool ZipFoldresIntoBuffer(List<ZipFolderINformation> a_szTargetList, ref byte[] a_pZipBuffer)
+        public bool ZipFoldresIntoBuffer(List<ZipFolderInformation> a_szTargetList, ref byte[] a_pZipBuffer)
         {
             bool bResult = true;
 
@@ -35,7 +35,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.SendAgentLogs
                 {
                     using (var s = new ZipOutputStream(ms))
                     {
-                        foreach (ZipFolderINformation ZipFolder in a_szTargetList)
+                        foreach (ZipFolderInformation ZipFolder in a_szTargetList)
                         {
                             szTempLogMessage = string.Format("Info: Strating to zip folder = {0}/{1}", ZipFolder.BaseRootPath, ZipFolder.AdditionalRelativeFromRootPath);
 
@@ -77,7 +77,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.SendAgentLogs
         /// the optional relative path. A file matched by two filters is listed twice, and so added
         /// to the zip twice.
         /// </summary>
-        protected bool ZipFolder(ZipOutputStream a_pZipOutputStream, ZipFolderINformation pZipFolderInformation)
+        protected bool ZipFolder(ZipOutputStream a_pZipOutputStream, ZipFolderInformation pZipFolderInformation)
         {
             bool bResult = true;
 
@@ -172,7 +172,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.SendAgentLogs
         /// path&gt;/&lt;path below it&gt;. Hidden files are skipped. The first error stops the
         /// remaining files in this folder.
         /// </summary>
-        protected bool ZipFilesFromDirectory(ZipOutputStream a_pZipOutputStream, string[] a_szFileList, ZipFolderINformation pZipFolderInformation)
+        protected bool ZipFilesFromDirectory(ZipOutputStream a_pZipOutputStream, string[] a_szFileList, ZipFolderInformation pZipFolderInformation)
         {
             string szLogMesage = string.Empty;
             string szLogMesgeOut = string.Empty;

@@ -4,7 +4,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.SendAgentLogs
     /// Describes one folder to zip: files are selected under BaseRootPath combined with
     /// AdditionalRelativeFromRootPath, using FiltersArr.
     /// </summary>
-    class ZipFolderInformation
+    public class ZipFolderInformation
     {
         protected string[] m_filtersArr;
         protected string m_szBaseRootPath;

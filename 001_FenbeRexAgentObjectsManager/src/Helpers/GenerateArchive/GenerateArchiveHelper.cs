@@ -1,6 +1,6 @@
 using ICSharpCode.SharpZipLib.Zip;
 using FenbeRex.AgentObjectsManager.Helpers.GenerateArchive;
-using FenbeRex.AgentObjectsManager.FenbeRexHandlers;
+using FenbeRex.AgentObjectsManager.Handlers.SendAgentLogs;
 using FenbeRex.ZendaNex.Error;
 using FenbeRex.ZendaNex.UnmanagedInterface;
 using System;

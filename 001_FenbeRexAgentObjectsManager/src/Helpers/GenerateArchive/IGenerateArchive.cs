@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using FenbeRex.ZendaNex.Error;
-using FenbeRex.AgentObjectsManager.FenbeRexHandlers;
+using FenbeRex.AgentObjectsManager.Handlers.SendAgentLogs;
 
 namespace FenbeRex.AgentObjectsManager.Helpers.GenerateArchive
 {

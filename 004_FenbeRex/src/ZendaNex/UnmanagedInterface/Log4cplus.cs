@@ -6,14 +6,14 @@ using System.Text;
 namespace FenbeRex.ZendaNex.UnmanagedInterface
 {
     /// <summary>
-    /// The agent's logger, in managed code: appends to a file in the "Logs" folder beside the
+    /// The agent's logger, in managed code: appends to a file in the agent's logs folder beside the
     /// running program (or to the folder or file given to InitLogger). Levels: 0 fatal, 1 error,
     /// 2 warning and info, 3 debug. Persistent messages are written whatever the level.
     /// The state is static, so each AppDomain has its own logger. It never throws.
     /// </summary>
     public class Log4cplus
     {
-        public const string LOGS_FOLDER_NAME = "Logs";
+        public const string LOGS_FOLDER_NAME = FenbeRex.BelveRex.ApplicationDefinitions.AGENT_LOG_FOLDER_NAME;
 
         private static readonly object m_Sync = new object();
         private static string m_szLogFilePath;
@@ -24,7 +24,7 @@ namespace FenbeRex.ZendaNex.UnmanagedInterface
             InitLogger(AppDomain.CurrentDomain.BaseDirectory);
         }
 
-        /// <summary>a_szPath is a folder (the log goes to its Logs folder) or a log file.</summary>
+        /// <summary>a_szPath is a folder (the log goes to its logs folder) or a log file.</summary>
         public static void InitLogger(string a_szPath)
         {
             try
