@@ -1,6 +1,7 @@
 // Stand-in for the management server (which commands the agents and is not rebuilt here).
 // A plain HTTP server for local runs: it hands out requests an operator queued as files, serves
-// downloads, refuses the licence check, gives out asset ids and logs every request it gets.
+// downloads, refuses the licence check, gives out asset ids, answers a servlet with the file an
+// operator put in answers/<servlet>, and logs every request it gets.
 // Usage: mono ServerStandIn.exe <port> <folder>
 using System;
 using System.IO;
@@ -108,6 +109,11 @@ class Program
             aAnswer = Encoding.UTF8.GetBytes("REFUSED");
             szNote = "licence check refused";
         }
+        else if (File.Exists(Path.Combine(s_szFolder, "answers", Path.GetFileName(szLast))))
+        {
+            aAnswer = File.ReadAllBytes(Path.Combine(s_szFolder, "answers", Path.GetFileName(szLast)));
+            szNote = "answered from answers/" + Path.GetFileName(szLast);
+        }
 
         a_Context.Response.StatusCode = iStatus;
         a_Context.Response.ContentLength64 = aAnswer.Length;
@@ -145,6 +151,16 @@ class Program
             if (aText.Length == 0) return string.Format("(deflate=1, {0} bytes inflated to nothing)", a_aBody.Length);
         }
         try { return new UTF8Encoding(false, true).GetString(aText); }
-        catch (ArgumentException) { return string.Format("(binary body, {0} bytes)", aText.Length); }
+        catch (ArgumentException) { return string.Format("(binary body, {0} bytes, saved as {1})", aText.Length, SaveBody(aText)); }
+    }
+
+    // A binary body (a zip, a screenshot) is kept in <folder>/bodies/ so it can be opened.
+    static string SaveBody(byte[] a_aBody)
+    {
+        string szDir = Path.Combine(s_szFolder, "bodies");
+        Directory.CreateDirectory(szDir);
+        string szFile = Path.Combine(szDir, string.Format("{0:yyyyMMdd-HHmmss-fff}-{1}.bin", DateTime.Now, Guid.NewGuid().ToString("N").Substring(0, 6)));
+        File.WriteAllBytes(szFile, a_aBody);
+        return szFile;
     }
 }
