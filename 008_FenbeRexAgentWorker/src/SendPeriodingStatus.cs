@@ -307,7 +307,7 @@ namespace FenbeRex.AgentWorker
 					//Create periodic Relay Patch management setting status timer, and notify the Expected Pool Event on Warm Up issues
 					// Due Time set to 2 min
 					// Set the timer period to specific sec.
-					m_oPost2ServerPatchManagementCallback.Init(this, ePeriodicSendStatusNames.SEND_STATUS_QUERY_PATCH_MANAGEMENT_RELAY_SETTING,
+					m_oPost2ServerPatchManagementRelayCallback.Init(this, ePeriodicSendStatusNames.SEND_STATUS_QUERY_PATCH_MANAGEMENT_RELAY_SETTING,
 															   MAX_PATACH_MANAGEMENT_RELAY_SETTING_SEND_STATUS_RETRIES, 120 * 1000);
 					// The first relay call comes 120000 ms (2 min) after Init, then once per
 					// m_SentPatchManagementPeriodicTime (1 hour).
