@@ -13,6 +13,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.HotKey
     using FenbeRex.ZendaNex.AgentConfiguration;
     using Error = FenbeRex.ZendaNex.Error;
     using FenbeRex.ZendaNex.NotificationData;
+    using FenbeRex.AgentObjectsManager.UserInterfaceManager;
     using FenbeRex.ZendaNex.UnmanagedInterface;
     using AgentObjectsManager.Handlers.F11;
     using AgentObjectsManager.Handlers.F11.VideoRecording;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using FenbeRex.ZendaNex.NotificationData;
+using FenbeRex.AgentObjectsManager.UserInterfaceManager;
 using FenbeRex.ZendaNex.Error;
 using FenbeRex.ZendaNex.UnmanagedInterface;
 using FenbeRex.BelveRex;

@@ -11,6 +11,7 @@ using FenbeRex.ZendaNex.AgentConfiguration;
 using FenbeRex.ZendaNex.Error;
 using FenbeRex.ZendaNex.UnmanagedInterface;
 using FenbeRex.ZendaNex.NotificationData;
+using FenbeRex.AgentObjectsManager.UserInterfaceManager;
 using FenbeRex.ZendaNex.SystemCallFactory;
 
 namespace FenbeRex.AgentObjectsManager.Handlers.F11
@@ -359,7 +360,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.F11
                     // A return of uint.MaxValue is the failure value for the returned PID.
                     if (dwReturnerdSessionPID == uint.MaxValue)
                     {
-                        objError.SetError((long)Marshal.GetLastWin32Error(),
+                        objError.SetError(Marshal.GetLastWin32Error(),
                             string.Format(string.Format("Failed to crate process in session  {0} failed: {1}", a_SessionId, szCommandLine)));
                         Log4cplus.ERROR_LogMessage(objError.BuildErrorReport());
                     }
@@ -443,7 +444,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.F11
                 dwReturnerdSessionPID =  m_oCreateProcessInSessionInterface.CreateProcessInSession(a_dwSessionID, szCommandLine, 0);
                 if (dwReturnerdSessionPID == uint.MaxValue)
                 {
-                    objError.SetError((long)Marshal.GetLastWin32Error(),
+                    objError.SetError(Marshal.GetLastWin32Error(),
                         String.Format("Failed to create process in session  {0} command line : {1}", a_dwSessionID, szCommandLine));
                     Log4cplus.ERROR_LogMessage(objError.BuildErrorReport());
                 }

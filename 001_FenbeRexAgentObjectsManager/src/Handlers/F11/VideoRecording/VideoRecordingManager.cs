@@ -8,6 +8,7 @@ using FenbeRex.BelveRex;
 using FenbeRex.ZendaNex.Error;
 using FenbeRex.ZendaNex.UnmanagedInterface;
 using FenbeRex.ZendaNex.NotificationData;
+using FenbeRex.AgentObjectsManager.UserInterfaceManager;
 using FenbeRex.ZendaNex.PasswordServicesWizard.Communication;
 using FenbeRex.ZendaNex.AgentConfiguration;
 
