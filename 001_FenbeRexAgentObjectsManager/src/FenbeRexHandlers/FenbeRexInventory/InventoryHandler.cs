@@ -4,6 +4,7 @@ using FenbeRex.BelveRex;
 using FenbeRex.ZendaNex.AgentConfiguration;
 using FenbeRex.ZendaNex.Error;
 using FenbeRex.ZendaNex.UnmanagedInterface;
+using UnmanagedInterface = FenbeRex.ZendaNex.UnmanagedInterface;
 using System.Collections.Generic;
 
 namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.FenbeRexInventory

@@ -12,6 +12,7 @@ using FenbeRex.BelveRex;
 using FenbeRex.ZendaNex;
 using FenbeRex.ZendaNex.AgentConfiguration;
 using FenbeRex.ZendaNex.Error;
+using Error = FenbeRex.ZendaNex.Error;
 using FenbeRex.ZendaNex.UnmanagedInterface;
 using System.Xml;
 using System.Text;
@@ -208,7 +209,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
             Error.Error                         lError = new Error.Error();
             MemoryStream                        lMemoryStream = null;
             string lszXmlUTF16 = null;
-            FenbeRex.ZendaNex.SchemaV2.inventoryType lInventory = null;
+            inventoryType lInventory = null;
             Boolean lbIsInventoryChange = false;
 
             //
@@ -241,11 +242,11 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
                         // The inventory is wrapped in a message with login information. The fixed
                         // XPaths used below start at /message/body/inventory because of this
                         // wrapper.
-                        FenbeRex.ZendaNex.SchemaV2.messageType lData = new FenbeRex.ZendaNex.SchemaV2.messageType();
-                        lData.body = new FenbeRex.ZendaNex.SchemaV2.bodyType();
+                        messageType lData = new messageType();
+                        lData.body = new bodyType();
                         lData.body.Item = lInventory;
                         lData.loginInformation = FenbeRex.AgentObjectsManager.Configuration.GenerateLoginInformation.BuildLoginInformation();
-                        lError = SchemaHelper.ConvertSchemaToXmlString<FenbeRex.ZendaNex.SchemaV2.messageType>(lData, ref lszXmlUTF16);
+                        lError = SchemaHelper.ConvertSchemaToXmlString<messageType>(lData, ref lszXmlUTF16);
                         if (lError.Success == false)
                         {
                             Log4cplus.ERROR_LogMessage(String.Format("Failed to convert inventory object ito XML buffer"));
@@ -291,7 +292,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
         }
         //------------------------------------------------------------------------------------------//
         //
-        protected FenbeRex.ZendaNex.Error.Error IsInventoryChange(FenbeRex.ZendaNex.SchemaV2.inventoryType a_oInventoryInformation, ref Boolean a_IsInventoryChange, ref string a_NewHashValue)
+        protected FenbeRex.ZendaNex.Error.Error IsInventoryChange(inventoryType a_oInventoryInformation, ref Boolean a_IsInventoryChange, ref string a_NewHashValue)
         {
             //
             Log4cplus.DEBUG_LogMessage("Enter");
@@ -437,7 +438,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
         }
         //------------------------------------------------------------------------------------------//
         //
-        protected FenbeRex.ZendaNex.Error.Error PrepareInventoryForHash(FenbeRex.ZendaNex.SchemaV2.inventoryType a_oSourceInventory, ref string a_InventoryForHash)
+        protected FenbeRex.ZendaNex.Error.Error PrepareInventoryForHash(inventoryType a_oSourceInventory, ref string a_InventoryForHash)
         {
             //
             Log4cplus.DEBUG_LogMessage("Enter");
@@ -456,7 +457,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
 	        {
                 lError = new Error.Error();
                 a_InventoryForHash = null; 
-                lError = SchemaHelper.ConvertSchemaToXmlString<FenbeRex.ZendaNex.SchemaV2.inventoryType>(a_oSourceInventory, ref lszHandlerXmlBuffer);
+                lError = SchemaHelper.ConvertSchemaToXmlString<inventoryType>(a_oSourceInventory, ref lszHandlerXmlBuffer);
                 if(lError.Success == false)
                 {
                     Log4cplus.ERROR_LogMessage(String.Format("Failed to convert inventory object into xml string format"));
@@ -557,7 +558,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
         }
         //------------------------------------------------------------------------------------------//
         //
-        protected FenbeRex.ZendaNex.Error.Error RunInventoryProcess(Dictionary<int, string> a_RegistryKeys, ref FenbeRex.ZendaNex.SchemaV2.inventoryType a_Inventory)
+        protected FenbeRex.ZendaNex.Error.Error RunInventoryProcess(Dictionary<int, string> a_RegistryKeys, ref inventoryType a_Inventory)
         {
             //
             Log4cplus.DEBUG_LogMessage("Enter");
@@ -569,7 +570,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
                 lError = new Error.Error();
                 AgentConfig                     lAgentConfiguration = FenbeRex.BelveRex.CSingleton<FenbeRex.ZendaNex.AgentConfiguration.AgentConfig>.CreateInstance();
                 lUnmanagedInventoryUtilityWrapper= FenbeRex.BelveRex.CSingleton<UnmanagedInventoryUtilityWrapper>.CreateInstance();
-                a_Inventory = new FenbeRex.ZendaNex.SchemaV2.inventoryType();
+                a_Inventory = new inventoryType();
                 //
                 lError  = BuildInventoryRegistry(a_RegistryKeys, lUnmanagedInventoryUtilityWrapper, a_Inventory);
                 if(lError.Success == false)
@@ -825,13 +826,13 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
         }
         //------------------------------------------------------------------------------------------//
         
-        protected FenbeRex.ZendaNex.Error.Error BuildCpuInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, FenbeRex.ZendaNex.SchemaV2.inventoryType a_Inventory)
+        protected FenbeRex.ZendaNex.Error.Error BuildCpuInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, inventoryType a_Inventory)
         {
             //
             Log4cplus.DEBUG_LogMessage("Enter");
             Error.Error     lError = null;
             CpuInventory    lCpuInventory = null;
-            FenbeRex.ZendaNex.SchemaV2.cpuType lCupInformation = null;
+            cpuType lCupInformation = null;
             //
             try
             {
@@ -849,12 +850,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
                     lError = lCtrlDetect.ValidateAndFixCpuInventoryData(ref lCupInformation, ref lCpuInventory);
                     if (lError.Success == false)
                     {
-                        Log4cplus.ERROR_LogMessage(String.Format( "Failed to Verify Inventory Serialize {0}"  ,typeof(FenbeRex.ZendaNex.SchemaV2.cpuType)));
+                        Log4cplus.ERROR_LogMessage(String.Format( "Failed to Verify Inventory Serialize {0}"  ,typeof(cpuType)));
                         lCupInformation = null;
                     }
                     else
                     {
-                        Log4cplus.DEBUG_LogMessage(String.Format("Info: The inventory type {0} is serializable", typeof(FenbeRex.ZendaNex.SchemaV2.cpuType)) );
+                        Log4cplus.DEBUG_LogMessage(String.Format("Info: The inventory type {0} is serializable", typeof(cpuType)) );
                     }
                 }
             }
@@ -876,12 +877,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
         }
         //------------------------------------------------------------------------------------------//
         
-        protected FenbeRex.ZendaNex.Error.Error BuildDisplayInventorey(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, FenbeRex.ZendaNex.SchemaV2.inventoryType a_Inventory)
+        protected FenbeRex.ZendaNex.Error.Error BuildDisplayInventorey(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, inventoryType a_Inventory)
         {
             //
             Log4cplus.DEBUG_LogMessage("Enter");
             Error.Error                 lError = null;
-            FenbeRex.ZendaNex.SchemaV2.displayType           lDisplayInformation = null;
+            displayType           lDisplayInformation = null;
             DisplayInventorey           lDisplayInventorey = null;
             //
             try
@@ -900,12 +901,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
                     lError = lCtrlDetect.ValidateAndFixDisplayInventoryData(ref lDisplayInformation, ref lDisplayInventorey);
                     if (lError.Success == false)
                     {
-                        Log4cplus.ERROR_LogMessage(String.Format("Failed to verify Inventory Serialize {0}", typeof(FenbeRex.ZendaNex.SchemaV2.displayType)));
+                        Log4cplus.ERROR_LogMessage(String.Format("Failed to verify Inventory Serialize {0}", typeof(displayType)));
                         lDisplayInformation = null;
                     }
                     else
                     {
-                        Log4cplus.DEBUG_LogMessage(String.Format("The inventory type {0} is serializable", typeof(FenbeRex.ZendaNex.SchemaV2.displayType)));
+                        Log4cplus.DEBUG_LogMessage(String.Format("The inventory type {0} is serializable", typeof(displayType)));
                     }
                 }
             }
@@ -925,12 +926,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
         }
         //------------------------------------------------------------------------------------------//
         
-        protected FenbeRex.ZendaNex.Error.Error BuildSoftwareInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, FenbeRex.ZendaNex.SchemaV2.inventoryType a_Inventory)
+        protected FenbeRex.ZendaNex.Error.Error BuildSoftwareInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, inventoryType a_Inventory)
         {
             //
             Log4cplus.DEBUG_LogMessage("Enter");
             Error.Error                 lError = null;
-            FenbeRex.ZendaNex.SchemaV2.softwareType              lSoftwareInformation = null;
+            softwareType              lSoftwareInformation = null;
             SoftwareInventory           lmSoftwareInventory = null;
             //
             try
@@ -950,12 +951,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
                     lError = lCtrlDetect.ValidateAndFixSoftwareInventoryData(ref lSoftwareInformation, ref lmSoftwareInventory);
                     if (lError.Success == false)
                     {
-                        Log4cplus.ERROR_LogMessage(String.Format("Error: Failed to verify Inventory Serialize {0}", typeof(FenbeRex.ZendaNex.SchemaV2.softwareType)));
+                        Log4cplus.ERROR_LogMessage(String.Format("Error: Failed to verify Inventory Serialize {0}", typeof(softwareType)));
                         lSoftwareInformation = null;
                     }
                     else
                     {
-                        Log4cplus.INFO_LogMessage(String.Format("Info: The inventory type {0} is serializable", typeof(FenbeRex.ZendaNex.SchemaV2.softwareType)));
+                        Log4cplus.INFO_LogMessage(String.Format("Info: The inventory type {0} is serializable", typeof(softwareType)));
                     }
                 }
             }
@@ -975,12 +976,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
         }
         //------------------------------------------------------------------------------------------//
         
-        protected FenbeRex.ZendaNex.Error.Error BuildDiskInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, FenbeRex.ZendaNex.SchemaV2.inventoryType a_Inventory)
+        protected FenbeRex.ZendaNex.Error.Error BuildDiskInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, inventoryType a_Inventory)
         {
             //
             Log4cplus.DEBUG_LogMessage("Enter");
             Error.Error                     lError = null;
-            FenbeRex.ZendaNex.SchemaV2.diskDriveType[]          lDiskDriveArray = null;
+            diskDriveType[]          lDiskDriveArray = null;
             DiskInventory                   lDiskInventory = null;
             //
             try
@@ -999,12 +1000,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
                     lError = lCtrlDetect.ValidateAndFixDiskInventoryData(ref lDiskDriveArray, ref lDiskInventory);
                     if (lError.Success == false)
                     {
-                        Log4cplus.ERROR_LogMessage(String.Format("Failed to Verify Inventory Serialize {0}", typeof(FenbeRex.ZendaNex.SchemaV2.diskDriveType[])));
+                        Log4cplus.ERROR_LogMessage(String.Format("Failed to Verify Inventory Serialize {0}", typeof(diskDriveType[])));
                         lDiskDriveArray = null;
                     }
                     else
                     {
-                        Log4cplus.DEBUG_LogMessage(String.Format("The inventory type {0} is serializable", typeof(FenbeRex.ZendaNex.SchemaV2.diskDriveType[])));
+                        Log4cplus.DEBUG_LogMessage(String.Format("The inventory type {0} is serializable", typeof(diskDriveType[])));
                     }
                 }
             }
@@ -1024,12 +1025,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
         }
         //------------------------------------------------------------------------------------------//
         
-        protected FenbeRex.ZendaNex.Error.Error BuildOSInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, FenbeRex.ZendaNex.SchemaV2.inventoryType a_Inventory)
+        protected FenbeRex.ZendaNex.Error.Error BuildOSInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, inventoryType a_Inventory)
         {
             //
             Log4cplus.DEBUG_LogMessage("Enter");
             Error.Error                         lError = null;
-            FenbeRex.ZendaNex.SchemaV2.operatingSystemType               lOperatingSystemInfo = null;
+            operatingSystemType               lOperatingSystemInfo = null;
             OSInventory                         lOSInventory = null;
             //
             try
@@ -1048,12 +1049,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
                     lError = lCtrlDetect.ValidateAndFixOperatingSystemInventoryData(ref lOperatingSystemInfo, ref lOSInventory);
                     if (lError.Success == false)
                     {
-                        Log4cplus.ERROR_LogMessage(String.Format("Failed to Verify Inventory Serialize {0}", typeof(FenbeRex.ZendaNex.SchemaV2.operatingSystemType)));
+                        Log4cplus.ERROR_LogMessage(String.Format("Failed to Verify Inventory Serialize {0}", typeof(operatingSystemType)));
                         lOperatingSystemInfo = null;
                     }
                     else
                     {
-                        Log4cplus.DEBUG_LogMessage(String.Format("The inventory type {0} is serializable", typeof(FenbeRex.ZendaNex.SchemaV2.operatingSystemType)) );
+                        Log4cplus.DEBUG_LogMessage(String.Format("The inventory type {0} is serializable", typeof(operatingSystemType)) );
                     }
                 }
             }
@@ -1073,12 +1074,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
         }
         //------------------------------------------------------------------------------------------//
         
-        protected FenbeRex.ZendaNex.Error.Error BuildPrintersInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, FenbeRex.ZendaNex.SchemaV2.inventoryType a_Inventory)
+        protected FenbeRex.ZendaNex.Error.Error BuildPrintersInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, inventoryType a_Inventory)
         {
             //
             Log4cplus.DEBUG_LogMessage("Enter");
             Error.Error                     lError = null;
-            FenbeRex.ZendaNex.SchemaV2.printersType                 lPrintersInfo = null;
+            printersType                 lPrintersInfo = null;
             PrintersInventory               lPrintersInventory = null;
             //
             try
@@ -1097,12 +1098,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
                     lError = lCtrlDetect.ValidateAndFixPrintersInventoryData(ref lPrintersInfo, ref lPrintersInventory);
                     if (lError.Success == false)
                     {
-                        Log4cplus.ERROR_LogMessage(String.Format("Failed to Verify Inventory Serialize {0}", typeof(FenbeRex.ZendaNex.SchemaV2.printersType)));
+                        Log4cplus.ERROR_LogMessage(String.Format("Failed to Verify Inventory Serialize {0}", typeof(printersType)));
                         lPrintersInfo = null;
                     }
                     else
                     {
-                        Log4cplus.DEBUG_LogMessage(String.Format("The inventory type {0} is serializable", typeof(FenbeRex.ZendaNex.SchemaV2.printersType)));
+                        Log4cplus.DEBUG_LogMessage(String.Format("The inventory type {0} is serializable", typeof(printersType)));
                     }
                 }
             }
@@ -1122,12 +1123,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
         }
         //------------------------------------------------------------------------------------------//
         
-        protected FenbeRex.ZendaNex.Error.Error BuildStorageInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, FenbeRex.ZendaNex.SchemaV2.inventoryType a_Inventory)
+        protected FenbeRex.ZendaNex.Error.Error BuildStorageInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, inventoryType a_Inventory)
         {
             //
             Log4cplus.DEBUG_LogMessage("Enter");
             Error.Error                     lError = null;
-            FenbeRex.ZendaNex.SchemaV2.storageDeviceType[]          lInventoryTypeStorageDevice = null;
+            storageDeviceType[]          lInventoryTypeStorageDevice = null;
             StorageInverntory               lStorageInverntory = null;
             //
             try
@@ -1146,12 +1147,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
                     lError = lCtrlDetect.ValidateAndFixStorageInventoryData(ref lInventoryTypeStorageDevice, ref lStorageInverntory);
                     if (lError.Success == false)
                     {
-                        Log4cplus.ERROR_LogMessage(String.Format("Failed to Verify Inventory Serialize {0}", typeof(FenbeRex.ZendaNex.SchemaV2.storageDeviceType[])));
+                        Log4cplus.ERROR_LogMessage(String.Format("Failed to Verify Inventory Serialize {0}", typeof(storageDeviceType[])));
                         lInventoryTypeStorageDevice = null;
                     }
                     else
                     {
-                        Log4cplus.INFO_LogMessage(String.Format("The inventory type {0} is serializable", typeof(FenbeRex.ZendaNex.SchemaV2.storageDeviceType[])));
+                        Log4cplus.INFO_LogMessage(String.Format("The inventory type {0} is serializable", typeof(storageDeviceType[])));
                     }
                 }
             }
@@ -1171,12 +1172,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
         }
         //------------------------------------------------------------------------------------------//
         
-        protected FenbeRex.ZendaNex.Error.Error BuildMachineInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, FenbeRex.ZendaNex.SchemaV2.inventoryType a_Inventory)
+        protected FenbeRex.ZendaNex.Error.Error BuildMachineInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, inventoryType a_Inventory)
         {
             //
             Log4cplus.DEBUG_LogMessage("Enter");
             Error.Error                     lError = null;
-            FenbeRex.ZendaNex.SchemaV2.machineType                  lMachineInese = null;
+            machineType                  lMachineInese = null;
             MachineInventory                lMachineIventory = null;
             //
             try
@@ -1200,7 +1201,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
                     Log4cplus.ERROR_LogMessage(String.Format("Failed to run ValidateAndFixMachineInventoryData function"));
                     lError.Reset();
                 }
-                Log4cplus.DEBUG_LogMessage(String.Format("The inventory type {0} is serializable", typeof(FenbeRex.ZendaNex.SchemaV2.machineType)));
+                Log4cplus.DEBUG_LogMessage(String.Format("The inventory type {0} is serializable", typeof(machineType)));
             }
             catch (Exception ex)
             {
@@ -1218,12 +1219,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
         }
         //------------------------------------------------------------------------------------------//
         
-        protected FenbeRex.ZendaNex.Error.Error BuildMemoryInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, FenbeRex.ZendaNex.SchemaV2.inventoryType a_Inventory)
+        protected FenbeRex.ZendaNex.Error.Error BuildMemoryInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, inventoryType a_Inventory)
         {
             //
             Log4cplus.DEBUG_LogMessage("Enter");
             Error.Error                 lError = null;
-            FenbeRex.ZendaNex.SchemaV2.memoryType                lMemoryInfo = null;
+            memoryType                lMemoryInfo = null;
             //
             try
             {
@@ -1241,15 +1242,15 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
                     // Memory and power sections are only checked for serialization, without the
                     // control-character fix used for other sections. A section that fails the
                     // check is dropped.
-                    lError = lCtrlDetect.XmlCorrectnessDumpToFileIncaseFail<FenbeRex.ZendaNex.SchemaV2.memoryType>(lMemoryInfo);
+                    lError = lCtrlDetect.XmlCorrectnessDumpToFileIncaseFail<memoryType>(lMemoryInfo);
                     if (lError.Success == true)
                     {
-                        Log4cplus.INFO_LogMessage(String.Format("The inventory type {0} is serializable", typeof(FenbeRex.ZendaNex.SchemaV2.memoryType)));
+                        Log4cplus.INFO_LogMessage(String.Format("The inventory type {0} is serializable", typeof(memoryType)));
                     }
                     else
                     {
                         lMemoryInfo = null;
-                        Log4cplus.ERROR_LogMessage(String.Format("The inventory type {0} is not serializable", typeof(FenbeRex.ZendaNex.SchemaV2.memoryType)));
+                        Log4cplus.ERROR_LogMessage(String.Format("The inventory type {0} is not serializable", typeof(memoryType)));
                     }
                 }
             }
@@ -1269,12 +1270,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
         }
         //------------------------------------------------------------------------------------------//
         
-        protected FenbeRex.ZendaNex.Error.Error BuildPowerManagementInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, FenbeRex.ZendaNex.SchemaV2.inventoryType a_Inventory)
+        protected FenbeRex.ZendaNex.Error.Error BuildPowerManagementInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, inventoryType a_Inventory)
         {
             //
             Log4cplus.DEBUG_LogMessage("Enter");
             Error.Error                         lError = null;
-            FenbeRex.ZendaNex.SchemaV2.powerManagementType       lPowerManagementInfo = null;
+            powerManagementType       lPowerManagementInfo = null;
             //
             try
             {
@@ -1289,15 +1290,15 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
                 else
                 {
                     ControlCharacterDetectAndFix lCtrlDetect = new ControlCharacterDetectAndFix();
-                    lError = lCtrlDetect.XmlCorrectnessDumpToFileIncaseFail<FenbeRex.ZendaNex.SchemaV2.powerManagementType>(lPowerManagementInfo);
+                    lError = lCtrlDetect.XmlCorrectnessDumpToFileIncaseFail<powerManagementType>(lPowerManagementInfo);
                     if (lError.Success == true)
                     {
-                        Log4cplus.DEBUG_LogMessage(String.Format("The inventory type {0} is serializable", typeof(FenbeRex.ZendaNex.SchemaV2.powerManagementType)));
+                        Log4cplus.DEBUG_LogMessage(String.Format("The inventory type {0} is serializable", typeof(powerManagementType)));
                     }
                     else
                     {
                         lPowerManagementInfo = null;
-                        Log4cplus.ERROR_LogMessage(String.Format("The inventory type {0} is not serializable", typeof(FenbeRex.ZendaNex.SchemaV2.powerManagementType)));
+                        Log4cplus.ERROR_LogMessage(String.Format("The inventory type {0} is not serializable", typeof(powerManagementType)));
                     }
                 }
             }
@@ -1317,12 +1318,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
         }
         //------------------------------------------------------------------------------------------//
         
-        protected FenbeRex.ZendaNex.Error.Error BuildRdsInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, FenbeRex.ZendaNex.SchemaV2.inventoryType a_Inventory)
+        protected FenbeRex.ZendaNex.Error.Error BuildRdsInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, inventoryType a_Inventory)
         {
             //
             Log4cplus.DEBUG_LogMessage("Enter");
             Error.Error                         lError = null;
-            FenbeRex.ZendaNex.SchemaV2.inventoryTypeRdsInformation rdsInformation = null;
+            inventoryTypeRdsInformation rdsInformation = null;
             RdsInventory                        lRdsInventory = null;
             //
             try
@@ -1341,12 +1342,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
                     lError = lCtrlDetect.ValidateAndFixRdsInventoryData(ref rdsInformation, ref lRdsInventory);
                     if (lError.Success == false)
                     {
-                        Log4cplus.ERROR_LogMessage(String.Format("Failed to Verify Inventory Serialize {0}", typeof(FenbeRex.ZendaNex.SchemaV2.inventoryTypeRdsInformation)));
+                        Log4cplus.ERROR_LogMessage(String.Format("Failed to Verify Inventory Serialize {0}", typeof(inventoryTypeRdsInformation)));
                         rdsInformation = null;
                     }
                     else
                     {
-                        Log4cplus.DEBUG_LogMessage(String.Format("The inventory type {0} is serializable", typeof(FenbeRex.ZendaNex.SchemaV2.inventoryTypeRdsInformation)) );
+                        Log4cplus.DEBUG_LogMessage(String.Format("The inventory type {0} is serializable", typeof(inventoryTypeRdsInformation)) );
                     }
                 }
             }
@@ -1366,12 +1367,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
         }
         //------------------------------------------------------------------------------------------//
         
-        protected FenbeRex.ZendaNex.Error.Error BuildAgentSettingInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, FenbeRex.ZendaNex.SchemaV2.inventoryType a_Inventory)
+        protected FenbeRex.ZendaNex.Error.Error BuildAgentSettingInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, inventoryType a_Inventory)
         {
             //
             Log4cplus.DEBUG_LogMessage("Enter");
             Error.Error                     lError = null;
-            FenbeRex.ZendaNex.SchemaV2.registryType[]               lRegistryArray = null;
+            registryType[]               lRegistryArray = null;
             AgentSettingInventory           lAgentSettingInventory = null;
             //
             try
@@ -1391,12 +1392,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
                     lError = lCtrlDetect.ValidateAndFixAgentSettingInventoryData(ref lRegistryArray, ref lAgentSettingInventory);
                     if (lError.Success == false)
                     {
-                        Log4cplus.ERROR_LogMessage(String.Format("Failed to Verify Inventory Serialize {0}", typeof(FenbeRex.ZendaNex.SchemaV2.registryType[])));
+                        Log4cplus.ERROR_LogMessage(String.Format("Failed to Verify Inventory Serialize {0}", typeof(registryType[])));
                         lRegistryArray = null;
                     }
                     else
                     {
-                        Log4cplus.DEBUG_LogMessage(String.Format("The inventory type {0} is serializable", typeof(FenbeRex.ZendaNex.SchemaV2.registryType[])));
+                        Log4cplus.DEBUG_LogMessage(String.Format("The inventory type {0} is serializable", typeof(registryType[])));
                     }
                 }
             }
@@ -1419,7 +1420,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
         }
         //------------------------------------------------------------------------------------------//
         
-        protected FenbeRex.ZendaNex.Error.Error BuildProcessesInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, FenbeRex.ZendaNex.SchemaV2.inventoryType a_Inventory)
+        protected FenbeRex.ZendaNex.Error.Error BuildProcessesInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, inventoryType a_Inventory)
         {
             //
             Log4cplus.DEBUG_LogMessage("Enter");
@@ -1471,12 +1472,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
         }
         //------------------------------------------------------------------------------------------//
         
-        protected FenbeRex.ZendaNex.Error.Error BuildServicesInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, FenbeRex.ZendaNex.SchemaV2.inventoryType a_Inventory)
+        protected FenbeRex.ZendaNex.Error.Error BuildServicesInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, inventoryType a_Inventory)
         {
             //
             Log4cplus.DEBUG_LogMessage("Enter");
             Error.Error                     lError = null;
-            FenbeRex.ZendaNex.SchemaV2.servicesType              lInventoryTypeServices = null;
+            servicesType              lInventoryTypeServices = null;
             ProccessesInventory             lServicesInventory = null;
             //
             try
@@ -1496,12 +1497,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
                     lError = lCtrlDetect.ValidateAndFixServicesInventoryData(ref lInventoryTypeServices, ref lServicesInventory);
                     if (lError.Success == false)
                     {
-                        Log4cplus.ERROR_LogMessage(String.Format("Failed to Verify Inventory Serialize {0}", typeof(FenbeRex.ZendaNex.SchemaV2.servicesType)));
+                        Log4cplus.ERROR_LogMessage(String.Format("Failed to Verify Inventory Serialize {0}", typeof(servicesType)));
                         lInventoryTypeServices = null;
                     }
                     else
                     {
-                        Log4cplus.DEBUG_LogMessage(String.Format("The inventory type {0} is serializable", typeof(FenbeRex.ZendaNex.SchemaV2.servicesType)));
+                        Log4cplus.DEBUG_LogMessage(String.Format("The inventory type {0} is serializable", typeof(servicesType)));
                     }
                 }
             }
@@ -1522,12 +1523,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
         }
         //------------------------------------------------------------------------------------------//
         
-        protected FenbeRex.ZendaNex.Error.Error BuildDevicesInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, FenbeRex.ZendaNex.SchemaV2.inventoryType a_Inventory)
+        protected FenbeRex.ZendaNex.Error.Error BuildDevicesInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, inventoryType a_Inventory)
         {
             //
             Log4cplus.DEBUG_LogMessage("Enter");
             Error.Error                     lError = null;
-            FenbeRex.ZendaNex.SchemaV2.deviceType[]                 lDeviceInformation = null;
+            deviceType[]                 lDeviceInformation = null;
             DevicesInventory                lDevicesInventory = null;
             //
             try
@@ -1549,12 +1550,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
                     lError = lCtrlDetect.ValidateAndFixDevicesInventoryData(ref lDeviceInformation, ref lDevicesInventory);
                     if (lError.Success == false)
                     {
-                        Log4cplus.ERROR_LogMessage(String.Format("Failed to verify inventory serialize {0}", typeof(FenbeRex.ZendaNex.SchemaV2.deviceType[])));
+                        Log4cplus.ERROR_LogMessage(String.Format("Failed to verify inventory serialize {0}", typeof(deviceType[])));
                         lDeviceInformation = null;
                     }
                     else
                     {
-                        Log4cplus.DEBUG_LogMessage(String.Format("The inventory type {0} is serializable", typeof(FenbeRex.ZendaNex.SchemaV2.deviceType[])));
+                        Log4cplus.DEBUG_LogMessage(String.Format("The inventory type {0} is serializable", typeof(deviceType[])));
                     }
                 }
             }
@@ -1574,12 +1575,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
         }
         //------------------------------------------------------------------------------------------//
         
-        protected FenbeRex.ZendaNex.Error.Error BuildNetworkInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, FenbeRex.ZendaNex.SchemaV2.inventoryType a_Inventory)
+        protected FenbeRex.ZendaNex.Error.Error BuildNetworkInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, inventoryType a_Inventory)
         {
             //
             Log4cplus.DEBUG_LogMessage("Enter");
             Error.Error                         lError = null;
-            FenbeRex.ZendaNex.SchemaV2.networkType               lNetworkInfo = null;
+            networkType               lNetworkInfo = null;
             NetworkInventory                    lNetworkInventory = null;
             //
             try
@@ -1600,12 +1601,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
                     lError = lCtrlDetect.ValidateAndFixNetworkInventoryData(ref lNetworkInfo, ref lNetworkInventory);
                     if (lError.Success == false)
                     {
-                        Log4cplus.ERROR_LogMessage(String.Format("Failed to Verify Inventory Serialize {0}", typeof(FenbeRex.ZendaNex.SchemaV2.networkType)));
+                        Log4cplus.ERROR_LogMessage(String.Format("Failed to Verify Inventory Serialize {0}", typeof(networkType)));
                         lNetworkInfo = null;
                     }
                     else
                     {
-                        Log4cplus.INFO_LogMessage(String.Format("The inventory type {0} is serializable", typeof(FenbeRex.ZendaNex.SchemaV2.networkType)));
+                        Log4cplus.INFO_LogMessage(String.Format("The inventory type {0} is serializable", typeof(networkType)));
                     }
                 }
             }
@@ -1625,7 +1626,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
         }
         //------------------------------------------------------------------------------------------//
         
-        protected FenbeRex.ZendaNex.Error.Error BuildAgentVersionInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, FenbeRex.ZendaNex.SchemaV2.inventoryType a_Inventory)
+        protected FenbeRex.ZendaNex.Error.Error BuildAgentVersionInventory(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, inventoryType a_Inventory)
         {
             //
             Log4cplus.DEBUG_LogMessage("Enter");
@@ -1665,12 +1666,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
         }
         //------------------------------------------------------------------------------------------//
 
-        protected FenbeRex.ZendaNex.Error.Error BuildInventoryRegistry(Dictionary<int, string> a_RegistryList, UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, FenbeRex.ZendaNex.SchemaV2.inventoryType a_Inventory)
+        protected FenbeRex.ZendaNex.Error.Error BuildInventoryRegistry(Dictionary<int, string> a_RegistryList, UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, inventoryType a_Inventory)
         {
             //
             Log4cplus.DEBUG_LogMessage("Enter");
             Error.Error                     lError = null;
-            FenbeRex.ZendaNex.SchemaV2.registryType[]               lRegistryArray = null;
+            registryType[]               lRegistryArray = null;
             RegistryValuesInverntory        lRegistryInverntory = null;
             //
             try
@@ -1691,12 +1692,12 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
                     lError = lCtrlDetect.ValidateAndFixRegistryInventoryData(ref lRegistryArray, ref lRegistryInverntory);
                     if (lError.Success == false)
                     {
-                        Log4cplus.ERROR_LogMessage(String.Format("Failed to Verify Inventory Serialize {0}", typeof(FenbeRex.ZendaNex.SchemaV2.registryType[])));
+                        Log4cplus.ERROR_LogMessage(String.Format("Failed to Verify Inventory Serialize {0}", typeof(registryType[])));
                         lRegistryArray = null;
                     }
                     else
                     {
-                        Log4cplus.DEBUG_LogMessage(String.Format("The inventory type {0} is serializable", typeof(FenbeRex.ZendaNex.SchemaV2.registryType[])));
+                        Log4cplus.DEBUG_LogMessage(String.Format("The inventory type {0} is serializable", typeof(registryType[])));
                     }
                 }
             }
@@ -1718,7 +1719,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.Inventory
   
 
         //
-        protected delegate FenbeRex.ZendaNex.Error.Error BuildIventoryDataDelegate(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, FenbeRex.ZendaNex.SchemaV2.inventoryType a_Inventory);
+        protected delegate FenbeRex.ZendaNex.Error.Error BuildIventoryDataDelegate(UnmanagedInventoryUtilityWrapper a_oUnmanagedInventoryUtilityWrapper, inventoryType a_Inventory);
   
     };
 }
