@@ -68,7 +68,7 @@ namespace FenbeRex.Tests
         public void GetAgentWindowsLogsReachesTheEventLogExport()
         {
             // The worker's log, read from its length now on.
-            string szLog = Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "logs"), "*.log").Single();
+            string szLog = Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "logs"), "FenbeRexAgent.log").Single();
             long lStart = new FileInfo(szLog).Length;
             Func<bool> Failed = () =>
             {
