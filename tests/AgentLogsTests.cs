@@ -67,8 +67,9 @@ namespace FenbeRex.Tests
         [Fact]
         public void GetAgentWindowsLogsReachesTheEventLogExport()
         {
-            // The worker's log, read from its length now on.
-            string szLog = Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "logs"), "*.log").Single();
+            // The log this process writes to now (the last one written), read from its length now on.
+            string szLog = new DirectoryInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "logs")).GetFiles("*.log")
+                .OrderBy(f => f.LastWriteTimeUtc).Last().FullName;
             long lStart = new FileInfo(szLog).Length;
             Func<bool> Failed = () =>
             {
