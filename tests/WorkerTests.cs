@@ -42,7 +42,9 @@ namespace FenbeRex.Tests
                 .Replace("http://127.0.0.1:8080", Server.Url.TrimEnd('/'))
                 .Replace("<PollingTime>10000</PollingTime>", "<PollingTime>500</PollingTime>")
                 .Replace("\"EnableEmbeddedServices\" value=\"0\"", "\"EnableEmbeddedServices\" value=\"1\"")
-                .Replace("\"EnableTeamViewer\" value=\"0\"", "\"EnableTeamViewer\" value=\"1\""));
+                .Replace("\"EnableTeamViewer\" value=\"0\"", "\"EnableTeamViewer\" value=\"1\"")
+                .Replace("\"SpanTime\" value=\"30000\"", "\"SpanTime\" value=\"2000\"")
+                .Replace("\"SpanTime\" value=\"300000\"", "\"SpanTime\" value=\"2000\""));
 
             Launcher = CSingleton<AppWorkerLauncher>.CreateInstance();
             Assert.True(Launcher.Init());

@@ -171,14 +171,14 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.PerformanceMonitoring
                     l_oScripts = new Dictionary<string, object>();
                 }
                 l_oDictAllRelevantConfigHandlers = BuildHandlersDictionary(l_oAgentConfig);
-                if (!l_oDictAllRelevantConfigHandlers.ContainsKey(HandlersNames.PerformanceMonitoringHandler))
+                if (!l_oDictAllRelevantConfigHandlers.ContainsKey(AgentHandlerName.SA_PERFORMANCE_MONITORING_HANDLER))
                 {
                     Log4cplus.ERROR_LogMessage("Can not find the  PerformanceMonitoringHandler in config file");
 
                 }
                 // The root handler entry is read directly after the check. The check above only
                 // logs and does not leave the method.
-                HandlerConfig l_oPerformanceMonitoringHandlerConfig = l_oDictAllRelevantConfigHandlers[HandlersNames.PerformanceMonitoringHandler];
+                HandlerConfig l_oPerformanceMonitoringHandlerConfig = l_oDictAllRelevantConfigHandlers[AgentHandlerName.SA_PERFORMANCE_MONITORING_HANDLER];
 
                 foreach (string handlerName in l_oDictAllRelevantConfigHandlers.Keys)
                 {
@@ -192,7 +192,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.PerformanceMonitoring
                     }
                     switch (currentHandlerConfig.Name)
                     {
-                        case HandlersNames.CPUMonitoringHandler:
+                        case AgentHandlerName.SA_CPU_HANDLER:
                             // The CPU and memory-ratio handlers keep their properties, for example
                             // a CPU "SpanTime", when they are turned off. The other handlers have
                             // their property lists cleared, because the lists are rebuilt from the
@@ -226,39 +226,39 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.PerformanceMonitoring
                                 Log4cplus.INFO_LogMessage(string.Format("Info: Performance Monitoring timer has been started"));
                             }
                             break;
-                        case HandlersNames.FreeMemoryHandler:
+                        case AgentHandlerName.SA_FREE_MEMORY_HANDLER:
                             TurnOffHandler(currentHandlerConfig, true);
                             EnableHardwareMonitoring(currentHandlerConfig, "memUsage", l_oFreeMemolyDictionary);
                             break;
 
-                        case HandlersNames.MemoryRatioHandler:
+                        case AgentHandlerName.SA_MEMORY_RATIO_HANDLER:
                             TurnOffHandler(currentHandlerConfig, false);
                             EnableHardwareMonitoring(currentHandlerConfig, "memRatio", l_oFreeMemolyDictionary);
                             break;
 
-                        case HandlersNames.HDUseDiskSpaceHandler:
+                        case AgentHandlerName.SA_HD_USE_DISK_SPACE_HANDLER:
                             TurnOffHandler(currentHandlerConfig, true);
                             EnableHDUsedMonitoring(currentHandlerConfig, "hdUsage", l_oFreeMemolyDictionary);
                             break;
 
-                        case HandlersNames.NetWorkUsageHandlder:
+                        case AgentHandlerName.SA_NETWORK_USAGE_HANDLER:
                             TurnOffHandler(currentHandlerConfig, true);
                             EnableMonitoringWithPropertys(currentHandlerConfig, "network_activity", l_oNetworkActivity);
                             break;
 
-                        case HandlersNames.StartUpServiceHandler:
+                        case AgentHandlerName.SA_STARTUP_SERVICES_HANDLER:
                             TurnOffHandler(currentHandlerConfig, true);
                             EnableMonitoringWithPropertys(currentHandlerConfig, "services", l_oStarUpService);
                             break;
 
-                        case HandlersNames.ProcessMonitorHandler:
+                        case AgentHandlerName.SA_PROCESS_MONITOR_HANDLER:
                             TurnOffHandler(currentHandlerConfig, true);
                             EnableMonitoringWithPropertys(currentHandlerConfig, "processes", l_oProcessMonitor);
                             break;
 
-                        case HandlersNames.ScriptsHandler:
+                        case AgentHandlerName.SA_SCRIPTS_HANDLER:
                             TurnOffHandler(currentHandlerConfig, true);
-                            EnableMonitoringWithPropertys(currentHandlerConfig, HandlersNames.ScriptsHandler, l_oScripts);
+                            EnableMonitoringWithPropertys(currentHandlerConfig, AgentHandlerName.SA_SCRIPTS_HANDLER, l_oScripts);
                             break;
                         default:
                             break;
@@ -300,7 +300,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.PerformanceMonitoring
             Log4cplus.DEBUG_LogMessage("Enter");
             Dictionary<string, HandlerConfig> l_hOutputDictionary = new Dictionary<string, HandlerConfig>();
             HandlerConfig l_oHandlerConfig = null;
-            l_oHandlerConfig = ConfigurationHelper.FindHandler(HandlersNames.PerformanceMonitoringHandler, a_oAgentConfig);
+            l_oHandlerConfig = ConfigurationHelper.FindHandler(AgentHandlerName.SA_PERFORMANCE_MONITORING_HANDLER, a_oAgentConfig);
 
             if (l_oHandlerConfig == null)
             {
@@ -309,7 +309,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.PerformanceMonitoring
                 return l_hOutputDictionary;
             }
 
-            l_hOutputDictionary.Add(HandlersNames.PerformanceMonitoringHandler, l_oHandlerConfig);
+            l_hOutputDictionary.Add(AgentHandlerName.SA_PERFORMANCE_MONITORING_HANDLER, l_oHandlerConfig);
 
             foreach (HandlerProperty l_oHandlerProperty in l_oHandlerConfig.HandlerPropertyList)
             {
@@ -841,12 +841,12 @@ CLEAN_UP:
 
             try
             {
-                if (!a_oHandlerConfigDictionary.ContainsKey(HandlersNames.FreeMemoryHandler))
+                if (!a_oHandlerConfigDictionary.ContainsKey(AgentHandlerName.SA_FREE_MEMORY_HANDLER))
                 {
-                    Log4cplus.ERROR_LogMessage(string.Format("Error: Can not find handler in config file {0}", HandlersNames.FreeMemoryHandler));
+                    Log4cplus.ERROR_LogMessage(string.Format("Error: Can not find handler in config file {0}", AgentHandlerName.SA_FREE_MEMORY_HANDLER));
                     l_bRetVal = false;
                 }
-                else if (a_oHandlerConfigDictionary[HandlersNames.FreeMemoryHandler].Enable == 0)
+                else if (a_oHandlerConfigDictionary[AgentHandlerName.SA_FREE_MEMORY_HANDLER].Enable == 0)
                 {
                     Log4cplus.WARN_LogMessage(string.Format("Warning: free memory monitoring not enable"));
                 }
@@ -886,11 +886,11 @@ CLEAN_UP:
             try
             {
                 Error l_oError = new Error();
-                if (!a_oHandlerConfigDictionary.ContainsKey(HandlersNames.MemoryRatioHandler))
+                if (!a_oHandlerConfigDictionary.ContainsKey(AgentHandlerName.SA_MEMORY_RATIO_HANDLER))
                 {
-                    Log4cplus.ERROR_LogMessage(string.Format("Error: Can not find handler in config file {0}", HandlersNames.MemoryRatioHandler));
+                    Log4cplus.ERROR_LogMessage(string.Format("Error: Can not find handler in config file {0}", AgentHandlerName.SA_MEMORY_RATIO_HANDLER));
                 }
-                else if (a_oHandlerConfigDictionary[HandlersNames.MemoryRatioHandler].Enable == 0)
+                else if (a_oHandlerConfigDictionary[AgentHandlerName.SA_MEMORY_RATIO_HANDLER].Enable == 0)
                 {
                     Log4cplus.WARN_LogMessage(string.Format("Warning: Memory ratio monitoring not enable"));
                 }
@@ -942,14 +942,14 @@ CLEAN_UP:
             try
             {
                 Error l_oError = new Error();
-                l_bRetVal = a_oHandlerConfigDictionary.ContainsKey(HandlersNames.ProcessMonitorHandler);
+                l_bRetVal = a_oHandlerConfigDictionary.ContainsKey(AgentHandlerName.SA_PROCESS_MONITOR_HANDLER);
                 if (!l_bRetVal)
                 {
-                    Log4cplus.ERROR_LogMessage(string.Format("Error: Can not find Handler in config file {0}", HandlersNames.ProcessMonitorHandler));
+                    Log4cplus.ERROR_LogMessage(string.Format("Error: Can not find Handler in config file {0}", AgentHandlerName.SA_PROCESS_MONITOR_HANDLER));
                     l_bRetVal = false;
                     goto CLEAN_UP;
                 }
-                l_oProcessMonitorHandler = a_oHandlerConfigDictionary[HandlersNames.ProcessMonitorHandler];
+                l_oProcessMonitorHandler = a_oHandlerConfigDictionary[AgentHandlerName.SA_PROCESS_MONITOR_HANDLER];
                 if (l_oProcessMonitorHandler.Enable == 0)
                 {
                     Log4cplus.WARN_LogMessage(string.Format("Warning: Process monitor not enable"));
@@ -1013,18 +1013,28 @@ CLEAN_UP:
         {
             Log4cplus.DEBUG_LogMessage("Enter");
             HandlerConfig l_oServicesMonitorHandler = null;
-            if (!a_oHandlerConfigDictionary.ContainsKey(HandlersNames.StartUpServiceHandler))
+            if (!a_oHandlerConfigDictionary.ContainsKey(AgentHandlerName.SA_STARTUP_SERVICES_HANDLER))
             {
-                Log4cplus.ERROR_LogMessage(string.Format("Error :Can not find Handler in config file {0}", HandlersNames.StartUpServiceHandler));
+                Log4cplus.ERROR_LogMessage(string.Format("Error :Can not find Handler in config file {0}", AgentHandlerName.SA_STARTUP_SERVICES_HANDLER));
                 goto CLEAN_UP;
             }
-            l_oServicesMonitorHandler = a_oHandlerConfigDictionary[HandlersNames.StartUpServiceHandler];
+            l_oServicesMonitorHandler = a_oHandlerConfigDictionary[AgentHandlerName.SA_STARTUP_SERVICES_HANDLER];
             if (l_oServicesMonitorHandler.Enable == 0)
             {
                 Log4cplus.DEBUG_LogMessage("Services Monitor not Enable");
                 goto CLEAN_UP;
             }
-            ServiceController[] l_oAllServices = ServiceController.GetServices();
+            ServiceController[] l_oAllServices = null;
+            try
+            {
+                l_oAllServices = ServiceController.GetServices();
+            }
+            catch (Exception ex)
+            {
+                // Without the service list every requested service is reported as not running.
+                Log4cplus.ERROR_LogMessage(string.Format("Exception Occurred System error  {0}, System Description {1}", Marshal.GetLastWin32Error(), ex.Message));
+                l_oAllServices = new ServiceController[0];
+            }
             foreach (HandlerProperty l_oHandlerProperty in l_oServicesMonitorHandler.HandlerPropertyList)
             {
                 // The special value "AutoStart", in any case, asks for the auto-start services
@@ -1064,12 +1074,12 @@ CLEAN_UP:
             try
             {
                 Error l_oError = new Error();
-                if (!a_oHandlerConfigDictionary.ContainsKey(HandlersNames.HDUseDiskSpaceHandler))
+                if (!a_oHandlerConfigDictionary.ContainsKey(AgentHandlerName.SA_HD_USE_DISK_SPACE_HANDLER))
                 {
-                    Log4cplus.ERROR_LogMessage(string.Format("Error: Can not find handler in config file {0}", HandlersNames.HDUseDiskSpaceHandler));
+                    Log4cplus.ERROR_LogMessage(string.Format("Error: Can not find handler in config file {0}", AgentHandlerName.SA_HD_USE_DISK_SPACE_HANDLER));
                     goto CLEAN_UP;
                 }
-                l_oHdMonitorHandler = a_oHandlerConfigDictionary[HandlersNames.HDUseDiskSpaceHandler];
+                l_oHdMonitorHandler = a_oHandlerConfigDictionary[AgentHandlerName.SA_HD_USE_DISK_SPACE_HANDLER];
                 if (l_oHdMonitorHandler.Enable == 0)
                 {
                     Log4cplus.WARN_LogMessage(string.Format("HD Usage Monitor not Enable"));
@@ -1132,12 +1142,12 @@ CLEAN_UP:
         {
             Log4cplus.DEBUG_LogMessage("Enter");
             HandlerConfig l_oScriptHandler = null;
-            if (!a_oHandlerConfigDictionary.ContainsKey(HandlersNames.ScriptsHandler))
+            if (!a_oHandlerConfigDictionary.ContainsKey(AgentHandlerName.SA_SCRIPTS_HANDLER))
             {
-                Log4cplus.ERROR_LogMessage(string.Format("Error: Can not find handler in config file {0}", HandlersNames.ScriptsHandler));
+                Log4cplus.ERROR_LogMessage(string.Format("Error: Can not find handler in config file {0}", AgentHandlerName.SA_SCRIPTS_HANDLER));
                 goto CLEAN_UP;
             }
-            l_oScriptHandler = a_oHandlerConfigDictionary[HandlersNames.ScriptsHandler];
+            l_oScriptHandler = a_oHandlerConfigDictionary[AgentHandlerName.SA_SCRIPTS_HANDLER];
             if (l_oScriptHandler.Enable == 0)
             {
                 Log4cplus.DEBUG_LogMessage("Scripts Monitor not Enable");
@@ -1157,12 +1167,12 @@ CLEAN_UP:
         {
             Log4cplus.DEBUG_LogMessage("Enter");
             HandlerConfig l_oCurrentHandler = null;
-            if (!a_oHandlerConfigDictionary.ContainsKey(HandlersNames.NetWorkUsageHandlder))
+            if (!a_oHandlerConfigDictionary.ContainsKey(AgentHandlerName.SA_NETWORK_USAGE_HANDLER))
             {
-                Log4cplus.ERROR_LogMessage(string.Format("Error: Can not find handler in config file {0}", HandlersNames.NetWorkUsageHandlder));
+                Log4cplus.ERROR_LogMessage(string.Format("Error: Can not find handler in config file {0}", AgentHandlerName.SA_NETWORK_USAGE_HANDLER));
                 goto CLEAN_UP;
             }
-            l_oCurrentHandler = a_oHandlerConfigDictionary[HandlersNames.NetWorkUsageHandlder];
+            l_oCurrentHandler = a_oHandlerConfigDictionary[AgentHandlerName.SA_NETWORK_USAGE_HANDLER];
             if (l_oCurrentHandler.Enable == 0)
             {
                 Log4cplus.DEBUG_LogMessage("NetWork Usage Monitor not Enable");
@@ -1537,23 +1547,23 @@ CLEAN_UP:
                     l_eRetVal = eSAEnumerationsError.SAHW_ERR_ALREADY_INITIALIZED;
                     goto CLEAN_UP;
                 }
-                l_oPerformanceMonitoringHandlerConfig = ConfigurationHelper.FindHandler(HandlersNames.PerformanceMonitoringHandler, l_oAgentConfig);
+                l_oPerformanceMonitoringHandlerConfig = ConfigurationHelper.FindHandler(AgentHandlerName.SA_PERFORMANCE_MONITORING_HANDLER, l_oAgentConfig);
                 if (l_oPerformanceMonitoringHandlerConfig == null)
                 {
-                    Log4cplus.ERROR_LogMessage(string.Format("Error: Missing handler from config file :{0}", HandlersNames.PerformanceMonitoringHandler));
+                    Log4cplus.ERROR_LogMessage(string.Format("Error: Missing handler from config file :{0}", AgentHandlerName.SA_PERFORMANCE_MONITORING_HANDLER));
                     l_eRetVal = eSAEnumerationsError.SAHW_ERR_CANT_FIND_HANDLER;
                     goto CLEAN_UP;
                 }
                 if (!InitInternalHandler(l_oPerformanceMonitoringHandlerConfig))
                 {
                     Log4cplus.ERROR_LogMessage("Error in initialization the performance monitoring handler");
-                    l_eRetVal = (eSAEnumerationsError)eAgentObjectsManagerError.INITIAL_FENBEREX_HANDLER_ERROR_CODE;
+                    l_eRetVal = eSAEnumerationsError.SAHW_ERR_INIT_PERFORMANCE_MONITORING_HANDLER;
                     goto CLEAN_UP;
                 }
-                m_oCPUMonitoringHandler = ConfigurationHelper.FindHandler(HandlersNames.CPUMonitoringHandler, l_oAgentConfig);
+                m_oCPUMonitoringHandler = ConfigurationHelper.FindHandler(AgentHandlerName.SA_CPU_HANDLER, l_oAgentConfig);
                 if (m_oCPUMonitoringHandler == null)
                 {
-                    Log4cplus.ERROR_LogMessage(string.Format("Error: Missing handler from config file :{0}", HandlersNames.CPUMonitoringHandler));
+                    Log4cplus.ERROR_LogMessage(string.Format("Error: Missing handler from config file :{0}", AgentHandlerName.SA_CPU_HANDLER));
                     l_eRetVal = eSAEnumerationsError.SAHW_ERR_CANT_FIND_HANDLER;
                     goto CLEAN_UP;
                 }
@@ -1626,16 +1636,16 @@ CLEAN_UP:
             Log4cplus.DEBUG_LogMessage("Enter");
             AgentConfig l_oAgentConfig = CSingleton<AgentConfig>.CreateInstance();
             HandlerConfig l_oPerformanceMonitoringHandlerConfig = null;
-            l_oPerformanceMonitoringHandlerConfig = ConfigurationHelper.FindHandler(HandlersNames.PerformanceMonitoringHandler, l_oAgentConfig);
+            l_oPerformanceMonitoringHandlerConfig = ConfigurationHelper.FindHandler(AgentHandlerName.SA_PERFORMANCE_MONITORING_HANDLER, l_oAgentConfig);
             if (l_oPerformanceMonitoringHandlerConfig == null)
             {
-                Log4cplus.ERROR_LogMessage(string.Format("Error: Can not find Handler in config file {0}", HandlersNames.PerformanceMonitoringHandler));
+                Log4cplus.ERROR_LogMessage(string.Format("Error: Can not find Handler in config file {0}", AgentHandlerName.SA_PERFORMANCE_MONITORING_HANDLER));
                 m_bIsMonitoringThreadOnLine = false;
                 goto CLEAN_UP;
             }
             if (l_oPerformanceMonitoringHandlerConfig.Enable == 0)
             {
-                Log4cplus.ERROR_LogMessage(string.Format("Error: The handler in not  enable {0}", HandlersNames.PerformanceMonitoringHandler));
+                Log4cplus.ERROR_LogMessage(string.Format("Error: The handler in not  enable {0}", AgentHandlerName.SA_PERFORMANCE_MONITORING_HANDLER));
                 m_bIsMonitoringThreadOnLine = false;
                 goto CLEAN_UP;
             }
@@ -1699,7 +1709,7 @@ CLEAN_UP:
             if (!m_bIsInstall)
             {
                 l_eRetVal = eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_INSTALL;
-                Log4cplus.ERROR_LogMessage(string.Format("Error: The handler {0} not install", HandlersNames.PerformanceMonitoringHandler));
+                Log4cplus.ERROR_LogMessage(string.Format("Error: The handler {0} not install", AgentHandlerName.SA_PERFORMANCE_MONITORING_HANDLER));
                 goto CLEAN_UP;
             }
          

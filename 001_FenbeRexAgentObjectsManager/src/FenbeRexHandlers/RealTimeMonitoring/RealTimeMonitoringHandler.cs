@@ -516,7 +516,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.RealTimeMonitoring
             else
             {
                 oSoftwareInventoryCollector = new SoftwareInventory();
-                SAServerOperationResults oResult = oSoftwareInventoryCollector.InvokeSoftwareInventory(a_oUnmanagedInventoryUtilityWrapper
+                Error oResult = oSoftwareInventoryCollector.InvokeSoftwareInventory(a_oUnmanagedInventoryUtilityWrapper
                     , false
                     , ref oSoftwareInventory);
                 if (!oResult.Success)
@@ -595,7 +595,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.RealTimeMonitoring
             else
             {
                 oStorageInverntory = new StorageInverntory();
-                SAServerOperationResults oResult = oStorageInverntory.BuildStorageDeviceInventory(a_oUnmanagedInventoryUtilityWrapper, ref oStorageDeviceType);
+                Error oResult = oStorageInverntory.BuildStorageDeviceInventory(a_oUnmanagedInventoryUtilityWrapper, ref oStorageDeviceType);
                 if (!oResult.Success)
                 {
                     Log4cplus.ERROR_LogMessage(String.Format("Error: Failed to build storage device"));
@@ -671,7 +671,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.RealTimeMonitoring
                 oDevicesInventory = new DevicesInventory();
                 // BuildDevicesInventory is called with null in place of the inventory wrapper that
                 // the software and storage scans receive.
-                SAServerOperationResults oResults = oDevicesInventory.BuildDevicesInventory(null,
+                Error oResults = oDevicesInventory.BuildDevicesInventory(null,
                     ref  oDeviceType);
                 if (!oResults.Success)
                 {
