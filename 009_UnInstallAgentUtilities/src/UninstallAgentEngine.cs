@@ -743,7 +743,7 @@ namespace UnInstallAgentUtilities
                try
                {
                     
-                   l_szSourceLogsFilesPath = Path.Combine(m_szAgentInstallPath, "logs");
+                   l_szSourceLogsFilesPath = Path.Combine(m_szAgentInstallPath, "Logs");
 
                    l_szDestBackupPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "AgentBackupLogs");
                      
@@ -1119,6 +1119,7 @@ namespace UnInstallAgentUtilities
                  l_szAssetID = GetAssetID();
                  string[] l_EmbeddedServiceEnginesList = EmbeddedServicesFactory.GetEmbeddedServiceEnginesList();
                  l_pProcessEmbeddedServicesManager = new ProcessEmbeddedServicesManager();
+                 l_pProcessEmbeddedServicesManager.Init(null, new AutoResetEvent(false));
                  foreach (string l_EmbeddedServiceEngine in l_EmbeddedServiceEnginesList)
                  {
                      l_pError.Reset();

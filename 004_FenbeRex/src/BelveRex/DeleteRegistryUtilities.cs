@@ -35,9 +35,17 @@ namespace FenbeRex.BelveRex
 
             Log4cplus.DEBUG_LogMessage("Enter");
 
-            handle_KernelDLL = ExternCalls.LoadLibrary("kernel32.dll");
+            try
+            {
+                handle_KernelDLL = ExternCalls.LoadLibrary("kernel32.dll");
 
-            handle_Proc = ExternCalls.GetProcAddress(handle_KernelDLL, "Wow64DisableWow64FsRedirection");
+                handle_Proc = ExternCalls.GetProcAddress(handle_KernelDLL, "Wow64DisableWow64FsRedirection");
+            }
+            catch (Exception exp)
+            {
+                // Where kernel32 itself is absent the lookup throws; the functions count as absent.
+                Log4cplus.ERROR_LogMessage(string.Format("Exception: System Description {0}", exp.Message));
+            }
             // A zero address means the disable function is absent. Both delegates then stay null
             // and redirection is never touched.
             if (handle_Proc == IntPtr.Zero)

@@ -8,7 +8,8 @@ using FenbeRex.BelveRex;
 using FenbeRex.ZendaNex.NotificationData;
 using FenbeRex.ZendaNex.AgentConfiguration;
 using FenbeRex.ZendaNex.UnmanagedInterface;
-using FenbeRex.ZendaNex.Error;
+using FenbeRex.ZendaNex;
+using Error = FenbeRex.ZendaNex.Error;
 using FenbeRex.AgentObjectsManager.Handlers;
 using FenbeRex.AgentObjectsManager.FenbeRexHandlers;
 using System.Diagnostics;
@@ -412,7 +413,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.AgentStartup
             if (bWasPostSuccess)
             {
                 m_ReturnValueUpdateMessageToServerSuccessfullySent = bool.TrueString.ToLower();
-                l_Error = ConfigurationHelper.SetPropertiesValues(m_AgentConfig, "AgentStartupHandler", "UpdateMessageToServerSuccessfullySent", m_ReturnValueUpdateMessageToServerSuccessfullySent);
+                l_Error = ConfigurationHelper.SetPropertiesValues(m_AgentConfig, AgentConfig.GetFilePath(), "AgentStartupHandler", "UpdateMessageToServerSuccessfullySent", m_ReturnValueUpdateMessageToServerSuccessfullySent);
                 if (!l_Error.Success)
                 {
                     Log4cplus.ERROR_LogMessage(string.Format("Can't change field {0} to {1}", "UpdateMessageToServerSuccessfullySent", m_ReturnValueUpdateMessageToServerSuccessfullySent));

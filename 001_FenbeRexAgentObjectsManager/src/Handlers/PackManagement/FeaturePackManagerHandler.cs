@@ -63,7 +63,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PackManagement
             Log4cplus.DEBUG_LogMessage("Enter");
 
             m_bIsInstall = false;
-            m_eInitLastError = (eSAEnumerationsError)eError.SE_ERROR_SUCCESS;
+            m_eInitLastError = eSAEnumerationsError.SAHW_NO_ERR;
 
             m_szListeningFolderPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "PackManagerUpdater");
 
@@ -92,7 +92,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PackManagement
         /// FileSystemWatcher is created, because its constructor throws for a missing directory.
         /// Leftover files are queued last, once the queue and the events are ready. m_bIsInstall is
         /// set only when every step succeeds, and a second call returns
-        /// SE_ERROR_FEATURE_PACK_ALREADY_INSTALLED without redoing the work.
+        /// SAHW_ERR_ALREADY_INITIALIZED without redoing the work.
         /// </summary>
         public override eSAEnumerationsError Init()
         {
@@ -100,7 +100,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PackManagement
 
             Error l_pError = new Error();
 
-            eSAEnumerationsError l_eInitErrCode = (eSAEnumerationsError)eError.SE_ERROR_SUCCESS;
+            eSAEnumerationsError l_eInitErrCode = eSAEnumerationsError.SAHW_NO_ERR;
 
             AgentConfig l_pAgentConfigInstance = null;
 
@@ -114,7 +114,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PackManagement
 
                 if (m_bIsInstall)
                 {
-                    l_eInitErrCode = (eSAEnumerationsError)eWorker.eWorkerSAError.SE_ERROR_FEATURE_PACK_ALREADY_INSTALLED;
+                    l_eInitErrCode = eSAEnumerationsError.SAHW_ERR_ALREADY_INITIALIZED;
                     goto L0;
                 }
 
@@ -130,7 +130,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PackManagement
 
                     Log4cplus.ERROR_LogMessage(l_szErrorTxt);
 
-                    l_eInitErrCode = (eSAEnumerationsError)eWorker.eWorkerSAError.SE_ERROR_FEATURE_PACK_UPDATE_FILE;
+                    l_eInitErrCode = eSAEnumerationsError.SAHW_ERR_CANT_INIT_HW;
 
                     goto L0;
 
@@ -159,7 +159,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PackManagement
 
                     Log4cplus.ERROR_LogMessage(l_szErrorTxt);
 
-                    l_eInitErrCode = (eSAEnumerationsError)eWorker.eWorkerSAError.SE_ERROR_FEATURE_PACK_UPDATE_FILE;
+                    l_eInitErrCode = eSAEnumerationsError.SAHW_ERR_CANT_INIT_HW;
 
                     goto L0;
                 }
@@ -173,7 +173,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PackManagement
 
                     Log4cplus.ERROR_LogMessage(l_szErrorTxt);
 
-                    l_eInitErrCode = (eSAEnumerationsError)eWorker.eWorkerSAError.SE_ERROR_FEATURE_PACK_UPDATE_FILE;
+                    l_eInitErrCode = eSAEnumerationsError.SAHW_ERR_CANT_INIT_HW;
 
                     goto L0;
                 }
@@ -190,7 +190,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PackManagement
 
                     Log4cplus.WARN_LogMessage(l_szErrorTxt);
 
-                    l_eInitErrCode = (eSAEnumerationsError)eWorker.eWorkerSAError.SE_ERROR_NOT_SET_CORRECTLY;
+                    l_eInitErrCode = eSAEnumerationsError.SAHW_WARNING_ERROR_IN_CLEAN_LISTENING_FOLDER_ON_START_UP;
 
                     goto L0;
 
@@ -202,7 +202,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PackManagement
             }
             catch(Exception _Err)
             {
-                l_eInitErrCode = (eSAEnumerationsError)eWorker.eWorkerSAError.SE_ERROR_FEATURE_PACK_UPDATE_FILE;
+                l_eInitErrCode = eSAEnumerationsError.SAHW_ERR_CANT_INIT_HW;
 
                 l_szErrorTxt = String.Format("Feature Pack, Exception: Occurred error Code {0}, System Description {1}",
                         Marshal.GetLastWin32Error(),
@@ -233,11 +233,11 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PackManagement
         {
             Log4cplus.DEBUG_LogMessage("Enter");
 
-            eSAEnumerationsError l_eReturnCode = (eSAEnumerationsError)eUpgrade.UpgradeRevertMandatory.SE_ERROR_SUCCESS;
+            eSAEnumerationsError l_eReturnCode = eSAEnumerationsError.SAHW_NO_ERR;
 
             if (!m_bIsInstall)
             {
-                l_eReturnCode = (eSAEnumerationsError)eWorker.eWorkerSAError.SE_MOBILE_WORKER_UPGRADE_FAILED;
+                l_eReturnCode = eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_INSTALL;
                 goto L0;
             }
 
@@ -323,17 +323,17 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PackManagement
         }
 
         /// <summary>
-        /// No opcode is handled. Once installed, every call returns SE_ERROR_ARG_TYPE.
+        /// No opcode is handled. Once installed, every call returns SAHW_ERR_UNKNOWN_HW_TYPE.
         /// </summary>
         public override eSAEnumerationsError InvokeAction(eSAHWEventID iOpcode, object pData, ref object pResultData)
         {
             Log4cplus.DEBUG_LogMessage("Enter");
 
-            eSAEnumerationsError l_eReturnCode = (eSAEnumerationsError)eUpgrade.UpgradeRevertMandatory.SE_ERROR_SUCCESS;
+            eSAEnumerationsError l_eReturnCode = eSAEnumerationsError.SAHW_NO_ERR;
 
             if (!m_bIsInstall)
             {
-                l_eReturnCode = (eSAEnumerationsError)eWorker.eWorkerSAError.SE_MOBILE_WORKER_UPGRADE_FAILED;
+                l_eReturnCode = eSAEnumerationsError.SAHW_WARNING_HANDLER_NOT_INSTALL;
 
                 string l_szError = string.Format("Feature Pack, Error: The handler {0} not install",
                     "FeaturePackManagerHandler");
@@ -353,7 +353,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PackManagement
 
                         Log4cplus.ERROR_LogMessage(l_szErrorDesc);
 
-                        l_eReturnCode = (eSAEnumerationsError)eError.SE_ERROR_ARG_TYPE;
+                        l_eReturnCode = eSAEnumerationsError.SAHW_ERR_UNKNOWN_HW_TYPE;
                         break;
                     }
 
@@ -445,7 +445,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PackManagement
 
                 l_pPackState.Items[1] = l_pPackStateFeaturPack;
 
-                l_pError = SchemaHelper.ConvertSchemaToXmlString<FeaturePackState>(l_pPackState, out l_szConfigurationString);
+                l_pError = SchemaHelper.ConvertSchemaToXmlString<FeaturePackState>(l_pPackState, ref l_szConfigurationString);
 
                 if (!l_pError.Success)
                 {

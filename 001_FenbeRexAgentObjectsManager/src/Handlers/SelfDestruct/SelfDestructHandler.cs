@@ -272,7 +272,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.SelfDestruct
                 // value is left untouched.
                 if (bIsNeedToFlash)
                 {
-                    pError = ConfigurationHelper.SetPropertiesValues(pConfig, "SelfDestructHandler", "AutomaticUninstallType", strValueHolder);
+                    pError = ConfigurationHelper.SetPropertiesValues(pConfig, AgentConfig.GetFilePath(), "SelfDestructHandler", "AutomaticUninstallType", strValueHolder);
                     if (!pError.Success)
                     {
                         Log4cplus.WARN_LogMessage(string.Format("Failed to save defult value for {0}", "AutomaticUninstallType"));
@@ -306,7 +306,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.SelfDestruct
                
                 if (bIsNeedToFlash)
                 {
-                    pError = ConfigurationHelper.SetPropertiesValues(pConfig, "SelfDestructHandler", "AutomaticUninstallThreshold", this.m_iAutomaticUninstallThreshold.ToString());
+                    pError = ConfigurationHelper.SetPropertiesValues(pConfig, AgentConfig.GetFilePath(), "SelfDestructHandler", "AutomaticUninstallThreshold", this.m_iAutomaticUninstallThreshold.ToString());
                     if (!pError.Success)
                     {
                         Log4cplus.WARN_LogMessage(string.Format("Failed to save default value for {0}", "AutomaticUninstallThreshold"));
@@ -477,17 +477,17 @@ namespace FenbeRex.AgentObjectsManager.Handlers.SelfDestruct
                         }
                     case eSelfDestructType.StopService:
                         {
-                            if (!InvokeUninstallAgent())
+                            if (!InvokeStopAgentService())
                             {
-                                Log4cplus.ERROR_LogMessage(string.Format("Failed to invoke uninstall agent"));
+                                Log4cplus.ERROR_LogMessage(string.Format("Failed to invoke stop agent service"));
                             }
                             break;
                         }
                     case eSelfDestructType.Uninstall:
                         {
-                            if (!InvokeStopAgentService())
+                            if (!InvokeUninstallAgent())
                             {
-                                Log4cplus.ERROR_LogMessage(string.Format("Failed to invoke stop agent service"));
+                                Log4cplus.ERROR_LogMessage(string.Format("Failed to invoke uninstall agent"));
                             }
                             break;
                         }
@@ -831,7 +831,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.SelfDestruct
                 //
                 // Handle LastOfflineDate
                 //
-                pError = ConfigurationHelper.SetPropertiesValues(pConfig, "SelfDestructHandler", "LastOfflineDate", a_LastOfflineDate);
+                pError = ConfigurationHelper.SetPropertiesValues(pConfig, AgentConfig.GetFilePath(), "SelfDestructHandler", "LastOfflineDate", a_LastOfflineDate);
                 if (!pError.Success)
                 {
                     Log4cplus.WARN_LogMessage(string.Format("Failed to set properties values {0}", "LastOfflineDate"));
@@ -841,7 +841,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.SelfDestruct
                 //
                 // Handle OfflineCounter
                 //
-                pError = ConfigurationHelper.SetPropertiesValues(pConfig, "SelfDestructHandler", "OfflineCounter", a_iOfflineCounter.ToString());
+                pError = ConfigurationHelper.SetPropertiesValues(pConfig, AgentConfig.GetFilePath(), "SelfDestructHandler", "OfflineCounter", a_iOfflineCounter.ToString());
                 if (!pError.Success)
                 {
                     Log4cplus.WARN_LogMessage(string.Format("Failed to set properties values {0}", "OfflineCounter"));

@@ -234,7 +234,7 @@ namespace FenbeRex.ZendaNex.UnmanagedInterface
         /// waits up to 15 s for Stopped, and then always runs KillProcessList in the finally, even
         /// after a timeout or exception.
         /// </summary>
-        public static Error.Error StopService(String a_szServiceName, bool a_SynchronizeStop, String[] a_processToKillList)
+        public static Error.Error StopService(String a_szServiceName, bool a_SynchronizeStop, String[] a_processToKillList = null)
         {
             Log4cplus.DEBUG_LogMessage("Enter");
             Error.Error l_Err = null;
