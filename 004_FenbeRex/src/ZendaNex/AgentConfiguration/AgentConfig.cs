@@ -17,10 +17,10 @@ namespace FenbeRex.ZendaNex.AgentConfiguration
     /// Every process reads and writes the file only while it holds the machine-wide mutex
     /// ApplicationDefinitions.GLOBAL_MUTEX_NAME.
     /// </summary>
-    [XmlRoot("AgentConfiguration")]
+    [XmlRoot("AgentConfig")]
     public class AgentConfig
     {
-        [XmlElement("AgentCommunication")]
+        [XmlElement("AgentCommunicationConfig")]
         public AgentCommunicationConfig m_AgentCommunication = new AgentCommunicationConfig();
 
         [XmlArray("Devices"), XmlArrayItem("Device")]

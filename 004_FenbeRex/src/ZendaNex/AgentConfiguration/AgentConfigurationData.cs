@@ -5,15 +5,15 @@ using System.Xml.Serialization;
 namespace FenbeRex.ZendaNex.AgentConfiguration
 {
     /// <summary>
-    /// The AgentCommunication section of the agent configuration file: the server connection
+    /// The AgentCommunicationConfig section of the agent configuration file: the server connection
     /// settings and the general agent settings.
     /// </summary>
     public class AgentCommunicationConfig
     {
-        [XmlElement("AgentHttpConfig")]
+        [XmlElement("HttpCommuncation")]
         public AgentHttpConfig m_oAgentHttpConfig = new AgentHttpConfig();
 
-        [XmlElement("AgentSettingsConfig")]
+        [XmlElement("AgentSettings")]
         public AgentSettingsConfig m_oAgentSettingsConfig = new AgentSettingsConfig();
     }
 
@@ -68,7 +68,7 @@ namespace FenbeRex.ZendaNex.AgentConfiguration
 
         public string EnableActionCenterNotification = "0";
 
-        [XmlElement("MachineId")]
+        [XmlElement("MachineID")]
         public MachineIdConfig m_oMachineIdConfig = new MachineIdConfig();
     }
 
@@ -126,6 +126,13 @@ namespace FenbeRex.ZendaNex.AgentConfiguration
 
         [XmlAttribute]
         public string value = string.Empty;
+
+        /// <summary>
+        /// On a "HandlerReference": whether the referenced handler is in use (the upgrade merge
+        /// carries it over); absent on other properties.
+        /// </summary>
+        [XmlAttribute]
+        public string Enable;
     }
 
     /// <summary>
@@ -162,7 +169,7 @@ namespace FenbeRex.ZendaNex.AgentConfiguration
 
     public class MachineIdMethod
     {
-        [XmlAttribute]
+        [XmlAttribute("Name")]
         public string name = string.Empty;
 
         [XmlAttribute]
