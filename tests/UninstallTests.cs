@@ -27,6 +27,15 @@ namespace FenbeRex.Tests
             return (int)typeof(UnInstallAgentUtilities.Program).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { a_Args });
         }
 
+        /// <summary>Reads a file the agent is writing without keeping it from writing.</summary>
+        internal static string ReadShared(string a_szPath)
+        {
+            using (StreamReader oReader = new StreamReader(new FileStream(a_szPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete)))
+            {
+                return oReader.ReadToEnd();
+            }
+        }
+
         private static string Property(string a_szHandler, string a_szName)
         {
             string szValue = null;
@@ -115,7 +124,7 @@ namespace FenbeRex.Tests
 
             pReInit.Invoke(null, new object[] { oConfig, "AgentStartup" });
             Assert.True(WorkerFixture.WaitFor(() => Reports() == 1, 15000));
-            Assert.True(WorkerFixture.WaitFor(() => File.ReadAllText(AgentConfig.GetFilePath()).Contains("\"UpdateMessageToServerSuccessfullySent\" value=\"true\""), 5000));
+            Assert.True(WorkerFixture.WaitFor(() => ReadShared(AgentConfig.GetFilePath()).Contains("\"UpdateMessageToServerSuccessfullySent\" value=\"true\""), 5000));
 
             pReInit.Invoke(null, new object[] { oConfig, "AgentStartup" });
             System.Threading.Thread.Sleep(1000);

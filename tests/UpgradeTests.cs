@@ -90,13 +90,13 @@ namespace FenbeRex.Tests
             m_Worker.QueuedRequests.Enqueue("Upgrade2.0.0.0");
 
             // The download waits up to a minute first (the product's spread of the load on the server).
-            Assert.True(WorkerFixture.WaitFor(() => File.Exists(szUpdateLog) && File.ReadAllText(szUpdateLog).Contains("The Upgrade have been Completed"), 90000));
+            Assert.True(WorkerFixture.WaitFor(() => File.Exists(szUpdateLog) && UninstallTests.ReadShared(szUpdateLog).Contains("The Upgrade have been Completed"), 90000));
             lock (m_Worker.Server.Requests)
             {
                 Assert.Contains(m_Worker.Server.Requests, r => r.StartsWith("GET /download/Update.zip"));
             }
             // The program's exit, whatever its outcome, is taken by the worker as a failed upgrade.
-            Assert.True(WorkerFixture.WaitFor(() => File.ReadAllText(AgentConfig.GetFilePath()).Contains("\"AgentStartupProperty\" value=\"IS_AGENT_UPDATE_SUCCEEDED\""), 10000));
+            Assert.True(WorkerFixture.WaitFor(() => UninstallTests.ReadShared(AgentConfig.GetFilePath()).Contains("\"AgentStartupProperty\" value=\"IS_AGENT_UPDATE_SUCCEEDED\""), 10000));
         }
     }
 }
