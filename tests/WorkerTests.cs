@@ -47,7 +47,9 @@ namespace FenbeRex.Tests
                 .Replace("\"EnableEmbeddedServices\" value=\"0\"", "\"EnableEmbeddedServices\" value=\"1\"")
                 .Replace("\"EnableTeamViewer\" value=\"0\"", "\"EnableTeamViewer\" value=\"1\"")
                 .Replace("<Handler Name=\"UDPAccelerationHandler\" Enable=\"0\">", "<Handler Name=\"UDPAccelerationHandler\" Enable=\"1\">")
-                .Replace("<Property Name=\"updport\" value=\"0\" />", "<Property Name=\"updport\" value=\"" + UdpPort + "\" />"));
+                .Replace("<Property Name=\"updport\" value=\"0\" />", "<Property Name=\"updport\" value=\"" + UdpPort + "\" />")
+                .Replace("\"SpanTime\" value=\"30000\"", "\"SpanTime\" value=\"2000\"")
+                .Replace("\"SpanTime\" value=\"300000\"", "\"SpanTime\" value=\"2000\""));
 
             Launcher = CSingleton<AppWorkerLauncher>.CreateInstance();
             Assert.True(Launcher.Init());
