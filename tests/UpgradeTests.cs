@@ -73,7 +73,7 @@ namespace FenbeRex.Tests
             using (ZipArchive oArchive = new ZipArchive(oZip, ZipArchiveMode.Create, true))
             {
                 foreach (string szFile in new[] { "FenbeRexAgentUpdate.exe", "TelnoNex.dll", "SAInfrastructure.dll", "AgentObjectsManager.dll",
-                    "SAEmbeddedServicesInstallationUtility.dll", "ICSharpCode.SharpZipLib.dll", "Newtonsoft.Json.dll" })
+                    "SAEmbeddedServicesInstallationUtility.dll", "ICSharpCode.SharpZipLib.dll", "Newtonsoft.Json.dll", "PatchManagementInterface.dll" })
                 {
                     oArchive.CreateEntryFromFile(Path.Combine(szBin, szFile), szFile);
                 }
