@@ -67,9 +67,8 @@ namespace FenbeRex.Tests
         [Fact]
         public void GetAgentWindowsLogsReachesTheEventLogExport()
         {
-            // The log this process writes to now (the last one written), read from its length now on.
-            string szLog = new DirectoryInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "logs")).GetFiles("*.log")
-                .OrderBy(f => f.LastWriteTimeUtc).Last().FullName;
+            // The worker's log (the session utility's processes log beside it), read from its length now on.
+            string szLog = WorkerFixture.LogFile;
             long lStart = new FileInfo(szLog).Length;
             Func<bool> Failed = () =>
             {

@@ -27,7 +27,7 @@ namespace FenbeRex.Tests
 
         private static string ConfigFile
         {
-            get { return File.ReadAllText(AgentConfig.GetFilePath()); }
+            get { return WorkerFixture.ConfigFileText(); }
         }
 
         /// <summary>Whether a post to the servlet carried the text (bodies inflated when deflate=1).</summary>

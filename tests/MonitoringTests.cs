@@ -73,7 +73,7 @@ namespace FenbeRex.Tests
                 Assert.Equal(1, ConfigurationHelper.FindHandler("ProcessMonitorHandler", oConfig).Enable);
                 Assert.Equal(new[] { szProcess, "nosuchprocess" }, ConfigurationHelper.FindHandler("ProcessMonitorHandler", oConfig).HandlerPropertyList.Select(p => p.value));
                 Assert.Equal(0, ConfigurationHelper.FindHandler("MemoryRatioHandler", oConfig).Enable);
-                Assert.Contains("<Handler Name=\"StartUpServicesHandler\" Enable=\"1\">", File.ReadAllText(AgentConfig.GetFilePath()));
+                Assert.Contains("<Handler Name=\"StartUpServicesHandler\" Enable=\"1\">", WorkerFixture.ConfigFileText());
                 Assert.Equal(1, ConfigurationHelper.FindHandler("SoftwareHandler", oConfig).Enable);
 
                 // The real-time pass finds the software changed, keeps its hash and reports it.

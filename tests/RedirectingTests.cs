@@ -22,7 +22,7 @@ namespace FenbeRex.Tests
 
         private static string ConfigFile
         {
-            get { return File.ReadAllText(AgentConfig.GetFilePath()); }
+            get { return WorkerFixture.ConfigFileText(); }
         }
 
         private bool ServerGotAfter(int a_iFirst, string a_szRequestStart)

@@ -48,28 +48,23 @@ namespace FenbeRex.Tests
             MethodInfo oCheck = typeof(DeviceManager).Assembly.GetType("FenbeRex.AgentObjectsManager.FenbeRexHandler.ReportSessionHelper")
                 .GetMethod("CheckIfUserIsActiveAndNotLocked");
             object[] aArguments = { new Random().Next(10000, 60000), Environment.UserName, true };
-            long lStart = new FileInfo(LogFile).Length;
+            long lStart = new FileInfo(WorkerFixture.LogFile).Length;
 
             Error oError = (Error)oCheck.Invoke(null, aArguments);
 
             Assert.True(oError.Success, oError.BuildErrorReport());
             Assert.False((bool)aArguments[2]);
-            Assert.Contains("The session is not locked", ReadFrom(LogFile, lStart));
+            Assert.Contains("The session is not locked", ReadFrom(WorkerFixture.LogFile, lStart));
         }
 
         [Fact]
         public void TheHotKeyEventReachesTheWorkersHotKeyPipe()
         {
-            long lStart = new FileInfo(LogFile).Length;
+            long lStart = new FileInfo(WorkerFixture.LogFile).Length;
 
             Assert.Equal(eExitCodes.eNoError, Run("hotkeyevent"));
 
-            Assert.True(WorkerFixture.WaitFor(() => ReadFrom(LogFile, lStart).Contains("HotKeyHandler.Run - New pipe communication Established"), 10000));
-        }
-
-        private static string LogFile
-        {
-            get { return (string)typeof(Log4cplus).GetField("m_szLogFilePath", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null); }
+            Assert.True(WorkerFixture.WaitFor(() => ReadFrom(WorkerFixture.LogFile, lStart).Contains("HotKeyHandler.Run - New pipe communication Established"), 10000));
         }
 
         private static string ReadFrom(string a_szFile, long a_lStart)

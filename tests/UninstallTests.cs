@@ -24,7 +24,15 @@ namespace FenbeRex.Tests
 
         private static int Uninstaller(params string[] a_Args)
         {
-            return (int)typeof(UnInstallAgentUtilities.Program).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { a_Args });
+            try
+            {
+                return (int)typeof(UnInstallAgentUtilities.Program).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { a_Args });
+            }
+            finally
+            {
+                // Main closes the logger, which this process's worker shares: open the worker's again.
+                Log4cplus.InitLogger();
+            }
         }
 
         /// <summary>Reads a file the agent is writing without keeping it from writing.</summary>
@@ -99,7 +107,8 @@ namespace FenbeRex.Tests
             }
             finally
             {
-                Log4cplus.Close();
+                // Back to the worker's log file.
+                Log4cplus.InitLogger();
                 // Never leave an uninstall request where the test worker's feature pack handler looks.
                 foreach (string szFile in Directory.GetFiles(szUpdater, "*AgentUpdateModuleParam.xml")) File.Delete(szFile);
             }
@@ -124,7 +133,7 @@ namespace FenbeRex.Tests
 
             pReInit.Invoke(null, new object[] { oConfig, "AgentStartup" });
             Assert.True(WorkerFixture.WaitFor(() => Reports() == 1, 15000));
-            Assert.True(WorkerFixture.WaitFor(() => ReadShared(AgentConfig.GetFilePath()).Contains("\"UpdateMessageToServerSuccessfullySent\" value=\"true\""), 5000));
+            Assert.True(WorkerFixture.WaitFor(() => WorkerFixture.ConfigFileText().Contains("\"UpdateMessageToServerSuccessfullySent\" value=\"true\""), 5000));
 
             pReInit.Invoke(null, new object[] { oConfig, "AgentStartup" });
             System.Threading.Thread.Sleep(1000);

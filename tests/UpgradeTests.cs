@@ -85,7 +85,7 @@ namespace FenbeRex.Tests
                 return null;
             };
             string szUpdate = Path.Combine(Path.GetDirectoryName(Objects.Location), "Update");
-            string szUpdateLog = Path.Combine(szUpdate, "Logs", "FenbeRexAgentLog.txt");
+            string szUpdateLog = Path.Combine(szUpdate, FenbeRex.ZendaNex.UnmanagedInterface.Log4cplus.LOGS_FOLDER_NAME, "FenbeRexAgentLog.txt");
 
             m_Worker.QueuedRequests.Enqueue("Upgrade2.0.0.0");
 
@@ -96,7 +96,7 @@ namespace FenbeRex.Tests
                 Assert.Contains(m_Worker.Server.Requests, r => r.StartsWith("GET /download/Update.zip"));
             }
             // The program's exit, whatever its outcome, is taken by the worker as a failed upgrade.
-            Assert.True(WorkerFixture.WaitFor(() => UninstallTests.ReadShared(AgentConfig.GetFilePath()).Contains("\"AgentStartupProperty\" value=\"IS_AGENT_UPDATE_SUCCEEDED\""), 10000));
+            Assert.True(WorkerFixture.WaitFor(() => WorkerFixture.ConfigFileText().Contains("\"AgentStartupProperty\" value=\"IS_AGENT_UPDATE_SUCCEEDED\""), 10000));
         }
     }
 }

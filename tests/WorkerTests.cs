@@ -67,6 +67,26 @@ namespace FenbeRex.Tests
             return true;
         }
 
+        /// <summary>
+        /// The configuration file as the agent last wrote it: read under the mutex AgentConfig
+        /// writes it under, so never while a flush has it half-written.
+        /// </summary>
+        public static string ConfigFileText()
+        {
+            using (Mutex oMutex = new Mutex(false, ApplicationDefinitions.GLOBAL_MUTEX_NAME))
+            {
+                try { oMutex.WaitOne(); } catch (AbandonedMutexException) { }
+                try { return File.ReadAllText(AgentConfig.GetFilePath()); }
+                finally { oMutex.ReleaseMutex(); }
+            }
+        }
+
+        /// <summary>The file the worker logs to: this process's logger's file.</summary>
+        public static string LogFile
+        {
+            get { return (string)typeof(FenbeRex.ZendaNex.UnmanagedInterface.Log4cplus).GetField("m_szLogFilePath", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null); }
+        }
+
         public static void Enqueue(string a_szServerText)
         {
             object oText = a_szServerText;
@@ -106,18 +126,25 @@ namespace FenbeRex.Tests
         public void AQueuedRequestGoesFromThePollThroughItsDeviceToItsHandler()
         {
             Assert.Equal("N", DisableAgent);
-            m_Worker.QueuedRequests.Enqueue("DisableAsset");
-
-            Assert.True(WorkerFixture.WaitFor(() => DisableAgent == "Y", 30000));
-            lock (m_Worker.Server.Requests)
+            try
             {
-                Assert.Contains(m_Worker.Server.Requests, r => r.StartsWith("GET /getmsg?accountID=1234&compID=TESTASSET01"));
-                Assert.Contains(m_Worker.Server.Requests, r => r.StartsWith("POST /agententry?deflate=1"));
-            }
-            Assert.Contains("<DisableAgent>Y</DisableAgent>", File.ReadAllText(AgentConfig.GetFilePath()));
+                m_Worker.QueuedRequests.Enqueue("DisableAsset");
 
-            WorkerFixture.Enqueue("EnableAsset");
-            Assert.True(WorkerFixture.WaitFor(() => DisableAgent == "N", 10000));
+                Assert.True(WorkerFixture.WaitFor(() => DisableAgent == "Y", 30000));
+                lock (m_Worker.Server.Requests)
+                {
+                    Assert.Contains(m_Worker.Server.Requests, r => r.StartsWith("GET /getmsg?accountID=1234&compID=TESTASSET01"));
+                    Assert.Contains(m_Worker.Server.Requests, r => r.StartsWith("POST /agententry?deflate=1"));
+                }
+                // The handler sets the value in memory first, then saves the file.
+                Assert.True(WorkerFixture.WaitFor(() => WorkerFixture.ConfigFileText().Contains("<DisableAgent>Y</DisableAgent>"), 5000));
+            }
+            finally
+            {
+                // A disabled agent polls every few minutes: every later test needs it enabled.
+                WorkerFixture.Enqueue("EnableAsset");
+                Assert.True(WorkerFixture.WaitFor(() => DisableAgent == "N", 10000));
+            }
         }
 
         [Fact]
@@ -142,20 +169,26 @@ namespace FenbeRex.Tests
         {
             HandleAgentMsgQMgr oManager = CSingleton<HandleAgentMsgQMgr>.CreateInstance();
             Assert.Equal("N", DisableAgent);
-            oManager.SetMessagesBlockingExecuteFlag(true);
             try
             {
-                WorkerFixture.Enqueue("DisableAsset");
-                Thread.Sleep(2000);
-                Assert.Equal("N", DisableAgent);
+                oManager.SetMessagesBlockingExecuteFlag(true);
+                try
+                {
+                    WorkerFixture.Enqueue("DisableAsset");
+                    Thread.Sleep(2000);
+                    Assert.Equal("N", DisableAgent);
+                }
+                finally
+                {
+                    oManager.SetMessagesBlockingExecuteFlag(false);
+                }
+                Assert.True(WorkerFixture.WaitFor(() => DisableAgent == "Y", 10000));
             }
             finally
             {
-                oManager.SetMessagesBlockingExecuteFlag(false);
+                WorkerFixture.Enqueue("EnableAsset");
+                Assert.True(WorkerFixture.WaitFor(() => DisableAgent == "N", 10000));
             }
-            Assert.True(WorkerFixture.WaitFor(() => DisableAgent == "Y", 10000));
-            WorkerFixture.Enqueue("EnableAsset");
-            Assert.True(WorkerFixture.WaitFor(() => DisableAgent == "N", 10000));
         }
 
         [Fact]
@@ -173,6 +206,9 @@ namespace FenbeRex.Tests
         [Fact]
         public void TheResetWorkerEventEndsRun()
         {
+            // Settings changes and redirects run by other tests leave the event set (the worker
+            // restarts after them by design): cleared first, so only this test's event ends Run.
+            using (EventWaitHandle oClose = new EventWaitHandle(false, EventResetMode.AutoReset, ApplicationDefinitions.FENBEREX_CLOSE_AGENT_EVENT_NAME)) oClose.Reset();
             Thread oRun = new Thread(() => m_Worker.Launcher.Run());
             oRun.Start();
             object oData = null;
