@@ -743,7 +743,7 @@ namespace UnInstallAgentUtilities
                try
                {
                     
-                   l_szSourceLogsFilesPath = Path.Combine(m_szAgentInstallPath, "Logs");
+                   l_szSourceLogsFilesPath = Path.Combine(m_szAgentInstallPath, "logs");
 
                    l_szDestBackupPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "AgentBackupLogs");
                      
