@@ -49,10 +49,7 @@ namespace FenbeRex.Tests
                 Assert.True(bSuccess);
                 Assert.Equal("<reply>42</reply>", szReply);
                 Assert.Equal("POST /agentstatus?deflate=1&charset=utf-8", oServer.Requests[0]);
-                using (DeflateStream oInflate = new DeflateStream(new MemoryStream(oServer.Bodies[0], 2, oServer.Bodies[0].Length - 2), CompressionMode.Decompress))
-                {
-                    Assert.Equal("<status>running</status>", new StreamReader(oInflate, Encoding.UTF8).ReadToEnd());
-                }
+                Assert.Equal("<status>running</status>", ZlibBody.Text(oServer.Bodies[0]));
             }
         }
 

@@ -41,10 +41,7 @@ namespace FenbeRex.Tests
                     if (!a_Worker.Server.Requests[i].StartsWith("POST /" + a_szServlet) || aBody.Length < 2) continue;
                     string szBody = Encoding.UTF8.GetString(aBody);
                     if (a_Worker.Server.Requests[i].Contains("deflate=1"))
-                    {
-                        using (DeflateStream oInflate = new DeflateStream(new MemoryStream(aBody, 2, aBody.Length - 2), CompressionMode.Decompress))
-                            szBody = new StreamReader(oInflate, Encoding.UTF8).ReadToEnd();
-                    }
+                        szBody = ZlibBody.Text(aBody);
                     if (szBody.Contains(a_szText)) return true;
                 }
             }

@@ -67,6 +67,19 @@ namespace FenbeRex.Tests
         }
     }
 
+    public static class ZlibBody
+    {
+        /// <summary>A zlib body (2-byte header, deflate data, Adler-32) as UTF-8 text.</summary>
+        public static string Text(byte[] a_aBody)
+        {
+            using (System.IO.Compression.DeflateStream oInflate = new System.IO.Compression.DeflateStream(
+                new MemoryStream(a_aBody, 2, a_aBody.Length - 2), System.IO.Compression.CompressionMode.Decompress))
+            {
+                return new StreamReader(oInflate, Encoding.UTF8).ReadToEnd();
+            }
+        }
+    }
+
     public static class TestFolder
     {
         public static string Create()

@@ -20,15 +20,6 @@ namespace FenbeRex.Tests
             m_Worker = a_Worker;
         }
 
-        /// <summary>The zlib body of a post (2-byte header, deflate data, Adler-32) as text.</summary>
-        private static string Inflate(byte[] a_Body)
-        {
-            using (DeflateStream oInflater = new DeflateStream(new MemoryStream(a_Body, 2, a_Body.Length - 2), CompressionMode.Decompress))
-            using (StreamReader oReader = new StreamReader(oInflater, Encoding.UTF8))
-            {
-                return oReader.ReadToEnd();
-            }
-        }
 
         [Fact]
         public void AnInventoryRequestPostsThisMachinesInventoryWithTheRegistryValuesItNames()
@@ -51,7 +42,7 @@ namespace FenbeRex.Tests
                     return iPost >= 0;
                 }, 120000));
                 string szXml;
-                lock (m_Worker.Server.Requests) { szXml = Inflate(m_Worker.Server.Bodies[iPost]); }
+                lock (m_Worker.Server.Requests) { szXml = ZlibBody.Text(m_Worker.Server.Bodies[iPost]); }
 
                 Assert.Contains("<machineName>" + Environment.MachineName + "</machineName>", szXml);
                 Assert.Contains("<osPlatform>", szXml);

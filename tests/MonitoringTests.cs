@@ -24,14 +24,6 @@ namespace FenbeRex.Tests
             m_Worker = a_Worker;
         }
 
-        private static string Inflate(byte[] a_Body)
-        {
-            using (DeflateStream oInflater = new DeflateStream(new MemoryStream(a_Body, 2, a_Body.Length - 2), CompressionMode.Decompress))
-            using (StreamReader oReader = new StreamReader(oInflater, Encoding.UTF8))
-            {
-                return oReader.ReadToEnd();
-            }
-        }
 
         /// <summary>The inflated bodies of the posts to a servlet from the a_iFrom'th request on.</summary>
         private List<string> PostsTo(string a_szServlet, int a_iFrom)
@@ -43,7 +35,7 @@ namespace FenbeRex.Tests
                 {
                     if (m_Worker.Server.Requests[i].StartsWith("POST /" + a_szServlet + "?"))
                     {
-                        oBodies.Add(Inflate(m_Worker.Server.Bodies[i]));
+                        oBodies.Add(ZlibBody.Text(m_Worker.Server.Bodies[i]));
                     }
                 }
             }

@@ -187,12 +187,9 @@ namespace FenbeRex.Tests
                 };
                 Assert.True(WorkerFixture.WaitFor(() => oReport() != null, 10000));
                 byte[] aBody = oReport();
-                using (DeflateStream oInflate = new DeflateStream(new MemoryStream(aBody, 2, aBody.Length - 2), CompressionMode.Decompress))
-                {
-                    string szReport = new StreamReader(oInflate, Encoding.UTF8).ReadToEnd();
-                    Assert.Contains("<patchScanResults", szReport);
-                    Assert.Contains("PreparePatchManagementUnmanagedComponent: the patch agent is not available", szReport);
-                }
+                string szReport = ZlibBody.Text(aBody);
+                Assert.Contains("<patchScanResults", szReport);
+                Assert.Contains("PreparePatchManagementUnmanagedComponent: the patch agent is not available", szReport);
 
                 WorkerFixture.Enqueue("removePolicySettings");
                 Assert.True(WorkerFixture.WaitFor(() => PatchProperty("ScheduledPolicyId") == "0", 10000));

@@ -29,17 +29,10 @@ namespace FenbeRex.Tests
             {
                 return Enumerable.Range(0, m_Worker.Server.Requests.Count)
                     .Where(i => m_Worker.Server.Requests[i].StartsWith("POST /reportsessions?deflate=1&action=reportsessions&accountID=1234&compID=TESTASSET01"))
-                    .Select(i => Inflate(m_Worker.Server.Bodies[i])).ToArray();
+                    .Select(i => ZlibBody.Text(m_Worker.Server.Bodies[i])).ToArray();
             }
         }
 
-        private static string Inflate(byte[] a_Body)
-        {
-            using (DeflateStream oInflate = new DeflateStream(new MemoryStream(a_Body, 2, a_Body.Length - 2), CompressionMode.Decompress))
-            {
-                return new StreamReader(oInflate, Encoding.UTF8).ReadToEnd();
-            }
-        }
 
         private static object Report(string a_szUserName)
         {
