@@ -192,7 +192,9 @@ namespace FenbeRex.Tests
                 Assert.Contains("PreparePatchManagementUnmanagedComponent: the patch agent is not available", szReport);
 
                 WorkerFixture.Enqueue("removePolicySettings");
-                Assert.True(WorkerFixture.WaitFor(() => PatchProperty("ScheduledPolicyId") == "0", 10000));
+                // Saved in the file, so the next start keeps no policy.
+                Assert.True(WorkerFixture.WaitFor(() => WorkerFixture.ConfigFileText().Contains("\"ScheduledPolicyId\" value=\"0\""), 10000));
+                Assert.Contains("\"LastScheduleScanTime\" value=\"\"", WorkerFixture.ConfigFileText());
             }
             finally
             {
@@ -209,7 +211,8 @@ namespace FenbeRex.Tests
             Directory.CreateDirectory(Path.GetDirectoryName(szAgent));
             File.WriteAllBytes(szAgent, new byte[0]);
             AgentConfig oConfig = CSingleton<AgentConfig>.CreateInstance();
-            ConfigurationHelper.SetPropertiesValues(oConfig, "PatchManagementHandler", "RelayCacheFolder", szCache);
+            // The relay's cache folder, which its handler gives the relay thread.
+            ConfigurationHelper.SetPropertiesValues(oConfig, "ProxyPatchManagementHandler", "RelayCacheFolder", szCache);
             try
             {
                 IHandler oHandler = DeviceManager.CreateHandler("ProxyPatchManagementHandler");
@@ -236,7 +239,7 @@ namespace FenbeRex.Tests
             }
             finally
             {
-                ConfigurationHelper.SetPropertiesValues(oConfig, "PatchManagementHandler", "RelayCacheFolder", "");
+                ConfigurationHelper.SetPropertiesValues(oConfig, "ProxyPatchManagementHandler", "RelayCacheFolder", "");
                 Registry.LocalMachine.DeleteSubKeyTree(UNINSTALL_KEY, false);
                 File.Delete(szAgent);
             }

@@ -69,6 +69,21 @@ namespace FenbeRex.Tests
         }
 
         [Fact]
+        public void TheWorkersAssetIdReachesTheUninstallersReport()
+        {
+            // The uninstaller beside the worker reads the asset id from the worker's configuration.
+            using (UnInstallAgentUtilities.UninstallAgentEngine oEngine = new UnInstallAgentUtilities.UninstallAgentEngine())
+            {
+                Assert.True(oEngine.SendServiceUninstalledMessageXmlFormat("Agent was uninstalled").Success);
+            }
+            lock (m_Worker.Server.Requests)
+            {
+                string szReport = m_Worker.Server.Bodies.Select(b => Encoding.UTF8.GetString(b)).Last(b => b.Contains("<Description>Agent was uninstalled</Description>"));
+                Assert.Contains("<AssetId>TESTASSET01</AssetId>", szReport);
+            }
+        }
+
+        [Fact]
         public void TheOfflineDayCountRisesOncePerDayAndAtItsLimitTakesTheNamedBranch()
         {
             Type oType = Objects.GetType("FenbeRex.AgentObjectsManager.Handlers.SelfDestruct.SelfDestructHandler");

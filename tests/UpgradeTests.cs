@@ -3,6 +3,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using FenbeRex.BelveRex;
 using FenbeRex.ZendaNex.AgentConfiguration;
 using Xunit;
@@ -87,6 +88,8 @@ namespace FenbeRex.Tests
             string szUpdate = Path.Combine(Path.GetDirectoryName(Objects.Location), "Update");
             string szUpdateLog = Path.Combine(szUpdate, FenbeRex.ZendaNex.UnmanagedInterface.Log4cplus.LOGS_FOLDER_NAME, "FenbeRexAgentLog.txt");
 
+            // In the file: the upgrade handler reloads the configuration before its download.
+            ConfigurationHelper.SetPropertiesValues(CSingleton<AgentConfig>.CreateInstance(), AgentConfig.GetFilePath(), "AgentStartupHandler", "SleepBetweenSending", "100");
             m_Worker.QueuedRequests.Enqueue("Upgrade2.0.0.0");
 
             // The download waits up to a minute first (the product's spread of the load on the server).
@@ -95,8 +98,15 @@ namespace FenbeRex.Tests
             {
                 Assert.Contains(m_Worker.Server.Requests, r => r.StartsWith("GET /download/Update.zip"));
             }
-            // The program's exit, whatever its outcome, is taken by the worker as a failed upgrade.
-            Assert.True(WorkerFixture.WaitFor(() => WorkerFixture.ConfigFileText().Contains("\"AgentStartupProperty\" value=\"IS_AGENT_UPDATE_SUCCEEDED\""), 10000));
+            // The program's exit, whatever its outcome, is taken by the worker as a failed upgrade,
+            // which its start-up report tells the server.
+            Assert.True(WorkerFixture.WaitFor(() =>
+            {
+                lock (m_Worker.Server.Requests)
+                {
+                    return m_Worker.Server.Bodies.Any(b => Encoding.UTF8.GetString(b).Contains("<Description>Failed to upgrade agent from 1.0.0.0 to"));
+                }
+            }, 15000));
         }
     }
 }

@@ -21,7 +21,8 @@ namespace FenbeRex.AgentObjectsManager.MachineID
     /// The asset id the agent is known by. Init asks the server once, synchronously (the post
     /// queue is not started yet): it posts the getGenerateAssetId document describing this machine
     /// and the reply text is the id. When the server gives none, the locally generated id of
-    /// MachineIDEngine is used. The id is kept for the life of the process.
+    /// MachineIDEngine is used. The id is kept for the life of the process and saved as the value
+    /// of the configured MachineID method, where MachineIDEngine and the uninstaller read it.
     /// </summary>
     public class RetrieveAssetIdFromServer : IMachineID
     {
@@ -52,6 +53,17 @@ namespace FenbeRex.AgentObjectsManager.MachineID
                     else
                     {
                         m_szMachineID = szAssetId;
+                        AgentConfig oAgentConfig = CSingleton<AgentConfig>.CreateInstance();
+                        MachineIdConfig oMachineIdConfig = oAgentConfig.m_AgentCommunication.m_oAgentSettingsConfig.m_oMachineIdConfig;
+                        MachineIdMethod oMethod = oMachineIdConfig.m_oHandlerPropertyList.Find(m => string.Equals(m.name, oMachineIdConfig.type, StringComparison.OrdinalIgnoreCase));
+                        if (oMethod != null && oMethod.value != szAssetId)
+                        {
+                            oMethod.value = szAssetId;
+                            if (!oAgentConfig.FlushConfig().Success)
+                            {
+                                Log4cplus.ERROR_LogMessage("Error: Failed to save the asset id in the configuration");
+                            }
+                        }
                         Log4cplus.INFO_LogMessage(string.Format("Info: Asset id {0}", m_szMachineID));
                     }
                 }

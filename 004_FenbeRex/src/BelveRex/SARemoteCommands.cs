@@ -809,7 +809,7 @@ namespace FenbeRex.BelveRex
         TextWithMessage = 8,
         TestOk = 9,
         RunUpgradeAtStartup = 10,
-        IS_AGENT_UPDATE_SUCCEEDED = 11,
+        IS_AGENT_UPDATE_SUCCEEDED = UPDATE_FAILURE,
     } 
 
     /// <summary>

@@ -1661,13 +1661,14 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement
                 }
                 // Both last-schedule times are written as an empty string whenever the policy id
                 // is set. Each write failure is reset, so this method only fails on an exception.
+                // The last write saves all three to the configuration file.
                 pError = ConfigurationHelper.SetPropertiesValues(pAgentConfig, "PatchManagementHandler", "LastScheduleScanTime", a_szLastScheduledTimeObject);
                 if (!pError.Success)
                 {
                     Log4cplus.ERROR_LogMessage(String.Format("Set Properties values failed for {0}", "LastScheduleScanTime"));
                     pError.Reset();
                 }
-                pError = ConfigurationHelper.SetPropertiesValues(pAgentConfig, "PatchManagementHandler", "LastScheduleRemediateTime", a_szLastScheduledTimeObject);
+                pError = ConfigurationHelper.SetPropertiesValues(pAgentConfig, AgentConfig.GetFilePath(), "PatchManagementHandler", "LastScheduleRemediateTime", a_szLastScheduledTimeObject);
                 if (!pError.Success)
                 {
                     Log4cplus.ERROR_LogMessage(String.Format("Set properties values failed for {0}", "LastScheduleRemediateTime"));

@@ -410,9 +410,8 @@ namespace FenbeRex.AgentObjectsManager.Handlers.ProxyPatchManagement
                 }
                 else
                 {
-                    AgentConfig oAgentConfig = CSingleton<AgentConfig>.CreateInstance();
-                    //find the cache location
-                    lError = ConfigurationHelper.GetPropertiesValue(oAgentConfig, "PatchManagementHandler", "RelayCacheFolder", ref szDirPath);
+                    //the cache location the relay was given in Init
+                    szDirPath = m_szRelayCacheFolder;
                     if (!lError.Success)
                     {
                         Log4cplus.ERROR_LogMessage(string.Format("Failed to get properties value {0}", "RelayCacheFolder"));

@@ -55,7 +55,7 @@ namespace FenbeRex.ZendaNex.AgentConfiguration
                 a_iHotKey = ConfigurationHelper.GetPropertiesValueAsNumber(a_pAgentConfig, "ShortcutHandler", "ShortcutKeyValue", 0);
                 ConfigurationHelper.GetPropertiesValue(a_pAgentConfig, "ShortcutHandler", "SubmitSRShortcut", ref a_szSubmitSRShortcut);
                 ConfigurationHelper.GetPropertiesValue(a_pAgentConfig, "ShortcutHandler", "IconFileName", ref a_szIconFileName);
-                ConfigurationHelper.GetPropertiesValue(a_pAgentConfig, "PatchManagementHandler", "RelayCacheFolder", ref a_szRelayCacheFolder);
+                ConfigurationHelper.GetPropertiesValue(a_pAgentConfig, "ProxyPatchManagementHandler", "RelayCacheFolder", ref a_szRelayCacheFolder);
                 a_bConfirmRC = ConfigurationHelper.GetPropertiesValueAsNumber(a_pAgentConfig, "RcLauncherHandler", "ConfirmRc", 0) == 1;
 
                 szValue = null;
