@@ -242,8 +242,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
         }
 
         /// <summary>
-        /// The device config is looked up by the fixed name "HotKey", not by a_DeviceName, which
-        /// appears only in the log messages.
+        /// The device config is looked up by a_DeviceName, which also appears in the log messages.
         /// </summary>
         public static Error CreateDevice(string a_DeviceName)
         {
@@ -258,7 +257,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
             {
                 pAgentConfig = CSingleton<AgentConfig>.CreateInstance();
 
-                err = ConfigurationHelper.GetDevicConfig(pAgentConfig, "HotKey", out pDeviceConfig);
+                err = ConfigurationHelper.GetDevicConfig(pAgentConfig, a_DeviceName, out pDeviceConfig);
                 if (!err.Success)
                 {
                     Log4cplus.ERROR_LogMessage(string.Format("Failed to find device {0} in the agent config file", a_DeviceName));
