@@ -660,8 +660,9 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Broadcast
             }
             catch (Exception e)
             {
-                // m_oSessionProcess may be null here, and this line then throws out of Stop.
-                string stageName = String.Format("Exception: Occurred errCode  Error Code {0} with try to kill process id {1},Sytem Description {2}", Marshal.GetLastWin32Error(), m_oSessionProcess.Id, e.Message);
+                // m_oSessionProcess may be null here, so the id is logged only when it exists.
+                Process oSessionProcess = m_oSessionProcess;
+                string stageName = String.Format("Exception: Occurred errCode  Error Code {0} with try to kill process id {1},Sytem Description {2}", Marshal.GetLastWin32Error(), oSessionProcess != null ? oSessionProcess.Id.ToString() : "none", e.Message);
                 Log4cplus.ERROR_LogMessage(stageName);
             }
 
