@@ -23,8 +23,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.FenbeRexInventory
         private Int16 m_Handle;
         private List<string> m_oStringsValues;
         /// <summary>
-        /// Only ever set to false by GetStringValue, so it stays false unless a derived class sets
-        /// it.
+        /// Set to true by GetStringValue when a requested string value is missing.
         /// </summary>
         protected Boolean m_bMissingStringValues;
 
@@ -219,7 +218,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.FenbeRexInventory
                 {
                     Log4cplus.DEBUG_LogMessage(String.Format("Error: The Offset of the string value are invalid  {0}", Offset));
                     ReturnValue = String.Empty;
-                    m_bMissingStringValues = false;
+                    m_bMissingStringValues = true;
                 }
                 else
                 {
@@ -233,7 +232,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.FenbeRexInventory
                     {
                         Log4cplus.DEBUG_LogMessage(String.Format("No Value found in offset {0}", Offset));
                         ReturnValue = String.Empty;
-                        m_bMissingStringValues = false;
+                        m_bMissingStringValues = true;
                     }
                     //Value Found Index is positive : Vaid Value in case if its 0 which is negitive its not a valid value 
                     //Index out of range either raesons return null or empty data 
@@ -241,7 +240,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.FenbeRexInventory
                     {
                         Log4cplus.DEBUG_LogMessage(String.Format("Error: The msbios is Invalid  No string value found in the offsert {0}", Offset));
                         ReturnValue = String.Empty;
-                        m_bMissingStringValues = false;
+                        m_bMissingStringValues = true;
 
                     }
                     else
