@@ -268,7 +268,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.FenbeRexInventory
             l_pcpuFeatures.cpuf3DNOW = IsProcessorFeaturePresent(PF_3DNOW_INSTRUCTIONS_AVAILABLE);
             // Index numbers follow the CPUID EDX bit layout (FPU 0, VME 1, DE 2, PSE 3, TSC 4
             // through MMX 23). Changing an index reports a different feature.
-            l_pcpuFeatures.cpufAPIC = ba[22];
+            l_pcpuFeatures.cpufAPIC = ba[9];
             l_pcpuFeatures.cpufCMOV = ba[15];
             l_pcpuFeatures.cpufCX8 = ba[8];
             l_pcpuFeatures.cpufDE = ba[2];
@@ -326,7 +326,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.FenbeRexInventory
                 a_oCpuInventory.cpuModel = l_iExtModelType;
             }
             // Family
-            a_oCpuInventory.cpuFamily = ReadValue(ba, 8, 4);
+            a_oCpuInventory.cpuFamily = ReadValue(ba, 8, 4) == 15 ? 15 + ReadValue(ba, 20, 8) : ReadValue(ba, 8, 4);
 
             // Process value 1.
             // Value is stored in Little Endian order.
