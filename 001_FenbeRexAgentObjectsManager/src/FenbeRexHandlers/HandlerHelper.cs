@@ -1654,7 +1654,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
                                 // A directory entry name ends in a separator, for example
                                 // "sub/x/". GetDirectoryName then yields "sub\x", not "sub".
                                 szTempFileName = Path.GetDirectoryName(theEntry.Name);
-                                string szNextDirectory = Path.Combine(szDirectory, szTempFileName);
+                                string szNextDirectory = Path.Combine(szBaseDirectory, szTempFileName);
 
                                 if (!IsPathInsideFolder(szBaseDirectory, szNextDirectory))
                                 {
