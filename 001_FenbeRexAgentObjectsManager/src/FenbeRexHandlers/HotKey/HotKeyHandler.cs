@@ -242,6 +242,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.HotKey
             catch (Exception Ex)
             {
                 Log4cplus.ERROR_LogMessage(string.Format("Error: Exception Occurred, System Error {0}, System Description {1}", Marshal.GetLastWin32Error(), Ex.Message));
+                eError = eSAEnumerationsError.SAHW_ERR_INTERNAL;
             }
             Log4cplus.DEBUG_LogMessage("Leave");
             return eError;
