@@ -1247,9 +1247,14 @@ CLEAN_UP:
                     l_oProcess.StartInfo.WorkingDirectory = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), SCRIPT_FOLDER_NAME);
 
                     l_oProcess.Start();
-                    // This waits with no timeout. It runs inside DoMonitoring's lock, so the whole
-                    // monitoring pass and the CPU sampling timer wait until the script exits.
-                    l_oProcess.WaitForExit();
+                    // This waits at most one span time. It runs inside DoMonitoring's lock, so the whole
+                    // monitoring pass and the CPU sampling timer wait until the script exits or is ended.
+                    if (!l_oProcess.WaitForExit(m_iSpanTime))
+                    {
+                        Log4cplus.ERROR_LogMessage(string.Format("Error: Script {0} did not finish in time", l_ScriptPath));
+                        l_oProcess.Kill();
+                        goto CLEAN_UP;
+                    }
                     l_oProcess.Close();
                 }
             }
@@ -1650,14 +1655,18 @@ CLEAN_UP:
                 goto CLEAN_UP;
             }
 
-            // The thread object is created once, in the constructor, and Thread.Start throws if it
-            // is called on the same thread twice. This flag guards against that.
+            // Thread.Start throws if it is called on the same thread twice. This flag guards
+            // against that while online, and a used thread object is replaced after a stop.
             if (m_bIsMonitoringThreadOnLine)
             {
                 Log4cplus.DEBUG_LogMessage("Performance Monitoring Thread all ready on line");
                 goto CLEAN_UP;
             }
 
+            if (m_oMonitoringThread.ThreadState != System.Threading.ThreadState.Unstarted)
+            {
+                m_oMonitoringThread = new Thread(new ThreadStart(Run));
+            }
             m_oMonitoringThread.Start();
             m_bIsMonitoringThreadOnLine = true;
 
@@ -1689,7 +1698,7 @@ CLEAN_UP:
                 m_oSpanMonitoringWork.Stop();
             }
 
-            if (m_oMonitoringThread != null && m_oMonitoringThread.ThreadState == System.Threading.ThreadState.Running)
+            if (m_oMonitoringThread != null && m_oMonitoringThread.IsAlive)
             {
                 m_oMonitoringThread.Join();
             }
