@@ -503,7 +503,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.RealTimeMonitoring
             string szHashString = null;
             SoftwareInventory oSoftwareInventoryCollector = null;
             // Read the configuration file and check if there is a record from the handler
-            oHandlerConfig = a_oHandlerConfigDictionary["SoftwareHandler"];
+            a_oHandlerConfigDictionary.TryGetValue("SoftwareHandler", out oHandlerConfig);
             // check that we have found the handler in the config file
             if (oHandlerConfig == null)
             {
@@ -582,7 +582,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.RealTimeMonitoring
             StorageInverntory oStorageInverntory = null;
 
             // Read the configuration file and check if there is a record from the handler
-            oHandlerConfig = a_oHandlerConfigDictionary["StorageHandler"];
+            a_oHandlerConfigDictionary.TryGetValue("StorageHandler", out oHandlerConfig);
             // check that we have found the handler in the config file
             if (oHandlerConfig == null)
             {
@@ -656,7 +656,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.RealTimeMonitoring
             DevicesInventory oDevicesInventory = null;
             Error oError = new Error();
             // Read the configuration file and check if there is a record from the handler
-            oHandlerConfig = a_oHandlerConfigDictionary["HardwareHandler"];
+            a_oHandlerConfigDictionary.TryGetValue("HardwareHandler", out oHandlerConfig);
             // check that we have found the handler in the config file
             if (oHandlerConfig == null)
             {
