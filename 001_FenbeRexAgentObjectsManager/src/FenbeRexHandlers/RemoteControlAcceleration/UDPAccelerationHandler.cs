@@ -115,8 +115,8 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.RemoteControlAcceleratio
         /// <summary>
         /// Completion of one receive: handles the datagram, then posts the next receive. The next
         /// receive is posted only after HandlerMessage returns, so datagrams are handled one at a
-        /// time. If EndReceive or HandlerMessage throws, the catch skips BeginReceive and the
-        /// listener stops receiving until a restart. Closing the client in Stop nulls m_oUdpServer,
+        /// time. If EndReceive or HandlerMessage throws, the catch posts the next receive while the
+        /// client still exists. Closing the client in Stop nulls m_oUdpServer,
         /// which makes the final callback a no-op.
         /// </summary>
         protected void UdpAcceptCallBack(IAsyncResult a_pResult)
@@ -125,6 +125,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.RemoteControlAcceleratio
             Log4cplus.DEBUG_LogMessage("Enter");
             byte[] buffer = null;
             IPEndPoint remoteEndpoint = null;
+            bool bNeedReceive = false;
             try
             {
                 if (m_oUdpServer != null)
@@ -133,9 +134,11 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.RemoteControlAcceleratio
                     {
                         // EndReceive fills remoteEndpoint; the "version" reply is sent back to
                         // that endpoint.
+                        bNeedReceive = true;
                         buffer = m_oUdpServer.EndReceive(a_pResult, ref remoteEndpoint);
                         HandlerMessage(buffer,remoteEndpoint);
                         m_oUdpServer.BeginReceive(m_oAsyncCallBack, null);
+                        bNeedReceive = false;
 
                     }
                     else
@@ -153,6 +156,18 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.RemoteControlAcceleratio
             catch (Exception e)
             {
                 Log4cplus.ERROR_LogMessage(string.Format("Exception Occurred System Error {0}, System Description {1}", Marshal.GetLastWin32Error(), e.Message));
+                UdpClient oServer = m_oUdpServer;
+                if (bNeedReceive && oServer != null)
+                {
+                    try
+                    {
+                        oServer.BeginReceive(m_oAsyncCallBack, null);
+                    }
+                    catch (Exception ex)
+                    {
+                        Log4cplus.ERROR_LogMessage(string.Format("Exception Occurred System Error {0}, System Description {1}", Marshal.GetLastWin32Error(), ex.Message));
+                    }
+                }
             }
             Log4cplus.DEBUG_LogMessage("Leave");            
         }
