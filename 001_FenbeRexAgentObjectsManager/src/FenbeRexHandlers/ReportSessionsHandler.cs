@@ -419,14 +419,13 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
                     // NOTE: Example is Domain/user
                     foreach (bodyTypeSessionsSession it in BodySessionTypeArr)
                     {
-                        // sessions whose information could not be queried are skipped
-                        if (it == null)
+                        // sessions whose information could not be queried, or with no user name, are skipped
+                        if (it == null || it.userName == null)
                         {
                             continue;
                         }
-                        // A session with a null userName or domain makes ToLower throw, and so
-                        // does a null requested name. The catch below then turns that into a false
-                        // result. Comparison uses ToLower under the current culture.
+                        // A null requested name makes ToLower throw. The catch below then turns
+                        // that into a false result. Comparison uses ToLower under the current culture.
                         if (
                                 (
                                     // Match user and not domian in cases of one system machine
@@ -437,7 +436,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
                                  ||
                                  (
                                     it.userName.ToLower() == pInternalCallBackInsideDeviceManager.m_UserName.ToLower() 
-                                    && it.domain.ToLower() == pInternalCallBackInsideDeviceManager.m_DomainName.ToLower()
+                                    && it.domain != null && it.domain.ToLower() == pInternalCallBackInsideDeviceManager.m_DomainName.ToLower()
                                   ) 
 
                             )
