@@ -147,7 +147,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
                         if (l_Item.IsDirectory)
                         {
                             l_szFileName = Path.GetDirectoryName(l_Item.Name);
-                            string l_szDirectoryPath = Path.Combine(l_szTargrtPathToExtract, l_szFileName);
+                            string l_szDirectoryPath = Path.Combine(l_szBaseFolder, l_szFileName);
                             if (!IsInsideFolder(l_szBaseFolder, l_szDirectoryPath))
                             {
                                 Log4cplus.ERROR_LogMessage(string.Format("The zip entry {0} points outside the extraction folder", l_Item.Name));
