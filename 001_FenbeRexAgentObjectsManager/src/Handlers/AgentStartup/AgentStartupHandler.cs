@@ -95,37 +95,39 @@ namespace FenbeRex.AgentObjectsManager.Handlers.AgentStartup
 
                         }
                         
-                        // These reads form an else-if chain, so the first failure skips every
-                        // later read. In that case the timer is never created and m_bIsInstall
-                        // stays false.
+                        // The sleep interval is required. If it cannot be read or parsed, Init
+                        // reports an error, the timer is never created and m_bIsInstall stays
+                        // false. The other reads fall back to defaults.
                         if (!ConfigurationHelper.GetPropertiesValue(m_AgentConfig, "AgentStartupHandler", "UpdateMessageToServerSuccessfullySent", ref m_ReturnValueUpdateMessageToServerSuccessfullySent).Success)
                         {
                             m_ReturnValueUpdateMessageToServerSuccessfullySent = "UpdateMessageToServerSuccessfullySent";
                             Log4cplus.ERROR_LogMessage(string.Format("Failed to read Properties value {0} form the handler {1}, Set default value: {2}", "AgentStartupProperty", "AgentStartupHandler", m_ReturnValueUpdateMessageToServerSuccessfullySent));
                         }
   
-                        else if (!ConfigurationHelper.GetPropertiesValue(m_AgentConfig, "AgentStartupHandler", "SleepBetweenSending", ref m_ReturnValueSleepSending).Success)
+                        if (!ConfigurationHelper.GetPropertiesValue(m_AgentConfig, "AgentStartupHandler", "SleepBetweenSending", ref m_ReturnValueSleepSending).Success)
                         {
                             m_ReturnValueSleepSending = "SleepBetweenSending";
+                            leRc = eSAEnumerationsError.SAHW_ERR_MISSING_SETTINGS;
                             Log4cplus.ERROR_LogMessage(string.Format("Failed to read Properties value {0} form the handler {1}, Set default value: {2}", "AgentStartupProperty", "AgentStartupHandler", m_ReturnValueSleepSending));
                         }
                         else if (!int.TryParse(m_ReturnValueSleepSending , out m_returnValueSleepSendingInt ))
                         {
                             m_ReturnValueSleepSending = "SleepBetweenSending";
+                            leRc = eSAEnumerationsError.SAHW_ERR_BAD_PARAMS;
                             Log4cplus.ERROR_LogMessage(string.Format("Failed to parse value {0} form the handler {1}, Set default value: {2}", "SleepBetweenSending", "AgentStartupHandler", m_ReturnValueSleepSending));
                         }
-                        else if (!ConfigurationHelper.GetPropertiesValue(m_AgentConfig, "AgentStartupHandler", "OldAgentVersion", ref m_ReturnValueOldAgentVersion).Success)
-                        {
-                            m_ReturnValueOldAgentVersion = "OldAgentVersion";
-                            Log4cplus.ERROR_LogMessage(string.Format("Failed to read Properties value {0} form the handler {1}, Set default value: {2}", "OldAgentVersion", "AgentStartupHandler", m_ReturnValueOldAgentVersion));
-                        }
-                        else if (!ConfigurationHelper.GetPropertiesValue(m_AgentConfig, "AgentUpgradeHandler", "MsiUninstallGUID", ref m_ReturnValueMsiUninstallGuidProperty).Success)
-                        {
-                            Log4cplus.ERROR_LogMessage(string.Format("Failed to read Properties value {0} form the handler {1}", "MsiUninstallGUID", "AgentUpgradeHandler"));
-                        }
-
                         else
                         {
+                            if (!ConfigurationHelper.GetPropertiesValue(m_AgentConfig, "AgentStartupHandler", "OldAgentVersion", ref m_ReturnValueOldAgentVersion).Success)
+                            {
+                                m_ReturnValueOldAgentVersion = "OldAgentVersion";
+                                Log4cplus.ERROR_LogMessage(string.Format("Failed to read Properties value {0} form the handler {1}, Set default value: {2}", "OldAgentVersion", "AgentStartupHandler", m_ReturnValueOldAgentVersion));
+                            }
+                            if (!ConfigurationHelper.GetPropertiesValue(m_AgentConfig, "AgentUpgradeHandler", "MsiUninstallGUID", ref m_ReturnValueMsiUninstallGuidProperty).Success)
+                            {
+                                Log4cplus.ERROR_LogMessage(string.Format("Failed to read Properties value {0} form the handler {1}", "MsiUninstallGUID", "AgentUpgradeHandler"));
+                            }
+
                             if (!ConfigurationHelper.GetPropertiesValue(m_AgentConfig, "AgentStartupHandler", "AgentStartupPropertyDescription", ref m_returnValueAgentStartupPropertyDescription ).Success)
                             {
                                 Log4cplus.ERROR_LogMessage(string.Format("Failed to read Properties value {0} form the handler {1}, Set default value: {2}", "AgentStartupPropertyDescription", "AgentStartupHandler", m_returnValueAgentStartupPropertyDescription));
@@ -266,7 +268,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.AgentStartup
         {
             Log4cplus.DEBUG_LogMessage("Enter");
             // The loop ends on the first successful queueing (break) or on a stop signal. A failed
-            // send waits the configured number of seconds and then retries.
+            // send waits the configured number of milliseconds and then retries.
             TimeSpan sendingDurTimeSpanTryEvery = TimeSpan.MinValue;
 
             // the post-queue callback interface
@@ -275,23 +277,22 @@ namespace FenbeRex.AgentObjectsManager.Handlers.AgentStartup
             // Attempt to send it to the server
             do
             {
-                // This overwrites the startup property with the built message text. Any later call
-                // to BuildAndSendInstallSourceToServer therefore tries to parse message text as an
-                // enum name.
-                m_ReturnValueAgentStartupProperty = BuildAndSendInstallSourceToServer();
+                // The built message text is kept in a local, so the startup property stays an
+                // enum name for later calls to BuildAndSendInstallSourceToServer.
+                string l_Message = BuildAndSendInstallSourceToServer();
                 
                 // Success here only means the activity log was queued. Delivery is confirmed or
                 // refused later through CallBackFromServer.
-                if( AgentActionsHelper.SendActivityLog(this,"Deployment", m_ReturnValueAgentStartupProperty, callBack) )
+                if( AgentActionsHelper.SendActivityLog(this,"Deployment", l_Message, callBack) )
                 {
                     //the activity log is sent no need for try again...
                     Log4cplus.INFO_LogMessage("The Activity Log was sent wait for response");
                     break;
                 }
                     
-                Log4cplus.ERROR_LogMessage(String.Format( "Failed to send Activity Log to the server the message is: {0}", m_ReturnValueAgentStartupProperty ));
+                Log4cplus.ERROR_LogMessage(String.Format( "Failed to send Activity Log to the server the message is: {0}", l_Message ));
 
-                sendingDurTimeSpanTryEvery = TimeSpan.FromSeconds( m_returnValueSleepSendingInt );
+                sendingDurTimeSpanTryEvery = TimeSpan.FromMilliseconds( m_returnValueSleepSendingInt );
 
                 if ( m_StopEvent.WaitOne( sendingDurTimeSpanTryEvery ))
                 {
