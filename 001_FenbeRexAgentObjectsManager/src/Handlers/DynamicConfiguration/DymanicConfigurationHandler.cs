@@ -705,7 +705,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.DynamicConfiguration
                     // Rollback runs only when something failed after the backup was loaded. If the
                     // backup itself failed to load there is nothing to restore, and the method
                     // returns false without touching the config.
-                    if (!bOperationSucceded && l_pBackUpAgentConfig != null)
+                    if (!bOperationSucceded && l_pBackUpAgentConfig != null && l_pAgentConfig != null)
                     {
                         bOperationSucceded = RollbackAgentSetting(l_pBackUpAgentConfig);
                         if (!bOperationSucceded)
