@@ -62,6 +62,11 @@ namespace FenbeRex.AgentObjectsManager.Handlers.EmbeddedServices
         private const int MAXIMUN_NUMBER_OF_SEND = 2;
 
         /// <summary>
+        /// Shared generator for the result keys
+        /// </summary>
+        private static readonly Random m_KeyRandom = new Random();
+
+        /// <summary>
         /// Construct of EmbeddedServicesManager instance 
         /// </summary>
         /// <param name="a_ServerCallback">A callback handler of server</param>
@@ -510,7 +515,14 @@ namespace FenbeRex.AgentObjectsManager.Handlers.EmbeddedServices
                 // Random.Next returns a value from 0 up to int.MaxValue - 1, so the cast to uint
                 // in m_Key keeps the same number and PostCallback can cast the session id back to
                 // int.
-                l_RandomKey = new Random().Next();
+                do
+                {
+                    lock (m_KeyRandom)
+                    {
+                        l_RandomKey = m_KeyRandom.Next();
+                    }
+                }
+                while (m_EmbeddedServicesCallback.ContainsKey(l_RandomKey));
 
                 l_EmbeddedServicesResultWithCallback = new EmbeddedServicesDTO.EmbeddedServicesResultWithCallback();
                 l_EmbeddedServicesResultWithCallback.m_IEmbeddedServicesEngine = a_IEmbeddedServicesEngine;
@@ -521,8 +533,8 @@ namespace FenbeRex.AgentObjectsManager.Handlers.EmbeddedServices
                 // used to find this entry again.
                 l_EmbeddedServicesResultWithCallback.m_PostFinalizeOperationDelegate = new PostFinalizeOperationDelegate(PostCallback);
 
-                // A repeated random key makes Add throw. The exception is caught and logged, and
-                // Notify is not called for this result.
+                // The key is drawn until it is not in use, so Add does not throw and every result
+                // is sent.
                 m_EmbeddedServicesCallback.Add(l_RandomKey, l_EmbeddedServicesResultWithCallback);
                 
                 l_SendObject = l_EmbeddedServicesResultWithCallback;
