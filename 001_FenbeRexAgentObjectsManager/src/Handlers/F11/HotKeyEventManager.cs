@@ -113,10 +113,10 @@ namespace FenbeRex.AgentObjectsManager.Handlers.F11
                 lock (m_HotKeyTaskList)
                 {
                     // An unknown session ID throws KeyNotFoundException. The value returned is
-                    // read again after the lock has been released.
+                    // the one read while the lock is held.
                     HotKeyEventNotificationData l_HotKeyEventNotificationData = m_HotKeyTaskList[a_SessionID];
+                    return l_HotKeyEventNotificationData;
                 }
-                return m_HotKeyTaskList[a_SessionID];
             }
         }
     }
