@@ -290,9 +290,8 @@ namespace FenbeRex.AgentObjectsManager.Handlers.F11.VideoRecording
         #region Public Methodes
 
         /// <summary>
-        /// Sets the flag and signals the event so Run leaves its wait. It joins only a thread
-        /// reported as Running. A thread caught in WaitSleepJoin, for example while waiting out the
-        /// interval, is not joined.
+        /// Sets the flag and signals the event so Run leaves its wait. It then joins any download
+        /// thread that is still alive, whether running or waiting out the interval.
         /// </summary>
         public Error Stop()
         {
@@ -310,7 +309,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.F11.VideoRecording
                     m_StopEvent.Set();
                 }
 
-                if (m_DownloadThread != null && m_DownloadThread.ThreadState == ThreadState.Running)
+                if (m_DownloadThread != null && m_DownloadThread.IsAlive)
                 {
                     m_DownloadThread.Join();
                 }
