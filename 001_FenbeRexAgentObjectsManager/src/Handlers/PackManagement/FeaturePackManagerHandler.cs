@@ -914,6 +914,8 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PackManagement
                             continue;
 
                         }
+
+                        m_eRequiredAgentActionAfterFeatureChange = FeatureDevicePackManagerEngine.RequiredAgentActionAfterFeatureChange.eNone;
                     }
                 }
                 catch (Exception _Err)
