@@ -1729,8 +1729,8 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement
                 this, "PatchManagementHandler");
             if (!pError.Success)
             {
-                // A scan engine failure leaves eError at SA_RT_OK and m_bIsInstall false. Commands
-                // are then rejected as not installed, while Init reports success.
+                // A scan engine failure leaves m_bIsInstall false and Init reports the failure.
+                eError = eSAEnumerationsError.SAHW_ERR_PATCH_MANAGEMENT_SCAN_INIT;
                 Log4cplus.ERROR_LogMessage("Failed to init patch scan engine");
                 goto ExitProc;
             }
