@@ -909,16 +909,15 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementI
                         if (!bIsNeedToRunTask)
                         {
                             Log4cplus.INFO_LogMessage("No need to process the  install task");
-                            // The task leaves the queue with its default status, and the loop ends
-                            // even if more tasks are queued. Those tasks run on the next install
-                            // event.
+                            // The task leaves the queue with its default status, and the loop goes
+                            // on with the next queued task.
                             retVal = RemoveCompletedTaskFromQueue();
                             if (!retVal.Success)
                             {
                                 Log4cplus.ERROR_LogMessage("Failed to remove completed task from the queue");
                                 break;
                             }
-                            break;
+                            continue;
                         }
 
                         switch (pPatchManagementInstallationInfo.CommandType)
@@ -1007,7 +1006,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementI
                         m_eCurrentInstallationStatus == eInstallationStatus.eInstalled)
                     {
                         Log4cplus.INFO_LogMessage(string.Format("No need to run the task current state {0}", m_eCurrentInstallationStatus.ToString()));
-                        a_IsNeedToRunTask = true;
+                        a_IsNeedToRunTask = false;
                         return retVal;
                     }
         
@@ -1015,7 +1014,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementI
                         m_eCurrentInstallationStatus == eInstallationStatus.eUnInstalled)
                     {
                         Log4cplus.INFO_LogMessage(string.Format("No need to run the task current state {0}", m_eCurrentInstallationStatus.ToString()));
-                        a_IsNeedToRunTask = true;
+                        a_IsNeedToRunTask = false;
                         return retVal;
                     }
                     if (a_pPatchManagementInstallationInfo.CommandType == PatchManagementInstallationInfo.eCommandType.eInstallPatchManagement)
