@@ -200,8 +200,8 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement
 					lock (this.RemediateSyncOperationsObject)
 					{
 						// The flag is read under the lock, but the decision is made outside it. A
-						// batch that finishes in between may therefore have fresh tasks swapped
-						// into its queue without being restarted.
+						// batch that finishes in between still picks up the fresh tasks, because
+						// swapping them into the queue also wakes the worker.
 						bIsRemediateTasksInProcessing = m_IsRemediateTasksInProcessing;
 					}
 
@@ -354,6 +354,8 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement
 					{
 						pRemediateTaskList.Enqueue(item);
 					}
+					// Wake the worker in case the running batch has already found both queues empty.
+					m_NewRemediateTaskEvent.Set();
 				}
 
 			}
@@ -672,6 +674,9 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement
 						// is applied here before leaving the loop.
 						if ((0 == m_pRemediateTaskList.Count) && (0 == m_HighPriorityRemediateTaskList.Count))
 						{
+							// Tasks refreshed during this batch were already processed, so a
+							// pending wake-up for them is dropped here.
+							m_NewRemediateTaskEvent.Reset();
 							// Lock order is RemediateSyncOperationsObject first, then
 							// LockRebootNewObjectModification. ReceivedRebootSetting releases the
 							// second lock before it takes the first, so the two never nest in the
@@ -704,7 +709,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement
 					// The time budget only stops scheduled tasks. A high-priority task that is
 					// dequeued after the budget is used up still runs. A scheduled task dequeued
 					// past the budget is dropped, and the reboot policy is applied before leaving.
-					if ((pWorkingTime.TotalMilliseconds >= m_MaxOperationDuration.TotalMilliseconds) && (!bIsHighPriority))
+					if ((m_MaxOperationDuration != m_DisablePeriodic) && (pWorkingTime.TotalMilliseconds >= m_MaxOperationDuration.TotalMilliseconds) && (!bIsHighPriority))
 					{
 						Log4cplus.INFO_LogMessage("Remediate Time frame over, Finishes The remediate task");
 						
