@@ -735,7 +735,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
                     else
                     {
                         // Minus our position time on the timer line
-                        TimeSpan tsAdvanceCycle = NextScheduleTimeOnCity - pTimerSpecificInfo.PreviousPolicyTime;
+                        TimeSpan tsAdvanceCycle = NextScheduleTimeOnCity - pTimerSpecificInfo.CurrentDateAsDueDate;
 
                         // save new timer scheduled date
                         pTimerSpecificInfo.CurrentDateAsDueDate += tsAdvanceCycle;
