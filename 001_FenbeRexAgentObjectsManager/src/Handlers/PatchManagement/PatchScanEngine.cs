@@ -401,6 +401,11 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement
                             Log4cplus.ERROR_LogMessage("Failed to install patch management agent");
                             // A failed install stops the drain, and any remaining jobs stay queued
                             // until the next event.
+                            if (pScanJob.CustomCompletedWaitEvent != null)
+                            {
+                                pScanJob.CustomScanResult = err;
+                                pScanJob.CustomCompletedWaitEvent.Set();
+                            }
                             break;
                         }
 
@@ -461,6 +466,11 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement
                     if (!err.Success)
                     {
                         Log4cplus.ERROR_LogMessage("Failed to install patch management agent");
+                        if (pScanJob.CustomCompletedWaitEvent != null)
+                        {
+                            pScanJob.CustomScanResult = err;
+                            pScanJob.CustomCompletedWaitEvent.Set();
+                        }
                         goto L0;
                     }
 
@@ -1297,7 +1307,17 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement
                             err.Reset();
                         }
 
-                        // remove all other scan queue commands
+                        // remove all other scan queue commands; their waiters get a failed scan
+                        Error pDisabledScanError = new Error();
+                        pDisabledScanError.SetError(0, "Scan has been disabled");
+                        foreach (PatchManagementScanObjectCommand pathcScanCommandObj in m_pScanQueue)
+                        {
+                            if (pathcScanCommandObj.CustomCompletedWaitEvent != null)
+                            {
+                                pathcScanCommandObj.CustomScanResult = pDisabledScanError;
+                                pathcScanCommandObj.CustomCompletedWaitEvent.Set();
+                            }
+                        }
                         m_pScanQueue.Clear();
                         // Only the new-scan queue is cleared here. Queued retries stay and still
                         // run when the timer fires.
