@@ -116,8 +116,8 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.RebootHandling
         {
             Log4cplus.DEBUG_LogMessage("Enter");
 
-            // Only the create-process utility checks change this value. Later init failures are
-            // logged, but the method still returns 0.
+            // The create-process utility checks set this value directly. Later init failures are
+            // logged and also make the method return an error.
             eSAEnumerationsError eInitResult = 0;
 
             string szErrorMessage           = string.Empty;
@@ -201,6 +201,11 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.RebootHandling
                         }
                     }
                 }
+            }
+
+            if (bInitResult == false)
+            {
+                eInitResult = eSAEnumerationsError.SAHW_ERR_PATCH_MANAGEMENT_INIT_REBOOT;
             }
 
             Log4cplus.DEBUG_LogMessage("Leave");
@@ -569,11 +574,26 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.RebootHandling
             catch (Exception exp)
             {
                 string expLog = string.Format("Exception occured while try to kill process id {0}, Error Code {1},Sytem Description {2}",
-                                               m_opLaunchRebootFormInterface.SessionProcess.Id, Marshal.GetLastWin32Error(), exp.Message);
+                                               GetSessionProcessIdText(), Marshal.GetLastWin32Error(), exp.Message);
                 Log4cplus.ERROR_LogMessage(expLog);
             }
 
             Log4cplus.DEBUG_LogMessage("Leave");
+        }
+
+        private string GetSessionProcessIdText()
+        {
+            try
+            {
+                if (m_opLaunchRebootFormInterface != null && m_opLaunchRebootFormInterface.SessionProcess != null)
+                {
+                    return m_opLaunchRebootFormInterface.SessionProcess.Id.ToString();
+                }
+            }
+            catch (Exception)
+            {
+            }
+            return "unknown";
         }
 
         /// <summary>
