@@ -509,12 +509,27 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.RebootHandling
 					return pError;
 				}
 
-				// A session id of -1 means no one is logged on. Success is returned with no popup
-				// and no reboot issued from here, so the caller gets success even though nothing
-				// was shown.
+				// A session id of -1 means no one is logged on. No popup is shown; a restart
+				// policy reboots the machine right away, other policies return with no reboot.
 				if ( -1 == nActiveSessionID )
 				{
 					Log4cplus.Persistent_LogMessage(string.Format("Info: No Active session found in the machine , windows will reboot in {0} minutes" , dTimeLauchPopupBeforeReboot));
+					if ( (int)PatchManagementRebootCommands.eRebootImmediatelyAfterPatch == a_pSetPatchRebootSetting.rebootMethod )
+					{
+						pError = m_pRebootWindowsUtilities.RebootMachine();
+
+						if ( !pError.Success )
+						{
+							Log4cplus.ERROR_LogMessage("Failed to reboot machine");
+						}
+						else
+						{
+							lock( m_oRemediateSyncOperationsObject )
+							{
+								OweReboot = true;	// Decline multiple operations, until we reboot
+							}
+						}
+					}
 					Log4cplus.DEBUG_LogMessage("Leave");
 					return pError;
 				}
