@@ -571,10 +571,9 @@ namespace FenbeRex.AgentObjectsManager.Handlers.ProxyPatchManagement
                             return eHandlerError;
                         }
                         
-                        // Runs only when m_FirstUpdateTime is already false, and nothing shown
-                        // ever sets it to false. As the code stands, this immediate status send
-                        // never happens.
-                        if (m_FirstUpdateTime == false)
+                        // Runs only on the first settings update after init or re-enable, and
+                        // then clears m_FirstUpdateTime.
+                        if (m_FirstUpdateTime == true)
                         {
                             // Sends immediately to server last update on Relay status
                             object pObjectStatsDataToSend = ePeriodicSendStatusNames.SEND_STATUS_QUERY_PATCH_MANAGEMENT_RELAY_SETTING;
