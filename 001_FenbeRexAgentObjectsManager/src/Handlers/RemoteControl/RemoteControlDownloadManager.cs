@@ -1505,7 +1505,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.RemoteControl
                 if (!Err.Success)
                 {
                     Log4cplus.ERROR_LogMessage(String.Format("failed to Validate Protocol in path {0}", ModularComponentLocation));
-                    Sucseed = true;
+                    Sucseed = false;
                 }
 
                 if (Sucseed)
