@@ -193,8 +193,8 @@ namespace FenbeRex.AgentObjectsManager.Handlers.SendAgentLogs
                     pDirRoot = new DirectoryInfo(pZipFolderInformation.BaseRootPath);
                     // Example: with base C:\A\Logs and relative path Agent, entries are prefixed
                     // with Logs\Agent.
-                    szFolderFormBase = Path.Combine(pDirRoot.Name, pZipFolderInformation.AdditionalRelativeFromRootPath);
-                    szSourceSubDirPathInMemory = Path.Combine(pZipFolderInformation.BaseRootPath, pZipFolderInformation.AdditionalRelativeFromRootPath);
+                    szFolderFormBase = Path.Combine(pDirRoot.Name, pZipFolderInformation.AdditionalRelativeFromRootPath ?? string.Empty);
+                    szSourceSubDirPathInMemory = Path.Combine(pZipFolderInformation.BaseRootPath, pZipFolderInformation.AdditionalRelativeFromRootPath ?? string.Empty);
                     // Ensures a trailing separator so the Substring below cuts whole path
                     // segments. Example: C:\A\Logs\Agent\ applied to C:\A\Logs\Agent\sub\x.log
                     // leaves sub\x.log.
