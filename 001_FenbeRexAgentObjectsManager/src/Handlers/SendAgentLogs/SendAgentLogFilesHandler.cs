@@ -107,7 +107,10 @@ namespace FenbeRex.AgentObjectsManager.Handlers.SendAgentLogs
         public override void Stop()
         {
             Log4cplus.DEBUG_LogMessage("Enter");
-            m_SendAgentLogFilesManager.Stop();
+            if (m_SendAgentLogFilesManager != null)
+            {
+                m_SendAgentLogFilesManager.Stop();
+            }
             Log4cplus.DEBUG_LogMessage("Leave");
         }
 
