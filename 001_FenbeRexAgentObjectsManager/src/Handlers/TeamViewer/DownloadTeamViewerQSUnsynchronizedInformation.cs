@@ -20,13 +20,22 @@ namespace FenbeRex.AgentObjectsManager.Handlers.TeamViewer
         /// <summary>
         /// Runs on the finalizer thread at an unpredictable time. The file is deleted only if a
         /// path has been set and the file still exists. A failed delete, for example because the
-        /// file is locked, throws on the finalizer thread.
+        /// file is locked, is ignored and the file is left in place.
         /// </summary>
         ~DownloadTeamViewerQSUnsynchronizedInformation()
         {
             if (!String.IsNullOrEmpty(m_TeamViewerQSPath) && File.Exists(m_TeamViewerQSPath))
             {
-                File.Delete(m_TeamViewerQSPath);
+                try
+                {
+                    File.Delete(m_TeamViewerQSPath);
+                }
+                catch (IOException)
+                {
+                }
+                catch (UnauthorizedAccessException)
+                {
+                }
             }
         }
 
