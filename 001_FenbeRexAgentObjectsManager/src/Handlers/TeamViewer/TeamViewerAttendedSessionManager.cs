@@ -830,7 +830,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.TeamViewer
             {
                 t_Error = new Error();
                 						
-                if(ExternCalls.GetProfilesDirectory(t_ProfileDirectoryPtr,ref t_Length) == 0)
+                if(ExternCalls.GetProfilesDirectory(t_ProfileDirectoryPtr,ref t_Length) == 0 && t_Length == 0)
                 {
                     t_Error.SetError(Marshal.GetLastWin32Error(), "Failed to get profiles directory");
                     Log4cplus.ERROR_LogMessage(t_Error.BuildErrorReport());
@@ -838,7 +838,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.TeamViewer
 
                 else 
                 {
-                    t_ProfileDirectoryPtr =  Marshal.AllocCoTaskMem(t_Length + 1);
+                    t_ProfileDirectoryPtr =  Marshal.AllocCoTaskMem((t_Length + 1) * sizeof(char));
 
                     if (ExternCalls.GetProfilesDirectory(t_ProfileDirectoryPtr, ref t_Length) == 0)
                     {
