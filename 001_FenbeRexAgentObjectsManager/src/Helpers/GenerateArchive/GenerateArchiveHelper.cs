@@ -151,8 +151,8 @@ namespace FenbeRex.AgentObjectsManager.Helpers.GenerateArchive
             {
                 err = new Error();
                 // Example: root "C:\Logs" and relative "Agent" give entry prefix "Logs\Agent".
-                szZipFolderTargetEntryBaseFolder = Path.Combine(new DirectoryInfo(pZipFolderInformation.BaseRootPath).Name, pZipFolderInformation.AdditionalRelativeFromRootPath);
-                szZipBaseFolder = Path.Combine(pZipFolderInformation.BaseRootPath, pZipFolderInformation.AdditionalRelativeFromRootPath);
+                szZipFolderTargetEntryBaseFolder = Path.Combine(new DirectoryInfo(pZipFolderInformation.BaseRootPath).Name, pZipFolderInformation.AdditionalRelativeFromRootPath ?? string.Empty);
+                szZipBaseFolder = Path.Combine(pZipFolderInformation.BaseRootPath, pZipFolderInformation.AdditionalRelativeFromRootPath ?? string.Empty);
                
                 // The trailing separator makes the Substring below drop the whole base folder,
                 // e.g. "C:\Logs\Agent\" with file "C:\Logs\Agent\a\x.log" leaves "a\x.log".
