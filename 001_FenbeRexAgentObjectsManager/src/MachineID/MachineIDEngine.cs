@@ -140,7 +140,7 @@ namespace FenbeRex.AgentObjectsManager.MachineID
                                             szDebugPrint = string.Format("Error: Failed to get mac address machine id");
                                             UnmanagedInterface.Log4cplus.ERROR_LogMessage(szDebugPrint);
                                             oMachineIdMethod.value = string.Empty;
-                                            bResetToRandom = false;
+                                            bResetToRandom = true;
                                             continue;
                                         }
                                         bContinue = string.IsNullOrEmpty(oMachineIdMethod.value);
@@ -181,7 +181,7 @@ namespace FenbeRex.AgentObjectsManager.MachineID
                         UnmanagedInterface.Log4cplus.WARN_LogMessage(szWarnPrint);
                         oMachineIdConfig.type = MAC_ADDRESS;
                     }
-                    if (bResetToMacAddress == true)
+                    if (string.Equals(oMachineIdConfig.type, MAC_ADDRESS, StringComparison.OrdinalIgnoreCase))
                     {
                         if (bResetToRandom == true)
                         {
