@@ -106,14 +106,12 @@ namespace FenbeRex.AgentObjectsManager
                         m_pUpgradeTaskQueue = new Queue<UpgradeTaskType>();
                         m_pUpgradeSynchronizationObject = new object();
 
-                        TimeSpan pDueTime = new TimeSpan(0, 0, 0, 0, DISABLE_DUE_TIME_TIMER);
-                        TimeSpan pPeriodicTime = new TimeSpan(0, 0, 0, 0, DISABLE_PERIODIC_TIMER);
+                        TimeSpan pDueTime = new TimeSpan(0, 0, 0, WATCH_DOG_AGENT_TIMER_CONFIG_DUE_TIME, 0);
+                        TimeSpan pPeriodicTime = new TimeSpan(0, 0, 0, WATCH_DOG_AGENT_TIMER_CONFIG_PERIOD, 0);
                         TimerCallback pWatchDogAgentConfigTimerCallBack = new TimerCallback(PerformLandetroUpgradeTimerCallBack);
-                        // The watchdog timer is created with both due time and period set to -1
-                        // ms, which System.Threading.Timer treats as Timeout.Infinite, so it never
-                        // fires here; the 30-second constants are not applied in this method, and
-                        // the watchdog event stays unsignalled until something calls Change on
-                        // this timer.
+                        // The watchdog timer is created with the 30-second due time and period
+                        // constants, so it signals the watchdog event periodically and the
+                        // worker re-reads the config flag on each tick.
                         m_pWatchDogAgentConfigTimer = new Timer(pWatchDogAgentConfigTimerCallBack, null, pDueTime, pPeriodicTime);
 
                         TimerCallback pRemovingUpgradeBlockingTimerTimerCallBack = new TimerCallback(RemovingUpgradeBlockingTimerCallBack);
@@ -1340,7 +1338,7 @@ namespace FenbeRex.AgentObjectsManager
                                 // The flag is reset right away so the next tick does not enqueue
                                 // another upgrade; if the write fails, the method returns an error
                                 // and Run does not enqueue even though the out flag is true.
-                                oError = FenbeRex.ZendaNex.AgentConfiguration.ConfigurationHelper.SetPropertiesValues(pAgentConfig, "PatchManagementHandler", "PerformLandetroUpgrade", PERFORM_LANDETRO_UPGRADE_DEFAULT_PROPERTY_VALUE);
+                                oError = FenbeRex.ZendaNex.AgentConfiguration.ConfigurationHelper.SetPropertiesValues(pAgentConfig, FenbeRex.ZendaNex.AgentConfiguration.AgentConfig.GetFilePath(), "PatchManagementHandler", "PerformLandetroUpgrade", PERFORM_LANDETRO_UPGRADE_DEFAULT_PROPERTY_VALUE);
                                 if (false == oError.Success)
                                 {
                                     FenbeRex.ZendaNex.UnmanagedInterface.Log4cplus.ERROR_LogMessage(String.Format("Failed to set properties value: Handler = {0}, Propertie name {1}, Value {2}", "PatchManagementHandler", "PerformLandetroUpgrade", PERFORM_LANDETRO_UPGRADE_DEFAULT_PROPERTY_VALUE));
