@@ -582,10 +582,10 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Embedd
                         l_NewUpdatedServiceVersionData = a_EmbeddedServiceData.EmbeddedServiceVersion.Split('.'); //version from FenbeRex server
                         l_CurrentServiceVersionData = l_TeamViewerVersion.Split('.');
 
-                        // Versions are compared part by part from the left, but only the first
-                        // part both versions have decides. Equal or lower means no upgrade, higher
-                        // means upgrade. For example, 13.2 against 13.5 stops at 13 <= 13 and
-                        // returns false, while 14.0 against 13.5 returns true. Parts past the end
+                        // Versions are compared part by part from the left, and the first part
+                        // that differs decides. Lower means no upgrade, higher means upgrade, and
+                        // all parts equal means no upgrade. For example, 13.2 against 13.5
+                        // returns false, while 13.6 or 14.0 against 13.5 returns true. Parts past the end
                         // of the installed version are ignored, and a part that is not a number
                         // throws, which ends in false.
                         for (int i = 0; i < l_NewUpdatedServiceVersionData.Length; i++)
@@ -595,11 +595,11 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Embedd
                                 int l_NewData = int.Parse(l_NewUpdatedServiceVersionData[i]);
                                 int l_CurrentData = int.Parse(l_CurrentServiceVersionData[i]);
 
-                                if (l_NewData <= l_CurrentData)
+                                if (l_NewData < l_CurrentData)
                                 {
                                     break;
                                 }
-                                else
+                                else if (l_NewData > l_CurrentData)
                                 {
                                     l_IsNeedToUpgrade = true;
                                     break;
