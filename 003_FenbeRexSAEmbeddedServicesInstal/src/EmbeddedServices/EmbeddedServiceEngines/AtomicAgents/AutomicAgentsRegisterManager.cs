@@ -128,12 +128,17 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Embedd
 
             registerAgentAsKeyValuePair = new KeyValuePair<string, string>(registerAgentLine, registerDefinitionAgentLine);
 
-            // An entry that already exists is not replaced, so a changed command or folder for a
-            // loaded agent is not written out.
+            // An entry that already exists is replaced, so a changed command or folder for a
+            // loaded agent is written out.
             if (!m_RegisterDictionary.ContainsKey(registerAgentLogicalName))
             {
                 m_RegisterDictionary.Add(registerAgentLogicalName, registerAgentAsKeyValuePair);
                 Log4cplus.INFO_LogMessage(string.Format("The agent {0} key have been added", registerAgentLogicalName));
+            }
+            else
+            {
+                m_RegisterDictionary[registerAgentLogicalName] = registerAgentAsKeyValuePair;
+                Log4cplus.INFO_LogMessage(string.Format("The agent {0} key have been updated", registerAgentLogicalName));
             }
 
             return error;
