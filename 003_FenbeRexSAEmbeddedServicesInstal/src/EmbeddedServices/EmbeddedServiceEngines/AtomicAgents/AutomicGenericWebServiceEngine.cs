@@ -45,8 +45,8 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Embedd
                         m_WorkingFolder = Path.Combine(BuildAtomicAgentPath(a_EmbeddedServiceData.Name), "bin");
                         automicAgentPath = Path.Combine(BuildAtomicAgentPath(a_EmbeddedServiceData.Name), "bin\\ucxjcitx.jar");
                         // The command takes the form "<jdk>\bin\java.exe -jar <flags> <jar>", and
-                        // none of the paths is quoted.
-                        m_ExecutableCommand = string.Format("{0} -jar {1} {2}", Path.Combine(GetAtomicJdkPath(), "bin\\java.exe"), val, automicAgentPath);
+                        // both paths are quoted.
+                        m_ExecutableCommand = string.Format("\"{0}\" -jar {1} \"{2}\"", Path.Combine(GetAtomicJdkPath(), "bin\\java.exe"), val, automicAgentPath);
 
                         error = GenerateConfigurationFile(a_EmbeddedServiceData);
                         if (!error.Success)
