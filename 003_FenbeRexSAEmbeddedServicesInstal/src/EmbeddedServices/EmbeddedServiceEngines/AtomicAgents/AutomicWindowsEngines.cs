@@ -99,8 +99,7 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Embedd
         #endregion
 
         /// <summary>
-        /// Unlike the Java agents, a failure writing general values is only logged; the port step
-        /// still runs and overwrites that error.
+        /// A failure writing general values is logged and returned; the port step is then skipped.
         /// </summary>
         protected Error GenerateConfigurationFile(EmbeddedServiceData a_EmbeddedServiceData)
         {
@@ -125,6 +124,7 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Embedd
                     if (!error.Success)
                     {
                         Log4cplus.ERROR_LogMessage("Failed to set general values in configuration file");
+                        break;
                     }
                     // The port is written as an integer in the TCP/IP section; a missing or
                     // invalid default value counts as success, and any other failure is returned.
