@@ -444,10 +444,12 @@ namespace FenbeRex.ZendaNex.TransactionFileHelper
             try
             {
 
-                l_pMD5Provider = MD5.Create();
-                l_pFileStream = new FileStream(a_FilePath, FileMode.Open, FileAccess.Read);
+                using (l_pMD5Provider = MD5.Create())
+                using (l_pFileStream = new FileStream(a_FilePath, FileMode.Open, FileAccess.Read))
+                {
 
                 l_MD5Array = l_pMD5Provider.ComputeHash(l_pFileStream);
+                }
                 a_MD5eSignatur = BitConverter.ToString(l_MD5Array);
                 a_MD5eSignatur = a_MD5eSignatur.Replace("-", "").ToLower();
 
