@@ -205,13 +205,13 @@ namespace FenbeRex.BelveRex
         IEnumerator<KeyValuePair<T1, T2>> IEnumerable<KeyValuePair<T1, T2>>.GetEnumerator()
         {
             lock (m_Guard)
-                return (IEnumerator<KeyValuePair<T1, T2>>)m_DeviceOperationsCmdStr.GetEnumerator();
+                return (IEnumerator<KeyValuePair<T1, T2>>)new List<KeyValuePair<T1, T2>>(m_DeviceOperationsCmdStr).GetEnumerator();
         }
 
         public IEnumerator GetEnumerator()
         {
             lock (m_Guard)
-                return (IEnumerator)m_DeviceOperationsCmdStr.GetEnumerator();
+                return (IEnumerator)new List<KeyValuePair<T1, T2>>(m_DeviceOperationsCmdStr).GetEnumerator();
         }
 
         #endregion IEnumerableMethods
