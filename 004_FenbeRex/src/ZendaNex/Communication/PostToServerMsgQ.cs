@@ -209,7 +209,7 @@ namespace FenbeRex.ZendaNex.Communication
                     // skipped.
                     Log4cplus.INFO_LogMessage(String.Format("Info: The request have been send successfully to: {0}, Response, {1}", l_pCurrentNetworkParameters.URL, pResponse));
                 }
-                else if (m_pCurrentServerRDSConf.m_UseRds == false)
+                else if (ConsiderRDS == false)
                 {
                     Log4cplus.ERROR_LogMessage(String.Format("Error: Failed to send request to : {0}", l_pCurrentNetworkParameters.URL));
                     bRetStatus = false;
