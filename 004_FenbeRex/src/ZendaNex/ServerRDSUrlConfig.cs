@@ -173,7 +173,7 @@ namespace FenbeRex.ZendaNex
                 string l_szCurrentServerUrl = null;
                 lock (m_RdsGuard)
                 {
-                    l_szCurrentServerUrl = this.m_CurrentServerRDSConf.m_CurrentRdsName;
+                    l_szCurrentServerUrl = this.m_CurrentServerRDSConf.CurrentParameters.URL;
                 }
                 return l_szCurrentServerUrl;
             }
