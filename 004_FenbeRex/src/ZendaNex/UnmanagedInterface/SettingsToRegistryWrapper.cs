@@ -128,9 +128,10 @@ namespace FenbeRex.ZendaNex.UnmanagedInterface
 
             try
             {
-                // An uninitialized object only logs, and the returned Error still reports success.
+                // An uninitialized object logs and returns an error.
                 if (false == m_bIsBeenInitialize)
                 {
+                    l_Err.SetError(0, "The object not initialize");
                     Log4cplus.ERROR_LogMessage("The object not initialize");
                 }
                 else
@@ -177,6 +178,7 @@ namespace FenbeRex.ZendaNex.UnmanagedInterface
             {
                 if (false == m_bIsBeenInitialize)
                 {
+                    l_Err.SetError(0, "The object not initialize");
                     Log4cplus.ERROR_LogMessage("The object not initialize");
                 }
                 else
