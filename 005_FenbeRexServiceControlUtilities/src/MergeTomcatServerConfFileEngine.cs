@@ -199,7 +199,7 @@ namespace FenbeRex.ServiceControlUtilities
             if (l_Connector == null)
             {
                 a_loggeer.ERROR_LogMessage(string.Format("failed to find any connector in\n {0}", a_TargetDocument.OuterXml));
-                return null;
+                return new Dictionary<string, string>();
             }
             l_Template = new Dictionary<string, string>();
             foreach (XmlAttribute l_Attribute in l_Connector.Attributes)
