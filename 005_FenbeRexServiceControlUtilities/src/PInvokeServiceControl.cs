@@ -225,7 +225,7 @@ namespace FenbeRex.ServiceControlUtilities
         [DllImport("advapi32.dll", EntryPoint = "OpenSCManager", CharSet = CharSet.Unicode)]
         private static extern IntPtr OpenSCManager(string lpMachineName, string lpDatabaseName, ServiceManagerRights dwDesiredAccess);
 
-        [DllImport("advapi32.dll", EntryPoint = "OpenService", CharSet = CharSet.Unicode)]
+        [DllImport("advapi32.dll", EntryPoint = "OpenService", CharSet = CharSet.Unicode, SetLastError = true)]
         private static extern IntPtr OpenService(IntPtr hSCManager, string lpServiceName, ServiceRights dwDesiredAccess);
 
         /// <summary>
@@ -334,7 +334,7 @@ namespace FenbeRex.ServiceControlUtilities
 
                     if (ptrUninstallHandle == IntPtr.Zero)
                     {
-                        err = GetLastError();
+                        err = (uint)Marshal.GetLastWin32Error();
 
                         // Treating both codes as "already gone" lets repeated uninstalls succeed
                         // instead of reporting an error.
@@ -460,10 +460,10 @@ namespace FenbeRex.ServiceControlUtilities
                     }
                     else
                     {
-                        // The service binary path is the file name plus a space plus the
-                        // parameters. For example, "svc.exe" and "-run" become "svc.exe -run".
-                        // Paths containing spaces are passed as given.
-                        string szFileName = FileName + " " + sz_ServiceParams;
+                        // The service binary path is the quoted file name plus a space plus the
+                        // parameters. For example, "svc.exe" and "-run" become "\"svc.exe\" -run".
+                        // File names that are already quoted are passed as given.
+                        string szFileName = (FileName.StartsWith("\"") ? FileName : "\"" + FileName + "\"") + " " + sz_ServiceParams;
 
                         // The service is created as an own-process service with automatic start
                         // and normal error control. The handle returned here is closed in the
