@@ -103,7 +103,7 @@ namespace FenbeRex.TelnoNex
                 m_pFenbeRexServerNetworkParameters.URL = m_pFenbeRexServerNetworkParameters.URL.Substring(0,lastSlashIndex+1);
 
                 m_pFenbeRexServerNetworkParameters.ProxyAddress = (String)pAgentRegistry.GetValue("ProxyServer");
-                if (m_pFenbeRexServerNetworkParameters.ProxyAddress == "None".ToLower())
+                if (String.Equals(m_pFenbeRexServerNetworkParameters.ProxyAddress, "None", StringComparison.OrdinalIgnoreCase))
                 {
                     Log4cplus.WARN_LogMessage(String.Format("Warning: The proxy server url has invalid value, Set to empty value"));
                     m_pFenbeRexServerNetworkParameters.ProxyAddress = String.Empty;
@@ -114,12 +114,12 @@ namespace FenbeRex.TelnoNex
                 m_pFenbeRexServerNetworkParameters.ProxyPort = (Int32)pAgentRegistry.GetValue("ProxyPort");
 
                 // Interval is taken as seconds and scaled by 1000, so 60 becomes 60000. A missing
-                // value or 0 gives 30, which is not scaled.
+                // value or 0 gives 30 seconds, which is also scaled to 30000.
                 m_iPollingTime = (Int32)pAgentRegistry.GetValue("Interval", 0);
 
                 if (m_iPollingTime == 0)
                 {
-                    m_iPollingTime = 30;
+                    m_iPollingTime = 30 * 1000;
                 }
                 else
                 {
