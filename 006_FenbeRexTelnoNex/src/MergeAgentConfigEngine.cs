@@ -1167,27 +1167,26 @@ FUNCTION_EXIT:
                 }
 
 
-                // Single throws when no handler or more than one handler is named
-                // RcLauncherHandler, so the null check below never fires; the missing case ends in
-                // the catch block and the call reports failure. A Handler with no Name attribute
-                // also throws here.
-                pXmlRemoteControlHandlerNode = (new List<XmlNode>(pXmlHandlersNodes.Cast<XmlNode>())).Single((XmlNode l_CurrentNode) =>
+                // SingleOrDefault gives null when no handler is named RcLauncherHandler, which is
+                // treated as the property being absent; it throws when more than one handler has
+                // that name. A Handler with no Name attribute also throws here.
+                pXmlRemoteControlHandlerNode = (new List<XmlNode>(pXmlHandlersNodes.Cast<XmlNode>())).SingleOrDefault((XmlNode l_CurrentNode) =>
                                                                                                              {
                                                                                                                  return l_CurrentNode.Attributes[NAME_VALUE].InnerText == "RcLauncherHandler";
                                                                                                              });
                 if (pXmlRemoteControlHandlerNode == null)
                 {
-                    l_Error.SetError(0, string.Format("Failed to found handler %s old agent config file", "RcLauncherHandler"));
-                    Log4cplus.ERROR_LogMessage(l_Error.BuildErrorReport());
+                    Log4cplus.INFO_LogMessage(string.Format("Handler {0} not found in old agent config file", "RcLauncherHandler"));
+                    a_IsRemoteControlPropertyExists = false;
                     goto FUNCTION_EXIT;
                 }
 
                 // SingleOrDefault gives null when the property is absent, but it throws if two
-                // children carry that name or if a child has no Name attribute, for example a
-                // comment node whose Attributes is null.
+                // children carry that name. Children without a Name attribute, for example a
+                // comment node whose Attributes is null, are skipped.
                 if((new List<XmlNode>(pXmlRemoteControlHandlerNode.ChildNodes.Cast<XmlNode>())).SingleOrDefault((XmlNode l_CurrentProperty) =>
                                                                                                                 {
-                                                                                                                    return l_CurrentProperty.Attributes[NAME_VALUE].InnerText == "EnabledRemoteControl";
+                                                                                                                    return l_CurrentProperty.Attributes != null && l_CurrentProperty.Attributes[NAME_VALUE] != null && l_CurrentProperty.Attributes[NAME_VALUE].InnerText == "EnabledRemoteControl";
                                                                                                                 }) != null)
                 {
                     a_IsRemoteControlPropertyExists = true;    
