@@ -112,6 +112,7 @@ namespace FenbeRex.TelnoNex
             {
                 Log4cplus.ERROR_LogMessage(string.Format("Exception: Occurred error Code {0}, System Description {1}",
                     Marshal.GetLastWin32Error(), l_ex.Message));
+                l_bRetVal = false;
             }
 
             End:
