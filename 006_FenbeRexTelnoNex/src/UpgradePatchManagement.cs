@@ -560,6 +560,10 @@ namespace FenbeRex.TelnoNex
                 szRenamedPath = Path.GetDirectoryName(a_PatchManagementComponentPath);
                 szRenamedPath = Path.Combine(szRenamedPath, szMsiFileName);
                 Log4cplus.INFO_LogMessage(String.Format("rename file from {0} to {1}", a_PatchManagementComponentPath, szRenamedPath));
+                if (String.Equals(szRenamedPath, a_PatchManagementComponentPath, StringComparison.OrdinalIgnoreCase))
+                {
+                    return pOutError;
+                }
                 if (File.Exists(szRenamedPath))
                 {
                     File.Delete(szRenamedPath);
