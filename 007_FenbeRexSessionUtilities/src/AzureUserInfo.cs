@@ -15,8 +15,8 @@ namespace FenbeRex.SessionUtilities
 
         /// <summary>
         /// Entry for the Azure user info command. Expects the pipe name in a_Args[1]; returns
-        /// eNoError only when every step succeeds, and an exception leaves the return code at
-        /// eNoError while only logging it.
+        /// eNoError only when every step succeeds; an exception is logged and reported as
+        /// eErrorinGetAzureUserInfo.
         /// </summary>
         public static eExitCodes InvokeGetAzureUserInfo(string[] a_Args)
         {
@@ -106,6 +106,7 @@ namespace FenbeRex.SessionUtilities
             {
                 l_oError.SetError(l_oException);
                 Log4cplus.ERROR_LogMessage(l_oError.BuildErrorReport());
+                l_eRetCode = eExitCodes.eErrorinGetAzureUserInfo;
             }
 
             // Every failure path jumps here so the unmanaged pipe object is always released before
