@@ -98,11 +98,12 @@ namespace FenbeRex.AgentWorker.CommunicationsLogic
 
                     l_oInternalMessagesCompiler = new AgentHttpCompiler(ref pConnMgr);
 
-                    // On this failure bRes is still true, so Init reports success even though no
-                    // Http compiler was registered.
+                    // On this failure Init reports failure, since no Http compiler was
+                    // registered.
                     if (!l_oInternalMessagesCompiler.Init())
                     {
                         Log4cplus.ERROR_LogMessage("Error: Failed m_PostToServerMsgQ.Init");
+                        bRes = false;
                         goto L0;
 
                     }
