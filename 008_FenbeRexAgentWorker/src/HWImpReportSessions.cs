@@ -139,14 +139,13 @@ namespace FenbeRex.AgentWorker
             UnmanagedInterface.Log4cplus.DEBUG_LogMessage("Enter");
 
             bool bRet = true;
-            a_bWasPostSuccess = true;
 
             try
             {
                 // Test that the post msg was sent successfully
                 if (a_bWasPostSuccess == false)
                 {
-                    UnmanagedInterface.Log4cplus.INFO_LogMessage(string.Format("Info: Callback from {0}, data was not successfully sent, count of failures = {1}", m_CallbackName));
+                    UnmanagedInterface.Log4cplus.INFO_LogMessage(string.Format("Info: Callback from {0}, data was not successfully sent", m_CallbackName));
                 }
                 else
                 {
