@@ -123,8 +123,8 @@ namespace FenbeRex.AgentWorker.Network
                     if (!l_oInternalMessagesCompiler.Init())
                     {
                         Log4cplus.ERROR_LogMessage("Error: Failed l_oInternalMessagesCompiler.Init");
-                        // bRes is still true here, so a failed compiler Init is reported to the
-                        // caller as success.
+                        // A failed compiler Init is reported to the caller as failure.
+                        bRes = false;
                         goto L0;
 
                     }
