@@ -75,9 +75,8 @@ namespace FenbeRex.AgentWorker.Network
         /// <returns></returns>
         public bool ParseServerClAddToDicGuard(ref string pCommandText, char[] delimiters, ref string[] pResult)
         {
-            // Always returns false, even after a successful split, so callers cannot rely on the
-            // result.
-            bool bRes = false;
+            // Returns true once the split has been done.
+            bool bRes = true;
             if (null == delimiters)
             {
                 Log4cplus.ERROR_LogMessage(string.Format("Wrong delimiters parameter\r\n"));
