@@ -73,7 +73,7 @@ namespace FenbeRex.AgentWorker.Visitors
                     int DelimterSize = ServerRedirectDelimiter.Length;
                     // The search covers only the marker's length, so the marker is found only at
                     // the very start.
-                    int MarkReg = ServerResponse.IndexOf(ServerRedirectDelimiter, 0, DelimterSize);
+                    int MarkReg = ServerResponse.IndexOf(ServerRedirectDelimiter, 0, Math.Min(DelimterSize, ServerResponse.Length));
                     if (-1 == MarkReg)
                     {
                         Log4cplus.INFO_LogMessage(string.Format("Info: Registry field were not specified", ServerRedirectDelimiter));
