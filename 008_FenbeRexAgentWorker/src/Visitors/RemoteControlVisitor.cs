@@ -46,7 +46,7 @@ namespace FenbeRex.AgentWorker.Visitors
             }
 
             bRet = visitor.Visit(this);
-            return true;
+            return bRet;
         }
     }
 }
