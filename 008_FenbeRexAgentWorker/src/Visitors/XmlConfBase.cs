@@ -124,7 +124,8 @@ namespace FenbeRex.AgentWorker.Visitors
 
             // Set the value of the name attribute
             nameAttrbute.Value = attrbName;
-            // Only the text is stored on the element; setting InnerText replaces any text or
+            KeyElement.Attributes.Append(nameAttrbute);
+            // The value is stored as the element's text; setting InnerText replaces any text or
             // children the element already had.
             KeyElement.InnerText = attrbValue;
             return true;
