@@ -250,18 +250,15 @@ namespace UnInstallAgentUtilities
                    // install folder's logs subfolder.
                    ReportProgress("Backup agent logs files");
                    Log4cplus.INFO_LogMessage(string.Format("Info: Backup agent logs files before delete the agent files"));
-                   l_bResult = BackupAgentLogsFiles();
-                   if (l_bResult == false)
+                   if (BackupAgentLogsFiles() == false)
                    {
                        Log4cplus.WARN_LogMessage(string.Format("Warning: Failed to backup agent logs files"));
-                       l_bResult = true;
                    }
                    
                    // Remove Agent files 
                    ReportProgress("Removing Agent files");
                    Log4cplus.INFO_LogMessage( string.Format( "Info: Delete agent folder {0}", m_szAgentInstallPath ) );
-                   l_bResult = DeleteAgentFolder( m_szAgentInstallPath );
-                   if ( l_bResult == false )
+                   if ( DeleteAgentFolder( m_szAgentInstallPath ) == false )
                    {
                         a_szErrorMsg = string.Format( "Error: Failed to delete agent folder" );
                         Log4cplus.ERROR_LogMessage( a_szErrorMsg );
@@ -272,16 +269,14 @@ namespace UnInstallAgentUtilities
                    // Delete the registy for uninstall
                    Log4cplus.INFO_LogMessage( string.Format( "Info: Delete agent values from Add/Remove programs" ) );
                    // The Add/Remove records are still attempted after a failed folder delete.
-                   l_bResult = m_pPackDeviceManagementEngine.RemoveAgentClassicModeRecord();
-                   if ( l_bResult == false )
+                   if ( m_pPackDeviceManagementEngine.RemoveAgentClassicModeRecord() == false )
                    {
                         a_szErrorMsg = string.Format( "Error Failed to delete agent from uninstall registry" );
                         Log4cplus.ERROR_LogMessage( a_szErrorMsg );
                         l_bResult = false;
                    }
 
-                   l_bResult = m_pPackDeviceManagementEngine.RemoveAgentProxyPatchManagementRecord();
-                   if ( l_bResult == false )
+                   if ( m_pPackDeviceManagementEngine.RemoveAgentProxyPatchManagementRecord() == false )
                    {
                         a_szErrorMsg = string.Format( "Error Failed to delete agent from uninstall registry" );
                         Log4cplus.ERROR_LogMessage( a_szErrorMsg );
