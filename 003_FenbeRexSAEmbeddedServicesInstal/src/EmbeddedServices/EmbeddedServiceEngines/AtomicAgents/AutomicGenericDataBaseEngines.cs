@@ -76,10 +76,9 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Embedd
                         }
                         m_WorkingFolder = Path.Combine(BuildAtomicAgentPath(a_EmbeddedServiceData.Name), "bin");
                         automicAgentPath = Path.Combine(BuildAtomicAgentPath(a_EmbeddedServiceData.Name), "bin\\ucxjsqlx.jar");
-                        // The flags sit between "-jar" and the jar path, so the JVM takes them as
-                        // options. None of the parts is quoted, so a path with spaces splits the
-                        // command.
-                        m_ExecutableCommand = string.Format("{0} -jar {1} {2}", Path.Combine(GetAtomicJdkPath(), "bin\\java.exe"), val, automicAgentPath);
+                        // The flags sit before "-jar", so the JVM takes them as options. Both paths
+                        // are quoted, so a path with spaces stays whole.
+                        m_ExecutableCommand = string.Format("\"{0}\" {1} -jar \"{2}\"", Path.Combine(GetAtomicJdkPath(), "bin\\java.exe"), val, automicAgentPath);
 
                         error = GenerateConfigurationFile(a_EmbeddedServiceData);
                         if (!error.Success)

@@ -44,9 +44,9 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Embedd
 
                         m_WorkingFolder = Path.Combine(BuildAtomicAgentPath(a_EmbeddedServiceData.Name), "bin");
                         automicAgentPath = Path.Combine(BuildAtomicAgentPath(a_EmbeddedServiceData.Name), "bin\\ucxjcitx.jar");
-                        // The command takes the form "<jdk>\bin\java.exe -jar <flags> <jar>", and
+                        // The command takes the form "<jdk>\bin\java.exe" <flags> -jar "<jar>", and
                         // both paths are quoted.
-                        m_ExecutableCommand = string.Format("\"{0}\" -jar {1} \"{2}\"", Path.Combine(GetAtomicJdkPath(), "bin\\java.exe"), val, automicAgentPath);
+                        m_ExecutableCommand = string.Format("\"{0}\" {1} -jar \"{2}\"", Path.Combine(GetAtomicJdkPath(), "bin\\java.exe"), val, automicAgentPath);
 
                         error = GenerateConfigurationFile(a_EmbeddedServiceData);
                         if (!error.Success)

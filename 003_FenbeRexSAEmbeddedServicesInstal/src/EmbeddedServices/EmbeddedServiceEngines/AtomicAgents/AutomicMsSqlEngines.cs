@@ -49,7 +49,7 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Embedd
                         error.Reset();
                     }
                     m_WorkingFolder = Path.Combine(BuildAtomicAgentPath(a_EmbeddedServiceData.Name), @"bin");
-                    m_ExecutableCommand = String.Format("{0} -jar {1} {2}", Path.Combine(GetAtomicJdkPath(), @"bin\java.exe"), JavacmdLineArugments, Path.Combine(BuildAtomicAgentPath(a_EmbeddedServiceData.Name), @"bin\ucxjsqlx.jar"));
+                    m_ExecutableCommand = String.Format("\"{0}\" {1} -jar \"{2}\"", Path.Combine(GetAtomicJdkPath(), @"bin\java.exe"), JavacmdLineArugments, Path.Combine(BuildAtomicAgentPath(a_EmbeddedServiceData.Name), @"bin\ucxjsqlx.jar"));
                     // Runs after m_ExtraData is filled, because the ini values are read from that
                     // dictionary.
                     error = GenerateConfigurationFile(a_EmbeddedServiceData);

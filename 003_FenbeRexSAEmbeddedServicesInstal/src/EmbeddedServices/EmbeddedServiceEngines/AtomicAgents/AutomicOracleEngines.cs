@@ -54,7 +54,7 @@ namespace FenbeRex.SAEmbeddedServicesInstallationUtility.EmbeddedServices.Embedd
                     m_WorkingFolder = Path.Combine(BuildAtomicAgentPath(a_EmbeddedServiceData.Name), @"bin");
                     // The jar and ini are named ucxjsqlx here as in the SQL Server engine, so both
                     // engines launch the same file.
-                    m_ExecutableCommand = String.Format("{0} {1} -jar {2}", Path.Combine(GetAtomicJdkPath(), @"bin\java.exe"), JavacmdLineArugments, Path.Combine(BuildAtomicAgentPath(a_EmbeddedServiceData.Name), @"bin\ucxjsqlx.jar"));
+                    m_ExecutableCommand = String.Format("\"{0}\" {1} -jar \"{2}\"", Path.Combine(GetAtomicJdkPath(), @"bin\java.exe"), JavacmdLineArugments, Path.Combine(BuildAtomicAgentPath(a_EmbeddedServiceData.Name), @"bin\ucxjsqlx.jar"));
                     error = GenerateConfigurationFile(a_EmbeddedServiceData);
                     if (!error.Success)
                     {
