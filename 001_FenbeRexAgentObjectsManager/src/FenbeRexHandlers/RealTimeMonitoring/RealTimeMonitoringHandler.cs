@@ -842,7 +842,11 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.RealTimeMonitoring
                 m_bIsMonitoringThreadOnLine = true;
                 // start the device conenection form
                 m_pDeviceNotificationForm.Start();
-                // start the monitoring thread
+                // start the monitoring thread, on a new thread object after a stop
+                if (m_oMonitorThread.ThreadState != ThreadState.Unstarted)
+                {
+                    m_oMonitorThread = new Thread(new ThreadStart(Run));
+                }
                 m_oMonitorThread.Start();
                 // The timer will be stoped and started according to setting change
                 
@@ -875,7 +879,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.RealTimeMonitoring
                 m_oMonitorScheduleTimer.Close();
             }
             // Joining thread the thread 
-            if (m_oMonitorThread != null && m_oMonitorThread.ThreadState == ThreadState.Running)
+            if (m_oMonitorThread != null && m_oMonitorThread.IsAlive)
             {
                 m_oMonitorThread.Join();
             }
