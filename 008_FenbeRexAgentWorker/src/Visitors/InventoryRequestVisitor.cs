@@ -95,7 +95,7 @@ namespace FenbeRex.AgentWorker.Visitors
                     int DelimterSize = InvetoryRegDelimiter.Length;
                     // The search covers only the first three characters, so the marker counts only
                     // at the very start of the data.
-                    int MarkReg = ServerResponse.IndexOf(InvetoryRegDelimiter, 0, DelimterSize);
+                    int MarkReg = ServerResponse.IndexOf(InvetoryRegDelimiter, 0, Math.Min(DelimterSize, ServerResponse.Length));
                     if (-1 == MarkReg)
                     {
                         Log4cplus.INFO_LogMessage(string.Format("Info: Registry field were not specified", InvetoryRegDelimiter));

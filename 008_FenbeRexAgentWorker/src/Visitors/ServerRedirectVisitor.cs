@@ -83,9 +83,8 @@ namespace FenbeRex.AgentWorker.Visitors
                 {
                     int iDelimiterLen = ServerRedirectDelimiter.Length;
                     // The search covers only the first 12 characters, so the prefix must lead the
-                    // string. Data shorter than 12 characters makes IndexOf throw, and the catch
-                    // block turns that into false.
-                    int index = agent_data_str.IndexOf(ServerRedirectDelimiter, 0, iDelimiterLen);
+                    // string. Shorter data is searched whole.
+                    int index = agent_data_str.IndexOf(ServerRedirectDelimiter, 0, Math.Min(iDelimiterLen, agent_data_str.Length));
                     if (-1 == index)
                     {
                         Log4cplus.INFO_LogMessage(String.Format("Info: Registry field were not specified", ServerRedirectDelimiter));

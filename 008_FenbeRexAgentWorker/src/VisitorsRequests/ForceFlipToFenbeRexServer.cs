@@ -81,8 +81,8 @@ namespace FenbeRex.AgentWorker.VisitorsRequests
 
                     int delmterLength = m_ForceFlipToServerDelimiter.Length;
                     // The search is limited to the first delimiter-length characters, so only a
-                    // marker at the very start matches; shorter data throws and returns false.
-                    int requireIdicate = data.IndexOf(m_ForceFlipToServerDelimiter, 0, delmterLength);
+                    // marker at the very start matches; shorter data is searched whole.
+                    int requireIdicate = data.IndexOf(m_ForceFlipToServerDelimiter, 0, Math.Min(delmterLength, data.Length));
 
                     if (-1 == requireIdicate)
                     {
