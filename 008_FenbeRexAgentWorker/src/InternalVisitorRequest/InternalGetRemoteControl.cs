@@ -27,10 +27,9 @@ namespace FenbeRex.AgentWorker.InternalVisitorRequest
         /// <returns></returns>
         public bool accept(InternalRequestVisitorInfc visitor)
         {
-            // Double dispatch: the visitor's overload for InternalGetRemoteControl does the work;
-            // its result is discarded and accept always returns true.
-            visitor.Visit(this);
-            return true;
+            // Double dispatch: the visitor's overload for InternalGetRemoteControl does the work,
+            // and its result is returned.
+            return visitor.Visit(this);
         }
     }
 }
