@@ -167,5 +167,32 @@ namespace FenbeRex.Tests
             oOut.Write(new[] { (byte)(uAdler >> 24), (byte)(uAdler >> 16), (byte)(uAdler >> 8), (byte)uAdler }, 0, 4);
             return oOut.ToArray();
         }
+
+        [Fact]
+        public void AMessageNotForTheRdsIsPostedOnceWhenTheServerFails()
+        {
+            using (LocalHttpServer oServer = new LocalHttpServer(oContext => { oContext.Response.StatusCode = 500; return null; }))
+            {
+                AgentConfig oConfig = CSingleton<AgentConfig>.CreateInstance();
+                oConfig.m_AgentCommunication.m_oAgentHttpConfig.FenbeRexServerNetworkParameters = new NetworkParameters { URL = oServer.Url.TrimEnd('/') };
+                oConfig.m_AgentCommunication.m_oAgentSettingsConfig.DisableAgent = "N";
+
+                bool bSuccess = true;
+                ManualResetEvent oDone = new ManualResetEvent(false);
+                HwImplPostStructure oMessage = new HwImplPostStructure { m_ServletName = "agentstatus", m_bUseRds = false, m_HandlerData = new byte[0] };
+                oMessage.PostFinalizeOperationDelegate = (oData, bOk, oSender) => { bSuccess = bOk; oDone.Set(); return true; };
+
+                PostToServerMsgQ oQueue = new PostToServerMsgQ();
+                Assert.True(oQueue.Init());
+                Assert.True(oQueue.Start());
+                Assert.True(oQueue.Enqueue(oMessage));
+                bool bCalledBack = oDone.WaitOne(30000);
+                oQueue.Stop();
+
+                Assert.True(bCalledBack);
+                Assert.False(bSuccess);
+                lock (oServer.Requests) Assert.Single(oServer.Requests);
+            }
+        }
     }
 }

@@ -102,5 +102,24 @@ namespace FenbeRex.Tests
 
             Assert.Empty(ParseMonitoringData("nothing to monitor"));
         }
+
+        [Fact]
+        public void ARealTimePassWithoutItsHandlerReferencesSkipsThemAndGoesOn()
+        {
+            string szFile = Path.Combine(TestFolder.Create(), "AgentConfigurationFile.xml");
+            File.WriteAllLines(szFile, File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AgentConfigurationFile.xml"))
+                .Where(l => !l.Contains("value=\"SoftwareHandler\"") && !l.Contains("value=\"HardwareHandler\"") && !l.Contains("value=\"StorageHandler\"")));
+            AgentConfig oConfig = new AgentConfig();
+            Assert.True(oConfig.LoadConf(szFile).Success);
+            Type oType = typeof(FenbeRex.AgentObjectsManager.Helpers.PostMsiUpgradeUtilities).Assembly
+                .GetType("FenbeRex.AgentObjectsManager.FenbeRexHandlers.RealTimeMonitoring.RealTimeMonitoringHandler");
+            object oHandler = Activator.CreateInstance(oType, true);
+            Assert.True((bool)oType.GetMethod("InitInternalHandler", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(oHandler, new object[] { ConfigurationHelper.FindHandler("RTMonitoringHandler", oConfig) }));
+
+            // The monitor thread's pass: a missing reference is logged and skipped, not thrown.
+            oType.GetMethod("DoMonitoring", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(oHandler, new object[] { oConfig });
+            Assert.Contains("Can not find Handler in config file StorageHandler", UninstallTests.ReadShared(WorkerFixture.LogFile));
+        }
     }
 }

@@ -244,5 +244,26 @@ namespace FenbeRex.Tests
                 File.Delete(szAgent);
             }
         }
+
+        [Fact]
+        public void AMonthlyScheduleMissedForSomeCyclesIsRescheduledToItsNextDate()
+        {
+            int iYear = DateTime.Now.Year + 1;
+            patchCommandSchedule oSchedule = new patchCommandSchedule() { patchCommand = 1, commandStartHour = 0, commandEndHour = 4, recurrencePattern = 3 };
+            oSchedule.monthlySchedule = new patchCommandScheduleMonthlySchedule()
+            {
+                byDayNumber = new patchCommandScheduleMonthlyScheduleByDayNumber() { monthlyFrequency = 1, dayNumber = 15 }
+            };
+            PatcMgmtTimerSpecificInfo oInfo = new PatcMgmtTimerSpecificInfo();
+            Assert.True(oInfo.Init(ePatchMgmtOperationType.PATCH_MGMT_SCAN_OPERATION, oSchedule, TimeSpan.Zero, Timeout.InfiniteTimeSpan).Success);
+            oInfo.CurrentDateAsDueDate = new DateTime(iYear, 3, 15, 10, 0, 0);
+            // The policy's previous run is older than the run that fired.
+            oInfo.PreviousPolicyTime = new DateTime(iYear, 1, 15, 10, 0, 0);
+            using (oInfo.PatchMgmtTimer = new Timer(o => { }, null, Timeout.Infinite, Timeout.Infinite))
+            {
+                Assert.True(new TimersBuilder().Reschedule(oInfo).Success);
+            }
+            Assert.Equal(new DateTime(iYear, 4, 15, 10, 0, 0), oInfo.CurrentDateAsDueDate);
+        }
     }
 }

@@ -85,5 +85,38 @@ namespace FenbeRex.Tests
                 SendSessionStatusRequestVisitor.m_bFirstRunSessionData = true;
             }
         }
+
+        [Fact]
+        public void AReportThatFailedToPostIsSentAgain()
+        {
+            DeviceInfoClass oInfo;
+            Assert.Equal(eSAEnumerationsError.SAHW_NO_ERR, CSingleton<DeviceManager>.CreateInstance().FindDeviceInfo("ReportSessions", out oInfo));
+            IObserver oDevice = (IObserver)oInfo.m_pDevice;
+            Directory.CreateDirectory(Path.Combine(Path.GetDirectoryName(typeof(AgentHashPersistent).Assembly.Location), "Configuration"));
+            string szUser = "failed" + Guid.NewGuid().ToString("N");
+            Func<int> Posts = () => ReportSessionsPosts().Count(p => p.Contains("<userName>" + szUser + "</userName>"));
+            m_Worker.Answers["reportsessions"] = oContext => { oContext.Response.StatusCode = 500; return null; };
+            try
+            {
+                object oReport = Report(szUser);
+                oDevice.Notify(0, eSAHWEventID.SAHW_REPORT_SESSIONS, ref oReport);
+                Assert.True(WorkerFixture.WaitFor(() => Posts() == 1, 10000));
+                // The callback follows the server's answer on the queue's thread.
+                System.Threading.Thread.Sleep(1000);
+                Assert.True(SendSessionStatusRequestVisitor.m_bFirstRunSessionData);
+
+                Func<System.Net.HttpListenerContext, string> oRemoved;
+                m_Worker.Answers.TryRemove("reportsessions", out oRemoved);
+                oReport = Report(szUser);
+                oDevice.Notify(0, eSAHWEventID.SAHW_REPORT_SESSIONS, ref oReport);
+                Assert.True(WorkerFixture.WaitFor(() => Posts() == 2, 10000));
+            }
+            finally
+            {
+                Func<System.Net.HttpListenerContext, string> oRemoved;
+                m_Worker.Answers.TryRemove("reportsessions", out oRemoved);
+                SendSessionStatusRequestVisitor.m_bFirstRunSessionData = true;
+            }
+        }
     }
 }

@@ -108,5 +108,24 @@ namespace FenbeRex.Tests
                 }
             }, 15000));
         }
+
+        [Fact]
+        public void TheUpgradeUnzipPutsEachFolderUnderTheTargetFolder()
+        {
+            string szFolder = TestFolder.Create();
+            string szZip = Path.Combine(szFolder, "upd.zip");
+            using (ZipArchive oArchive = ZipFile.Open(szZip, ZipArchiveMode.Create))
+            {
+                // As zip -r writes a package: each folder, then its files.
+                oArchive.CreateEntry("ModularComponents/");
+                oArchive.CreateEntry("ModularComponents/RemoteControl/");
+                using (StreamWriter oWriter = new StreamWriter(oArchive.CreateEntry("ModularComponents/RemoteControl/rc.ini").Open())) oWriter.Write("rc");
+            }
+            string szTarget = Path.Combine(szFolder, "agent");
+            Directory.CreateDirectory(szTarget);
+
+            Assert.True((bool)Objects.GetType("FenbeRex.AgentObjectsManager.FenbeRexHandlers.ZipHelper").GetMethod("ExtractFile").Invoke(null, new object[] { szZip, szTarget + "/" }));
+            Assert.Equal("rc", File.ReadAllText(Path.Combine(szTarget, "ModularComponents", "RemoteControl", "rc.ini")));
+        }
     }
 }
