@@ -152,8 +152,6 @@ namespace FenbeRex.SessionUtilities
                     m_EventForSessionUtilitiesClose.Set();
                 }
 
-                m_bIsThreadOnLine = false;
-
                 Log4cplus.INFO_LogMessage(string.Format("Start waiting to \"name pipe\" communication thread until completed, Max waiting time is {0} minutes", cl_iMaxbuttonMinutes));
                 l_oStoppingStartTime = DateTime.Now;
 
