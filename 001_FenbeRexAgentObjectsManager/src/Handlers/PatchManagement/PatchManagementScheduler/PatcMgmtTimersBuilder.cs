@@ -597,7 +597,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
                 int dayOfWeekASWeek = byDayName.weekDayIndex - 1;  //Need this because week begins at 0 and our option start from 1.
                 int weekDayOccurance = byDayName.weekDayOccurance;
 
-                if ( ( oError = FenbeRex.BelveRex.CSingleton<PatchMgmtTimerManger>.CreateInstance().CalculateFenbeRexTime( pTimerSpecificInfo.PatchCommandScheduleObj, ref NextTimerdueDate, 30, 47 ) ).Success == true )
+                if ( ( oError = FenbeRex.BelveRex.CSingleton<PatchMgmtTimerManger>.CreateInstance().CalculateFenbeRexTime( pTimerSpecificInfo.PatchCommandScheduleObj, ref NextTimerdueDate, PatchManagementDefinitions.PATCH_MANAGEMENT_GRANULARITY_HALF_HOUR_TIME, PatchManagementDefinitions.PATCH_MANAGEMENT_HALF_HOUR_TIMES_PER_DAY ) ).Success == true )
                 {
                     if ( pTimerSpecificInfo.FirstTimeMissedCycle == false ||
                        ( pTimerSpecificInfo.FirstTimeMissedCycle == true && pTimerSpecificInfo.MissedCycleNeedToAdvanceCycle == true ) )

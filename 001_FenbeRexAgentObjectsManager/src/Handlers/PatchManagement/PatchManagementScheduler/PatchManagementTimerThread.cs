@@ -342,7 +342,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
 
                             // The failure is only logged; execution falls through and schedules
                             // with whatever value the ref now holds.
-                            lcErr = CSingleton<PatchMgmtTimerManger>.CreateInstance().CalculateFenbeRexTime(lcPatchCommandSchedule, ref CalculatedTimeToFenbeRex, 30, 47);
+                            lcErr = CSingleton<PatchMgmtTimerManger>.CreateInstance().CalculateFenbeRexTime(lcPatchCommandSchedule, ref CalculatedTimeToFenbeRex, PatchManagementDefinitions.PATCH_MANAGEMENT_GRANULARITY_HALF_HOUR_TIME, PatchManagementDefinitions.PATCH_MANAGEMENT_HALF_HOUR_TIMES_PER_DAY);
                             if (!lcErr.Success)
                             {
                                 #region Logger
@@ -396,7 +396,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
                         {
                             patchCommandSchedule lcPatchCommandSchedule = pPatcMgmtTimerSpecificInfo.PatchCommandScheduleObj;
 
-                            lcErr = CSingleton<PatchMgmtTimerManger>.CreateInstance().CalculateFenbeRexTime(lcPatchCommandSchedule, ref CalculatedTimeToFenbeRex, 30, 47);
+                            lcErr = CSingleton<PatchMgmtTimerManger>.CreateInstance().CalculateFenbeRexTime(lcPatchCommandSchedule, ref CalculatedTimeToFenbeRex, PatchManagementDefinitions.PATCH_MANAGEMENT_GRANULARITY_HALF_HOUR_TIME, PatchManagementDefinitions.PATCH_MANAGEMENT_HALF_HOUR_TIMES_PER_DAY);
                             if (!lcErr.Success)
                             {
                                 #region Logger

@@ -199,7 +199,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
                 // Gives the window length for this schedule. It is used to test the end of a
                 // window, not its start.
                 error = CSingleton<PatchMgmtTimerManger>.CreateInstance().CalculateFenbeRexTime(pPatchCommandScheduleObj, ref TsjetlagMiliseconds, 
-                    30, 47);//routine times
+                    PatchManagementDefinitions.PATCH_MANAGEMENT_GRANULARITY_HALF_HOUR_TIME, PatchManagementDefinitions.PATCH_MANAGEMENT_HALF_HOUR_TIMES_PER_DAY);//routine times
                 if (!error.Success)
                 {
                     Log4cplus.ERROR_LogMessage(" Failed to calculate fenberex timer");
@@ -227,7 +227,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
                 TimeSpan TsTimeUntilFutureMomentTimeStillToCome = pFutureCandidateOfStartDate - pPolicyCreationTime;
 
                 bool isInInterval = false;
-                error = CheckCurTimeInsideUserTimeInterval(pPolicyCreationTime, pPatchCommandScheduleObj, pFutureCandidateOfStartDate, ref TsTimeUntilFutureMomentTimeStillToCome, 30, 47,
+                error = CheckCurTimeInsideUserTimeInterval(pPolicyCreationTime, pPatchCommandScheduleObj, pFutureCandidateOfStartDate, ref TsTimeUntilFutureMomentTimeStillToCome, PatchManagementDefinitions.PATCH_MANAGEMENT_GRANULARITY_HALF_HOUR_TIME, PatchManagementDefinitions.PATCH_MANAGEMENT_HALF_HOUR_TIMES_PER_DAY,
                                 ref isInInterval);
 
                 if (!error.Success)
@@ -266,7 +266,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
                 }
                 // DisablePeriodic means the timer fires once; the next occurrence comes from a
                 // later build rather than a repeat period.
-                error = ApplyInTimerObject(eOpertionType, pPolicyCreationTime, TsTimeUntilJobWillArrive, DisablePeriodic, pPatchCommandScheduleObj, ref pPatcMgmtTimerInfoPack, 30, 47);
+                error = ApplyInTimerObject(eOpertionType, pPolicyCreationTime, TsTimeUntilJobWillArrive, DisablePeriodic, pPatchCommandScheduleObj, ref pPatcMgmtTimerInfoPack, PatchManagementDefinitions.PATCH_MANAGEMENT_GRANULARITY_HALF_HOUR_TIME, PatchManagementDefinitions.PATCH_MANAGEMENT_HALF_HOUR_TIMES_PER_DAY);
                 if (!error.Success)
                 {
                     Log4cplus.ERROR_LogMessage("Failed to apply timer in object");
@@ -353,7 +353,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
                 Log4cplus.INFO_LogMessage(String.Format("Accepted Policy type timer {0} with initial time: {1}", eOpertionType, pLastPolicyPickedUpTime));
 
                 error = CSingleton<PatchMgmtTimerManger>.CreateInstance().CalculateFenbeRexTime(pPatchCommandScheduleObj, ref TsjetlagMiliseconds, 
-                    30, 47);
+                    PatchManagementDefinitions.PATCH_MANAGEMENT_GRANULARITY_HALF_HOUR_TIME, PatchManagementDefinitions.PATCH_MANAGEMENT_HALF_HOUR_TIMES_PER_DAY);
                 if (!error.Success)
                 {
                     Log4cplus.ERROR_LogMessage("Failed to calculate fenberex time");
@@ -429,7 +429,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
                     pTsGapFromLastPolicyPickedUpToCurrTime = l_pDateTimeOfOccurance - pPolicyCreationTime;
 
                     bool isInInterval = false;
-                    error = CheckCurTimeInsideUserTimeInterval(pPolicyCreationTime, pPatchCommandScheduleObj, l_pDateTimeOfOccurance, ref pTsGapFromLastPolicyPickedUpToCurrTime, 30, 47,
+                    error = CheckCurTimeInsideUserTimeInterval(pPolicyCreationTime, pPatchCommandScheduleObj, l_pDateTimeOfOccurance, ref pTsGapFromLastPolicyPickedUpToCurrTime, PatchManagementDefinitions.PATCH_MANAGEMENT_GRANULARITY_HALF_HOUR_TIME, PatchManagementDefinitions.PATCH_MANAGEMENT_HALF_HOUR_TIMES_PER_DAY,
                                     ref isInInterval);
 
                     if (!error.Success)
@@ -501,7 +501,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
                     // One timer per listed day; a failure stops the remaining days, and the error
                     // is returned.
                     error = ApplyInTimerObject(eOpertionType, pPolicyCreationTime, TsTimeUntilJobWillArrive, DisablePeriodic, pPatchCommandScheduleObj, ref pPatcMgmtTimerInfoPack, 
-                        30, 47);
+                        PatchManagementDefinitions.PATCH_MANAGEMENT_GRANULARITY_HALF_HOUR_TIME, PatchManagementDefinitions.PATCH_MANAGEMENT_HALF_HOUR_TIMES_PER_DAY);
                     if (!error.Success)
                     {
                         Log4cplus.ERROR_LogMessage("Failed to apply timer in object");
@@ -587,7 +587,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
                 PatchManagementHelper pPatchManagementHelper = new PatchManagementHelper();
                 
                 error = CSingleton<PatchMgmtTimerManger>.CreateInstance().CalculateFenbeRexTime(pPatchCommandScheduleObj, ref TsTimeBetweenCyclicsRequired, 
-                    30, 47);//fenbeRex times
+                    PatchManagementDefinitions.PATCH_MANAGEMENT_GRANULARITY_HALF_HOUR_TIME, PatchManagementDefinitions.PATCH_MANAGEMENT_HALF_HOUR_TIMES_PER_DAY);//fenbeRex times
                 if (!error.Success)
                 {
                     Log4cplus.ERROR_LogMessage("Failed to calculate fenberex time");
@@ -651,7 +651,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
                 }
 
                 error = ApplyInTimerObject(eOpertionType, pPolicyCreationTime, TsTimeUntilJobWillArrive, DisablePeriodic, pPatchCommandScheduleObj, ref pPatcMgmtTimerInfoPack,
-                    30, 47);
+                    PatchManagementDefinitions.PATCH_MANAGEMENT_GRANULARITY_HALF_HOUR_TIME, PatchManagementDefinitions.PATCH_MANAGEMENT_HALF_HOUR_TIMES_PER_DAY);
                 if (!error.Success)
                 {
                     Log4cplus.ERROR_LogMessage("failed to timer apply in object");
@@ -727,7 +727,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
                 }
                 Log4cplus.INFO_LogMessage(String.Format("Accepted Policy type timer {0} with initial time: {1}", eOpertionType, pLastPolicyPickedUpTime));
 
-                error = CSingleton<PatchMgmtTimerManger>.CreateInstance().CalculateFenbeRexTime(pPatchCommandScheduleObj, ref TsjetlagMiliseconds, 30, 47);
+                error = CSingleton<PatchMgmtTimerManger>.CreateInstance().CalculateFenbeRexTime(pPatchCommandScheduleObj, ref TsjetlagMiliseconds, PatchManagementDefinitions.PATCH_MANAGEMENT_GRANULARITY_HALF_HOUR_TIME, PatchManagementDefinitions.PATCH_MANAGEMENT_HALF_HOUR_TIMES_PER_DAY);
                 if (!error.Success)
                 {
                     Log4cplus.ERROR_LogMessage("Failed to calculate fenberex time");
@@ -813,7 +813,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
                 }
 
                error = ApplyInTimerObject(eOpertionType, pPolicyCreationTime, TsTimeUntilJobWillArrive, DisablePeriodic, pPatchCommandScheduleObj, ref pPatcMgmtTimerInfoPack,
-                    30, 47);
+                    PatchManagementDefinitions.PATCH_MANAGEMENT_GRANULARITY_HALF_HOUR_TIME, PatchManagementDefinitions.PATCH_MANAGEMENT_HALF_HOUR_TIMES_PER_DAY);
 
                 if (!error.Success)
                 {
