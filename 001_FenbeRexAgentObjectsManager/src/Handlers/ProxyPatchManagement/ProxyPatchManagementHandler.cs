@@ -134,15 +134,15 @@ namespace FenbeRex.AgentObjectsManager.Handlers.ProxyPatchManagement
 
                 if (!a_pHandlerPropertiesList.ContainsKey("RelayPort".ToLower()))
                 {
-                    Log4cplus.WARN_LogMessage(string.Format("No value for relay port use default value: {0}", 1070));
-                    a_iRelayPort = 1070;
+                    Log4cplus.WARN_LogMessage(string.Format("No value for relay port use default value: {0}", PatchManagementDefinitions.PATCH_MANAGEMENT_DEFAULT_RELAY_PORT_VALUE));
+                    a_iRelayPort = PatchManagementDefinitions.PATCH_MANAGEMENT_DEFAULT_RELAY_PORT_VALUE;
                 }
                 else
                 {
                     if (string.IsNullOrEmpty(a_pHandlerPropertiesList["RelayPort".ToLower()].value))
                     {
-                        Log4cplus.WARN_LogMessage(string.Format("No value for relay port use default value: {0}", 1070));
-                        a_iRelayPort = 1070;
+                        Log4cplus.WARN_LogMessage(string.Format("No value for relay port use default value: {0}", PatchManagementDefinitions.PATCH_MANAGEMENT_DEFAULT_RELAY_PORT_VALUE));
+                        a_iRelayPort = PatchManagementDefinitions.PATCH_MANAGEMENT_DEFAULT_RELAY_PORT_VALUE;
                     }
                     else if (!int.TryParse(a_pHandlerPropertiesList["RelayPort".ToLower()].value, out a_iRelayPort))
                     {
@@ -150,7 +150,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.ProxyPatchManagement
                         // wording.
                         Log4cplus.WARN_LogMessage(string.Format("Warning: Proxy Patch Management, The relay port value is not number use default value: {0}" , 
                             a_pHandlerPropertiesList["RelayPort".ToLower()].value));
-                        a_iRelayPort = 1070;
+                        a_iRelayPort = PatchManagementDefinitions.PATCH_MANAGEMENT_DEFAULT_RELAY_PORT_VALUE;
                     }
                 }
 
