@@ -1282,24 +1282,22 @@ public override bool Init(bool bForceReload = false)
       try {
         switch(a_ePeriodicSendStatusNames)  {
           case ePeriodicSendStatusNames.SEND_STATUS_REQUEST_INVENTORY:
-            // 3600000 ms is one hour, 300000 ms is five minutes, 30000 ms is thirty seconds and
-            // 120000 ms is two minutes.
-            iIntervalTime = 3600000;
+            iIntervalTime = ApplicationDefinitions.DEFAULT_INVENTORY_SEND_STATUS_TIME_INTERVAL;
                 break;
           case ePeriodicSendStatusNames.SEND_STATUS_REQUEST_MONITORING:
-            iIntervalTime = 300000;
+            iIntervalTime = ApplicationDefinitions.DEFAULT_MONITORING_SEND_STATUS_TIME_INTERVAL;
                 break;
             case ePeriodicSendStatusNames.SEND_STATUS_REQUEST_REPORT_SESSIONS:
-            iIntervalTime = 30000;
+            iIntervalTime = ApplicationDefinitions.DEFAULT_SEND_STATUS_TIME_INTERVAL;
                 break;
             case ePeriodicSendStatusNames.SEND_STATUS_REQUEST_PATCH_MANAGEMENT_SCHEDULING:
-            iIntervalTime = 3600000;
+            iIntervalTime = ApplicationDefinitions.DEFAULT_PATCH_MANAGEMENT_SEND_STATUS_TIME_INTERVAL;
                 break;
             case ePeriodicSendStatusNames.SEND_STATUS_QUERY_PATCH_MANAGEMENT_RELAY_SETTING :
-                iIntervalTime = 120000;
+                iIntervalTime = ApplicationDefinitions.DEFAULT_RELAY_PATCHMANAGEMENT_DELAY_TIME;
                 break;
             case ePeriodicSendStatusNames.SEND_STATUS_REPORT_SETTINGS_ID  :
-                iIntervalTime = 120000;
+                iIntervalTime = ApplicationDefinitions.DEFAULT_REPORT_SETTINGS_ID_DELAY_TIME;
                 break;
           default :
              Log4cplus.ERROR_LogMessage(string.Format("Error: The Period timer  {0} is mot Not supported in Restarting",
