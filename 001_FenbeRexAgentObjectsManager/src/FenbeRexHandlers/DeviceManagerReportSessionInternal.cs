@@ -7,7 +7,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
         /// <summary>
         /// Defaults to -999 rather than zero before a session number is set.
         /// </summary>
-        public int m_SessionID = -999;
+        public int m_SessionID = eReportSessionValues.FENBEREX_NOT_POSSIBLE_SESSION_ID;
         public string m_DomainName = String.Empty;
         public string m_UserName = String.Empty;
     }

@@ -403,7 +403,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
             try
             {
                 // holds the matching session id
-                int iSessionID = -999;
+                int iSessionID = eReportSessionValues.FENBEREX_NOT_POSSIBLE_SESSION_ID;
                 // all the sessions on the machine
                 bodyTypeSessionsSession[] BodySessionTypeArr = null;
                 // Every call enumerates all sessions again, including a DNS lookup for each remote

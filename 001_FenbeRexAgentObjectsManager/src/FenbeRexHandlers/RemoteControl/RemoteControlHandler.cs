@@ -672,8 +672,8 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.RemoteControl
             {
                 // -999 marks an unparseable session ID. It is logged and returned instead of
                 // failing the request.
-                l_SessionID = -999;
-                Log4cplus.WARN_LogMessage(string.Format("Paramerter {1} could not be parsed assuming remote access is {0}", -999, a_SessionIDAsString));
+                l_SessionID = ApplicationDefinitions.FENBEREX_REMOTE_ACCESS_SESSION_ID;
+                Log4cplus.WARN_LogMessage(string.Format("Paramerter {1} could not be parsed assuming remote access is {0}", ApplicationDefinitions.FENBEREX_REMOTE_ACCESS_SESSION_ID, a_SessionIDAsString));
             }
 
             Log4cplus.DEBUG_LogMessage("Leave");
