@@ -948,7 +948,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.CredentialProviders
                             }
                         }
                     //timeout
-                    case 258:
+                    case WaitHandle.WaitTimeout:
                         {
                             Log4cplus.INFO_LogMessage("Wait for delete credential provider occupied file has elapsed, continue waiting to stop it");
                             break;
