@@ -65,10 +65,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
             set { m_DueDateEpsilonErr = value; }
         }
 
-        /// <summary>
-        /// Holds days, not years, despite the name; it returns m_UnlimitedDays unchanged.
-        /// </summary>
-        public Int32 UnlimitedYears                     // Days to set a time duration unlimited. = 365000
+        public Int32 UnlimitedDays                     // Days to set a time duration unlimited. = 365000
         {
             get { return m_UnlimitedDays; }
             set { m_UnlimitedDays = value; }

@@ -153,7 +153,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
             DateTime pPolicyCreationTime = DateTime.Now;
             TimeSpan pTsGapFromLastPolicyPickedUpToCurrTime = TimeSpan.FromDays(0);
             DateTime pLastPolicyPickedUpTime = pPolicyCreationTime;
-            TimeSpan TsTimeBetweenCyclicsRequired = TimeSpan.FromDays(UnlimitedYears);
+            TimeSpan TsTimeBetweenCyclicsRequired = TimeSpan.FromDays(UnlimitedDays);
             int iNumberOfThisSchedules = pPatchCommandScheduleObj.dailyFrequency;
             int l_iTimesToIterate = 0;
             TimeSpan pTsDueDate = TimeSpan.FromSeconds(0);
@@ -238,7 +238,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
 
                 TimeSpan TsFenbeRexTimeForIdleMachinesCalc = TimeSpan.FromSeconds(0);
 
-                // The period is UnlimitedYears days, so the wrap-around in CalculateDueDate has no
+                // The period is UnlimitedDays days, so the wrap-around in CalculateDueDate has no
                 // effect for a future start; the wait is simply the gap to that start.
                 error = CalculateDueDate(TsTimeUntilFutureMomentTimeStillToCome, TsTimeUntilTimerWillRun, TsTimeBetweenCyclicsRequired, ref TsTimeUntilJobWillArrive);
                 if (!error.Success)
@@ -303,7 +303,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
             int l_iWeeklyFrequency = pPatchCommandScheduleObj.weeklySchedule.weeklyFrequency;
             TimeSpan TsFenbeRexCreationTimeInterval = TimeSpan.FromDays(1);//creation time interval, now is defined as a day, eg) Between 30-47 min it will be FenbeRex routine opertion
             TimeSpan TsTimeUntilTimerWillRun = TimeSpan.FromSeconds(0);
-            TimeSpan TsPeriodicTimeBetweenTimers = TimeSpan.FromDays(UnlimitedYears);
+            TimeSpan TsPeriodicTimeBetweenTimers = TimeSpan.FromDays(UnlimitedDays);
             DateTime pTargetDate;
             TimeSpan TsTimeUntilJobWillArrive = TimeSpan.FromSeconds(0);
             int l_iTimesToIterate = 0;
@@ -620,7 +620,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
                 // is already past.
                 TsTimeUntilTimerWillRun = DtCurrTime - pPolicyCreationTime;//relative for statring the timer
 
-                TimeSpan CurrentTime = TimeSpan.FromDays(UnlimitedYears);
+                TimeSpan CurrentTime = TimeSpan.FromDays(UnlimitedDays);
 
                 bool isInInterval = false;
                 // Now inside the chosen window resets the wait to zero.
@@ -781,7 +781,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
 
                 TimeSpan TsTimeUntilTimerWillRun = pDateTimeOfOccuranceByMonthlyFrequency - pPolicyCreationTime;
 
-                TimeSpan CyclicTimeBetweenCalls = TimeSpan.FromDays(UnlimitedYears);
+                TimeSpan CyclicTimeBetweenCalls = TimeSpan.FromDays(UnlimitedDays);
 
                 bool isInInterval = false;
                 error = CheckCurTimeInsideUserTimeInterval(pPolicyCreationTime, pPatchCommandScheduleObj, pDateTimeOfOccuranceByMonthlyFrequency, ref TsTimeUntilTimerWillRun, 30,
