@@ -160,7 +160,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
             TimeSpan TsTimeUntilTimerWillRun = TimeSpan.FromSeconds(0);
             TimeSpan TsTimeUntilJobWillArrive = TimeSpan.FromSeconds(0);
             TimeSpan TsTimeBetweenDailyIterations = TimeSpan.FromSeconds(0);
-            TimeSpan TsjetlagMiliseconds = TimeSpan.FromDays(1);
+            TimeSpan TsScheduleWindowLength = TimeSpan.FromDays(1);
 
 
             string szLastScheduleApplyTime = string.Empty;
@@ -198,7 +198,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
 
                 // Gives the window length for this schedule. It is used to test the end of a
                 // window, not its start.
-                error = CSingleton<PatchMgmtTimerManger>.CreateInstance().CalculateFenbeRexTime(pPatchCommandScheduleObj, ref TsjetlagMiliseconds, 
+                error = CSingleton<PatchMgmtTimerManger>.CreateInstance().CalculateFenbeRexTime(pPatchCommandScheduleObj, ref TsScheduleWindowLength, 
                     PatchManagementDefinitions.PATCH_MANAGEMENT_GRANULARITY_HALF_HOUR_TIME, PatchManagementDefinitions.PATCH_MANAGEMENT_HALF_HOUR_TIMES_PER_DAY);//routine times
                 if (!error.Success)
                 {
@@ -209,7 +209,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
                 
                 DateTime pFutureCandidateOfStartDate = pLastPolicyPickedUpTime + TimeSpan.FromDays(l_iTimesToIterate);
                 /// Iterate time until creating  a target time that is in future!
-                DateTime pFutureCandidateOfEndDate = pLastPolicyPickedUpTime + TimeSpan.FromDays(l_iTimesToIterate) + TsjetlagMiliseconds;
+                DateTime pFutureCandidateOfEndDate = pLastPolicyPickedUpTime + TimeSpan.FromDays(l_iTimesToIterate) + TsScheduleWindowLength;
                 // Steps forward by whole dailyFrequency periods until the window's end is at or
                 // after now. Example: picked up on the 10th at 22:00, a 240-minute window, every 2
                 // days, now the 15th at 01:00: the ends 11th, 13th and 15th 02:00 are checked, and
@@ -297,7 +297,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
         {
             Log4cplus.DEBUG_LogMessage("Enter");
             Error error = new Error();
-            TimeSpan TsjetlagMiliseconds = TimeSpan.FromSeconds(0);//jetlag 
+            TimeSpan TsScheduleWindowLength = TimeSpan.FromSeconds(0);
             DateTime pPolicyCreationTime = DateTime.Now;
             DateTime pLastPolicyPickedUpTime = System.DateTime.Now;
             int l_iWeeklyFrequency = pPatchCommandScheduleObj.weeklySchedule.weeklyFrequency;
@@ -352,7 +352,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
                 }
                 Log4cplus.INFO_LogMessage(String.Format("Accepted Policy type timer {0} with initial time: {1}", eOpertionType, pLastPolicyPickedUpTime));
 
-                error = CSingleton<PatchMgmtTimerManger>.CreateInstance().CalculateFenbeRexTime(pPatchCommandScheduleObj, ref TsjetlagMiliseconds, 
+                error = CSingleton<PatchMgmtTimerManger>.CreateInstance().CalculateFenbeRexTime(pPatchCommandScheduleObj, ref TsScheduleWindowLength, 
                     PatchManagementDefinitions.PATCH_MANAGEMENT_GRANULARITY_HALF_HOUR_TIME, PatchManagementDefinitions.PATCH_MANAGEMENT_HALF_HOUR_TIMES_PER_DAY);
                 if (!error.Success)
                 {
@@ -377,7 +377,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
 
                 // End of the last window of the first cycle: picked-up date + span + window
                 // length. l_iTimesToIterate is 0, so the first term adds nothing.
-                DateTime pFutureNotPassedOccuranceOfDate = pLastPolicyPickedUpTime + TimeSpan.FromDays(l_iTimesToIterate) + TimeSpan.FromDays(HighestIntervalDifferenceBetweenDays) + TsjetlagMiliseconds;//Until end of cycle   
+                DateTime pFutureNotPassedOccuranceOfDate = pLastPolicyPickedUpTime + TimeSpan.FromDays(l_iTimesToIterate) + TimeSpan.FromDays(HighestIntervalDifferenceBetweenDays) + TsScheduleWindowLength;//Until end of cycle   
                 int iteration = 0;
                 // Moves the whole week block forward in steps of weeklyFrequency * 7 days until
                 // the last window of the block ends at or after now. Earlier days in that block
@@ -457,7 +457,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
 
 
                     pPatcMgmtTimerInfoPack.CurrentDateAsDueDate = l_pDateTimeOfOccurance;
-                    DateTime scheduledDate = pPatcMgmtTimerInfoPack.CurrentDateAsDueDate + TsjetlagMiliseconds;
+                    DateTime scheduledDate = pPatcMgmtTimerInfoPack.CurrentDateAsDueDate + TsScheduleWindowLength;
                     TsTimeUntilJobWillArrive = pTsGapFromLastPolicyPickedUpToCurrTime;
 
                     // This day's window has already ended and now is not inside it, so it moves to
@@ -496,7 +496,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
 
 
                     Log4cplus.INFO_LogMessage(String.Format("Timer type of {0} Day Name \"{1}\" defined time {2} until {3}, Next running time {4} ", eOpertionType,
-                         pPatcMgmtTimerInfoPack.CurrentDateAsDueDate.DayOfWeek, pPatcMgmtTimerInfoPack.CurrentDateAsDueDate, pPatcMgmtTimerInfoPack.CurrentDateAsDueDate + TsjetlagMiliseconds, pPolicyCreationTime + TsTimeUntilJobWillArrive));
+                         pPatcMgmtTimerInfoPack.CurrentDateAsDueDate.DayOfWeek, pPatcMgmtTimerInfoPack.CurrentDateAsDueDate, pPatcMgmtTimerInfoPack.CurrentDateAsDueDate + TsScheduleWindowLength, pPolicyCreationTime + TsTimeUntilJobWillArrive));
 
                     // One timer per listed day; a failure stops the remaining days, and the error
                     // is returned.
@@ -691,7 +691,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
             TimeSpan TsTimeUntilJobWillArrive = TimeSpan.FromSeconds(0);//Until timer in a target time to wich the machine politis.
                                                                         //If pJobRunTimer=0 it means setPeriodic wait this period of time and then pervious job ended!	
             DateTime pLastPolicyPickedUpTime = pPolicyCreationTime;
-            TimeSpan TsjetlagMiliseconds = TimeSpan.FromSeconds(0);//jetlag 
+            TimeSpan TsScheduleWindowLength = TimeSpan.FromSeconds(0);
             string szRequiredConfigurationName = string.Empty;
             DateTime pDateTimeOfOccuranceByMonthlyFrequency;
             DateTime pTargetDate;
@@ -727,7 +727,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
                 }
                 Log4cplus.INFO_LogMessage(String.Format("Accepted Policy type timer {0} with initial time: {1}", eOpertionType, pLastPolicyPickedUpTime));
 
-                error = CSingleton<PatchMgmtTimerManger>.CreateInstance().CalculateFenbeRexTime(pPatchCommandScheduleObj, ref TsjetlagMiliseconds, PatchManagementDefinitions.PATCH_MANAGEMENT_GRANULARITY_HALF_HOUR_TIME, PatchManagementDefinitions.PATCH_MANAGEMENT_HALF_HOUR_TIMES_PER_DAY);
+                error = CSingleton<PatchMgmtTimerManger>.CreateInstance().CalculateFenbeRexTime(pPatchCommandScheduleObj, ref TsScheduleWindowLength, PatchManagementDefinitions.PATCH_MANAGEMENT_GRANULARITY_HALF_HOUR_TIME, PatchManagementDefinitions.PATCH_MANAGEMENT_HALF_HOUR_TIMES_PER_DAY);
                 if (!error.Success)
                 {
                     Log4cplus.ERROR_LogMessage("Failed to calculate fenberex time");
@@ -751,7 +751,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
                 }
 
                 /// While the calculated time is already lower and passed the current time, iterate forward! 
-                DateTime iterateFutureTime = pDateTimeOfOccuranceByMonthlyFrequency + TimeSpan.FromSeconds(TsjetlagMiliseconds.TotalSeconds);//for starts period
+                DateTime iterateFutureTime = pDateTimeOfOccuranceByMonthlyFrequency + TimeSpan.FromSeconds(TsScheduleWindowLength.TotalSeconds);//for starts period
                 // Compares the window's end, not its start, with now, so a window still open stays
                 // chosen. The window length is rebuilt from TotalSeconds, which drops sub-second
                 // parts.
@@ -804,7 +804,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
                     pLastPolicyPickedUpTime.TimeOfDay.Hours, pLastPolicyPickedUpTime.TimeOfDay.Minutes, pLastPolicyPickedUpTime.TimeOfDay.Seconds);
                 TsTimeUntilJobWillArrive = TsTimeUntilTimerWillRun;
 
-                error = NeedToSkipCycleMonthlyTimerByName(pPolicyCreationTime, eOpertionType, pLastPolicyPickedUpTime, ref TsTimeUntilJobWillArrive, TsjetlagMiliseconds,
+                error = NeedToSkipCycleMonthlyTimerByName(pPolicyCreationTime, eOpertionType, pLastPolicyPickedUpTime, ref TsTimeUntilJobWillArrive, TsScheduleWindowLength,
                             pPatcMgmtTimerInfoPack, pPatchCommandScheduleObj, ref bHasJustScheduledThisday);
                 if (!error.Success)
                 {
