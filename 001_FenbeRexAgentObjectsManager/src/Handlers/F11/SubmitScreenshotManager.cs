@@ -329,7 +329,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.F11
 
             Error objError = new Error();
             String szCommandLine = null;
-            String szWorkingDir = null;
+            String szUtilityExePath = null;
             uint dwReturnerdSessionPID = 0;
             int dwProcessExitCode = 0;
             String szSubmitURLWithSessionId = null;
@@ -349,11 +349,9 @@ namespace FenbeRex.AgentObjectsManager.Handlers.F11
                 }
                 else
                 {
-                    // Despite its name, szWorkingDir holds the full path of the helper executable
-                    // next to this assembly.
-                    szWorkingDir = Path.Combine(Path.GetDirectoryName(
+                    szUtilityExePath = Path.Combine(Path.GetDirectoryName(
                                Assembly.GetExecutingAssembly().Location), "FenbeRexSessionUtilities.exe");
-                    szCommandLine = String.Format("\"{0}\" \"runprocess\" \"{1}\"", szWorkingDir, szSubmitURLWithSessionId);
+                    szCommandLine = String.Format("\"{0}\" \"runprocess\" \"{1}\"", szUtilityExePath, szSubmitURLWithSessionId);
                     // The third argument is 1 here and 0 for the capture utility. Its meaning is
                     // defined by CreateProcessInSession.
                     dwReturnerdSessionPID = m_oCreateProcessInSessionInterface.CreateProcessInSession(a_SessionId, szCommandLine, 1);
@@ -366,7 +364,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.F11
                     }
                     else
                     {
-                        Log4cplus.INFO_LogMessage(String.Format("Process was created {0} {1} pid {2}", szWorkingDir, szCommandLine, dwReturnerdSessionPID));
+                        Log4cplus.INFO_LogMessage(String.Format("Process was created {0} {1} pid {2}", szUtilityExePath, szCommandLine, dwReturnerdSessionPID));
                         try
                         {
                             Process objProcess = Process.GetProcessById((int)dwReturnerdSessionPID);
@@ -425,7 +423,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.F11
             Log4cplus.DEBUG_LogMessage("Enter");
             Error objError = new Error();
             String szCommandLine = null;
-            String szWorkingDir = null;
+            String szUtilityExePath = null;
             uint dwReturnerdSessionPID = 0;
             Process objProcess = null;
             int dwProcessExitCode = 0;
@@ -438,9 +436,9 @@ namespace FenbeRex.AgentObjectsManager.Handlers.F11
                 szImageFileFullPath = Path.Combine(m_szCaptureDesktopFolderPath,
                                                     String.Format("FenbeRexImage_{0}.jpg", a_dwSessionID));
 
-                szWorkingDir = Path.Combine(Path.GetDirectoryName(
+                szUtilityExePath = Path.Combine(Path.GetDirectoryName(
                                Assembly.GetExecutingAssembly().Location), "FenbeRexDesktopImageCaptureUtility.exe");
-                szCommandLine = String.Format("\"{0}\"  \"{1}\"", szWorkingDir, szImageFileFullPath);
+                szCommandLine = String.Format("\"{0}\"  \"{1}\"", szUtilityExePath, szImageFileFullPath);
                 dwReturnerdSessionPID =  m_oCreateProcessInSessionInterface.CreateProcessInSession(a_dwSessionID, szCommandLine, 0);
                 if (dwReturnerdSessionPID == uint.MaxValue)
                 {
@@ -450,7 +448,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.F11
                 }
                 else
                 {
-                    Log4cplus.INFO_LogMessage(String.Format("Process was created {0} {1} PID {2}", szWorkingDir, szCommandLine, dwReturnerdSessionPID));
+                    Log4cplus.INFO_LogMessage(String.Format("Process was created {0} {1} PID {2}", szUtilityExePath, szCommandLine, dwReturnerdSessionPID));
                     try
                     {
                         objProcess = objISystemCall.GetProcessById((int)dwReturnerdSessionPID);
