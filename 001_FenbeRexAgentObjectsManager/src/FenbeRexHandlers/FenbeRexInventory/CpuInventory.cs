@@ -300,8 +300,8 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.FenbeRexInventory
             Log4cplus.DEBUG_LogMessage("Enter");
 
             BitArray ba = null;
-            int l_iExtFamilyType = 0;
-            int l_iExtModelType = 0;
+            int l_iExtendedModel = 0;
+            int l_iModel = 0;
 
 
             // Process value 0 first. 
@@ -309,21 +309,19 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.FenbeRexInventory
             ba = new BitArray(BitConverter.GetBytes(a_CPUFeaturesValus[0]));
             a_oCpuInventory.cpuStepping = ReadValue(ba, 0, 4);
           
-            // Despite the variable names, this reads bits 4-7 and the next line reads bits 16-19,
-            // the extended model field.
-            l_iExtModelType = ReadValue(ba, 4, 4);
-            l_iExtFamilyType = ReadValue(ba, 16, 4);
+            l_iModel = ReadValue(ba, 4, 4);
+            l_iExtendedModel = ReadValue(ba, 16, 4);
             // Model name for Intel representation.
             if (a_oCpuInventory.cpuVendor == "Intel Corporation")
             {
                 // For an Intel vendor string the 4-bit model is joined with bits 16-19 shifted
                 // left by four. For EAX 0x000306C3 that gives stepping 3, model 12 + (3 << 4) = 60
                 // and family 6. For other vendors only the 4-bit model is kept.
-                a_oCpuInventory.cpuModel = l_iExtModelType + (l_iExtFamilyType << 4);
+                a_oCpuInventory.cpuModel = l_iModel + (l_iExtendedModel << 4);
             }
             else
             {
-                a_oCpuInventory.cpuModel = l_iExtModelType;
+                a_oCpuInventory.cpuModel = l_iModel;
             }
             // Family
             a_oCpuInventory.cpuFamily = ReadValue(ba, 8, 4) == 15 ? 15 + ReadValue(ba, 20, 8) : ReadValue(ba, 8, 4);
