@@ -489,12 +489,12 @@ namespace FenbeRex.TelnoNex
                     Log4cplus.ERROR_LogMessage(RetVal.BuildErrorReport());
                 }
 
-                //SA-27858 wwindows 7 x64 agent cannot be upgraded
+                //wwindows 7 x64 agent cannot be upgraded
                 //we marked msi upgrade with 'DEBUG_MODE' in order to now the agent was upgraded from msi
                 //therefore we need to restore it in order to allow upgrade... upgreade expact to
                 //found NORMLE settings the old config_file suppoose to be the new config file downloaded
                 //by msi (with debug settings ) we use it also for the current config
-                //fix issue with upgraded from newer version to older one SA-18533
+                //fix issue with upgraded from newer version to older one
                 oMergeAgentConfigEngine.SetAgentStartupProperty(currentconfigfilepath, config_file,
                     eAgentStartupProperty.NONE.ToString());
 
@@ -576,7 +576,7 @@ namespace FenbeRex.TelnoNex
             }
             finally
             {
-                //SA-20093 fix for - UsageStatistics showed wrong info
+                //fix for - UsageStatistics showed wrong info
                 if (m_oBaseUpgradeEngine is NetUpgradeEngine)
                 {
                     bIsNetAgent = true;

@@ -29,7 +29,7 @@ namespace FenbeRex.TelnoNex
         protected const string FIRST_TIME_VALUE = "FirstTime";
         protected const string MACHINE_ID_VALUE = "MachineID";
 
-        //Bug 16462: need to override the proxy server, download file timeout valeu in new version config file
+        //need to override the proxy server, download file timeout valeu in new version config file
         protected const string SERVER_PROXY_URL = "FenbeRexServerProxyURL";
 
         protected const string DOWNLOAD_FILE_TIMEOUT = "DownloadFileTimeOut";
@@ -59,7 +59,7 @@ namespace FenbeRex.TelnoNex
                 pNewXmlDocument.Load(a_szNewXmlFile);    
                 pOldXmlDocument.Load(a_szOldXmlFile);
 
-                //Bug 17522: AgentUpgradeEngine does not convert F11Handler into HotKeyHandler
+                //AgentUpgradeEngine does not convert F11Handler into HotKeyHandler
                 ConvertF11ToHotKey(pOldXmlDocument);
 
                 //Merge communcation element
@@ -180,7 +180,7 @@ namespace FenbeRex.TelnoNex
                      }
                      else if (szPropertyName == SERVER_PROXY_URL)
                      {
-                         //Bug 16462: Need to override the server proxy valid value in the new agent config file 
+                         //Need to override the server proxy valid value in the new agent config file 
                          //           when the customer setup the agent using server without http
                          if (pOldCommuncationTag.InnerText.ToLower() == "None".ToLower())
                          {
@@ -255,7 +255,7 @@ namespace FenbeRex.TelnoNex
                     pOldAttribute.Value = pOldMachineIdDictionary[szNewAttributeName].l_szStringValue;
                 }
 
-                //Bug 14592: bug on agent upgrade - customer with network adapter and incorrect bios manufacturer
+                //bug on agent upgrade - customer with network adapter and incorrect bios manufacturer
                 bMethodSuccessConclusion = FixNetWorkAdapterMachineID(a_NewMachineIDNode);
                 if (!bMethodSuccessConclusion)
                 {
@@ -661,7 +661,7 @@ namespace FenbeRex.TelnoNex
             Log4cplus.DEBUG_LogMessage("Enter");
             bool bMethodSuccessConclusion = true;
 
-            //Bug 17522: AgentUpgrade doesn’t convert F11 to HotKey
+            //AgentUpgrade doesn’t convert F11 to HotKey
             SetAttributeValue(l_pOldXmlDocument, DEVICES_LIST_XPATH, "F11", "HotKey");
             SetAttributeValue(l_pOldXmlDocument, "/AgentConfig/Devices/Device/Handler", "F11Handler", "HotKeyHandler");
             SetAttributeValue(l_pOldXmlDocument, HANDLERS_LIST_XPATH, "F11Handler", "HotKeyHandler");

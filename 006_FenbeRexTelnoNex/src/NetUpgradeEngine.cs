@@ -409,7 +409,7 @@ namespace FenbeRex.TelnoNex
 
                 try
                 {
-                    //@SAINT-8875 4. Restore rollback with original patch management installation.
+                    //Restore rollback with original patch management installation.
                     if (File.Exists(m_szBackupPatchManagementInstallationPath))
                     {
                         l_szPatchInstallationPkgPath = Path.Combine(m_szCurrentAgentPath, @"PatchManagementUtility\FenbeRexPmComponent_12_10.msi");
@@ -454,7 +454,7 @@ namespace FenbeRex.TelnoNex
 
             try
             {
-            	//@SAINT-8875 5. On failure should remove the temp installation folder and the installation packages.
+            	//On failure should remove the temp installation folder and the installation packages.
                 l_pError = new Error();
                 if (!String.IsNullOrEmpty(m_szUpgradePackageFolderPath))
                 {

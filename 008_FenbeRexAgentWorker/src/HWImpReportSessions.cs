@@ -9,7 +9,6 @@ using FenbeRex.AgentObjectsManager.Configuration;
 using System;
 using System.Linq;
 using System.Runtime.InteropServices;
-// SA14520
 using FenbeRex.AgentWorker.Common;
 
 
@@ -27,7 +26,6 @@ namespace FenbeRex.AgentWorker
 
         //------------------------------------------------------------------------
         //------------------------------------------------------------------------
-        // SA14066	
         public HWImpReportSessions()
         {
             m_oGeneralZipXml = new GeneralZipXml();
@@ -36,7 +34,6 @@ namespace FenbeRex.AgentWorker
 
         //------------------------------------------------------------------------
         //------------------------------------------------------------------------
-        // SA14066	
         public bool ReportSessionsToServer(IPostToServerMsgQ p_oPostToServerMsgQ, object pData)
         {
             HwImplPostStructure eventMessage = null;
@@ -76,7 +73,6 @@ namespace FenbeRex.AgentWorker
                     return bRet;
                 }
 
-                // SA14102
                 // The force sesions change will be opers only inside and once in the service operation !!!!!!!
                 if ((SessionStatusChanged == false) && (SendSessionStatusRequestVisitor.m_bFirstRunSessionData == false))
                 {
@@ -97,7 +93,6 @@ namespace FenbeRex.AgentWorker
                 }
                 else
                 {
-                    // SA14070
                     m_oGeneralZipXml.SaveBufferToLogsFolder("ReportSessions.xml", SerializeDataInByteBuffer);
                 }
 
@@ -133,7 +128,6 @@ namespace FenbeRex.AgentWorker
 
         //------------------------------------------------------------------------
         //------------------------------------------------------------------------
-        // SA14066	
         public bool SendSessionsDataCallBack(object a_obj, bool a_bWasPostSuccess, object a_Sender)
         {
             UnmanagedInterface.Log4cplus.DEBUG_LogMessage("Enter");
@@ -157,7 +151,6 @@ namespace FenbeRex.AgentWorker
                     }
                     else
                     {
-                        // SA14102
                         SendSessionStatusRequestVisitor.m_bFirstRunSessionData = false;
 
                         UnmanagedInterface.Log4cplus.INFO_LogMessage(string.Format("Info: Callback from {0} sent data was successfully", m_CallbackName));

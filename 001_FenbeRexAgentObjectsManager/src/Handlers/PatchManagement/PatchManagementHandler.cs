@@ -60,7 +60,6 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement
         
         #region Init Methods
         /// <summary>
-        /// Issue - 82033
         /// Reason 
         /// 1. The patch management scan/remediate schedule command
         /// 2. The patch management partial scan command
@@ -470,7 +469,6 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement
             return pError;
         }
         /// <summary>
-        /// Issue: 82855
         /// Customer failed sceanrio
         /// patch management policy settigns distributed minimum 2 times as following :
         /// 1. First time
@@ -1921,7 +1919,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement
                         // command from one that succeeded.
                         goto Exit_Lbl;
                     }
-                    /// Issue :82033 block the command till upgrade over
+                    /// block the command till upgrade over
                     if (m_bBlockIncommingCommandsWhilePmUpgrade)
                     {
                         Log4cplus.ERROR_LogMessage(String.Format(

@@ -7,7 +7,6 @@ namespace EvvoZo.HardwareInterface
     /// </summary>
     public abstract class SAHardwareBase : EvvoZo.HardwareInterface.SAHardwareInfc, IDisposable
     {
-        // SA14057
         // Being called one time after the invoker created an instance of the hw impl ("driver")
         // Designed to be a replacement of all non-blocking or one-time functions that were in the driver
         // constructor
