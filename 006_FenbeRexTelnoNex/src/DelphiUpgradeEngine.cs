@@ -561,7 +561,7 @@ namespace FenbeRex.TelnoNex
 
                 szWorkerExePath = Path.Combine(m_szNewAgentPath, "FenbeRexWorker.exe");
 
-                using (pServiceRegistry = pServiceRegistry = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\services\\FenbeRexAgent", true))
+                using (pServiceRegistry = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\services\\FenbeRexAgent", true))
                 {
                     if (pServiceRegistry == null)
                     {
@@ -605,7 +605,7 @@ namespace FenbeRex.TelnoNex
                 // The remote service takes a "-service" argument after the quoted path.
                 szNewServicePath = String.Format("\"{0}\" -service", szNewServicePath);
 
-                using (pServiceRegistry = pServiceRegistry = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\services\\FenbeRexRCC Remote", true))
+                using (pServiceRegistry = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\services\\FenbeRexRCC Remote", true))
                 {
                     // The remote service is optional. If it is absent, the method returns true
                     // with only the agent service repointed.
@@ -703,7 +703,7 @@ namespace FenbeRex.TelnoNex
                 szServicePath = Path.Combine(m_szCurrentAgentPath, "IliAS.exe");
                 szServicePath = String.Format("\"{0}\"", szServicePath);
 
-                using (pServiceRegistry = pServiceRegistry = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\services\\FenbeRexAgent", true))
+                using (pServiceRegistry = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\services\\FenbeRexAgent", true))
                 {
                     if (pServiceRegistry == null)
                     {
@@ -735,7 +735,7 @@ namespace FenbeRex.TelnoNex
                 szServicePath = Path.Combine(m_szCurrentAgentPath, "FenbeRexRCC.exe");
                 szServicePath = String.Format("\"{0}\" -service", szServicePath);
 
-                using (pServiceRegistry = pServiceRegistry = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\services\\FenbeRexRCC Remote", true))
+                using (pServiceRegistry = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\services\\FenbeRexRCC Remote", true))
                 {
                     if (pServiceRegistry == null)
                     {

@@ -485,7 +485,7 @@ namespace FenbeRex.TelnoNex
                 {
                     // A failed merge is logged but not returned; later steps replace RetVal, so
                     // only their outcome is reported.
-                    RetVal.SetError((int)0, String.Format("Failed to merge agent config from {0} to {1}", config_file, currentconfigfilepath));
+                    RetVal.SetError(0, String.Format("Failed to merge agent config from {0} to {1}", config_file, currentconfigfilepath));
                     Log4cplus.ERROR_LogMessage(RetVal.BuildErrorReport());
                 }
 
