@@ -663,7 +663,6 @@ namespace FenbeRex.TelnoNex
             Log4cplus.DEBUG_LogMessage("Enter");
             bool l_bRetVal = true;
             string l_szSourcePatchInstallationPkgPath = null;
-            string l_szTargetPatchInstallationPkgPath = null;
             string l_szTargetPatchParentFolderPath = null;
 
             try

@@ -75,7 +75,6 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers
 
               eSAEnumerationsError resutlOfQuery = eSAEnumerationsError.SAHW_NO_ERR;
               
-              string szLogMessage = null;
               string szLocalStatusString = null;
               Log4cplus.DEBUG_LogMessage("Enter");
 

@@ -28,7 +28,6 @@ namespace FenbeRex.AgentObjectsManager.Helpers
         /// </summary>
         public bool IsSessionOverloading(UInt32 a_CurretSessionID, ref bool a_bIsSessionOverloading)
         {
-            const string METHOD_NAME = "IsSessionOverloading";
             Log4cplus.DEBUG_LogMessage(LoggerMessages.Enter);
             
             bool bRetCode = true;
@@ -77,7 +76,6 @@ namespace FenbeRex.AgentObjectsManager.Helpers
 
         public void CleanSessionDictionary()
         {
-            const string METHOD_NAME = "CleanSessionDictionary";
             Log4cplus.DEBUG_LogMessage(LoggerMessages.Enter);
             DateTime timeSessionLast;
             DateTime timeSessionCurrent = DateTime.Now;
@@ -111,7 +109,6 @@ namespace FenbeRex.AgentObjectsManager.Helpers
 
         public bool SetSessionLastAccessTime(UInt32 a_dwSessionID)
         {
-            const string METHOD_NAME = "SetSessionLastAccessTime";
             Log4cplus.DEBUG_LogMessage(LoggerMessages.Enter);
             bool bRetCode = true;
             DateTime currentTime = DateTime.Now;

@@ -14,7 +14,6 @@ namespace FenbeRex.AgentObjectsManager.Helpers
         public static void InvokeUpgrad()
         {
             Log4cplus.DEBUG_LogMessage(LoggerMessages.Enter);
-            const string METHOD_NAME = "InvokeUpgrad";
             FenbeRex.ZendaNex.Error.Error error = new FenbeRex.ZendaNex.Error.Error();
 
             try

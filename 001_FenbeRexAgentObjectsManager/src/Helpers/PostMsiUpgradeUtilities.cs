@@ -13,7 +13,6 @@ namespace FenbeRex.AgentObjectsManager.Helpers
         /// </summary>
         public static void InvokePostUpgrad()
         {
-            const string METHOD_NAME = "InvokePostUpgrad";
             Log4cplus.DEBUG_LogMessage(LoggerMessages.Enter);
             FenbeRex.ZendaNex.Error.Error error = new FenbeRex.ZendaNex.Error.Error();
 
@@ -75,7 +74,6 @@ namespace FenbeRex.AgentObjectsManager.Helpers
         /// </summary>
         protected static FenbeRex.ZendaNex.Error.Error RunAppDomainForUpgrad(string a_CurrentPath, string a_MsiUpgradePath)
         {
-            const string METHOD_NAME = "RunAppDomainForUpgrad";
             Log4cplus.DEBUG_LogMessage(LoggerMessages.Enter);
             FenbeRex.ZendaNex.Error.Error error = new FenbeRex.ZendaNex.Error.Error();
             AppDomain oTempAppDomain = null;

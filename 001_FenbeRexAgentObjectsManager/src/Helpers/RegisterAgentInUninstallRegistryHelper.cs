@@ -16,7 +16,6 @@ namespace FenbeRex.AgentObjectsManager.Helpers
         /// </summary>
         public static FenbeRex.ZendaNex.Error.Error RegisterUninstallAgent(string a_szDisplayName, string a_szRegistryPath, string a_szUninstallCommand)
         {
-            const string METHOD_NAME = "RegisterUninstallAgent";
             Log4cplus.DEBUG_LogMessage(LoggerMessages.Enter);
             FenbeRex.ZendaNex.Error.Error error = new FenbeRex.ZendaNex.Error.Error();
             Microsoft.Win32.RegistryKey oFenbeRexRegistryKey = null;
@@ -73,7 +72,6 @@ namespace FenbeRex.AgentObjectsManager.Helpers
         /// </summary>
         protected static bool GetDisplayIconValue(ref string a_szDisplayIcon)
         {
-            const string METHOD_NAME = "GetDisplayIconValue";
             Log4cplus.DEBUG_LogMessage(LoggerMessages.Enter);
             bool bRetCode = true;
             FenbeRex.ZendaNex.AgentConfiguration.AgentConfig oAgentConfig = null;
@@ -116,7 +114,6 @@ namespace FenbeRex.AgentObjectsManager.Helpers
         /// </summary>
         public static bool IsWixMisExistsInRegistry(string a_szRegistryPath)
         {
-            const string METHOD_NAME = "IsWixMisExistsInRegistry";
             Log4cplus.DEBUG_LogMessage(LoggerMessages.Enter);
             FenbeRex.ZendaNex.Error.Error error = new FenbeRex.ZendaNex.Error.Error();
             bool bRetCode = false;

@@ -29,7 +29,6 @@ namespace FenbeRex.AgentObjectsManager.Helpers
         /// </summary>
         public FenbeRex.ZendaNex.Error.Error Init(SchedulerProcessingCallback a_SchedulerProcessingCallback)
         {
-            const string METHOD_NAME = "Init";
             Log4cplus.DEBUG_LogMessage(LoggerMessages.Enter);
             FenbeRex.ZendaNex.Error.Error error = new FenbeRex.ZendaNex.Error.Error();
 
@@ -56,7 +55,6 @@ namespace FenbeRex.AgentObjectsManager.Helpers
 
         public FenbeRex.ZendaNex.Error.Error Start()
         {
-            const string METHOD_NAME = "Start";
             Log4cplus.DEBUG_LogMessage(LoggerMessages.Enter);
             FenbeRex.ZendaNex.Error.Error error = new FenbeRex.ZendaNex.Error.Error();
 
@@ -80,7 +78,6 @@ namespace FenbeRex.AgentObjectsManager.Helpers
 
         public FenbeRex.ZendaNex.Error.Error Stop()
         {
-            const string METHOD_NAME = "Stop";
             Log4cplus.DEBUG_LogMessage(LoggerMessages.Enter);
             FenbeRex.ZendaNex.Error.Error error = new FenbeRex.ZendaNex.Error.Error();
 
@@ -108,7 +105,6 @@ namespace FenbeRex.AgentObjectsManager.Helpers
 
         public void Enqueue(T a_TaskData)
         {
-            const string METHOD_NAME = "Enqueue";
             Log4cplus.DEBUG_LogMessage(LoggerMessages.Enter);
             lock (this.m_TaskQueue)
             {
@@ -122,7 +118,6 @@ namespace FenbeRex.AgentObjectsManager.Helpers
 
         protected void Run()
         {
-            const string METHOD_NAME = "Run";
             Log4cplus.DEBUG_LogMessage(LoggerMessages.Enter);
             FenbeRex.ZendaNex.Error.Error error = new FenbeRex.ZendaNex.Error.Error();
             WaitHandle[] aEvents = new WaitHandle[] { m_StopEvent, m_NewTaskEvent };
@@ -160,7 +155,6 @@ namespace FenbeRex.AgentObjectsManager.Helpers
 
         protected void HandleNewTaskEvent()
         {
-            const string METHOD_NAME = "HandleNewTaskEvent";
             Log4cplus.DEBUG_LogMessage(LoggerMessages.Enter);
             FenbeRex.ZendaNex.Error.Error error = new FenbeRex.ZendaNex.Error.Error();
             int iQueueCount = 0;

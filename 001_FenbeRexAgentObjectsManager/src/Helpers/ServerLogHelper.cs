@@ -34,7 +34,6 @@ namespace FenbeRex.AgentObjectsManager.Helpers
         /// </summary>
         public Error Init(Handler a_pTagetHandle, string a_szHandleName, AutoResetEvent a_pStopEvent)
         {
-            const string METHOD_NAME = "Init";
             Log4cplus.DEBUG_LogMessage(LoggerMessages.Enter);
             Error error = new Error();
             if (this.m_bIsInitialized)
@@ -61,7 +60,6 @@ namespace FenbeRex.AgentObjectsManager.Helpers
         /// <returns></returns>
         public Error GetServerLogID(string a_szServletName)
         {
-            const string METHOD_NAME = "GetServerLogID";
 
             Log4cplus.DEBUG_LogMessage(LoggerMessages.Enter);
             Error error = new Error();
@@ -130,7 +128,6 @@ namespace FenbeRex.AgentObjectsManager.Helpers
         /// <returns></returns>
         protected Error WaitForLogID()
         {
-            const string METHOD_NAME = "WaitForLogID";
             Log4cplus.DEBUG_LogMessage(LoggerMessages.Enter);
             Error error = new Error();
             int iEventDescriptor = 0;
@@ -186,7 +183,6 @@ namespace FenbeRex.AgentObjectsManager.Helpers
         /// <returns></returns>
         protected bool ServerLogIDResponse(Object a_obj, bool a_bWasPostSuccess, Object a_Sender)
         {
-            const string METHOD_NAME = "ServerLogIDResponse";
             Log4cplus.DEBUG_LogMessage(LoggerMessages.Enter);
             bool bRetCode = true;
 
@@ -244,7 +240,6 @@ namespace FenbeRex.AgentObjectsManager.Helpers
         /// </summary>
         public void Dispose()
         {
-            const string METHOD_NAME = "Dispose";
             Log4cplus.DEBUG_LogMessage(LoggerMessages.Enter);
             this.m_szHandleName = null;
             this.m_pTagetHandle = null;

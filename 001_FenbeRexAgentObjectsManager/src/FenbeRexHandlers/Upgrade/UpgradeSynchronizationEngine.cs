@@ -573,12 +573,12 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Upgrade
 
             string szErrorDescription = string.Empty, szMethodName = String.Empty, szFunctionName = String.Empty, szDeviceID = String.Empty;
 
-            string szActivityLog = null, szdownloadUpdateZipFilePath = null, szActivityLogEntityGuid = null, szAgentConfiguraionFilePath = null;
+            string szActivityLog = null, szdownloadUpdateZipFilePath = null, szAgentConfiguraionFilePath = null;
             AgentConfig oAgentConfig = null;
             TransactionFileCommand oTransactionFile = new TransactionFileCommand();
             bool UseFlippingMechanism = true;
 
-            string szDownloadFolderPath = null, szFileName = null, szActivityLogName = null;
+            string szDownloadFolderPath = null, szActivityLogName = null;
             
 
             try

@@ -1012,7 +1012,6 @@ namespace FenbeRex.AgentObjectsManager
                     FenbeRex.ZendaNex.UnmanagedInterface.Log4cplus.DEBUG_LogMessage("Enter");
                     FenbeRex.ZendaNex.Error.Error oError = new FenbeRex.ZendaNex.Error.Error();
                     string szPatchManagementAgentFileName = null;
-                    string szOldPatchManagementAgentFilePath = null;
                     string szPatchManagementAgentDirPath = null;
                     string szNewPatchManagementAgentFileName = null;
                     string szAgentLicenseInformationFileFullPath = null;

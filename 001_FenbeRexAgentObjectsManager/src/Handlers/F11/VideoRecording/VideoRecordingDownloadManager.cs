@@ -172,7 +172,6 @@ namespace FenbeRex.AgentObjectsManager.Handlers.F11.VideoRecording
             Log4cplus.DEBUG_LogMessage("Enter");
 
             Error l_Error = new Error();
-            string l_VideoEncoderFilePath = null;
             string l_VideoEncoderZipFilePath = null;
             TransactionFileCommand l_TransactionFileCommand;
             AgentConfig l_AgentConfig = null;

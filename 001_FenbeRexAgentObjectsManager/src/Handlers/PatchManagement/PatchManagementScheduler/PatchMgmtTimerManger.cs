@@ -164,7 +164,6 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
 
 
             string szLastScheduleApplyTime = string.Empty;
-            string szRequiredConfigurationName;
             bool noNeedToDecreaseDays = false;
             ePatchMgmtOperationType eOpertionType = (ePatchMgmtOperationType)pPatchCommandScheduleObj.patchCommand;
 
@@ -307,7 +306,6 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
             DateTime pTargetDate;
             TimeSpan TsTimeUntilJobWillArrive = TimeSpan.FromSeconds(0);
             int l_iTimesToIterate = 0;
-            int l_iNumberOfThisSchedulesoccurs = 0;
             string szRequiredConfigurationName = string.Empty;
             bool noNeedToDecreaseDays = false;
             bool bHasJustScheduledThisday = true;
@@ -694,7 +692,6 @@ namespace FenbeRex.AgentObjectsManager.Handlers.PatchManagement.PatchManagementS
             TimeSpan TsScheduleWindowLength = TimeSpan.FromSeconds(0);
             string szRequiredConfigurationName = string.Empty;
             DateTime pDateTimeOfOccuranceByMonthlyFrequency;
-            DateTime pTargetDate;
 
             bool bHasJustScheduledThisday = false;
             ePatchMgmtOperationType eOpertionType = (ePatchMgmtOperationType)pPatchCommandScheduleObj.patchCommand;
