@@ -5,12 +5,7 @@ using FenbeRex.ZendaNex.UnmanagedInterface;
 using FenbeRex.ZendaNex.Error;
 namespace FenbeRex.ZendaNex
 {
-    using EncodingTypes = System.Text.Encoding;
     using ErrorPacket = FenbeRex.ZendaNex.Error.Error;
-    using String = System.String;
-    using StringBuilder = System.Text.StringBuilder;
-    using StringBuilderReference = StringBuilder;
-    using StringReference = String;
 
     public class EncryptionUtilities
     {
@@ -23,22 +18,22 @@ namespace FenbeRex.ZendaNex
          * [IN] a_szStringToEncrypt - the string that need to be encrypted
          * [IN Ref Out]  a_szEncryptString - the Encrypted string
         */
-        public Boolean EncryptString( StringReference a_szStringToEncrypt, 
-                                    ref StringReference a_szEncryptString) 
+        public Boolean EncryptString( String a_szStringToEncrypt, 
+                                    ref String a_szEncryptString) 
         {
             Log4cplus.DEBUG_LogMessage("Enter");
             
             ErrorPacket         l_pSendedErrorPacket = new ErrorPacket();
 
-            l_pSendedErrorPacket = EncryptString(a_szStringToEncrypt, ref a_szEncryptString, EncodingTypes.Unicode);
+            l_pSendedErrorPacket = EncryptString(a_szStringToEncrypt, ref a_szEncryptString, Encoding.Unicode);
             
             Log4cplus.DEBUG_LogMessage("Leave");
             return l_pSendedErrorPacket.Success;
         }
 
-        public ErrorPacket EncryptString( StringReference a_szStringToEncrypt, 
-                                          ref StringReference a_szEncryptString,
-                                          EncodingTypes a_Encoding )
+        public ErrorPacket EncryptString( String a_szStringToEncrypt, 
+                                          ref String a_szEncryptString,
+                                          Encoding a_Encoding )
         {
             Log4cplus.DEBUG_LogMessage("Enter");
 
@@ -75,21 +70,21 @@ namespace FenbeRex.ZendaNex
             return l_pSendedErrorPacket;
         }
 
-        public ErrorPacket DecryptString(StringReference a_szStringToDecrypt,
-                                         ref StringReference a_szDecryptString)
+        public ErrorPacket DecryptString(String a_szStringToDecrypt,
+                                         ref String a_szDecryptString)
         {
             Log4cplus.DEBUG_LogMessage("Enter");
 
             ErrorPacket         l_pSendedErrorPacket = new ErrorPacket();
 
-            l_pSendedErrorPacket = DecryptString(a_szStringToDecrypt, ref a_szDecryptString, EncodingTypes.Unicode);
+            l_pSendedErrorPacket = DecryptString(a_szStringToDecrypt, ref a_szDecryptString, Encoding.Unicode);
             
             Log4cplus.DEBUG_LogMessage("Leave");
             return l_pSendedErrorPacket;
         }
 
-        public ErrorPacket DecryptString(StringReference a_szStringToDecrypt,
-                                         ref StringReference a_szDecryptString,
+        public ErrorPacket DecryptString(String a_szStringToDecrypt,
+                                         ref String a_szDecryptString,
                                          System.Text.Encoding a_Encoding)
         {
             Log4cplus.DEBUG_LogMessage("Enter");

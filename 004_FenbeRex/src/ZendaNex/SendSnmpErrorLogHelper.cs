@@ -7,7 +7,6 @@ using System.IO;
 
 namespace FenbeRex.ZendaNex
 {
-    using StringReference = String;
 
     public class SendSnmpErrorLogHelper
     {
@@ -17,7 +16,7 @@ namespace FenbeRex.ZendaNex
         *   [IN] a_szMessage - the massage text 
         * return: 
         */
-        public bool SendLogToServerSnmpServlet(StringReference a_szMessage, ReportProgressParameters a_pReportProgressParameters)
+        public bool SendLogToServerSnmpServlet(String a_szMessage, ReportProgressParameters a_pReportProgressParameters)
         {
             Log4cplus.DEBUG_LogMessage("Enter");
 

@@ -6,7 +6,6 @@ using FenbeRex.ZendaNex.UnmanagedInterface;
 
 namespace FenbeRex.ZendaNex
 {
-    using StringReference = String;
 
     public class CurrentServerRDSConf
     {
@@ -30,8 +29,8 @@ namespace FenbeRex.ZendaNex
         public bool SetNetworkParameters(NetworkParameters a_pNetworkParameters)
         {
             Log4cplus.DEBUG_LogMessage("Enter");
-            StringReference l_ServerUrl = string.Empty;
-            StringReference l_ProxyURL = string.Empty;
+            String l_ServerUrl = string.Empty;
+            String l_ProxyURL = string.Empty;
             bool l_bStatus = true;
 
             try

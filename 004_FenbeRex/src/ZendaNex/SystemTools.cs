@@ -11,7 +11,6 @@ using System.Security.Cryptography;
 namespace FenbeRex.ZendaNex
 {
     using ErrorPacket = FenbeRex.ZendaNex.Error.Error;
-    using StringReference = String;
 
     public class SystemTools
     {
@@ -60,11 +59,11 @@ namespace FenbeRex.ZendaNex
             return l_bStatus;
         }
 
-        public static StringReference CalculateSHA256FromFile(StringReference a_FilePath)
+        public static String CalculateSHA256FromFile(String a_FilePath)
         {
             Log4cplus.DEBUG_LogMessage("Enter");
 
-            StringReference             l_szSHA256 = string.Empty;
+            String             l_szSHA256 = string.Empty;
             SHA256                      l_pSHA256 = null;
             FileStream                  l_pFileStream = null;
             byte[]                      l_BytesOfHash = null;
@@ -91,12 +90,12 @@ namespace FenbeRex.ZendaNex
             return l_szSHA256;
         }
 
-        public static Boolean ValidatedSHA256(StringReference a_FilePath, StringReference a_SHA256String)
+        public static Boolean ValidatedSHA256(String a_FilePath, String a_SHA256String)
         {
             Log4cplus.DEBUG_LogMessage("Enter");
 
             Boolean         l_bStatus = true;
-            StringReference l_szCurrentSHA256 = string.Empty;
+            String l_szCurrentSHA256 = string.Empty;
 
             try
             {
@@ -155,12 +154,12 @@ namespace FenbeRex.ZendaNex
         }
 
         // Convert a plain string to a SecureString
-        public static System.Security.SecureString MakeSecureString(StringReference a_Password)
+        public static System.Security.SecureString MakeSecureString(String a_Password)
         {
             Log4cplus.DEBUG_LogMessage("Enter");
 
             System.Security.SecureString l_pSecurePassword = new System.Security.SecureString();
-            StringReference l_szPassword = a_Password;
+            String l_szPassword = a_Password;
             for (int i = 0; i < l_szPassword.Length; i++)
             {
                 char l_Char = l_szPassword[i];
@@ -171,11 +170,11 @@ namespace FenbeRex.ZendaNex
             return l_pSecurePassword;
         }
 
-        public static void SplitUserNameAndDomain(StringReference a_FullUserName, ref StringReference a_UserName, ref StringReference a_Domain)
+        public static void SplitUserNameAndDomain(String a_FullUserName, ref String a_UserName, ref String a_Domain)
         {
             Log4cplus.DEBUG_LogMessage("Enter");
 
-            StringReference[] l_tUserInfoAdsStrings = null;
+            String[] l_tUserInfoAdsStrings = null;
 
             l_tUserInfoAdsStrings = a_FullUserName.Split(new[] { '\\' });                  
             if(l_tUserInfoAdsStrings == null || l_tUserInfoAdsStrings.Length <= 1)

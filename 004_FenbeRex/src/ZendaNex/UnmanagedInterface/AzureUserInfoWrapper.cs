@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.Runtime.InteropServices;
 
-using Framework = System;
 using System.IO;
 using System.Reflection;
 using FenbeRex.ZendaNex.Error;
@@ -10,32 +9,19 @@ using FenbeRex.ZendaNex.Error;
 namespace FenbeRex.ZendaNex.UnmanagedInterface
 {
     using ErrorPacket = FenbeRex.ZendaNex.Error.Error;
-    using FunctionReference=IntPtr;
-    using ModuleReferenceType = System.IntPtr;
-    using StringReference = string;
-    using StringBuilderReference = StringBuilder;
-    using UInt16 = System.UInt16;
-    using UInt32 = System.UInt32;
-    using UInt64 = System.UInt64;
-    using Int32 = System.Int32;
-    using Int64 = System.Int64;
-    using Boolean = System.Boolean;
-    using Byte = System.Byte;
-    using Char = System.Char;
-    using String = System.String;
     
     public class AzureUserInfoWrapper : IDisposable
     {
         protected GetAzureUserInfoDelegate m_AzureUserInfoProc;
         protected FreeAzureUserInfoDelegate m_FreeAzureUserInfoProc;
 
-        protected ModuleReferenceType m_pUnmangedUtilitiesInstance = IntPtr.Zero;
+        protected IntPtr m_pUnmangedUtilitiesInstance = IntPtr.Zero;
 
         public ErrorPacket Init()
         {
             ErrorPacket l_pErrorPacket = new ErrorPacket();
-            StringReference l_szFullQualifiedLibraryPath = null;
-            FunctionReference l_pFunctionModule = IntPtr.Zero;
+            String l_szFullQualifiedLibraryPath = null;
+            IntPtr l_pFunctionModule = IntPtr.Zero;
 
             try
             {
@@ -72,11 +58,11 @@ namespace FenbeRex.ZendaNex.UnmanagedInterface
             return l_pErrorPacket;
         }
 
-        public StringReference GetLoginAzureUserInfoAsXml()
+        public String GetLoginAzureUserInfoAsXml()
         {
-            ModuleReferenceType l_pAzureUserInfoAsXml = IntPtr.Zero;
+            IntPtr l_pAzureUserInfoAsXml = IntPtr.Zero;
             UInt32 l_AzureUserInfoAsXmlLength = 0;
-            StringReference l_szAzureUserInfoAsXml = null;
+            String l_szAzureUserInfoAsXml = null;
 
             this.m_AzureUserInfoProc(ref l_pAzureUserInfoAsXml, ref l_AzureUserInfoAsXmlLength);
             if ( (l_pAzureUserInfoAsXml != IntPtr.Zero) && (l_AzureUserInfoAsXmlLength > 0) )
@@ -106,8 +92,8 @@ namespace FenbeRex.ZendaNex.UnmanagedInterface
             }
         }
 
-        protected delegate void GetAzureUserInfoDelegate(ref ModuleReferenceType a_ppAzureUserInfoBuffer, ref UInt32 a_pAzureUserInfoBufferSize);
-        protected delegate void FreeAzureUserInfoDelegate(ModuleReferenceType a_pAzureUserInfoBuffer);
+        protected delegate void GetAzureUserInfoDelegate(ref IntPtr a_ppAzureUserInfoBuffer, ref UInt32 a_pAzureUserInfoBufferSize);
+        protected delegate void FreeAzureUserInfoDelegate(IntPtr a_pAzureUserInfoBuffer);
 
     }
 }
