@@ -20,15 +20,30 @@ namespace FenbeRex.Tests
     [Collection("AgentConfig")]
     public class CommunicationTests
     {
+        /// <summary>
+        /// Points the agent at a_oServer and runs a_oMessage through a new post queue; true when its
+        /// callback came within 30 s.
+        /// </summary>
+        private static bool PostThroughTheQueue(LocalHttpServer a_oServer, HwImplPostStructure a_oMessage, ManualResetEvent a_oDone)
+        {
+            AgentConfig oConfig = CSingleton<AgentConfig>.CreateInstance();
+            oConfig.m_AgentCommunication.m_oAgentHttpConfig.FenbeRexServerNetworkParameters = new NetworkParameters { URL = a_oServer.Url.TrimEnd('/') };
+            oConfig.m_AgentCommunication.m_oAgentSettingsConfig.DisableAgent = "N";
+
+            PostToServerMsgQ oQueue = new PostToServerMsgQ();
+            Assert.True(oQueue.Init());
+            Assert.True(oQueue.Start());
+            Assert.True(oQueue.Enqueue(a_oMessage));
+            bool bCalledBack = a_oDone.WaitOne(30000);
+            oQueue.Stop();
+            return bCalledBack;
+        }
+
         [Fact]
         public void PostToServerMsgQDeliversTheDeflatedMessageAndHandsTheReplyToTheCallback()
         {
             using (LocalHttpServer oServer = new LocalHttpServer(oContext => "<reply>42</reply>"))
             {
-                AgentConfig oConfig = CSingleton<AgentConfig>.CreateInstance();
-                oConfig.m_AgentCommunication.m_oAgentHttpConfig.FenbeRexServerNetworkParameters = new NetworkParameters { URL = oServer.Url.TrimEnd('/') };
-                oConfig.m_AgentCommunication.m_oAgentSettingsConfig.DisableAgent = "N";
-
                 string szReply = null;
                 bool bSuccess = false;
                 ManualResetEvent oDone = new ManualResetEvent(false);
@@ -38,14 +53,7 @@ namespace FenbeRex.Tests
                 oMessage.m_HandlerData = Zlib(Encoding.UTF8.GetBytes("<status>running</status>"));
                 oMessage.PostFinalizeOperationDelegate = (oData, bOk, oSender) => { szReply = (string)oData; bSuccess = bOk; oDone.Set(); return true; };
 
-                PostToServerMsgQ oQueue = new PostToServerMsgQ();
-                Assert.True(oQueue.Init());
-                Assert.True(oQueue.Start());
-                Assert.True(oQueue.Enqueue(oMessage));
-                bool bCalledBack = oDone.WaitOne(30000);
-                oQueue.Stop();
-
-                Assert.True(bCalledBack);
+                Assert.True(PostThroughTheQueue(oServer, oMessage, oDone));
                 Assert.True(bSuccess);
                 Assert.Equal("<reply>42</reply>", szReply);
                 Assert.Equal("POST /agentstatus?deflate=1&charset=utf-8", oServer.Requests[0]);
@@ -173,23 +181,12 @@ namespace FenbeRex.Tests
         {
             using (LocalHttpServer oServer = new LocalHttpServer(oContext => { oContext.Response.StatusCode = 500; return null; }))
             {
-                AgentConfig oConfig = CSingleton<AgentConfig>.CreateInstance();
-                oConfig.m_AgentCommunication.m_oAgentHttpConfig.FenbeRexServerNetworkParameters = new NetworkParameters { URL = oServer.Url.TrimEnd('/') };
-                oConfig.m_AgentCommunication.m_oAgentSettingsConfig.DisableAgent = "N";
-
                 bool bSuccess = true;
                 ManualResetEvent oDone = new ManualResetEvent(false);
                 HwImplPostStructure oMessage = new HwImplPostStructure { m_ServletName = "agentstatus", m_bUseRds = false, m_HandlerData = new byte[0] };
                 oMessage.PostFinalizeOperationDelegate = (oData, bOk, oSender) => { bSuccess = bOk; oDone.Set(); return true; };
 
-                PostToServerMsgQ oQueue = new PostToServerMsgQ();
-                Assert.True(oQueue.Init());
-                Assert.True(oQueue.Start());
-                Assert.True(oQueue.Enqueue(oMessage));
-                bool bCalledBack = oDone.WaitOne(30000);
-                oQueue.Stop();
-
-                Assert.True(bCalledBack);
+                Assert.True(PostThroughTheQueue(oServer, oMessage, oDone));
                 Assert.False(bSuccess);
                 lock (oServer.Requests) Assert.Single(oServer.Requests);
             }

@@ -44,6 +44,16 @@ namespace FenbeRex.Tests
             return oMessage;
         }
 
+        /// <summary>The worker's ReportSessions device, with the folder its hashes are saved in.</summary>
+        private static IObserver ReportSessionsDevice()
+        {
+            DeviceInfoClass oInfo;
+            Assert.Equal(eSAEnumerationsError.SAHW_NO_ERR, CSingleton<DeviceManager>.CreateInstance().FindDeviceInfo("ReportSessions", out oInfo));
+            // The hashes are kept beside 001's assembly, which the test runner copies elsewhere.
+            Directory.CreateDirectory(Path.Combine(Path.GetDirectoryName(typeof(AgentHashPersistent).Assembly.Location), "Configuration"));
+            return (IObserver)oInfo.m_pDevice;
+        }
+
         [Fact]
         public void AQueuedReportSessionsGoesThroughItsDeviceToAReportSessionsPost()
         {
@@ -58,11 +68,7 @@ namespace FenbeRex.Tests
         [Fact]
         public void AnUnchangedReportIsSkippedAndAChangedOneIsSent()
         {
-            DeviceInfoClass oInfo;
-            Assert.Equal(eSAEnumerationsError.SAHW_NO_ERR, CSingleton<DeviceManager>.CreateInstance().FindDeviceInfo("ReportSessions", out oInfo));
-            IObserver oDevice = (IObserver)oInfo.m_pDevice;
-            // The hashes are kept beside 001's assembly, which the test runner copies elsewhere.
-            Directory.CreateDirectory(Path.Combine(Path.GetDirectoryName(typeof(AgentHashPersistent).Assembly.Location), "Configuration"));
+            IObserver oDevice = ReportSessionsDevice();
             string szFirst = "first" + Guid.NewGuid().ToString("N");
             string szSecond = "second" + Guid.NewGuid().ToString("N");
             try
@@ -89,10 +95,7 @@ namespace FenbeRex.Tests
         [Fact]
         public void AReportThatFailedToPostIsSentAgain()
         {
-            DeviceInfoClass oInfo;
-            Assert.Equal(eSAEnumerationsError.SAHW_NO_ERR, CSingleton<DeviceManager>.CreateInstance().FindDeviceInfo("ReportSessions", out oInfo));
-            IObserver oDevice = (IObserver)oInfo.m_pDevice;
-            Directory.CreateDirectory(Path.Combine(Path.GetDirectoryName(typeof(AgentHashPersistent).Assembly.Location), "Configuration"));
+            IObserver oDevice = ReportSessionsDevice();
             string szUser = "failed" + Guid.NewGuid().ToString("N");
             Func<int> Posts = () => ReportSessionsPosts().Count(p => p.Contains("<userName>" + szUser + "</userName>"));
             m_Worker.Answers["reportsessions"] = oContext => { oContext.Response.StatusCode = 500; return null; };
