@@ -57,8 +57,10 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.FenbeRexInventory
                 using (fileStream = new System.IO.FileStream(a_szDumpFilePath, System.IO.FileMode.Open, System.IO.FileAccess.Read))
                 {
                     binFormatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
-                    // BinaryFormatter rebuilds whatever types the stream names. The cast to T
-                    // throws if the file holds another type, and that is reported as false.
+                    // The binder lets the stream name only the agent's own types, which hold the
+                    // inventory parts, so no other type is created while the file is read. Another
+                    // type, or a part other than T, is reported as false.
+                    binFormatter.Binder = new InventoryDumpBinder();
                     a_pInventoryDumpObject = (T)binFormatter.Deserialize(fileStream);
                 }
                 UnmanagedInterface.Log4cplus.INFO_LogMessage(String.Format("Info: Load the inventory dump file: {0} into part {1}", a_szDumpFilePath, typeof(T)));
@@ -287,6 +289,22 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.FenbeRexInventory
 
             UnmanagedInterface.Log4cplus.DEBUG_LogMessage("Leave");
             return eError;
+        }
+
+        /// <summary>
+        /// Resolves the type names of an inventory dump in the agent's own assembly only.
+        /// </summary>
+        private sealed class InventoryDumpBinder : System.Runtime.Serialization.SerializationBinder
+        {
+            public override Type BindToType(string a_szAssemblyName, string a_szTypeName)
+            {
+                Type oType = typeof(InventoryDumpBinder).Assembly.GetType(a_szTypeName);
+                if (oType == null)
+                {
+                    throw new System.Runtime.Serialization.SerializationException(String.Format("The type {0} is not an inventory type", a_szTypeName));
+                }
+                return oType;
+            }
         }
 
         #endregion Methods
