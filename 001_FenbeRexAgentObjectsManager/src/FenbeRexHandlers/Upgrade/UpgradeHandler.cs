@@ -111,6 +111,7 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Upgrade
             if (!m_pUpgradeSynchronizationEngine.EnqueueNewUpgradeTask(pUpgradeTaskInformation))
             {
                 Log4cplus.ERROR_LogMessage(string.Format("Error: Failed to enqueue upgrade task"));
+                eResult = eSAEnumerationsError.SAHW_ERR_INTERNAL;
                 goto Leave;
             }
 
@@ -439,11 +440,6 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Upgrade
                 eHandlerError = eSAEnumerationsError.SAHW_ERR_MISSING_SETTINGS;
                 goto Leave;
             }
-            // The handler is marked installed before the remaining steps run. If a later step
-            // fails, Init returns an error, but IsInstalled and InvokeAction still treat the
-            // handler as installed.
-            m_bIsInstall = true;
-
             // A failed cleanup of the old folder is only a warning and does not stop Init. A
             // failed uninstall registration below does stop it.
             if (!CleanDelphiAgentFolder())
@@ -467,6 +463,10 @@ namespace FenbeRex.AgentObjectsManager.FenbeRexHandlers.Upgrade
                 eHandlerError = eSAEnumerationsError.SAHW_ERR_INTERNAL;
                 goto Leave;
             }
+            // The handler counts as installed only once every step has succeeded, so a failed
+            // Init leaves IsInstalled and InvokeAction rejecting requests, and the next request
+            // runs Init again.
+            m_bIsInstall = true;
 
             Leave:
             Log4cplus.DEBUG_LogMessage("Leave");
