@@ -67,6 +67,27 @@ namespace FenbeRex.Tests
             Assert.True(WorkerFixture.WaitFor(() => ReadFrom(WorkerFixture.LogFile, lStart).Contains("HotKeyHandler.Run - New pipe communication Established"), 10000));
         }
 
+        [Fact]
+        public void AnUnansweredSessionIdRequestEndsTheF11Task()
+        {
+            // When neither the RDS nor the server takes the session id request, the post queue
+            // calls back with a null answer.
+            Assembly oObjects = typeof(DeviceManager).Assembly;
+            Type oTasksType = oObjects.GetType("FenbeRex.AgentObjectsManager.Handlers.F11.HotKeyEventManager");
+            Type oSubmitType = oObjects.GetType("FenbeRex.AgentObjectsManager.Handlers.F11.SubmitScreenshotManager");
+            object oTasks = Activator.CreateInstance(oTasksType, true);
+            System.Collections.IDictionary oTaskList = (System.Collections.IDictionary)oTasksType.GetField("m_HotKeyTaskList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(oTasks);
+            oTaskList.Add(7u, new FenbeRex.ZendaNex.NotificationData.HotKeyEventNotificationData { SessionID = 7 });
+            object oSubmit = Activator.CreateInstance(oSubmitType, true);
+            oSubmitType.GetMethod("Init").Invoke(oSubmit, new object[] { oTasks, null, null, null, null });
+
+            object oResult = oSubmitType.GetMethod("ProcessingSessionIDResponseCallBack", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(oSubmit, new object[] { null, false, new FenbeRex.ZendaNex.ImplPostStructureEx { SessionID = 7 } });
+
+            Assert.False((bool)oResult);
+            Assert.Empty(oTaskList);
+        }
+
         private static string ReadFrom(string a_szFile, long a_lStart)
         {
             using (FileStream oStream = new FileStream(a_szFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))

@@ -161,10 +161,11 @@ namespace FenbeRex.AgentObjectsManager.Handlers.F11
 
             try
             {
-                // The response is cast to String before a_bWasPostSuccess is checked, so a
+                // The sender is taken first, so the catch block can unregister the task. The
+                // response is cast to String before a_bWasPostSuccess is checked, so a null or
                 // non-string response throws even on the failure path.
-                objStringReader = new StringReader((String)a_obj);
                 objImplPostStructureEx = (ImplPostStructureEx)a_Sender;
+                objStringReader = new StringReader((String)a_obj);
                 if (!a_bWasPostSuccess)
                 {
                     Log4cplus.ERROR_LogMessage("Error: Unable to get server session value");
@@ -201,8 +202,8 @@ namespace FenbeRex.AgentObjectsManager.Handlers.F11
             {
                 objError.SetError(ex);
                 Log4cplus.ERROR_LogMessage(objError.BuildErrorReport());
-                // If the cast of a_Sender failed, objImplPostStructureEx is null here, and this
-                // line throws out of the catch block.
+                // If the cast of a_Sender itself failed, objImplPostStructureEx is null here, and
+                // this line throws out of the catch block.
                 m_HotKeyEventManager.UnRegistrationTask(objImplPostStructureEx.SessionID);
             }
 
