@@ -40,6 +40,33 @@ namespace FenbeRex.Tests
         }
 
         [Fact]
+        public void AnAbsentOldAgentSettingDoesNotTakeTheValueReadBeforeIt()
+        {
+            // The old agent's settings are read one after another through one buffer.
+            Type oEngineType = typeof(FenbeRex.TelnoNex.MainUpgradeEngine).Assembly.GetType("FenbeRex.TelnoNex.DelphiUpgradeEngine");
+            MethodInfo oRead = oEngineType.GetMethod("ReadRegistryValue", BindingFlags.NonPublic | BindingFlags.Instance);
+            object oEngine = Activator.CreateInstance(oEngineType, true);
+            string szKey = @"Software\FenbeRexTests\" + Guid.NewGuid().ToString("N");
+            using (Microsoft.Win32.RegistryKey oKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(szKey))
+            {
+                oKey.SetValue("Account", "acme");
+                object[] aArgs = { oKey, "Account", typeof(string), null };
+                Assert.True((bool)oRead.Invoke(oEngine, aArgs));
+                Assert.Equal("acme", aArgs[3]);
+
+                aArgs[1] = "Serial";
+                Assert.True((bool)oRead.Invoke(oEngine, aArgs));
+                Assert.Null(aArgs[3]);
+
+                aArgs[1] = "FirstTime";
+                aArgs[2] = typeof(bool);
+                Assert.True((bool)oRead.Invoke(oEngine, aArgs));
+                Assert.Equal(false, aArgs[3]);
+            }
+            Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(szKey);
+        }
+
+        [Fact]
         public void TheMergeKeepsTheOldSettingsAndTakesTheNewDefaults()
         {
             string szFolder = TestFolder.Create();

@@ -900,8 +900,8 @@ namespace FenbeRex.TelnoNex
             Boolean bRc = true;
 
             RegistryKey pAgentRegistry = null;
-            // This one buffer is reused for every read. ReadRegistryValue does not assign it when
-            // a value is absent, so an absent value yields whatever the previous read left.
+            // This one buffer is reused for every read. ReadRegistryValue assigns it on every
+            // read, so an absent value never yields what the previous read left.
             Object RegistryValueBuffer = null;
             Int32 lastSlashIndex = 0;
             String szRegistryPath = null;
@@ -1004,8 +1004,7 @@ namespace FenbeRex.TelnoNex
                     goto Exit;
                 }
 
-                // Because of the shared buffer, this is null only when no earlier read stored
-                // anything. In that case the log level is 0.
+                // An absent log level reads as 0.
                 if (RegistryValueBuffer != null)
                 {
                     a_ConfigLogLevel = (Int32)RegistryValueBuffer;
@@ -1118,7 +1117,7 @@ namespace FenbeRex.TelnoNex
         /// Reads one value and converts it by the requested type. A String request gives
         /// ToString(). A Boolean request gives true only for "y" in any casing, so "n", "1" or
         /// "true" all give false. An Int32 request passes the stored object through for the caller
-        /// to cast.
+        /// to cast. An absent value gives null, or 0 and false for Int32 and Boolean.
         /// </summary>
         protected  Boolean ReadRegistryValue(RegistryKey a_pAgentRegistryKey, 
                                            String a_szValueName, 
@@ -1130,8 +1129,9 @@ namespace FenbeRex.TelnoNex
             Boolean bRc = true;
             object pValueBuffer = null;
 
-            // When the value is absent, the ref argument is left as it was, and the method still
-            // returns true.
+            // When the value is absent, the ref argument gets the empty value of its type, and
+            // the method still returns true.
+            a_pValueBuffer = ValueType.IsValueType ? Activator.CreateInstance(ValueType) : null;
             pValueBuffer = a_pAgentRegistryKey.GetValue(a_szValueName);
 
             //We don't want to break the agent if the value is invalid...
