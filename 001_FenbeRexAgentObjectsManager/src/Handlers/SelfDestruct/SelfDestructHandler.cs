@@ -532,10 +532,10 @@ namespace FenbeRex.AgentObjectsManager.Handlers.SelfDestruct
                 if (pError.Success)
                 {
                     Log4cplus.INFO_LogMessage(string.Format("The FenbeRex server network parameters valid or the Rds is available"));
-                    // A successful connection resets the persisted counter to 0 and the date to
-                    // empty. The in-memory m_iOfflineCounter and m_LastOfflineDate are not reset
-                    // here, so later failures in the same process continue from the old in-memory
-                    // values.
+                    // A successful connection resets the counter to 0 and the date to empty, in
+                    // memory and in the configuration, so a later offline day counts from 1.
+                    m_iOfflineCounter = 0;
+                    m_LastOfflineDate = DateTime.MinValue;
                     bResult = FlashChangesToConfigurationFile(0, string.Empty);
                     if (!bResult)
                     {
