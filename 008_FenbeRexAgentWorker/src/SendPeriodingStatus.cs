@@ -662,7 +662,7 @@ namespace FenbeRex.AgentWorker
 				string sClassName = String.Empty;
 				FenbeRex.AgentWorker.Helpers.ExtractClassName.GetClassName(ref sClassName);
 
-				bRes = oSendPeriodicStatus.GenerateAgentStatusToServer(eServerStatusCode.STATUS_CODE_REPORT_SETTINGS_ID, iAgentSettingsIDHashValue.ToString(), sAction, bWaitForResponse, sClassName, System.Environment.UserName,false, m_oPost2ServerInventoryCallback.ReportSettingsIDCallBack);
+				bRes = oSendPeriodicStatus.GenerateAgentStatusToServer(eServerStatusCode.STATUS_CODE_REPORT_SETTINGS_ID, iAgentSettingsIDHashValue.ToString(), sAction, bWaitForResponse, sClassName, System.Environment.UserName,false, m_ReportSettingsIDCallback.ReportSettingsIDCallBack);
 				if (!bRes)
 				{
 					Log4cplus.ERROR_LogMessage(
