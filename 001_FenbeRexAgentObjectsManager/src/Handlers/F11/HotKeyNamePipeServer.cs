@@ -157,6 +157,7 @@ namespace FenbeRex.AgentObjectsManager.Handlers.F11
             String szCanNotCreatePipeErrorMessage = string.Empty;
             String szFailedToCreatePipeErrorMessage = string.Empty;
             String szFailedWaitRespErrorMessage = string.Empty;
+            bool bPipeCreated = false;
             m_oHotKeyServerPipe = IntPtr.Zero; ;
             do
             {
@@ -164,15 +165,27 @@ namespace FenbeRex.AgentObjectsManager.Handlers.F11
                 {
                     Log4cplus.INFO_LogMessage(string.Format("Info: Start HotKey Server pipe"));
 
-                    // A failure to allocate the unmanaged pipe object ends the thread entirely,
-                    // and it is not retried.
-                    if (!m_oUnmangedNamePipeUtility.CreateNamePipeUnmanagedObject(ref m_oHotKeyServerPipe).Success)
+                    // Stop frees the current pipe under the same lock, so a pipe is created only
+                    // while the server is online, and never freed while it is being created.
+                    lock (m_pSynchronizationObject)
                     {
-                        Log4cplus.ERROR_LogMessage(string.Format("Error: Failed to create unmanaged name pipe object"));
-                        break;
+                        if (!m_bIsHotKeyThreadOnLine)
+                        {
+                            break;
+                        }
+
+                        // A failure to allocate the unmanaged pipe object ends the thread entirely,
+                        // and it is not retried.
+                        if (!m_oUnmangedNamePipeUtility.CreateNamePipeUnmanagedObject(ref m_oHotKeyServerPipe).Success)
+                        {
+                            Log4cplus.ERROR_LogMessage(string.Format("Error: Failed to create unmanaged name pipe object"));
+                            break;
+                        }
+
+                        bPipeCreated = m_oUnmangedNamePipeUtility.CreatePipe(m_oHotKeyServerPipe, m_szHotKeyPipeName, true).Success;
                     }
 
-                    if (!m_oUnmangedNamePipeUtility.CreatePipe(m_oHotKeyServerPipe, m_szHotKeyPipeName, true).Success)
+                    if (!bPipeCreated)
                     {
                         Log4cplus.ERROR_LogMessage(string.Format("Error: Can not create pipe: {0}, Error Code {1}",
                                    m_szHotKeyPipeName, ExternCalls.GetLastError()));
